@@ -1,0 +1,583 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using PacketParser.Utils;
+using SharedUtils.Pcap;
+
+/// <summary>
+/// PCAPNG Dateiformat
+/// </summary>
+internal sealed partial class AttributeContainer : CaptureFile
+{
+    private readonly List<KeyValuePair<IPAddress, string>> resolvedAddresses;
+    private List<AttributeGroup> chunks;
+    private readonly int dataStart;
+
+    /// <summary>
+    /// Reads everything up to the first packet block, collecting sections and interfaces, and
+    /// records where packet data begins in dataStart.
+    /// </summary>
+    internal AttributeContainer(string filename, int iFilenr = 0) : base(filename, iFilenr)
+    {
+        chunks = new List<AttributeGroup>();
+        resolvedAddresses = new List<KeyValuePair<IPAddress, string>>();
+
+        var fs = new FileStream(GetFile().FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
+        try
+        {
+            // The first block type is read without regard to byte order because the section header
+            // type value reads the same in both orders; any other value means this is not a pcapng
+            // file.
+            var blockType = ReadUInt32(fs, false);
+            if (blockType != 168627466u)
+                throw new InvalidDataException(StringTable.Get(-1748557144));
+
+            var header = new SectionHeader(fs, blockType);
+
+            // The first section starts at offset 0 and sets the byte order used for the blocks
+            // that follow until the next section header.
+            var workingInterface = new AttributeGroup();
+            workingInterface.SetLittleEndian(header.IsLittleEndian());
+            workingInterface.SetOffset(0);
+            workingInterface.SetOwner(this);
+            chunks.Add(workingInterface);
+
+            while (true)
+            {
+                try
+                {
+                    // Reaching the end of the stream shows up as IndexOutOfRangeException from
+                    // ReadBytes. In that case the loop ends and dataStart stays 0.
+                    blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+                }
+                catch (IndexOutOfRangeException)
+                {
+                    //EOF -> exit
+                    break;
+                }
+
+                switch (blockType)
+                {
+                    case 0x00000006:
+                    case 0x00000002:
+                    case 0x00000003:
+                        // The packet block type has already been read, so backing up 4 bytes
+                        // points dataStart at the start of that block.
+                        dataStart = (int)fs.Position - 4;
+                        return;
+
+                    //alle anderen Blöcke
+                    default:
+                        ReadRecord(blockType, fs, ref workingInterface);
+                        break;
+                }
+            }
+        }
+        finally
+        {
+            fs.Dispose();
+        }
+    }
+
+    #region file conversions
+
+    /// <summary>
+    /// konvertiert eine gegebene Datei in eine PCAPNG-Datei
+    /// </summary>
+    /// <param name="sourceFilename">Quelldatei</param>
+    /// <param name="targetFilename">Zieldatei</param>
+    public static void ConvertEtlToPcap(string sourceFilename, ref string targetFilename)
+    {
+        using (var etlParser = new EtlParser(sourceFilename))
+        {
+            var DltTypes = etlParser.DataLinkTypes;
+
+            using (var writer = new PcapFileWriter(ref targetFilename, FileMode.Create, 4096, BitConverter.IsLittleEndian, DltTypes))
+            {
+                PcapFrame pcapFrame;
+                while ((pcapFrame = etlParser.ReadPcapPacketBlocking()) != null)
+                {
+                    var timestamp = pcapFrame.Timestamp;
+                    var timespan = timestamp.Subtract(SortedRecordEnumerables.Epoch);
+                    // Ticks divided by 10 give microseconds since Epoch, the unit passed to
+                    // WriteFrame here.
+                    var ticks = timespan.Ticks / 10;
+
+                    //It is pretty nasty to return a Zero/Bad-IfNum here but at least this would
+                    //at least only impact if we convert from ETL (due to missing ifnr)
+                    writer.WriteFrame((uint)DltTypes.IndexOf(pcapFrame.DataLinkType), ticks, pcapFrame.Data, BitConverter.IsLittleEndian);
+                }
+            }
+        }
+    }
+
+    #endregion
+    #region IFileEx Members
+
+    public List<KeyValuePair<IPAddress, string>> GetResolvedAddresses()
+    {
+        return resolvedAddresses;
+    }
+
+    private static uint ReadUInt32(FileStream fs, bool byteOrder)
+    {
+        return ByteConverter.ToUInt32(ReadBytes(fs, 4), 0, 4, byteOrder);
+    }
+
+    public override IEnumerable<FlowPacket> Interfaces
+    {
+        get { return new NestedAttributeEnumerator(-2) { owner = this }; }
+    }
+
+    public override int DataStart
+    {
+        get { return dataStart; }
+    }
+
+    public override bool IsPcapNg
+    {
+        get { return true; }
+    }
+
+    /// <summary>
+    /// Chunks are in file order, so the last one starting at or before curPos is the section that
+    /// contains that position.
+    /// </summary>
+    private AttributeGroup FindChunkAt(long curPos)
+    {
+        AttributeGroup retval = null;
+        foreach (var chunk in chunks)
+            if (chunk.GetOffset() <= curPos)
+                retval = chunk;
+        return retval;
+    }
+
+    /// <summary>
+    /// Reads a optional/unknown header and writes the result to the output
+    /// </summary>
+    /// <param name="blockType">block type code</param>
+    /// <param name="fs">the file stream to operate on</param>
+    /// <param name="workingInterface">the current interface</param>
+    private void ReadRecord(uint blockType, FileStream fs, ref AttributeGroup workingInterface)
+    {
+        switch (blockType)
+        {
+            case 1:
+                {
+                    //Interface Definition -> read new
+                    BlockBase block = new InterfaceBlock(fs, blockType, workingInterface.IsLittleEndian());
+                    AttributeEntry idb = new AttributeEntry(workingInterface, (InterfaceBlock)block);
+                    if (!workingInterface.GetEntries().Contains(idb))
+                        workingInterface.GetEntries().Add(idb);
+                    break;
+                }
+
+            case 168627466u:
+                {
+                    //SHB -> read new
+                    long offset = fs.Position - 4 /* Blocktyp schon ausgelesen*/;
+                    SectionHeader block = new SectionHeader(fs, blockType);
+                    var newInterface = new AttributeGroup();
+                    newInterface.SetLittleEndian(block.IsLittleEndian());
+                    newInterface.SetOffset(offset);
+                    newInterface.SetOwner(this);
+                    AttributeGroup group = newInterface;
+                    // Equality uses the owner and offset, so a section already recorded is not
+                    // added twice and does not become the working interface again.
+                    if (!chunks.Contains(group))
+                    {
+                        chunks.Add(group);
+                        workingInterface = group;
+                    }
+
+                    break;
+                }
+
+            case 0x00000006:
+            case 0x00000002:
+            case 0x00000003:
+                // Packet blocks must go through ReadBlock; reaching them in this method is an
+                // error.
+                throw new ArgumentException(StringTable.Get(-1748557163));
+
+            default:
+                //unknown block
+                new BlockBase(fs, blockType, workingInterface.IsLittleEndian());
+                break;
+        }
+    }
+
+    protected override CaptureRecord ReadFrame(FileStream fs, int iFilenr)
+    {
+        var curInterface = FindChunkAt(fs.Position);
+        return ReadBlock(fs, iFilenr, ref curInterface, out var epb);
+    }
+
+    protected CaptureRecord ReadBlock(FileStream fs, int iFilenr, ref AttributeGroup workingInterface, out PacketBlock epb)
+    {
+        var blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+        // Name-resolution and structural blocks ahead of the next packet block are handled on the
+        // way, so section changes update workingInterface before the packet block is read.
+        while (blockType != 0x00000006)
+        {
+            if (blockType == 0x00000004)
+            {
+                //Name Resolution
+                var block = new NameBlock(fs, blockType, workingInterface);
+                GetResolvedAddresses().Add(new KeyValuePair<IPAddress, string>(block.GetAddress(), block.GetName()));
+            }
+            else
+            {
+                ReadRecord(blockType, fs, ref workingInterface);
+            }
+
+            blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+        }
+
+        epb = new PacketBlock(fs, blockType, workingInterface);
+        // The interface index must name an interface already seen in the current section.
+        if ((int)epb.GetInterfaceIndex() < 0 || (int)epb.GetInterfaceIndex() >= workingInterface.GetEntries().Count)
+            throw new ProcessingException(StringTable.Get(-1748557065) + epb.GetInterfaceIndex() + StringTable.Get(-1748557754) +
+                              workingInterface.GetEntries().Count + StringTable.Get(-1748538791));
+
+        var meta = new RecordHeader(workingInterface.GetEntries()[(int)epb.GetInterfaceIndex()], epb.GetBlockStart(), iFilenr, epb.GetTimestamp(), epb.GetCapturedLength(), epb.GetOriginalLength());
+        return new CaptureRecord(this, meta, epb.GetPacketData(), epb.GetRawHeader());
+    }
+
+    public override RecordHeader GetFirstHeader()
+    {
+        using (var fs = new FileStream(
+                                       path: GetFile().FullName,
+                                       mode: FileMode.Open,
+                                       access: FileAccess.Read,
+                                       share: FileShare.ReadWrite))
+        {
+            // Reading starts at the first packet block using the first section, because
+            // FindChunkAt is not used here.
+            fs.Position = dataStart;
+            var workingInterface = chunks[0];
+
+            try
+            {
+                // The file number 1 is passed here regardless of this file's own number.
+                return ReadBlock(fs, 1, ref workingInterface, out _).GetHeader();
+            }
+            catch (IndexOutOfRangeException)
+            {
+                //nichts zu tun. -> Ende
+                return null;
+            }
+            catch (ProcessingException iex)
+            {
+                throw new ProcessingException(iex.Message + StringTable.Get(-1748557251) + GetFile().Name);
+            }
+        }
+    }
+
+    #endregion
+
+
+    #region Factory-Methoden
+
+    private static IEnumerable<Tuple<ushort, byte[]>> EnumerateOptions(BlockBase packetBlock, int iType, bool byteOrder)
+    {
+        return new AttributeReader(-2) { block = packetBlock, start = iType, isBigEndian = byteOrder };
+    }
+
+    #endregion
+
+    internal sealed class SectionHeader : BlockBase
+    {
+        private uint magic;
+        private ushort majorVersion;
+        private ushort minorVersion;
+        private long fileTime;
+
+        internal SectionHeader(FileStream fs, uint type)
+        {
+            blockType = type;
+            byte[] buffer = ReadBytes(fs, 4);
+            // Both byte-order readings of the length are taken because the byte order is only
+            // known after the magic value is checked.
+            uint lengthLittle = ByteConverter.ToUInt32(buffer, 0, 4, false);
+            uint lengthBig = ByteConverter.ToUInt32(buffer, 0, 4, true);
+            buffer = ReadBytes(fs, 4);
+            magic = ByteConverter.ToUInt32(buffer, 0, 4, false);
+            if (magic == 439041101u)
+            {
+                isBigEndian = false;
+                length = lengthLittle;
+            }
+            else if (ByteConverter.ToUInt32(buffer, 0, 4, true) == 439041101u)
+            {
+                isBigEndian = true;
+                length = lengthBig;
+            }
+            else
+            {
+                throw new Exception(StringTable.Get(-1748557052) + magic);
+            }
+
+            // A section header needs at least 28 bytes; the upper limit guards the buffer
+            // allocation below.
+            if (length < 28u || length > 134348832u)
+                throw new Exception(StringTable.Get(-1748556948) + length + StringTable.Get(-1748557146));
+
+            // The body is the length minus the 4-byte type, the 4-byte length and the 4-byte
+            // trailing length. The magic value is already read and counts as the body's first 4
+            // bytes.
+            body = new byte[(int)length - 12];
+            Array.Copy(buffer, body, 4);
+            ReadFully(fs, body, 4, body.Length - 4);
+            // This reads the trailing length word and does not check it.
+            buffer = ReadBytes(fs, 4);
+            majorVersion = ByteConverter.ToUInt16(GetBody(), 4, isBigEndian);
+            minorVersion = ByteConverter.ToUInt16(GetBody(), 6, isBigEndian);
+            fileTime = (long)ByteConverter.ToUInt64(GetBody(), 8, isBigEndian);
+        }
+
+        internal long GetFileTime()
+        {
+            return fileTime;
+        }
+    }
+
+    internal sealed class AttributeEntry : FlowPacket, IEquatable<AttributeEntry>, IComparable<AttributeEntry>
+    {
+        private AttributeGroup chunk;
+        private InterfaceBlock descriptor;
+        private PcapFrame.DataLinkTypeEnum linkType;
+        private IList<string> comments;
+
+        internal AttributeEntry(AttributeGroup chunk, InterfaceBlock descriptor)
+        {
+            this.chunk = chunk;
+            this.descriptor = descriptor;
+            Comments = new List<string>();
+            LinkType = (PcapFrame.DataLinkTypeEnum)descriptor.GetLinkType();
+        }
+
+        public PcapFrame.DataLinkTypeEnum LinkType
+        {
+            get { return linkType; }
+            set { linkType = value; }
+        }
+
+        public IList<string> Comments
+        {
+            get { return comments; }
+            set { comments = value; }
+        }
+
+        public long SectionOffset
+        {
+            get { return chunk.GetOffset(); }
+        }
+
+        public bool IsLittleEndian
+        {
+            get { return chunk.IsLittleEndian(); }
+        }
+
+        public CaptureFile File
+        {
+            get { return chunk.GetOwner(); }
+        }
+
+        public byte Code()
+        {
+            return descriptor.GetTimestampResolution();
+        }
+
+        public bool Equals(AttributeEntry other)
+        {
+            return chunk.Equals(other.chunk) && descriptor.Equals(other.descriptor);
+        }
+
+        public int CompareTo(AttributeEntry other)
+        {
+            if (!chunk.Equals(other.chunk))
+                return chunk.CompareTo(other.chunk);
+            return descriptor.GetBlockStart().CompareTo(other.descriptor.GetBlockStart());
+        }
+    }
+
+    internal partial class BlockBase : IEquatable<BlockBase>
+    {
+        protected uint blockType;
+        protected uint length;
+        protected byte[] body;
+        protected long blockStart;
+        protected bool isBigEndian;
+
+        internal BlockBase()
+        {
+        }
+
+        internal BlockBase(FileStream fs, uint type, bool byteOrder)
+        {
+            isBigEndian = byteOrder;
+            blockStart = fs.Position - 4;
+            blockType = type;
+            byte[] buffer = ReadBytes(fs, 4);
+            length = ByteConverter.ToUInt32(buffer, 0, 4, byteOrder);
+            if (length < 12u || length > 134348832u)
+                throw new Exception(StringTable.Get(-1748556948) + length + StringTable.Get(-1748557146));
+            body = ReadBytes(fs, (int)length - 12);
+            buffer = ReadBytes(fs, 4);
+        }
+
+        public bool Equals(BlockBase other)
+        {
+            return blockStart == other.blockStart && length == other.length && blockType == other.blockType;
+        }
+    }
+
+    internal sealed partial class InterfaceBlock : BlockBase, IEquatable<InterfaceBlock>
+    {
+        private ushort linkType;
+        private uint snapLength;
+        private byte timestampResolution;
+
+        internal InterfaceBlock(FileStream fs, uint type, bool byteOrder) : base(fs, type, byteOrder)
+        {
+            linkType = ByteConverter.ToUInt16(GetBody(), 0, byteOrder);
+            snapLength = ByteConverter.ToUInt32(GetBody(), 4, 4, byteOrder);
+            // The default resolution is 6, meaning microseconds, unless option 9 sets its own
+            // value.
+            timestampResolution = 6;
+            foreach (var option in EnumerateOptions(this, 8, byteOrder))
+            {
+                if (option.Item1 == 9)
+                    timestampResolution = option.Item2[0];
+            }
+        }
+
+        public bool Equals(InterfaceBlock other)
+        {
+            return base.Equals(other) && linkType == other.linkType && snapLength == other.snapLength;
+        }
+    }
+
+    internal sealed partial class PacketBlock : BlockBase
+    {
+        private uint interfaceIndex;
+        private uint seconds;
+        private uint microseconds;
+        private uint capturedLength;
+        private uint originalLength;
+        private byte[] extraBytes;
+        private byte[] packetData;
+        private DateTime timestamp;
+
+        internal PacketBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
+        {
+            interfaceIndex = ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
+            seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, isBigEndian);
+            microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, isBigEndian);
+            capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, isBigEndian);
+            originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, isBigEndian);
+
+            // The captured length is cut down to the bytes the body actually holds after its
+            // 20-byte fixed part.
+            if (capturedLength > body.Length - 20)
+                capturedLength = (uint)(body.Length - 20);
+
+            // Packets longer than 100,000 bytes are rejected as corrupt.
+            if (capturedLength > 100000u)
+            {
+                var error = new ErrorCodeException(blockStart, StringTable.Get(-1748557769));
+                error.SetDetail(fs.Name);
+                throw error;
+            }
+
+            // Each packet's timestamp resolution comes from its interface, so the index has to be
+            // checked before line 721 reads it.
+            if (interfaceIndex >= group.GetEntries().Count)
+            {
+                var error = new ErrorCodeException(blockStart, StringTable.Get(-1748557713) + interfaceIndex + StringTable.Get(-1748557754) + group.GetEntries().Count);
+                error.SetDetail(fs.Name);
+                throw error;
+            }
+
+            packetData = new byte[(int)capturedLength];
+            Array.Copy(GetBody(), 20, packetData, 0, packetData.Length);
+
+            byte resolution = group.GetEntries()[(int)interfaceIndex].Code();
+            timestamp = ToDateTime(seconds, microseconds, resolution);
+        }
+
+        private static readonly byte[] TypeMarkerLe = new byte[] { 6, 0, 0, 0 };
+        private static readonly byte[] TypeMarkerBe = new byte[] { 0, 0, 0, 6 };
+    }
+
+    internal sealed partial class NameBlock : BlockBase
+    {
+        private readonly IPAddress address;
+        private readonly string name;
+
+        internal NameBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
+        {
+            ushort recordType = ByteConverter.ToUInt16(GetBody(), 0, group.IsLittleEndian());
+            ushort recordLength = ByteConverter.ToUInt16(GetBody(), 2, group.IsLittleEndian());
+            int position = 4;
+
+            // Records are read until a type-0 end record. Each value is padded to a 4-byte
+            // boundary: a length of 9 at position 4 moves to 13 and pads to 16.
+            while (recordType > 0)
+            {
+                if (recordType == 1)
+                {
+                    byte[] ipv4 = new byte[4];
+                    Array.Copy(GetBody(), position, ipv4, 0, 4);
+                    int namePosition = position + 4;
+                    address = new IPAddress(ipv4);
+                    // When several address records appear, each one overwrites the previous, so
+                    // only the last address and name are kept.
+                    name = ByteConverter.ReadNullTerminatedString(GetBody(), ref namePosition, false, false, recordLength - 4);
+                }
+                else if (recordType == 2)
+                {
+                    byte[] ipv6 = new byte[16];
+                    Array.Copy(GetBody(), position, ipv6, 0, 16);
+                    int namePosition = position + 16;
+                    address = new IPAddress(ipv6);
+                    name = ByteConverter.ReadNullTerminatedString(GetBody(), ref namePosition, false, false, recordLength - 4);
+                }
+
+                position += recordLength;
+                position += (4 - position % 4) % 4;
+                recordType = ByteConverter.ToUInt16(GetBody(), position, isBigEndian);
+                position += 2;
+                recordLength = ByteConverter.ToUInt16(GetBody(), position, isBigEndian);
+                position += 2;
+            }
+        }
+    }
+
+    internal sealed partial class AttributeGroup : IEquatable<AttributeGroup>, IComparable<AttributeGroup>
+    {
+        private List<AttributeEntry> entries;
+        private bool isLast;
+        private long offset;
+        private CaptureFile owner;
+
+        internal AttributeGroup()
+        {
+            entries = new List<AttributeEntry>();
+        }
+
+        public bool Equals(AttributeGroup other)
+        {
+            return GetOwner().Equals(other.GetOwner()) && GetOffset() == other.GetOffset();
+        }
+
+        public int CompareTo(AttributeGroup other)
+        {
+            if (!GetOwner().Equals(other.GetOwner()))
+                return GetOwner().GetFile().FullName.CompareTo(other.GetOwner().GetFile().FullName);
+            return GetOffset().CompareTo(other.GetOffset());
+        }
+    }
+}

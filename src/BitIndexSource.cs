@@ -1,0 +1,35 @@
+internal sealed partial class BitIndexSource : IIndexSource
+{
+    readonly int minimumChunk;
+
+    readonly int startOffset;
+
+    readonly int quarterChunk;
+
+    readonly int halfChunk;
+
+public BitIndexSource()
+    {
+        this.startOffset = 0;
+        // With bim() 1024 these give 256, 512 and 32; integer division rounds down.
+        this.quarterChunk = Codec.CodecLimits.bim()/4;
+        this.halfChunk = Codec.CodecLimits.bim()/2;
+        this.minimumChunk = Codec.CodecLimits.bim()/32;
+    }
+
+public string Name
+    {
+        get { return StringTable.aun(-1748563298); }
+    }
+
+public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int orderNumber)
+    {
+        return new BitIndexEnumerator(-2) { owner = this, data = data, offset = offset, length = length, orderNumber = orderNumber };
+    }
+
+public bool IsEnabled
+    {
+        // Always false, so this source is off.
+        get { return false; }
+    }
+}

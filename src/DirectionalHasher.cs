@@ -1,0 +1,25 @@
+internal sealed partial class DirectionalHasher : IIndexSource
+{
+    /// <summary>
+    /// Both sizes come from the codec block size: the window is half a block and a chunk is one
+    /// thirty-second of a block, so 65536 gives 32768 and 2048.
+    /// </summary>
+    private int chunkSize;
+    private int position;
+    private int windowSize;
+    private bool isFinished;
+    private bool isPaused;
+
+    public DirectionalHasher()
+    {
+        position = 0;
+        windowSize = Codec.CodecLimits.GetBlockSize() / 2;
+        chunkSize = Codec.CodecLimits.GetBlockSize() / 32;
+        isFinished = false;
+        isPaused = false;
+    }
+
+    public string Name => "DirectionalHasher";
+
+    public bool IsDirectional => true;
+}

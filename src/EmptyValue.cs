@@ -1,0 +1,8 @@
+using SharedUtils;
+
+sealed class EmptyValue : BaseNode
+{
+	public EmptyValue()
+	{
+	}
+}

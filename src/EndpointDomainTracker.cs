@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net;
+
+public sealed class EndpointDomainTracker : IDisposable
+{
+  private ConcurrentDictionary<IPEndPoint, ConcurrentDictionary<string, int>> _dataReceived;
+
+  internal EndpointDomainTracker()
+  {
+    _dataReceived = new ConcurrentDictionary<IPEndPoint, ConcurrentDictionary<string, int>>();
+  }
+
+  internal void Record(IPEndPoint e)
+  {
+    // The empty string counts hits on an endpoint when no URI is known.
+    Record(e, string.Empty);
+  }
+
+  internal void Record(IPEndPoint e, string uri)
+  {
+    ConcurrentDictionary<string, int> urls = _dataReceived.GetOrAdd(e, a => new ConcurrentDictionary<string, int>());
+    // A new URI starts at 1 and every later hit adds one; both dictionaries tolerate concurrent
+    // callers.
+    urls.AddOrUpdate(uri, 1, (key, value) => value + 1);
+  }
+
+  internal List<string> GetDomains(IPEndPoint s)
+  {
+    var result = new List<string>();
+
+    var orphanUris = new List<string>();
+
+    if (_dataReceived.ContainsKey(s))
+    {
+      ConcurrentDictionary<string, int> urls = _dataReceived[s];
+      int requests = 0;
+      foreach (int count in urls.Values)
+      {
+        requests += count;
+      }
+      foreach (KeyValuePair<string, int> h in urls)
+      {
+        // Example: with 10 requests in all, a URI needs at least 9 hits to pass both the over-5
+        // and over-80% tests.
+        if (h.Value > 5 && h.Value > 0.8 * requests) // more than 5 requests and more than 80% of the requests
+        {
+          foreach (var x in ConfigLoader.ejt(h.Key))
+          {
+            if (!string.IsNullOrEmpty(x))
+            {
+              orphanUris.Add(x);
+            }
+          }
+        }
+        else
+        {
+          foreach (var x in ConfigLoader.ejt(h.Key))
+          {
+            if (!string.IsNullOrEmpty(x))
+            {
+              result.Add(x);
+            }
+          }
+        }
+      }
+      // Dominant URIs go first and the rest follow, but only when a dominant URI exists.
+      if (orphanUris.Count > 0)
+      {
+        orphanUris.AddRange(result);
+      }
+    }
+    // Only orphanUris is returned, so when no URI dominates the result is empty even if result has
+    // entries.
+    return orphanUris;
+  }
+
+  public void Dispose()
+  {
+    _dataReceived.Clear();
+  }
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+
+public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
+{
+    /// <summary>
+    /// Merges packets from all capture files in timestamp order, yielding at most about limit
+    /// packets overall.
+    /// </summary>
+    public IEnumerable<PacketRecord> EnumeratePacketsFrom(long limit)
+    {
+        SortedList<DateTime, CaptureFile> filesByTime = new SortedList<DateTime, CaptureFile>();
+        foreach (CaptureFile file in flows)
+        {
+            RecordHeader header = file.ReadFirstHeader();
+            if (header != null)
+            {
+                DateTime timestamp = header.GetTimestamp();
+                // Files starting at the same instant are nudged by one tick so each keeps a
+                // distinct sorted key.
+                while (filesByTime.ContainsKey(timestamp))
+                    timestamp = timestamp.AddTicks(1L);
+                filesByTime.Add(timestamp, file);
+            }
+        }
+        // Files open in start-time order; one pipeline is added only when the newest one becomes
+        // the earliest, so few files are open at once.
+        Queue<CaptureFile> queue = new Queue<CaptureFile>();
+        foreach (CaptureFile file in filesByTime.Values)
+            queue.Enqueue(file);
+        if (queue.Count > 0)
+        {
+            SortedSet<PacketPipeline> running = new SortedSet<PacketPipeline>();
+            PacketPipeline latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+            running.Add(latest);
+            Dictionary<IPAddress, long> answerCounts = new Dictionary<IPAddress, long>();
+            Dictionary<IPAddress, long> errorCounts = new Dictionary<IPAddress, long>();
+            while (running.Count > 0 && firstSeen < limit)
+            {
+                PacketPipeline current = FindEarliestPeer(running, null).Item2;
+                // If no running pipeline has a packet, the rest are dropped and the next file is
+                // opened; with no files left the enumeration ends.
+                while (current == null)
+                {
+                    if (queue.Count > 0)
+                    {
+                        running.Clear();
+                        latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+                        running.Add(latest);
+                        current = FindEarliestPeer(running, null).Item2;
+                    }
+                    else
+                        yield break;
+                }
+                // When the newest file leads, the next file may hold earlier packets, so it is
+                // opened before comparing.
+                if (ReferenceEquals(current, latest) && queue.Count > 0)
+                {
+                    latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+                    running.Add(latest);
+                }
+                var peer = FindEarliestPeer(running, current).Item1;
+                PacketRecord packet = current.Dequeue();
+                long count = 0L;
+                // Packets flow from the current file until one is later than the earliest packet
+                // in another file.
+                while (packet != null && count < limit && (peer == null || packet.GetSession().GetHeader().GetTimestamp() <= peer.GetHeader().GetTimestamp()))
+                {
+                    // Identical packets with equal timestamps in two files mark the files as
+                    // overlapping; the pair is stored in version order so each pair is recorded
+                    // once.
+                    if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
+                    {
+                        Tuple<CaptureFile, CaptureFile> pair;
+                        if (peer.GetHeader().GetOwner().GetCaptureFile().GetVersion() < current.GetSource().GetVersion())
+                            pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetOwner().GetCaptureFile(), current.GetSource());
+                        else
+                            pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetOwner().GetCaptureFile());
+                        if (!flowPairs.Contains(pair))
+                            flowPairs.Add(pair);
+                    }
+                    yield return packet;
+                    count++;
+                    packet = current.Dequeue();
+                }
+                if (packet != null)
+                {
+                    // The packet that stopped the run is put back, so it is read first when this
+                    // pipeline leads again.
+                    current.Reorder(packet);
+                    if (count < limit)
+                        continue;
+                }
+                // A pipeline reaching here is either empty or hit the limit; its counts are added
+                // and it is disposed.
+                running.Remove(current);
+                firstSeen = firstSeen + current.Frames();
+                lastSeen = lastSeen + current.GetCount();
+                // DNS names and answer/error counts are collected only in bidirectional mode.
+                if (isBidirectional)
+                {
+                    foreach (Tuple<IPAddress, string> record in current.GetDnsRecords())
+                    {
+                        if (GetAddressTags().ContainsKey(record.Item1))
+                            GetAddressTags()[record.Item1].Add(record.Item2);
+                        else
+                            GetAddressTags().Add(record.Item1, new HashSet<string>(new string[] { record.Item2 }));
+                    }
+                    foreach (KeyValuePair<IPAddress, long> entry in current.GetErrorAddresses())
+                    {
+                        if (errorCounts.ContainsKey(entry.Key))
+                            errorCounts[entry.Key] += entry.Value;
+                        else
+                            errorCounts.Add(entry.Key, entry.Value);
+                    }
+                    foreach (KeyValuePair<IPAddress, long> entry in current.GetAnswerAddresses())
+                    {
+                        if (answerCounts.ContainsKey(entry.Key))
+                            answerCounts[entry.Key] += entry.Value;
+                        else
+                            answerCounts.Add(entry.Key, entry.Value);
+                    }
+                }
+                current.Dispose();
+            }
+            // Per address, the error share is errors / (answers + errors); 3 errors and 1 answer
+            // give 0.75, and errors with no answers give 1.
+            foreach (KeyValuePair<IPAddress, long> entry in errorCounts)
+            {
+                if (answerCounts.ContainsKey(entry.Key))
+                    GetLatencies().Add(entry.Key, (double)entry.Value / (double)(answerCounts[entry.Key] + entry.Value));
+                else
+                    GetLatencies().Add(entry.Key, 1d);
+            }
+            // Names resolved inside attribute-carrying files are added to the same address tags.
+            foreach (CaptureFile file in flows.Where(f => f is AttributeContainer))
+            {
+                foreach (KeyValuePair<IPAddress, string> address in ((AttributeContainer)file).GetResolvedAddresses())
+                {
+                    if (GetAddressTags().ContainsKey(address.Key))
+                        GetAddressTags()[address.Key].Add(address.Value);
+                    else
+                        GetAddressTags().Add(address.Key, new HashSet<string>(new string[] { address.Value }));
+                }
+            }
+        }
+    }
+}

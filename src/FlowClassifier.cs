@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Profiles the first maxFrames non-empty packets of a flow and picks the known profile with the
+/// lowest divergence.
+/// </summary>
+internal sealed class FlowClassifier : IFrameSink
+{
+	internal FlowClassifier(ConversationFlow conversation, int maxFrames, List<IIndexSource> indexSources, ICollection<ConnectionInfo> knownProfiles)
+	{
+		this.conversation = conversation;
+		this.knownProfiles = knownProfiles;
+		this.indexSources = indexSources;
+		List<string> list = new List<string>();
+		foreach (IIndexSource indexSource in indexSources)
+		{
+			list.Add(indexSource.GetName());
+		}
+		this.profile = new ConnectionInfo(conversation.FiveTuple.ToString(), list, false);
+		this.maxFrames = maxFrames;
+		this.frameCount = 0;
+		this.result = null;
+	}
+
+	[SpecialName]
+	public ICollection<IIndexSource> GetIndexSources()
+	{
+		return this.indexSources;
+	}
+
+	[SpecialName]
+	public ICollection<ConnectionInfo> GetKnownProfiles()
+	{
+		return this.knownProfiles;
+	}
+
+	public void AddFrame(PacketRecord packet)
+	{
+		// After a result is fixed, or once the limit is reached, further packets are ignored.
+		if (packet.ByteCount() > 0 && this.frameCount < this.maxFrames && this.result == null)
+		{
+			Codec.FlowDirection direction;
+			if (this.conversation.InitiatingEndPoint == null)
+			{
+				direction = Codec.FlowDirection.Unknown;
+			}
+			else if (this.conversation.FiveTuple.Equals(packet.ByteCount(), this.conversation.InitiatingEndPoint))
+			{
+				direction = Codec.FlowDirection.ClientToServer;
+			}
+			else
+			{
+				direction = Codec.FlowDirection.ServerToClient;
+			}
+			this.profile.AddObservation(packet.GetFrame().Data, packet.GetSequence(), packet.ByteCount(), packet.ByteCount(), direction, ConnectionInfo.TransportProtocol.TCP, null);
+			this.frameCount++;
+			// Reaching the limit fixes the result and drops the profile.
+			if (this.frameCount == this.maxFrames)
+			{
+				this.profile.Finish();
+				this.Complete();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Can be called early. After this call, GetBestMatch always returns the cached result.
+	/// </summary>
+	public void Complete()
+	{
+		this.result = this.GetBestMatch();
+		this.profile = null;
+	}
+
+	public Tuple<string, double> GetBestMatch()
+	{
+		if (this.result != null)
+		{
+			return this.result;
+		}
+		if (this.frameCount == 0)
+		{
+			// With no frames there is no result; this null is not cached.
+			return null;
+		}
+		double num = double.MaxValue;
+		string item = null;
+		foreach (ConnectionInfo candidate in this.knownProfiles)
+		{
+			double num2 = this.profile.GetDivergence(candidate);
+			if (num2 < num)
+			{
+				item = candidate.GetApplicationId();
+				num = num2;
+			}
+		}
+		// If no known profiles exist, the name is null and the distance is double.MaxValue.
+		return new Tuple<string, double>(item, num);
+	}
+
+	private ConnectionInfo profile;
+
+	private ConversationFlow conversation;
+
+	private ICollection<IIndexSource> indexSources;
+
+	private int maxFrames;
+
+	private int frameCount;
+
+	private ICollection<ConnectionInfo> knownProfiles;
+
+	private Tuple<string, double> result;
+}

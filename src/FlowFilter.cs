@@ -1,0 +1,546 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using PacketParser;
+using PacketParser.Packets;
+
+internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
+{
+    private FlowSet root;
+
+    public FlowFilter(FlowSet expression)
+    {
+        this.root = expression;
+    }
+
+    private static readonly string[] keywords = new[]
+    {
+        StringTable.aun(-1748550840), StringTable.aun(-1748550818), StringTable.aun(-1748537592), StringTable.aun(-1748537584)
+    };
+
+    /// <summary>
+    /// Parses and evaluates the expression once against a dummy TCP flow. Any exception means the
+    /// filter is invalid.
+    /// </summary>
+    public static bool IsValidFilter(string expression)
+    {
+        try
+        {
+            FlowFilter eq = new FlowFilter(FlowFilter.Parse(expression));
+            IPEndPoint sourceEndPoint = new IPEndPoint(305419896L, 123);
+            eq.ContainsItem(new FlowUtils.FiveTuple(sourceEndPoint, sourceEndPoint,
+                IPv4Packet.RFC1700Protocols.TransmissionControlProtocol));
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Builds the expression tree from tokens. The root selector is returned and holds the single
+    /// top-level expression.
+    /// </summary>
+    public static FlowSet Parse(string expression)
+    {
+        FlowSet tree;
+        FlowSet selector = new FlowSet(null);
+        tree = selector;
+
+        List<BaseNode> sussy = EnumNameCatalog.vu().ejv(expression);
+
+        // Opening and closing group tokens must be equal in count; otherwise the unwinding loop
+        // below could walk past the root.
+        if (sussy.OfType<n>().Count() != sussy.OfType<EmptyNode>().Count())
+        {
+            throw new Exception(StringTable.aun(-1748551001));
+        }
+
+        foreach (BaseNode freak in sussy)
+        {
+            // Adjacent protocol, type and value tokens join into one ParentNode primitive.
+            if (freak is ProtocolHolder || freak is RecordKinds || freak is oi)
+            {
+                ParentNode op;
+                if (tree is ParentNode == false)
+                {
+                    op = new ParentNode(tree);
+                    tree.__n2ceca1cef1d3569dbdee932f(op);
+                    tree = op;
+                }
+                else
+                {
+                    op = tree as ParentNode;
+                }
+
+                op.GetChildren().Add(freak);
+            }
+            else if (freak is EmptyValue)
+            {
+                // A negation token directly after another negation cancels it by stepping back
+                // out.
+                if (tree is qr)
+                {
+                    tree = tree.ty();
+                }
+                else
+                {
+                    qr not = new qr(tree);
+                    tree.__n2ceca1cef1d3569dbdee932f(not);
+                    tree = not;
+                }
+            }
+            else if (freak is qm)
+            {
+                // An AND at the top attaches any existing single child below the new df. Otherwise
+                // it climbs to or wraps the nearest df.
+                if (tree.ty() == null)
+                {
+                    df and = new df(tree);
+                    if (tree.ejr() == 1)
+                    {
+                        tree.ty(0).tz(and);
+                    }
+
+                    tree = and;
+                }
+                else
+                {
+                    if (tree is df == false)
+                    {
+                        if (tree.ty() is df)
+                        {
+                            tree = tree.ty();
+                        }
+                        else if (tree.ty() is qr)
+                        {
+                            qr not = tree.ty() as qr;
+                            if (not.ty() is df)
+                            {
+                                tree = not.ty();
+                            }
+                            else
+                            {
+                                df and = new df(not.ty());
+                                not.tz(and);
+                                tree = and;
+                            }
+                        }
+                        else
+                        {
+                            df and = new df(tree.ty());
+                            tree.tz(and);
+                            tree = and;
+                        }
+                    }
+                }
+            }
+            else if (freak is dk)
+            {
+                // OR looks up to three levels for an existing he so AND binds tighter than OR. A
+                // deeper tree is rejected.
+                if (tree.ty() == null)
+                {
+                    he or = new he(tree);
+
+                    if (tree.ejr() == 1)
+                    {
+                        tree.ty(0).tz(or);
+                    }
+
+                    tree = or;
+                }
+                else
+                {
+                    if (tree is he == false)
+                    {
+                        if (tree.ty() is he)
+                        {
+                            tree = tree.ty();
+                        }
+                        else if (tree.ty().ty() == null)
+                        {
+                            he or = new he(tree.ty());
+                            tree.tz(or);
+                            tree = or;
+                        }
+                        else if (tree.ty().ty() is he)
+                        {
+                            tree = tree.ty().ty();
+                        }
+                        else if (tree.ty().ty().ty() == null)
+                        {
+                            he or = new he(tree.ty().ty());
+                            tree.ty().tz(or);
+                            tree = or;
+                        }
+                        else if (tree.ty().ty().ty() is he)
+                        {
+                            tree = tree.ty().ty().ty();
+                        }
+                        else
+                        {
+                            throw new Exception(StringTable.aun(-1748551026));
+                        }
+                    }
+                }
+            }
+            else if (freak is n)
+            {
+                tree = new mb(tree);
+            }
+            else
+            {
+                if (freak is EmptyNode)
+                {
+                    // Unwinds to the nearest group node. A group with one child is spliced out and
+                    // the child re-parented.
+                    while (tree is mb == false)
+                    {
+                        tree = tree.ty();
+                    }
+
+                    if (tree is mb)
+                    {
+                        mb into = tree as mb;
+                        // A group may hold at most one expression. More means the tokens were not
+                        // joined by an operator.
+                        if (into.ejr() > 1)
+                            throw new Exception(StringTable.aun(-1748550914));
+
+                        if (into.ejr() == 1)
+                        {
+                            tree = into.ty(0);
+                            tree.ty(into.czr());
+                            tree.ty().__n2ceca1cef1d3569dbdee932f(tree);
+                        }
+
+                        tree = tree.ty();
+                        continue;
+                    }
+
+                    throw new Exception(StringTable.aun(-1748551126));
+                }
+            }
+        }
+
+        return selector;
+    }
+
+    public bool HasRules()
+    {
+        return root.ejr() > 0;
+    }
+
+    /// <summary>
+    /// Always true, whatever the rules.
+    /// </summary>
+    public bool IsEmpty()
+    {
+        return true;
+    }
+
+    public int CountRules()
+    {
+        return root.ejr();
+    }
+
+    public bool Matches(IPEndPoint source, IPEndPoint destination, string protocol)
+    {
+        // The protocol name is matched case-insensitively against the enum. Unknown names never
+        // match.
+        if (Enum.TryParse(protocol, true,
+            out IPv4Packet.RFC1700Protocols protoEnum))
+        {
+            FlowUtils.FiveTuple ip = new FlowUtils.FiveTuple(source, destination, protoEnum);
+            return ContainsItem(ip);
+        }
+        else
+        {
+            return false;
+        }
+    }
+
+    public bool ContainsItem(FlowUtils.FiveTuple ip)
+    {
+        if (ip == null)
+            return false;
+
+        // An empty filter matches every flow.
+        if (root.ejr() == 0) 
+            return true;
+        
+        if (this.root.ejr() > 1) throw new Exception(StringTable.aun(-1748551069));
+
+        return this.Evaluate(ip, this.root.ty(0));
+    }
+
+    /// <summary>
+    /// Recursive evaluation. OR and AND short-circuit; NOT and group nodes take their first child.
+    /// </summary>
+    private bool Evaluate(FlowUtils.FiveTuple ip, FlowSet exp)
+    {
+        if (exp is he)
+        {
+            foreach (FlowSet child in exp.ejs())
+            {
+                if (this.Evaluate(ip, child))
+                    return true;
+            }
+            return false;
+        }
+        else if (exp is df)
+        {
+            foreach (FlowSet child in exp.ejs())
+            {
+                if (!this.Evaluate(ip, child))
+                    return false;
+            }
+            return true;
+        }
+        else if (exp is qr)
+        {
+            return !this.Evaluate(ip, exp.ty(0));
+        }
+        else if (exp is mb)
+        {
+            return this.Evaluate(ip, exp.ty(0));
+        }
+        else if (exp is ParentNode)
+        {
+            ParentNode match = exp as ParentNode;
+
+            ProtocolHolder iana = null;
+            RecordKinds type = null;
+            oi die = null;
+            foreach (BaseNode gi in match.GetChildren())
+            {
+                if (gi is ProtocolHolder)
+                {
+                    iana = gi as ProtocolHolder;
+                }
+                else if (gi is RecordKinds)
+                {
+                    type = gi as RecordKinds;
+                }
+                else if (gi is oi)
+                {
+                    die = gi as oi;
+                }
+                else
+                {
+                    throw new Exception(StringTable.aun(-1748551082) + gi.GetType());
+                }
+            }
+
+            // A bare IP address value with no type keyword is treated as a host match.
+            if (type == null)
+            {
+                if (iana == null ||
+                    iana.Protocol() == ProtocolHolder.QProtocol.unk ||
+                    iana.Protocol() == ProtocolHolder.QProtocol.Ip ||
+                    iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                {
+                    if ((die != null) && IPAddress.TryParse(die.dlr(), out IPAddress _))
+                    {
+                        RecordKinds nt = new RecordKinds();
+
+                        nt.auu(RecordKinds.QType.host);
+
+                        type = nt;
+                    }
+                }
+            }
+
+            // A primitive with no protocol, type or value is rejected.
+            if (iana == null && type == null && die == null)
+            {
+                throw new Exception(StringTable.aun(-1748550213));
+            }
+
+            // The protocol check narrows the match first. A primitive with only a protocol returns
+            // true at the end.
+            if (iana != null)
+            {
+                if (iana.Protocol() == ProtocolHolder.QProtocol.tcp)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.TransmissionControlProtocol)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.udp)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.UserDatagramProtocol)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.Sctp)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.StreamControlTransmissionProtocol)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.icmp)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetControlMessageProtocol)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.icmp6)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.IPv6FragmentHeader_IPv6ICMP)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.igmp)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetGroupManagementProtocol)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.Gre)
+                {
+                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.GenericRoutingEncapsulation)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip)
+                {
+                    if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                        return false;
+                }
+                else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                {
+                    if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                        return false;
+                }
+            }
+
+            // Host, net and port match when either endpoint matches, so direction does not matter.
+            if (type != null)
+            {
+                if (type.auu() == RecordKinds.QType.host)
+                {
+                    if (iana != null)
+                    {
+                        if (iana.Protocol() == ProtocolHolder.QProtocol.Ip)
+                        {
+                            if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                                return false;
+                        }
+                        else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                        {
+                            if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                                return false;
+                        }
+                    }
+
+                    // Throws if the value is not an address; IsValidFilter relies on this.
+                    IPAddress host = IPAddress.Parse(die.dlr());
+
+                    if (ip.EndPointBig.Address.Equals(host))
+                        return true;
+                    if (ip.EndPointSmall.Address.Equals(host))
+                        return true;
+
+                    return false;
+                }
+                else if (type.auu() == RecordKinds.QType.net)
+                {
+                    IPAddress subnet = null;
+                    // 255 stays as the prefix if neither pattern matches, and subnet stays null.
+                    byte prefix = 255;
+
+                    string c = StringTable.aun(-1748550248);
+                    string b = StringTable.aun(-1748550201);
+
+                    if (Regex.IsMatch(die.dlr(), c))
+                    {
+                        foreach (Match item in Regex.Matches(die.dlr(), c))
+                        {
+                            string ra = item.Groups[StringTable.aun(-1748550437)].Value;
+                            // Pads a shortened IPv4 network with octets until it has four parts.
+                            // Example: "10/8" becomes a four-octet address.
+                            while (ra.Contains(StringTable.aun(-1748547650)) == false
+                                   && ra.Count(ch => ch == '.') < 3)
+                            {
+                                ra = ra + StringTable.aun(-1748550624);
+                            }
+
+                            subnet = IPAddress.Parse(ra);
+                            prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
+                        }
+
+                        // The prefix must fit the family: 32 bits for IPv4, 128 for IPv6.
+                        if (subnet == null ||
+                            (subnet.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && prefix > 32)
+                            || (subnet.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 &&
+                                prefix > 128))
+                        {
+                            throw new Exception(StringTable.aun(-1748550596) + die.dlr());
+                        }
+                    }
+                    else if (Regex.IsMatch(die.dlr(), b))
+                    {
+                        foreach (Match item in Regex.Matches(die.dlr(), b))
+                        {
+                            subnet = IPAddress.Parse(item.Groups[StringTable.aun(-1748550437)].Value);
+                            prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
+                        }
+
+                        if (subnet == null || prefix > 128)
+                        {
+                            throw new Exception(StringTable.aun(-1748550596) + die.dlr());
+                        }
+                    }
+
+                    if (NetworkHelper.InSameSubnet(ip.EndPointBig.Address, subnet, prefix))
+                        return true;
+                    if (NetworkHelper.InSameSubnet(ip.EndPointSmall.Address, subnet, prefix))
+                        return true;
+
+                    return false;
+                }
+                else if (type.auu() == RecordKinds.QType.port)
+                {
+                    // A port filter combined with a protocol other than tcp, udp or sctp is an
+                    // error.
+                    if (iana != null)
+                    {
+                        if (iana.Protocol() == ProtocolHolder.QProtocol.tcp ||
+                            iana.Protocol() == ProtocolHolder.QProtocol.udp ||
+                            iana.Protocol() == ProtocolHolder.QProtocol.Sctp)
+                        {
+                            // ports only exist for these protocols
+                        }
+                        else
+                        {
+                            throw new Exception(StringTable.aun(-1748550639) + iana.ToString());
+                        }
+                    }
+
+                    int prt = int.Parse(die.dlr());
+                    if (ip.EndPointBig.Port == prt)
+                        return true;
+                    if (ip.EndPointSmall.Port == prt)
+                        return true;
+
+                    return false;
+                }
+                else if (type.auu() == RecordKinds.QType.vlan)
+                {
+                    // Fails with an exception for values outside 0–65535.
+                    ushort vid = ushort.Parse(die.dlr());
+
+                    return ip.VLAN == vid;
+                }
+                else
+                {
+                    throw new Exception(StringTable.aun(-1748550578) + type.ToString());
+                }
+            }
+            
+            return true;
+        }
+        else
+        {
+            throw new Exception(StringTable.aun(-1748549727) + exp.ToString());
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Net;
+using FlowUtils;
+using PacketParser.Packets;
+
+/// <summary>
+/// Read-only view of one flow: addressing, byte counts split by side, timing and TCP flag state.
+/// </summary>
+public interface IFlow
+{
+    FiveTuple FiveTuple { get; }
+
+    long ApplicationLayerDataBytes { get; }
+
+    long ApplicationLayerDataBytesClient { get; }
+
+    long ApplicationLayerDataBytesServer { get; }
+
+    global::System.TimeSpan InitialRoundTripTime { get; }
+
+    double ProducerConsumerRatio { get; }
+
+    byte FlagsRaw { get; }
+
+    TcpPacket.Flags Flags { get; }
+
+    TimeSpan Duration { get; }
+
+    IPEndPoint InitiatingEndPoint { get; }
+    /// <summary>
+    /// Which endpoint opened the flow; InitiatingEndPointConfirmed says whether that guess is
+    /// settled.
+    /// </summary>
+    AbstractFlow.FlowState State { get; }
+
+    bool InitiatingEndPointConfirmed { get; set; }
+
+    long GetTotalBytes();
+
+    DateTime GetStartTime();
+
+    /// <summary>
+    /// The reverse flag selects which side's view the returned key is computed for.
+    /// </summary>
+    EndPointKey ComputeStatus(bool reverse);
+}
+
+/// <summary>
+/// A flow that can also pass its state changes on to handlers and to other listeners.
+/// </summary>
+public interface IFlowListener : IFlow
+{
+    void Subscribe(FlowPopularityTracker.StateChangeHandler handler);
+
+    void Unsubscribe(FlowPopularityTracker.StateChangeHandler handler);
+
+    void Subscribe(IFlowListener listener);
+}
+
+public interface IEndPointSource
+{
+    IPEndPoint GetEndPoint();
+}

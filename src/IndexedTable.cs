@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+
+internal sealed partial class IndexedTable : IIndexSource
+{
+  private readonly int sampleCount;
+  private readonly SortedList<Codec.FlowDirection, int> thresholds;
+  private readonly int maxSize;
+  private readonly double exponent;
+
+  #region Constructors
+
+  public IndexedTable()
+  {
+    sampleCount = 1500;
+    thresholds = new SortedList<Codec.FlowDirection, int>(2);
+    thresholds[Codec.FlowDirection.ClientToServer] = 0;
+    // The server-to-client direction starts halfway through the range, so the two directions never
+    // overlap.
+    thresholds[Codec.FlowDirection.ServerToClient] = Codec.CodecLimits.bim() / 2;
+    maxSize = Codec.CodecLimits.bim() / 8;
+    // The exponent is chosen so that sampleCount to this power equals maxSize, which maps sizes 0
+    // to 1500 onto 0 to maxSize.
+    exponent = Math.Log((double)maxSize) / Math.Log((double)sampleCount);
+  }
+
+  #endregion Constructors
+
+  private int ScaleSize(int size)
+  {
+    // Results are capped at maxSize - 1, so sizes above 1500 stay inside their band.
+    return Math.Min(maxSize - 1, (int)Math.Pow((double)size, exponent));
+  }
+
+  public string Description
+  {
+    get { return StringTable.aun(-1748562911); }
+  }
+
+  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
+                                           DateTime timestamp,
+                                           Codec.FlowDirection direction, int layer)
+  {
+    return new IndexedTableIterator(-2) { cvi = this, cvk = length, cvh = direction, cvf = layer };
+  }
+
+  #region Properties
+
+  public bool IsEnabled
+  {
+    get { return false; }
+  }
+
+  #endregion Properties
+}

@@ -1,0 +1,45 @@
+using FlowUtils;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+internal sealed partial class KeyedBytesIndexer : IIndexSource
+{
+    /// <summary>
+    /// Each direction remembers up to five bytes of its first packet and compares them with its
+    /// second packet; after that it yields nothing.
+    /// </summary>
+    public IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
+    {
+        if (direction == Codec.FlowDirection.ClientToServer)
+        {
+            if (!isStarted)
+            {
+                isStarted = true;
+                // Fewer than five bytes remaining copies only what is there; the rest of the
+                // buffer is left as it was.
+                Array.Copy(payload, index, rightBuffer, 0, Math.Min(5, payload.Length - index));
+            }
+            else if (!isReset)
+            {
+                isReset = true;
+                for (int i = 0; i < 5 && payload.Length > index + i; i++)
+                    yield return GetBoundedDistance(rightBuffer[i], payload[index + i]);
+            }
+        }
+        else if (direction == Codec.FlowDirection.ServerToClient)
+        {
+            if (!isPrimed)
+            {
+                isPrimed = true;
+                Array.Copy(payload, index, leftBuffer, 0, Math.Min(5, payload.Length - index));
+            }
+            else if (!isFinished)
+            {
+                isFinished = true;
+                for (int i = 0; i < 5 && payload.Length > index + i; i++)
+                    yield return Codec.CodecLimits.GetVectorSize() / 2 + GetBoundedDistance(leftBuffer[i], payload[index + i]);
+            }
+        }
+    }
+}

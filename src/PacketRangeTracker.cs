@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Accumulates, for a capture file, the earliest and latest record, the distinct flow keys seen and
+/// a record count.
+/// </summary>
+public sealed class PacketRangeTracker
+{
+    private CaptureFile captureFile;
+    private RecordHeader earliest;
+    private RecordHeader latest;
+    private HashSet<FlowPacket> distinctKeys;
+    private int count;
+
+    public PacketRangeTracker(CaptureFile file)
+    {
+        captureFile = file;
+        SetDistinctKeys(new HashSet<FlowPacket>());
+    }
+
+    public RecordHeader GetEarliest()
+    {
+        return earliest;
+    }
+
+    public void SetEarliest(RecordHeader header)
+    {
+        earliest = header;
+    }
+
+    public RecordHeader GetLatest()
+    {
+        return latest;
+    }
+
+    public void SetLatest(RecordHeader header)
+    {
+        latest = header;
+    }
+
+    public HashSet<FlowPacket> GetDistinctKeys()
+    {
+        return distinctKeys;
+    }
+
+    public void SetDistinctKeys(HashSet<FlowPacket> keys)
+    {
+        distinctKeys = keys;
+    }
+
+    public int GetCount()
+    {
+        return count;
+    }
+
+    public void SetCount(int value)
+    {
+        count = value;
+    }
+
+    public void Add2(RecordHeader header)
+    {
+        // A record with a timestamp equal to the current earliest does not replace it, so the
+        // first one seen is kept.
+        if (GetEarliest() == null || header.esf() < GetEarliest().esf())
+        {
+            SetEarliest(header);
+        }
+
+        // Ties go to the newer call, so among equal timestamps the last record added becomes
+        // latest.
+        if (GetLatest() == null || header.esf() >= GetLatest().esf())
+        {
+            SetLatest(header);
+        }
+
+        if (!GetDistinctKeys().Contains(header.ese()))
+        {
+            GetDistinctKeys().Add(header.ese());
+        }
+        var current = GetCount();
+        SetCount(current + 1);
+    }
+
+    /// <summary>
+    /// Requires both trackers to have earliest and latest set, otherwise it throws
+    /// NullReferenceException. Distinct keys are not merged, only the bounds and the count.
+    /// </summary>
+    public void Merge(PacketRangeTracker other)
+    {
+        if (GetEarliest().dgm() > other.GetEarliest().dgm())
+        {
+            SetEarliest(other.GetEarliest());
+        }
+        if (GetLatest().dgm() < other.GetLatest().dgm())
+        {
+            SetLatest(other.GetLatest());
+        }
+        SetCount(GetCount() + other.GetCount());
+    }
+}
