@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-public sealed class AppDataPaths
+public sealed partial class AppDataPaths
 {
     public IEnumerable<string> GetPaths()
     {

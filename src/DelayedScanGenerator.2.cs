@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-internal sealed class DelayedScanGenerator : IIndexSource
+internal sealed partial class DelayedScanGenerator : IIndexSource
 {
     public IEnumerable<int> GetIndices(
         int pass,

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-internal sealed class FrequencyCounter : IIndexSource
+internal sealed partial class FrequencyCounter : IIndexSource
 {
     public IEnumerable<int> GetIndices(
         int pass,

@@ -2,7 +2,7 @@ using FlowUtils;
 using System;
 using System.Collections.Generic;
 
-internal sealed class SequenceIndexer : IIndexSource
+internal sealed partial class SequenceIndexer : IIndexSource
 {
     public IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
