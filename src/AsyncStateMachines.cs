@@ -1,12 +1,12 @@
 using System.Threading;
 
-internal static class AsyncStateMachines
+internal static partial class AsyncStateMachines
 {
     /// <summary>
     /// Iterator state. It records the creating thread's id, and -2 is passed as the initial state
     /// by the codec callers.
     /// </summary>
-    internal sealed class ResumableState : oe<int>, IResultProvider, dj<int>, IResettable, ISessionHandle
+    internal sealed partial class ResumableState : oe<int>, IResultProvider, dj<int>, IResettable, ISessionHandle
     {
         private int state;
 

@@ -1,7 +1,7 @@
 using System;
 using SharedUtils;
 
-abstract class DynamicValue
+abstract partial class DynamicValue
 {
 	readonly int typeCode;
 	Type valueType;

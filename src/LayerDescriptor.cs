@@ -1,4 +1,4 @@
-internal sealed class LayerDescriptor : ProtocolLayer
+internal sealed partial class LayerDescriptor : ProtocolLayer
 {
    private LayerHeader header;
    private string label;

@@ -1,7 +1,7 @@
 /// <summary>
 /// Plain holder for a layer's kind byte, its length and its owning layer; no values are checked.
 /// </summary>
-internal sealed class LayerHeader
+internal sealed partial class LayerHeader
 {
    private byte kind;
    private int length;

@@ -74,7 +74,7 @@ internal sealed class LongValue : DynamicValue
 		switch (other.GetTypeCode())
 		{
 		case 20:
-			Value((long)Convert.ToByte(((ByteValue)other).cbl()));
+			Value((long)Convert.ToByte(((ByteValue)other).GetValue()));
 			break;
 		case 21:
 			Value((long)((ByteValue2)other).dlt());

@@ -611,14 +611,14 @@ internal sealed partial class MethodBridge
     /// </summary>
     private System.Reflection.FieldInfo ResolveFieldInfo(int token, LayerHeader header, ref bool canCache)
     {
-        if (header.Kind() == 1)
+        if (header.Kind == 1)
         {
             canCache = false;
             return module.ResolveField(header.eoi());
         }
 
         LayerDescriptor descriptor = (LayerDescriptor) header.eoj();
-        System.Type declaringType = this.abe(descriptor.Header().eoi(), false);
+        System.Type declaringType = this.abe(descriptor.Header.eoi(), false);
         // A field on a generic type belongs to one particular instantiation, so caching it could
         // reuse it for a different type argument.
         if (declaringType.IsGenericType)

@@ -32,9 +32,9 @@ internal sealed class ObjectValueNode : DynamicValue
     this._object = value;
   }
 
-  public override object Value4
+  public override object Value4()
   {
-    get { return this.GetValue(); }
+    return this.GetValue();
   }
 
   public override void SetRawValue(object value)
@@ -99,10 +99,10 @@ internal sealed class ObjectValueNode : DynamicValue
           break;
         }
       case 8:
-        SetValue(((ObjectValue)pkt).Value);
+        SetValue(((ObjectValue)pkt).Value());
         break;
       default:
-        SetValue(pkt.Value4);
+        SetValue(pkt.Value4());
         break;
     }
     return this;

@@ -15,9 +15,9 @@ sealed class RandomizedHashSource : IBlockTransform
 		inputSize = engine.GetInputBlockSize();
 	}
 
-	public int GetOutputSize { get { return outputSize; } }
+	public int GetOutputSize() { return outputSize; }
 
-	public int GetInputSize { get { return inputSize; } }
+	public int GetInputSize() { return inputSize; }
 
 	/// <summary>
 	/// The random argument is not used. Input is converted, passed through the engine and written

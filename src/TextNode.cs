@@ -18,9 +18,9 @@ internal sealed class TextNode : DynamicValue
         text = filename;
     }
 
-    public override object Value4
+    public override object Value4()
     {
-        get { return Text(); }
+        return Text();
     }
 
     public override void SetRawValue(object value)

@@ -84,7 +84,7 @@ sealed class ULongValue : DynamicValue
         switch (value.GetTypeCode())
         {
             case DynamicValue.Types.Byte:
-                SetValue(Convert.ToByte(((ByteValue)value).cbl()));
+                SetValue(Convert.ToByte(((ByteValue)value).GetValue()));
                 break;
             case DynamicValue.Types.Char:
                 SetValue((ulong)((ByteValue2)value).dlt());

@@ -74,7 +74,7 @@ internal sealed class UShortValue : DynamicValue
 		switch (@as.GetTypeCode())
 		{
 		case 20:
-			SetValue(Convert.ToByte(((ByteValue)@as).cbl()));
+			SetValue(Convert.ToByte(((ByteValue)@as).GetValue()));
 			break;
 		case 21:
 			SetValue((ushort)((ByteValue2)@as).dlt());
@@ -107,10 +107,10 @@ internal sealed class UShortValue : DynamicValue
 			SetValue(Convert.ToUInt16(((ObjectValue)@as).Value()));
 			break;
 		case 24:
-			SetValue((ushort)((NativeIntValue)@as).Value2().ToInt32());
+			SetValue((ushort)((IntPtr)((NativeIntValue)@as).Value2()).ToInt32());
 			break;
 		case 7:
-			SetValue((ushort)((UnsignedNativeOperand)@as).GetNativeValue().ToUInt32());
+			SetValue((ushort)((UIntPtr)((UnsignedNativeOperand)@as).GetNativeValue()).ToUInt32());
 			break;
 		case 0:
 			SetValue((ushort)((CharValue)@as).dai());
