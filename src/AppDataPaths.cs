@@ -341,6 +341,33 @@ public sealed partial class AppDataPaths
         {
         }
 
+        /// <summary>
+        /// The program's path; setting it also takes the name and icon from the file.
+        /// </summary>
+        public string Filename
+        {
+            get => path;
+            set
+            {
+                path = value;
+                name = Path.GetFileNameWithoutExtension(value);
+                icon = File.Exists(value) ? Icon.ExtractAssociatedIcon(value) : null;
+            }
+        }
+
+        public Icon GetIcon() => icon;
+
+        public string GetName() => name;
+
+        public string GetExtAppPath() => path;
+
+        public int GetId() => sortOrder;
+
+        public bool Equals(ExternalApplication other)
+        {
+            return other != null && string.Equals(path, other.path, StringComparison.OrdinalIgnoreCase);
+        }
+
         public override string ToString()
         {
             return GetName() + ";" + GetExtAppPath();

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using PacketParser.Utils;
@@ -99,7 +101,7 @@ internal sealed partial class AttributeContainer : CaptureFile
                 while ((pcapFrame = etlParser.ReadPcapPacketBlocking()) != null)
                 {
                     var timestamp = pcapFrame.Timestamp;
-                    var timespan = timestamp.Subtract(SortedRecordEnumerables.Epoch);
+                    var timespan = timestamp.Subtract(SortedRecordEnumerables.UnixEpoch);
                     // Ticks divided by 10 give microseconds since Epoch, the unit passed to
                     // WriteFrame here.
                     var ticks = timespan.Ticks / 10;
@@ -125,12 +127,12 @@ internal sealed partial class AttributeContainer : CaptureFile
         return ByteConverter.ToUInt32(ReadBytes(fs, 4), 0, 4, byteOrder);
     }
 
-    public override IEnumerable<FlowPacket> Interfaces
+    public IEnumerable<FlowPacket> Interfaces
     {
         get { return new NestedAttributeEnumerator(-2) { owner = this }; }
     }
 
-    public override int DataStart
+    public int DataStart
     {
         get { return dataStart; }
     }
@@ -138,6 +140,37 @@ internal sealed partial class AttributeContainer : CaptureFile
     public override bool IsPcapNg
     {
         get { return true; }
+    }
+
+    public override IEnumerable<FlowPacket> GetPackets() => Interfaces;
+
+    public override int GetDataOffset() => dataStart;
+
+    /// <summary>
+    /// Finds the next packet block at or after position: its type in the section's byte order, a
+    /// block length that fits the file and the same length repeated at the block end. Returns -1
+    /// when the file ends first.
+    /// </summary>
+    protected override long ReadFrameOffset(FileStream fs, long position)
+    {
+        bool littleEndian = FindChunkAt(position).IsLittleEndian();
+        byte[] marker = PacketBlock.GetTypeMarker(littleEndian);
+        for (; position + 32 <= fs.Length; position++)
+        {
+            fs.Position = position;
+            byte[] head = ReadBytes(fs, 8);
+            uint length = ByteConverter.ToUInt32(head, 4, 4, littleEndian);
+            if (head[0] != marker[0] || head[1] != marker[1] || head[2] != marker[2] || head[3] != marker[3]
+                || length < 32u || length % 4 != 0 || position + length > fs.Length)
+                continue;
+            fs.Position = position + length - 4;
+            if (ReadUInt32(fs, littleEndian) == length)
+            {
+                fs.Position = position;
+                return position;
+            }
+        }
+        return -1;
     }
 
     /// <summary>
@@ -245,7 +278,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         return new CaptureRecord(this, meta, epb.GetPacketData(), epb.GetRawHeader());
     }
 
-    public override RecordHeader GetFirstHeader()
+    public override RecordHeader ReadFirstHeader()
     {
         using (var fs = new FileStream(
                                        path: GetFile().FullName,
@@ -341,6 +374,11 @@ internal sealed partial class AttributeContainer : CaptureFile
         {
             return fileTime;
         }
+
+        /// <summary>
+        /// The flag passed to ByteConverter as its reverse (little-endian) order.
+        /// </summary>
+        internal bool IsLittleEndian() => isBigEndian;
     }
 
     internal sealed class AttributeEntry : FlowPacket, IEquatable<AttributeEntry>, IComparable<AttributeEntry>
@@ -384,6 +422,10 @@ internal sealed partial class AttributeContainer : CaptureFile
         {
             get { return chunk.GetOwner(); }
         }
+
+        public long Offset => SectionOffset;
+
+        public PcapFrame.DataLinkTypeEnum GetDataLinkType() => LinkType;
 
         public byte Code()
         {
@@ -432,6 +474,10 @@ internal sealed partial class AttributeContainer : CaptureFile
         {
             return blockStart == other.blockStart && length == other.length && blockType == other.blockType;
         }
+
+        internal byte[] GetBody() => body;
+
+        internal long GetBlockStart() => blockStart;
     }
 
     internal sealed partial class InterfaceBlock : BlockBase, IEquatable<InterfaceBlock>
@@ -458,6 +504,10 @@ internal sealed partial class AttributeContainer : CaptureFile
         {
             return base.Equals(other) && linkType == other.linkType && snapLength == other.snapLength;
         }
+
+        internal ushort GetLinkType() => linkType;
+
+        internal byte GetTimestampResolution() => timestampResolution;
     }
 
     internal sealed partial class PacketBlock : BlockBase
@@ -510,6 +560,55 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         private static readonly byte[] TypeMarkerLe = new byte[] { 6, 0, 0, 0 };
         private static readonly byte[] TypeMarkerBe = new byte[] { 0, 0, 0, 6 };
+
+        internal static byte[] GetTypeMarker(bool littleEndian) => littleEndian ? TypeMarkerLe : TypeMarkerBe;
+
+        internal uint GetInterfaceIndex() => interfaceIndex;
+
+        internal DateTime GetTimestamp() => timestamp;
+
+        internal uint GetCapturedLength() => capturedLength;
+
+        internal uint GetOriginalLength() => originalLength;
+
+        internal byte[] GetPacketData() => packetData;
+
+        /// <summary>
+        /// The block's first 28 bytes as they stand in the file: type, length, interface,
+        /// timestamp words and the two lengths.
+        /// </summary>
+        internal byte[] GetRawHeader()
+        {
+            byte[] raw = new byte[28];
+            GetTypeMarker(isBigEndian).CopyTo(raw, 0);
+            byte[] lengthBytes = BitConverter.GetBytes(length);
+            if (BitConverter.IsLittleEndian != isBigEndian) Array.Reverse(lengthBytes);
+            lengthBytes.CopyTo(raw, 4);
+            Array.Copy(body, 0, raw, 8, 20);
+            return raw;
+        }
+
+        /// <summary>
+        /// The two words are the high and low halves of one 64-bit count of time units since the
+        /// Unix epoch. The unit is 10^-resolution s, or 2^-(resolution &amp; 0x7F) s when the top
+        /// bit is set (if_tsresol).
+        /// </summary>
+        internal static DateTime ToDateTime(uint high, uint low, byte resolution)
+        {
+            decimal unitsPerSecond = (decimal)Math.Pow((resolution & 0x80) != 0 ? 2 : 10, resolution & 0x7F);
+            return SortedRecordEnumerables.UnixEpoch.AddTicks((long)(((ulong)high << 32 | low) / unitsPerSecond * TimeSpan.TicksPerSecond));
+        }
+
+        /// <summary>
+        /// Splits the microseconds since the Unix epoch (the default resolution) into the high
+        /// and low words.
+        /// </summary>
+        internal static void ToTimestampParts(DateTime timestamp, out uint high, out uint low)
+        {
+            ulong count = (ulong)(timestamp.Subtract(SortedRecordEnumerables.UnixEpoch).Ticks / 10);
+            high = (uint)(count >> 32);
+            low = (uint)count;
+        }
     }
 
     internal sealed partial class NameBlock : BlockBase
@@ -554,12 +653,16 @@ internal sealed partial class AttributeContainer : CaptureFile
                 position += 2;
             }
         }
+
+        internal IPAddress GetAddress() => address;
+
+        internal string GetName() => name;
     }
 
     internal sealed partial class AttributeGroup : IEquatable<AttributeGroup>, IComparable<AttributeGroup>
     {
         private List<AttributeEntry> entries;
-        private bool isLast;
+        private bool littleEndian;
         private long offset;
         private CaptureFile owner;
 
@@ -567,6 +670,20 @@ internal sealed partial class AttributeContainer : CaptureFile
         {
             entries = new List<AttributeEntry>();
         }
+
+        internal bool IsLittleEndian() => littleEndian;
+
+        internal void SetLittleEndian(bool value) => littleEndian = value;
+
+        internal long GetOffset() => offset;
+
+        internal void SetOffset(long value) => offset = value;
+
+        internal CaptureFile GetOwner() => owner;
+
+        internal void SetOwner(CaptureFile value) => owner = value;
+
+        internal List<AttributeEntry> GetEntries() => entries;
 
         public bool Equals(AttributeGroup other)
         {
@@ -578,6 +695,193 @@ internal sealed partial class AttributeContainer : CaptureFile
             if (!GetOwner().Equals(other.GetOwner()))
                 return GetOwner().GetFile().FullName.CompareTo(other.GetOwner().GetFile().FullName);
             return GetOffset().CompareTo(other.GetOffset());
+        }
+    }
+
+    private sealed partial class AttributeReader : IEnumerable<Tuple<ushort, byte[]>>, IEnumerable, IEnumerator<Tuple<ushort, byte[]>>, IDisposable, IEnumerator
+    {
+        [DebuggerHidden]
+        public AttributeReader(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        // block, start and isBigEndian are set by the caller; each enumeration copies start and
+        // isBigEndian to position and reverseByteOrder.
+        public BlockBase block;
+        public int start;
+        public bool isBigEndian;
+        private int state, initialThreadId, position, optionLength;
+        private bool reverseByteOrder;
+        private Tuple<ushort, byte[]> current;
+
+        Tuple<ushort, byte[]> IEnumerator<Tuple<ushort, byte[]>>.Current => current;
+        object IEnumerator.Current => current;
+        void IEnumerator.Reset() => throw new NotSupportedException();
+        void IDisposable.Dispose() { }
+
+        IEnumerator<Tuple<ushort, byte[]>> IEnumerable<Tuple<ushort, byte[]>>.GetEnumerator()
+        {
+            AttributeReader reader = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new AttributeReader(0) { block = block };
+            reader.state = 0;
+            reader.position = start;
+            reader.reverseByteOrder = isBigEndian;
+            return reader;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<Tuple<ushort, byte[]>>)this).GetEnumerator();
+
+        bool IEnumerator.MoveNext()
+        {
+            switch (this.state)
+            {
+                case 0:
+                    this.state = -1;
+                    break;
+
+                case 1:
+                {
+                    this.state = -1;
+                    // Option values are padded to a 4-byte boundary. A length of 5 gives padding
+                    // 3, so the next option starts 4 + 5 + 3 = 12 bytes on.
+                    int padding = (4 - this.optionLength % 4) % 4;
+                    this.position += 4 + this.optionLength + padding;
+                    break;
+                }
+
+                default:
+                    return false;
+            }
+            while (this.position < this.block.GetBody().Length)
+            {
+                ushort code = ByteConverter.ToUInt16(this.block.GetBody(), this.position, this.reverseByteOrder);
+                this.optionLength = ByteConverter.ToUInt16(this.block.GetBody(), this.position + 2, this.reverseByteOrder);
+                // Options with code 0 are stepped over and not returned.
+                if (code != 0)
+                {
+                    // A length that runs past the block end makes Array.Copy throw.
+                    byte[] value = new byte[(int)this.optionLength];
+                    Array.Copy(this.block.GetBody(), this.position + 4, value, 0, value.Length);
+                    this.current = new Tuple<ushort, byte[]>(code, value);
+                    this.state = 1;
+                    return true;
+                }
+                int skip = (4 - this.optionLength % 4) % 4;
+                this.position += 4 + this.optionLength + skip;
+            }
+            return false;
+        }
+    }
+
+    private sealed partial class NestedAttributeEnumerator : IEnumerable<FlowPacket>, IEnumerable, IEnumerator<FlowPacket>, IDisposable, IEnumerator
+    {
+        [DebuggerHidden]
+        public NestedAttributeEnumerator(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        public AttributeContainer owner;
+        private int state, initialThreadId;
+        private FlowPacket current;
+        private List<AttributeGroup>.Enumerator groupEnumerator;
+        private List<AttributeEntry>.Enumerator entryEnumerator;
+
+        FlowPacket IEnumerator<FlowPacket>.Current => current;
+        object IEnumerator.Current => current;
+        void IEnumerator.Reset() => throw new NotSupportedException();
+
+        // States: -3 inside a group, -4 and 1 inside its entries as well.
+        private void DisposeEntryEnumerator()
+        {
+            state = -3;
+            entryEnumerator.Dispose();
+        }
+
+        private void DisposeGroupEnumerator()
+        {
+            state = -1;
+            groupEnumerator.Dispose();
+        }
+
+        void IDisposable.Dispose()
+        {
+            if (state == -4 || state == 1) DisposeEntryEnumerator();
+            if (state == -3) DisposeGroupEnumerator();
+        }
+
+        IEnumerator<FlowPacket> IEnumerable<FlowPacket>.GetEnumerator()
+        {
+            NestedAttributeEnumerator enumerator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new NestedAttributeEnumerator(0) { owner = owner };
+            enumerator.state = 0;
+            return enumerator;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<FlowPacket>)this).GetEnumerator();
+
+        bool IEnumerator.MoveNext()
+        {
+            bool handled = false;
+            try
+            {
+                AttributeContainer owner = this.owner;
+                bool resumeEntries;
+                switch (this.state)
+                {
+                    case 0:
+                        this.state = -1;
+                        this.groupEnumerator = owner.chunks.GetEnumerator();
+                        this.state = -3;
+                        resumeEntries = false;
+                        break;
+
+                    case 1:
+                        this.state = -4;
+                        resumeEntries = true;
+                        break;
+
+                    default:
+                        handled = true;
+                        return false;
+                }
+                // resumeEntries lets a resumed call go on with the current group's entries before
+                // moving to the next group.
+                while (resumeEntries || this.groupEnumerator.MoveNext())
+                {
+                    if (!resumeEntries)
+                    {
+                        AttributeContainer.AttributeGroup group = this.groupEnumerator.Current;
+                        this.entryEnumerator = group.GetEntries().GetEnumerator();
+                        this.state = -4;
+                    }
+                    resumeEntries = false;
+                    if (this.entryEnumerator.MoveNext())
+                    {
+                        AttributeContainer.AttributeEntry entry = this.entryEnumerator.Current;
+                        this.current = entry;
+                        this.state = 1;
+                        handled = true;
+                        return true;
+                    }
+                    this.DisposeEntryEnumerator();
+                    this.entryEnumerator = default(List<AttributeContainer.AttributeEntry>.Enumerator);
+                }
+                this.DisposeGroupEnumerator();
+                this.groupEnumerator = default(List<AttributeContainer.AttributeGroup>.Enumerator);
+                handled = true;
+                return false;
+            }
+            finally
+            {
+                if (!handled)
+                {
+                    ((IDisposable)this).Dispose();
+                }
+            }
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class BigEndianReader : IIndexSource
 {
@@ -11,6 +13,8 @@ internal sealed partial class BigEndianReader : IIndexSource
   {
     get { return StringTable.aun(-1748562560); }
   }
+
+  public string GetName() { return Description; }
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
@@ -24,5 +28,64 @@ internal sealed partial class BigEndianReader : IIndexSource
   {
     // Reporting false marks this source as disabled even though it can still be enumerated.
     get { return false; }
+  }
+
+  private sealed partial class BigEndianIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  {
+    internal byte[] payload, cur;
+    internal int start, cut, length, cup, packetNumber, cun;
+
+    protected override void Bind() { payload = cur; start = cut; length = cup; packetNumber = cun; }
+
+    [DebuggerHidden]
+    public BigEndianIterator(
+      int state)
+    {
+      this.state = state;
+      this.initialThreadId = Environment.CurrentManagedThreadId;
+    }
+
+    bool IEnumerator.MoveNext()
+    {
+      if (this.state != 0)
+      {
+        if (this.state != 1)
+        {
+          return false;
+        }
+        this.state = -1;
+        return false;
+      }
+      this.state = -1;
+      if (this.packetNumber >= 2)
+      {
+        return false;
+      }
+      // Payloads shorter than 4 bytes yield nothing. Otherwise up to 4 bytes are read as one
+      // big-endian number.
+      if (this.length < 4)
+      {
+        return false;
+      }
+      int num = 0;
+      for (int i = 0; i < 4; i++)
+      {
+        if (i >= this.length)
+        {
+          break;
+        }
+        if (this.start + i >= this.payload.Length)
+        {
+          break;
+        }
+        // Four bytes shifted into an int can make it negative when the top byte is 0x80 or
+        // more.
+        num <<= 8;
+        num += (int)this.payload[this.start + i];
+      }
+      this.current = HashHelper.ReduceModulo(num, 10, true);
+      this.state = 1;
+      return true;
+    }
   }
 }

@@ -16,19 +16,16 @@ internal sealed partial class BitCountHistogram: IIndexSource {
     }
   }
   
+  public string GetName() {
+    return Name;
+  }
+  
   /// <summary>
-  /// Nothing is read from data until the result is enumerated, so the array must stay unchanged
-  /// until then. Timestamp is not passed on.
+  /// A histogram of payload sizes: one bin per packet, the size's bucket, with server-to-client
+  /// sizes in the buckets after the client's. Data and timestamp are not read.
   /// </summary>
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int limit) {
-    BitCountIterator iterator = new BitCountIterator(-2);
-    iterator.owner = this;
-    iterator.data = data;
-    iterator.offset = offset;
-    iterator.count = count;
-    iterator.direction = direction;
-    iterator.limit = limit;
-    return iterator;
+    yield return (direction == Codec.FlowDirection.ServerToClient ? bucketCount : 0) + Math.Min(count / 16, bucketCount - 1);
   }
   
   public bool CanSplit {

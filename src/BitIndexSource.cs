@@ -22,9 +22,14 @@ public string Name
         get { return StringTable.aun(-1748563298); }
     }
 
+public string GetName()
+    {
+        return Name;
+    }
+
 public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int orderNumber)
     {
-        return new BitIndexEnumerator(-2) { owner = this, data = data, offset = offset, length = length, orderNumber = orderNumber };
+        return GetIndices(orderNumber, direction, data, offset, length);
     }
 
 public bool IsEnabled

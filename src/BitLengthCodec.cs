@@ -17,10 +17,23 @@ internal sealed partial class BitLengthCodec : IIndexSource
         return false;
     }
 
+    /// <summary>
+    /// Reads the first 16 blocks of bitLength bits, most significant bit first, of the first four
+    /// packets; each block's value, folded into the vector, is one index.
+    /// </summary>
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength,
         DateTime time, Codec.FlowDirection direction, int linkType)
     {
-        return new BitLengthCodec.NibbleBlockIterator(-2){cys = this, cyr = readBytes, cyp = offset, cyn = linkType};
+        if (linkType >= 4)
+            yield break;
+        int bitCount = Math.Min(remainingLength, readBytes.Length - offset) * 8;
+        for (int block = 0; block < 16 && (block + 1) * this.bitLength <= bitCount; block++)
+        {
+            int value = 0;
+            for (int bit = block * this.bitLength; bit < (block + 1) * this.bitLength; bit++)
+                value = value << 1 | readBytes[offset + bit / 8] >> 7 - bit % 8 & 1;
+            yield return value % Codec.CodecLimits.GetVectorSize();
+        }
     }
 
     /// <summary>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class BitmaskCodec : IIndexSource
 {
@@ -34,5 +36,60 @@ internal sealed partial class BitmaskCodec : IIndexSource
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength, DateTime time, Codec.FlowDirection direction, int linkType)
     {
         return new BitmaskCodec.ModuloIndexIterator(-2){cwb = this, cwd = readBytes, cwf = offset, cwh = remainingLength, cwa = linkType};
+    }
+
+    private sealed partial class ModuloIndexIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    {
+        internal BitmaskCodec owner, cwb;
+        internal byte[] payload, cwd;
+        internal int start, cwf, length, cwh, packetNumber, cwa, index;
+
+        protected override void Bind() { owner = cwb; payload = cwd; start = cwf; length = cwh; packetNumber = cwa; }
+
+        [DebuggerHidden]
+        public ModuloIndexIterator(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        bool IEnumerator.MoveNext()
+        {
+            BitmaskCodec owner = this.owner;
+            switch (this.state)
+            {
+                case 0:
+                    this.state = -1;
+                    // Only the first packet of a flow is read.
+                    if (this.packetNumber != 0)
+                    {
+                        return false;
+                    }
+                    this.index = 0;
+                    break;
+
+                case 1:
+                    this.state = -1;
+                    this.index++;
+                    break;
+
+                default:
+                    return false;
+            }
+            if (this.index >= Math.Min(owner.secondBits, this.length))
+            {
+                return false;
+            }
+            if (this.start + this.index >= this.payload.Length)
+            {
+                return false;
+            }
+            // The byte index fills the bits above the low firstBits bits of the byte; with
+            // firstBits 4 and index 2, byte 0x3A gives (2 << 4) + 0xA = 42.
+            this.current = ((this.index << owner.firstBits) + (this.payload[this.start + this.index] & BitmaskCodec.maskTable[owner.firstBits])) % Codec.CodecLimits.GetTableSize();
+            this.state = 1;
+            return true;
+        }
     }
 }

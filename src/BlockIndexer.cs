@@ -4,6 +4,11 @@ using System.Collections.Generic;
 
 internal sealed partial class BlockIndexer : IIndexSource
 {
+    private readonly int halfBlock = Codec.CodecLimits.GetVectorSize() / 2;
+    private readonly int halfStep = Codec.CodecLimits.GetVectorSize() / 2;
+
+    public string GetName() { return "BlockIndexer"; }
+
     public IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
         // Only the first eight packets, at most 100 bytes each, count.

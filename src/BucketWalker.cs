@@ -12,6 +12,11 @@ internal sealed class BucketWalker : IIndexSource
 		return "FTP_dataport_detector";
 	}
 
+	public string GetName()
+	{
+		return Description();
+	}
+
 	public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] payload, int off, int len, DateTime timestamp, Codec.FlowDirection direction, int index)
 	{
 		byte[] data = payload;

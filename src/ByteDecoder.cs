@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class ByteDecoder : IIndexSource
 {
@@ -24,5 +26,63 @@ internal sealed partial class ByteDecoder : IIndexSource
         DateTime time, Codec.FlowDirection direction, int linkType)
     {
         return new ByteDecoder.HalfByteIterator(-2){cxq = readBytes, cxo = offset, cxs = remainingLength, cxm = linkType};
+    }
+
+    private sealed partial class HalfByteIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    {
+        internal byte[] payload, cxq;
+        internal int start, cxo, length, cxs, packetNumber, cxm, index;
+
+        protected override void Bind() { payload = cxq; start = cxo; length = cxs; packetNumber = cxm; }
+
+        [DebuggerHidden]
+        public HalfByteIterator(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        bool IEnumerator.MoveNext()
+        {
+            switch (this.state)
+            {
+                case 0:
+                    this.state = -1;
+                    if (this.packetNumber >= 8)
+                    {
+                        return false;
+                    }
+                    this.index = 0;
+                    break;
+
+                case 1:
+                    this.state = -1;
+                    this.index++;
+                    break;
+
+                default:
+                    return false;
+            }
+            if (this.start + this.index / 2 >= this.payload.Length)
+            {
+                return false;
+            }
+            if (this.index / 2 >= this.length)
+            {
+                return false;
+            }
+            // Stops when the next 16-slot group would pass the table size.
+            if (this.index >= Codec.CodecLimits.GetTableSize() / 16)
+            {
+                return false;
+            }
+            int position = this.start + this.index / 2;
+            bool highNibble = (this.index & 1) == 0;
+            byte b = HashHelper.SelectNibble(this.payload[position], highNibble);
+            this.current = this.index * 16 + (int)b;
+            this.state = 1;
+            return true;
+        }
     }
 }

@@ -11,18 +11,20 @@ internal sealed partial class ByteHistogramSequence: IIndexSource {
     }
   }
   
+  public string GetName() {
+    return Name;
+  }
+  
   /// <summary>
-  /// Direction is stored but timestamp is not passed on. Data is only read when the result is
-  /// enumerated.
+  /// The values of the first 16 bytes of the first two packets, in one 256-value band per packet
+  /// and direction. Timestamp is not read. Data is only read when the result is enumerated.
   /// </summary>
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int limit) {
-    ByteHistogramIterator iterator = new ByteHistogramIterator(-2);
-    iterator.data = data;
-    iterator.offset = offset;
-    iterator.count = count;
-    iterator.direction = direction;
-    iterator.limit = limit;
-    return iterator;
+    if(limit >= 2)
+      yield break;
+    int band = limit * 512 + (direction == Codec.FlowDirection.ServerToClient ? 256 : 0);
+    for(int i = 0; i < count && i < 16 && offset + i < data.Length; i++)
+      yield return band + data[offset + i];
   }
   
   public bool CanSplit {

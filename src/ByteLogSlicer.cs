@@ -16,17 +16,19 @@ internal sealed partial class ByteLogSlicer: IIndexSource {
     }
   }
   
+  public string GetName() {
+    return Name;
+  }
+  
   /// <summary>
-  /// Direction and timestamp are not passed on. Data is only read when the result is enumerated.
+  /// Hashes the first 1, 2, 4, ... bytes of the first two packets, one bin of bitCount bits per
+  /// slice. Direction and timestamp are not read. Data is only read when the result is enumerated.
   /// </summary>
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int limit) {
-    HashPartIterator iterator = new HashPartIterator(-2);
-    iterator.owner = this;
-    iterator.data = data;
-    iterator.offset = offset;
-    iterator.count = count;
-    iterator.limit = limit;
-    return iterator;
+    if(limit >= 2)
+      yield break;
+    for(int slice = 0; slice < bitCount && 1 << slice <= count && offset + (1 << slice) <= data.Length; slice++)
+      yield return HashHelper.ModReduce(HashHelper.HashRange(data, offset, 1 << slice), bitCount);
   }
   
   public bool CanSplit {

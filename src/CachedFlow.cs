@@ -112,7 +112,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                             {
                                 break;
                             }
-                            else if (packet.ByteCount().Equals(flow.FiveTuple))
+                            else if (packet.FiveTuple.Equals(flow.FiveTuple))
                             {
                                 cachedFlow.ProcessPacket(packet);
                             }
@@ -142,9 +142,9 @@ internal sealed class CachedFlow : IFlowListener, IFlow
 
     public IPEndPoint InitiatingEndPoint => flow.InitiatingEndPoint;
 
-    public System.Collections.Generic.SortedList<CaptureFile, PacketRangeTracker> GetPacketRanges()
+    public System.Collections.Generic.SortedList<CaptureFile, PacketRangeTracker> GetFileRanges()
     {
-        return LoadFlow().GetPacketRanges();
+        return LoadFlow().GetFileRanges();
     }
 
     public double ProducerConsumerRatio => flow.ProducerConsumerRatio;
@@ -227,9 +227,14 @@ internal sealed class CachedFlow : IFlowListener, IFlow
         }
     }
 
-    public long GetPacketCount()
+    public long GetFrameCount()
     {
-        return flow.GetPacketCount();
+        return flow.GetFrameCount();
+    }
+
+    public long GetTotalBytes()
+    {
+        return flow.GetTotalBytes();
     }
 
     public DateTime GetStartTime()

@@ -59,4 +59,11 @@ internal sealed class CachedSource: IFrameSink {
   public Tuple<string, double> GetProgress() {
     return this.progress;
   }
+  
+  void IFrameSink.AddFrame(PacketRecord record) { Add(record); }
+  ICollection<IIndexSource> IFrameSink.GetIndexSources() { return IndexSources; }
+  ICollection<ConnectionInfo> IFrameSink.GetKnownProfiles() { return Connections; }
+  Tuple<string, double> IFrameSink.GetBestMatch() { return GetProgress(); }
+  Tuple<string, double> IFrameSink.GetPayloadState() { return GetProgress(); }
+  void IFrameSink.Complete() { Close(); }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class CandidateMatcher : IIndexSource
 {
@@ -26,6 +28,8 @@ internal sealed partial class CandidateMatcher : IIndexSource
   {
     get { return StringTable.aun(-1748563860); }
   }
+
+  public string GetName() { return Description; }
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
@@ -77,4 +81,64 @@ internal sealed partial class CandidateMatcher : IIndexSource
   }
 
   #endregion Non-Public Methods
+
+  private sealed partial class CandidateIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  {
+    internal CandidateMatcher owner, csq;
+    internal byte[] payload, css;
+    internal int start, csu, length, csy, index;
+    internal Codec.FlowDirection direction, csw;
+    internal List<ushort> keys;
+
+    protected override void Bind() { owner = csq; payload = css; start = csu; length = csy; direction = csw; }
+
+    [DebuggerHidden]
+    public CandidateIterator(
+      int state)
+    {
+      this.state = state;
+      this.initialThreadId = Environment.CurrentManagedThreadId;
+    }
+
+    bool IEnumerator.MoveNext()
+    {
+      CandidateMatcher owner = this.owner;
+      switch (this.state)
+      {
+        case 0:
+          this.state = -1;
+          this.keys = new List<ushort>();
+          this.index = 0;
+          break;
+
+        case 1:
+          this.state = -1;
+          this.index++;
+          break;
+
+        default:
+          return false;
+      }
+      // Yields one index for each pair found in the previous packet's keys. The key list is
+      // only handed over once the loop ends, so an enumeration stopped early keeps the old
+      // keys.
+      for (; this.start + 2 * this.index + 1 < this.payload.Length && 2 * this.index + 1 < this.length && this.index < 16; this.index++)
+      {
+        ushort key = owner.MakeKey(this.payload[this.start + this.index * 2], this.payload[this.start + this.index * 2 + 1]);
+        if (!this.keys.Contains(key))
+        {
+          this.keys.Add(key);
+        }
+        if (owner.keyBuffer.Contains(key))
+        {
+          this.current = owner.ComputeOffset(owner.currentDirection, this.direction) + Math.Min(this.index, owner.unitSize - 1);
+          this.state = 1;
+          return true;
+        }
+      }
+      owner.keyBuffer = this.keys;
+      owner.currentDirection = this.direction;
+      return false;
+    }
+  }
 }

@@ -81,8 +81,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				}
 				try {
 					byte[] header = ReadBytes(headerStream, 4);
-					magic = SortedRecordEnumerables.ToUInt32(header, 0, false);
-					reversedMagic = SortedRecordEnumerables.ToUInt32(header, 0, true);
+					magic = SortedRecordEnumerables.ReadUInt32(header, 0, false);
+					reversedMagic = SortedRecordEnumerables.ReadUInt32(header, 0, true);
 				} catch(Exception ex) { throw new InvalidDataException(StringTable.Get(-1748554226), ex); }
 			}
 
@@ -153,7 +153,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			foreach(CaptureFile file in flow.GetFileRanges().Keys) if(!fileNames.Contains(file.GetFile().Name)) fileNames.Add(file.GetFile().Name);
 			hash ^= flow.FiveTuple.GetHashCode();
 		}
-		string name = SortedRecordEnumerables.JoinNames(fileNames);
+		string name = SortedRecordEnumerables.GetCommonPrefix(fileNames);
 		foreach(string extension in new string[] { StringTable.Get(-1748557332), StringTable.Get(-1748554190), StringTable.Get(-1748557325), StringTable.Get(-1748557319), StringTable.Get(-1748549411), StringTable.Get(-1748557361), StringTable.Get(-1748557358) }) if(name.EndsWith(extension, StringComparison.InvariantCultureIgnoreCase)) name = name.Substring(0, name.Length - extension.Length);
 		{//shorten string (windows file system path may otherwise exceed system specific limit)
 			int maxLength = 16;
@@ -172,9 +172,9 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 
 	public static CaptureFile OpenFromFlows(IEnumerable<IFlowListener> flows, string cacheFile, Func<bool> isCancelled) {
 		string path = cacheFile;
-		if(path == null) path = BuildCacheFileName(flows, false);
+		if(path == null) tempFiles.Add(path = BuildCacheFileName(flows, false));
 		SortedSet<Tuple<FiveTuple, DateTime>> flowKeys = new SortedSet<Tuple<FiveTuple, DateTime>>();
-		foreach(IFlowListener flow in flows) flowKeys.Add(new Tuple<FiveTuple, DateTime>(flow.FiveTuple, ((IFlow)flow).GetTimestamp()));
+		foreach(IFlowListener flow in flows) flowKeys.Add(new Tuple<FiveTuple, DateTime>(flow.FiveTuple, flow.GetStartTime()));
 		if(!File.Exists(path)) {
 			Tuple<SortedSet<Tuple<FiveTuple, DateTime>>, CaptureFile> entry = new Tuple<SortedSet<Tuple<FiveTuple, DateTime>>, CaptureFile>(flowKeys, BuildFromFlows(flows, path, isCancelled));
 			if(entry.Item1.Count * (popularityCache.Count + 1) < 1024 * 100)
@@ -199,7 +199,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 
 	public static CaptureFile BuildFromFlows(IEnumerable<IFlowListener> flows, string cacheFile, Func<bool> isCancelled) {
 		string path = cacheFile;
-		if(path == null) path = BuildCacheFileName(flows, true);
+		if(path == null) tempFiles.Add(path = BuildCacheFileName(flows, true));
 		SortedList<CaptureFile, SortedList<long, long>> rangesByFile = new SortedList<CaptureFile, SortedList<long, long>>();
 		FilterSet<FiveTuple> filter = new FilterSet<FiveTuple>(true);
 		SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes = new SortedSet<PcapFrame.DataLinkTypeEnum>();
@@ -210,10 +210,10 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				PacketRangeTracker tracker = flow.GetFileRanges()[file];
 				foreach(FlowPacket packet in tracker.GetDistinctKeys()) {
 					if(!linkTypes.Contains(packet.GetDataLinkType())) linkTypes.Add(packet.GetDataLinkType());
-					if(packet.IsExtended())
-						extendedBytes += flow.GetByteCount() / tracker.GetDistinctKeys().Count;
+					if(packet.IsLittleEndian)
+						extendedBytes += flow.GetTotalBytes() / tracker.GetDistinctKeys().Count;
 					else
-						plainBytes += flow.GetByteCount() / tracker.GetDistinctKeys().Count;
+						plainBytes += flow.GetTotalBytes() / tracker.GetDistinctKeys().Count;
 				}
 				SortedList<long, long> fileRanges;
 				if(!rangesByFile.ContainsKey(file)) {
@@ -242,19 +242,18 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 	}
 	private static CaptureFile WritePcap(List<PacketPipeline> pipelines, string path, SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes, bool extended, Func<bool> isCancelled) {
 		using(IFrameWriter writer = CreateFrameWriter(ref path, linkTypes, extended)) {
-			tempFiles.Add(path);
 			Dictionary<PcapFrame.DataLinkTypeEnum, uint> interfaceIds = new Dictionary<PcapFrame.DataLinkTypeEnum, uint>();
 			foreach(PcapFrame.DataLinkTypeEnum linkType in linkTypes) interfaceIds.Add(linkType, (uint)interfaceIds.Count);
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
-			foreach(PacketRecord record in SortedRecordEnumerables.Merge(pipelines, 1024, isCancelled))
+			foreach(PacketRecord record in SortedRecordEnumerables.GetOrderedRecords(pipelines, 1024, isCancelled))
 			{
 				if(isCancelled != null && stopwatch.ElapsedMilliseconds > 200)
 				{
 					if(isCancelled()) return null;
 					stopwatch.Restart();
 				}
-				writer.WriteFrame(record.GetSession().EncodeHeader(extended, writer.OutputIsPcapNg, interfaceIds[record.GetSession().GetHeader().GetPacket().GetDataLinkType()]), record.GetSession().GetPayload(), extended);
+				writer.WriteFrame(record.GetSession().EncodeHeader(extended, writer.OutputIsPcapNg, interfaceIds[record.GetSession().GetHeader().GetSource().GetDataLinkType()]), record.GetSession().GetPayload(), extended);
 			}
 		}
 		return OpenFile(path, 0, null);
@@ -344,6 +343,21 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return this.ReadRanges(frameRanges);
 	}
 
+	/// <summary>
+	/// The records of the ranges, handed out in lists of up to chunkSize records.
+	/// </summary>
+	public IEnumerable<List<CaptureRecord>> ReadChunks(SortedList<long, long> ranges, int chunkSize) {
+		List<CaptureRecord> chunk = new List<CaptureRecord>(chunkSize);
+		foreach(CaptureRecord record in this.ReadRanges(ranges)) {
+			chunk.Add(record);
+			if(chunk.Count == chunkSize) {
+				yield return chunk;
+				chunk = new List<CaptureRecord>(chunkSize);
+			}
+		}
+		if(chunk.Count > 0) yield return chunk;
+	}
+
 	public IEnumerable<CaptureRecord> ReadFramesFor(List<ConversationFlow> flows) {
 		SortedList<long, long> frameRanges = new SortedList<long, long>();
 		foreach(ConversationFlow flow in flows) {
@@ -359,6 +373,44 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			}
 		}
 		return this.ReadRanges(frameRanges);
+	}
+
+	/// <summary>
+	/// Reads the records that start within the ranges (first to last record offset, inclusive) in
+	/// file order, numbered from 1. A corrupt record is skipped to the next record start that
+	/// ReadFrameOffset finds, and the skipped bytes are noted as a range (start, length).
+	/// </summary>
+	public IEnumerable<CaptureRecord> ReadRanges(SortedList<long, long> startToEnd) {
+		int number = 0;
+		long position = 0;
+		using(FileStream stream = this.OpenStream(true)) {
+			foreach(KeyValuePair<long, long> range in startToEnd) {
+				if(range.Key > position) position = range.Key;
+				while(position <= range.Value) {
+					CaptureRecord record;
+					try {
+						if(stream.Position != position) stream.Position = position;
+						record = this.ReadFrame(stream, number + 1);
+					}
+					catch(IndexOutOfRangeException) { yield break; }
+					catch(ErrorCodeException) {
+						long next = -1;
+						try { next = this.ReadFrameOffset(stream, position + 1); }
+						catch(IndexOutOfRangeException) { }
+						long skipped = (next < 0 ? stream.Length : next) - position;
+						if(!this.ranges.ContainsKey(position)) this.AddRange(position, skipped);
+						this.length += skipped;
+						if(next < 0) yield break;
+						position = next;
+						continue;
+					}
+					this.length += stream.Position - position;
+					position = stream.Position;
+					yield return record;
+					number++;
+				}
+			}
+		}
 	}
 
 	public int CompareTo(CaptureFile other) {
@@ -391,11 +443,15 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 	}
 
 	public abstract int GetDataOffset();
+	public abstract IEnumerable<FlowPacket> GetPackets();
+	public abstract RecordHeader ReadFirstHeader();
+	public abstract bool IsPcapNg { get; }
 	protected abstract CaptureRecord ReadFrame(FileStream stream, int index);
 	protected abstract long ReadFrameOffset(FileStream stream, long position);
 }
 internal sealed class CodeLengthCounter : IIndexSource {
 	public string Name { get { return StringTable.Get(-1748563403); } }
+	public string GetName() { return Name; }
 
 	public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int codeLength) {
 		for(int index = offset; index < offset + count; index++)

@@ -91,7 +91,7 @@ public sealed partial class CaptureProgressForm : Form
       else
       {
         // When the start offset is zero or negative, packets are read from the start.
-        packets = this._cfThread.__n1104e963f9c67ee00a243fd6();
+        packets = this._cfThread.EnumeratePacketsFrom(long.MaxValue);
       }
 
       foreach (IFlowListener flow in this._transformer.Transform(packets))
@@ -113,7 +113,7 @@ public sealed partial class CaptureProgressForm : Form
             IFlowListener existing = flowsByTuple[flow.FiveTuple];
             // A flow whose tuple was already seen begins a new conversation only if the earlier
             // one has expired; otherwise it is attached to the existing one.
-            if (FlowPopularityTracker.IsExpired(existing, ((IFlow)flow).ComputeStatus(), tcpTimeout, timeout))
+            if (FlowPopularityTracker.IsExpired(existing, ((IFlow)flow).GetStartTime(), tcpTimeout, timeout))
             {
               flowsByTuple[flow.FiveTuple] = flow;
               ret.Add(flow);
@@ -269,7 +269,7 @@ public sealed partial class CaptureProgressForm : Form
   {
     if (!this._closing)
     {
-      GridHelper.bkr(this.tbStatus, text + StringTable.aun(-1748540101));
+      GridHelper.AppendLog(this.tbStatus, text + StringTable.aun(-1748540101));
     }
   }
 
@@ -375,12 +375,26 @@ public sealed partial class CaptureProgressForm : Form
     public Stopwatch Timer;
     public CaptureProgressForm Owner;
     public FlowDispatcher Source;
+
+    /// <summary>
+    /// When the dispatcher is done, the run's time, bytes and files are reported.
+    /// </summary>
+    public void ctv(object sender, EventArgs e)
+    {
+      this.Timer.Stop();
+      this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFlows());
+    }
   }
 
   private sealed partial class ProgressUpdate
   {
     public CaptureProgressForm Owner;
     public int Value;
+
+    public void cty()
+    {
+      this.Owner.UpdateProgressBar(this.Value);
+    }
   }
 
   public delegate void ResultsHandler(IList<ConversationFlow> flows);

@@ -34,7 +34,7 @@ public sealed class CaptureRecord
                 // rejected instead of stretching the time range.
                 if (line.GetTimestamp().Add(ClockSkewLimit) < file.GetStartTime())
                 {
-                    var error = new ErrorCodeException(line.GetDataOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
+                    var error = new ErrorCodeException(line.GetOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
                     error.SetDetail(file.GetFile().FullName);
                     throw error;
                 }
@@ -47,7 +47,7 @@ public sealed class CaptureRecord
                 // current end time throws instead of moving the end.
                 if (line.GetTimestamp() > file.GetEndTime().Add(ClockSkewLimit))
                 {
-                    var error = new ErrorCodeException(line.GetDataOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
+                    var error = new ErrorCodeException(line.GetOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
                     error.SetDetail(file.GetFile().FullName);
                     throw error;
                 }
@@ -59,7 +59,7 @@ public sealed class CaptureRecord
                 // behind the latest time is rejected even when it lies inside the range.
                 if (line.GetTimestamp().Add(ClockSkewLimit) < file.GetEndTime())
                 {
-                    var error = new ErrorCodeException(line.GetDataOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
+                    var error = new ErrorCodeException(line.GetOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
                     error.SetDetail(file.GetFile().FullName);
                     throw error;
                 }
@@ -72,7 +72,7 @@ public sealed class CaptureRecord
     /// Epoch at 1970, this is roughly the whole elapsed time since then, so only grossly wrong
     /// timestamps fail the checks above.
     /// </summary>
-    internal static readonly TimeSpan ClockSkewLimit = DateTime.Now.Subtract(SortedRecordEnumerables.Epoch).Add(TimeSpan.FromDays(1));
+    internal static readonly TimeSpan ClockSkewLimit = DateTime.Now.Subtract(SortedRecordEnumerables.UnixEpoch).Add(TimeSpan.FromDays(1));
 
     /// <summary>
     /// die Metadaten zu diesem Eintrag
@@ -88,6 +88,15 @@ public sealed class CaptureRecord
     public byte[] GetPayload()
     {
         return payload;
+    }
+
+    /// <summary>
+    /// The five-tuple of the frame's packet, parsed from the payload; null without an IP layer.
+    /// </summary>
+    public FlowUtils.FiveTuple GetFiveTuple()
+    {
+        PacketParser.Frame frame = new PacketParser.Frame(header.GetTimestamp(), payload, PacketParser.PacketFactory.GetPacketType(header.GetSource().GetDataLinkType()), header.GetFrameNumber(), false, false);
+        return new PacketRecord(this, frame).FiveTuple;
     }
 
     /// <summary>
@@ -132,7 +141,7 @@ public sealed class CaptureRecord
         if (!mpr)
         {
             byte[] data = new byte[16];
-            var timestamp = header.GetTimestamp().Subtract(SortedRecordEnumerables.Epoch);
+            var timestamp = header.GetTimestamp().Subtract(SortedRecordEnumerables.UnixEpoch);
             var leng2 = timestamp.Ticks;
             // Ticks are 100 ns, so 10,000,000 ticks make one second and dividing the remainder by
             // 10 gives microseconds; for example, 15,000,005 ticks give 1 s and 500,000 µs.
@@ -155,9 +164,9 @@ public sealed class CaptureRecord
         {
             byte[] data = new byte[28];
             const int signature = 6;
-            // The block length counts the 28-byte header, the payload and the 4-byte trailing
-            // length. The payload is not padded here, so the total is not always a multiple of 4.
-            lengthInFile = (uint)(payload.Length + 28 + 4);
+            // The block length counts the 28-byte header, the payload padded to 4 bytes and the
+            // 4-byte trailing length.
+            lengthInFile = (uint)((payload.Length + 3) / 4 * 4 + 28 + 4);
             AttributeContainer.PacketBlock.ToTimestampParts(header.GetTimestamp(), out uint timestampSec, out uint timestampMicroSec);
             lengthInCapFile = (uint)payload.Length;
 

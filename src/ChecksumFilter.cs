@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class ChecksumFilter : IIndexSource
 {
@@ -25,6 +27,8 @@ internal sealed partial class ChecksumFilter : IIndexSource
   {
     get { return StringTable.aun(-1748563684); }
   }
+
+  public string GetName() { return Description; }
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
@@ -81,4 +85,111 @@ internal sealed partial class ChecksumFilter : IIndexSource
   }
 
   #endregion Non-Public Methods
+
+  private sealed partial class ChecksumEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  {
+    internal ChecksumFilter owner, crs;
+    internal byte[] payload, crw;
+    internal int start, cry, length, csa;
+    internal Codec.FlowDirection direction, cru;
+
+    protected override void Bind() { owner = crs; payload = crw; start = cry; length = csa; direction = cru; }
+
+    [DebuggerHidden]
+    public ChecksumEnumerator(
+      int state)
+    {
+      this.state = state;
+      this.initialThreadId = Environment.CurrentManagedThreadId;
+    }
+
+    bool IEnumerator.MoveNext()
+    {
+      ChecksumFilter owner = this.owner;
+      switch (this.state)
+      {
+        case 0:
+          this.state = -1;
+          if (owner.position >= 5)
+          {
+            return false;
+          }
+          // Client and server turns alternate: a key is taken from one side only after
+          // the other side took its turn. At most 5 turns count toward the position
+          // limit.
+          if (this.direction == Codec.FlowDirection.ClientToServer && owner.isSourceEnabled)
+          {
+            int len = Math.Min(this.payload.Length - this.start, this.length);
+            if (len < 0)
+            {
+              return false;
+            }
+            // The key holds at most the first 3 payload bytes. It is empty when start
+            // equals the payload length.
+            owner.targetKey = new byte[Math.Min(3, len)];
+            Array.Copy(this.payload, this.start, owner.targetKey, 0, owner.targetKey.Length);
+            owner.isSourceEnabled = false;
+            owner.isTargetEnabled = true;
+            owner.position++;
+            this.current = owner.ComputeChecksum(owner.sourceKey, owner.targetKey);
+            this.state = 1;
+            return true;
+          }
+          if (this.direction == Codec.FlowDirection.ServerToClient && owner.isTargetEnabled)
+          {
+            int len2 = Math.Min(this.payload.Length - this.start, this.length);
+            if (len2 < 0)
+            {
+              return false;
+            }
+            owner.sourceKey = new byte[Math.Min(3, len2)];
+            Array.Copy(this.payload, this.start, owner.sourceKey, 0, owner.sourceKey.Length);
+            owner.isTargetEnabled = false;
+            owner.isSourceEnabled = true;
+            owner.position++;
+            this.current = owner.ComputeChecksum(owner.targetKey, owner.sourceKey);
+            this.state = 4;
+            return true;
+          }
+          return false;
+
+        case 1:
+          this.state = -1;
+          // After the plain checksum, two keyed checksums follow on the next calls, with
+          // keys in the same order as the first one.
+          this.current = owner.ComputeKeyedChecksum(owner.sourceKey, owner.targetKey, StringTable.GetString(-1748563667));
+          this.state = 2;
+          return true;
+
+        case 2:
+          this.state = -1;
+          this.current = owner.ComputeKeyedChecksum(owner.sourceKey, owner.targetKey, StringTable.GetString(-1748563661));
+          this.state = 3;
+          return true;
+
+        case 3:
+          this.state = -1;
+          return false;
+
+        case 4:
+          this.state = -1;
+          this.current = owner.ComputeKeyedChecksum(owner.targetKey, owner.sourceKey, StringTable.GetString(-1748563655));
+          this.state = 5;
+          return true;
+
+        case 5:
+          this.state = -1;
+          this.current = owner.ComputeKeyedChecksum(owner.targetKey, owner.sourceKey, StringTable.GetString(-1748563703));
+          this.state = 6;
+          return true;
+
+        case 6:
+          this.state = -1;
+          return false;
+
+        default:
+          return false;
+      }
+    }
+  }
 }

@@ -11,6 +11,8 @@ sealed class ChunkIndexSource2 : IIndexSource
 
 	public string Key { get { return DNA.PROTOFLOW_IS_CONNECTION_BASED; } }
 
+	public string GetName() { return Key; }
+
 	/// <summary>
 	/// This source is always disabled and never yields any indices.
 	/// </summary>

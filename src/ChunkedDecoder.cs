@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class ChunkedDecoder : IIndexSource
 {
@@ -7,6 +9,11 @@ internal sealed partial class ChunkedDecoder : IIndexSource
     public string Name
     {
         get { return StringTable.Get(-1748563353); }
+    }
+
+    public string GetName()
+    {
+        return Name;
     }
 
     /// <summary>
@@ -24,4 +31,62 @@ internal sealed partial class ChunkedDecoder : IIndexSource
     }
 
     #endregion
+
+    private sealed partial class DecodeEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    {
+        internal byte[] data, payload, histogram;
+        internal int offset, start, count, length, seed, packetNumber, index;
+
+        protected override void Bind() { payload = data; start = offset; length = count; packetNumber = seed; }
+
+        [DebuggerHidden]
+        public DecodeEnumerator(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        bool IEnumerator.MoveNext()
+        {
+            switch (this.state)
+            {
+                case 0:
+                    this.state = -1;
+                    if (this.packetNumber >= 2)
+                    {
+                        return false;
+                    }
+                    this.histogram = new byte[64];
+                    // Builds a 64-bucket histogram over at most the first 50 bytes. Any packet
+                    // from number 2 onward yields nothing.
+                    for (int j = 0; j < 50 && j + this.start < this.payload.Length && j < this.length; j++)
+                    {
+                        int bucket = HashHelper.ModReduce((int)this.payload[this.start + j], 6);
+                        this.histogram[bucket]++;
+                    }
+                    this.index = 0;
+                    break;
+
+                case 1:
+                    this.state = -1;
+                    this.index++;
+                    break;
+
+                default:
+                    return false;
+            }
+            if (this.index >= this.histogram.Length)
+            {
+                this.histogram = null;
+                return false;
+            }
+            // The bucket index sits in the high bits and the count in the low 4 bits. The count is
+            // capped at 15 so it never spills into the index; bucket 3 with count 20 gives 3 << 4
+            // ^ 15 = 63.
+            this.current = this.index << 4 ^ Math.Min(this.histogram[this.index], (byte)15);
+            this.state = 1;
+            return true;
+        }
+    }
 }

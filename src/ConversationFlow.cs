@@ -82,12 +82,12 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		port = @as;
 	}
 
-	public SortedList<CaptureFile, PacketRangeTracker> GetPacketRanges()
+	public SortedList<CaptureFile, PacketRangeTracker> GetFileRanges()
 	{
 		return packetRanges;
 	}
 
-	public override long GetPacketCount()
+	public override long GetFrameCount()
 	{
 		long num = 0L;
 		foreach (PacketRangeTracker item in packetRanges.Values)
@@ -102,9 +102,9 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		DateTime dateTime = DateTime.MaxValue;
 		foreach (PacketRangeTracker item in packetRanges.Values)
 		{
-			if (item.GetEarliest().dgm() < dateTime)
+			if (item.GetEarliest().GetTimestamp() < dateTime)
 			{
-				dateTime = item.GetEarliest().dgm();
+				dateTime = item.GetEarliest().GetTimestamp();
 			}
 		}
 		if (dateTime == DateTime.MaxValue && rttInitiatingPacketTimestamp > DateTime.MinValue)
@@ -119,9 +119,9 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		DateTime dateTime = DateTime.MinValue;
 		foreach (PacketRangeTracker item in packetRanges.Values)
 		{
-			if (item.GetLatest().dgm() > dateTime)
+			if (item.GetLatest().GetTimestamp() > dateTime)
 			{
-				dateTime = item.GetLatest().dgm();
+				dateTime = item.GetLatest().GetTimestamp();
 			}
 		}
 		if (dateTime == DateTime.MinValue)
@@ -189,27 +189,27 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 				SetPort(@as.GetPort());
 			}
 		}
-		if (!packetRanges.ContainsKey(@as.GetSession().cih().ese().__n3aaa81fe3e5786ba0d6df853()))
+		if (!packetRanges.ContainsKey(@as.GetSession().GetHeader().GetSource().File))
 		{
-			packetRanges.Add(@as.GetSession().cih().ese().__n3aaa81fe3e5786ba0d6df853(), new PacketRangeTracker(@as.GetSession().cih().ese().__n3aaa81fe3e5786ba0d6df853()));
+			packetRanges.Add(@as.GetSession().GetHeader().GetSource().File, new PacketRangeTracker(@as.GetSession().GetHeader().GetSource().File));
 		}
-		packetRanges[@as.GetSession().cih().ese().__n3aaa81fe3e5786ba0d6df853()].Add2(@as.GetSession().cih());
-		if (@as.GetIpHeader().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || @as.GetIpHeader().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || @as.GetIpHeader().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
+		packetRanges[@as.GetSession().GetHeader().GetSource().File].Add2(@as.GetSession().GetHeader());
+		if (@as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
 		{
-			if (inspectPayload && frameSink is CachedSource && @as.ByteCount() > 0)
+			if (inspectPayload && frameSink is CachedSource && @as.ByteCount > 0)
 			{
-				frameSink = new PayloadBuffer(this, 20, frameSink.GetIndexSources(), frameSink.GetConnectionInfos(), labelCounts, domainTracker);
+				frameSink = new FlowClassifier(this, 20, frameSink.GetIndexSources(), frameSink.GetKnownProfiles());
 			}
-			if ((object)@as.GetTransportHeader() == null || @as.GetTransportHeader().Checksum == 0 || @as.GetTransportHeader().Checksum != lastChecksum)
+			if ((object)@as.GetTransportPacket() == null || @as.GetTransportPacket().Checksum == 0 || @as.GetTransportPacket().Checksum != lastChecksum)
 			{
-				if ((object)@as.GetTransportHeader() != null)
+				if ((object)@as.GetTransportPacket() != null)
 				{
-					lastChecksum = @as.GetTransportHeader().Checksum;
+					lastChecksum = @as.GetTransportPacket().Checksum;
 				}
 				frameSink.AddFrame(@as);
 				if (ackBuffer != null)
 				{
-					ackBuffer.Register(@as.GetTransportHeader());
+					ackBuffer.Register(@as.GetTransportPacket());
 				}
 			}
 		}
@@ -229,7 +229,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		IPEndPoint iPEndPoint = ((!FiveTuple.EndPointBig.Equals(initiatingEndPoint)) ? FiveTuple.EndPointBig : FiveTuple.EndPointSmall);
 		List<string> list = new List<string> { initiatingEndPoint.ToString(), StringTable.aun(-1748541890), iPEndPoint.ToString(), FiveTuple.Protocol.ToString() };
 		Tuple<string, double> tuple = frameSink.GetBestMatch();
-		if (tuple != null && tuple.Item1 != null && SortedRecordEnumerables.byi(tuple.Item2, 9.9) > 0.0)
+		if (tuple != null && tuple.Item1 != null && SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9) > 0.0)
 		{
 			list.Add(tuple.Item1);
 		}
@@ -264,7 +264,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		}
 	}
 
-	public override void CompactPayload()
+	public override void Refresh()
 	{
 		frameSink.GetPayloadState();
 		frameSink = new CachedSource(frameSink.GetPayloadState());
@@ -285,6 +285,34 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 			owner = @as;
 			values = new ushort[by];
 			interval = new TimeSpan(0, 0, 1);
+		}
+
+		/// <summary>
+		/// Counts the packet in its interval since the flow's start; counts stop at MaxValue and
+		/// packets past the last interval are not counted.
+		/// </summary>
+		internal void Register(PacketParser.Packets.ITransportLayerPacket @as)
+		{
+			long num = (owner.GetEndTime() - owner.GetStartTime()).Ticks / interval.Ticks;
+			if (num < values.Length && values[num] < MaxValue)
+			{
+				values[num]++;
+			}
+		}
+
+		/// <summary>
+		/// Folds the counted intervals into the given number of columns.
+		/// </summary>
+		internal int[] GetHistogram(int by, out int @do)
+		{
+			int[] array = new int[by];
+			long num = Math.Min(values.Length, (owner.GetEndTime() - owner.GetStartTime()).Ticks / interval.Ticks + 1);
+			for (long i = 0L; i < num; i++)
+			{
+				array[i * by / num] += values[i];
+			}
+			@do = array.Length > 0 ? System.Linq.Enumerable.Max(array) : 0;
+			return array;
 		}
 	}
 }

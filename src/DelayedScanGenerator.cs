@@ -9,10 +9,14 @@ public string Name
         get { return StringTable.aun(-1748562817); }
     }
 
+public string GetName()
+    {
+        return Name;
+    }
+
 public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int orderNumber)
     {
-        // Receives no direction or timestamp.
-        return new DelayedIterator(-2) { data = data, offset = offset, length = length, orderNumber = orderNumber };
+        return GetIndices(orderNumber, direction, data, offset, length);
     }
 
 public bool IsEnabled

@@ -21,5 +21,12 @@ internal sealed partial class DirectionalHasher : IIndexSource
 
     public string Name => "DirectionalHasher";
 
+    public string GetName() => Name;
+
+    public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
+    {
+        return GetIndices(packetNumber, direction, data, offset, length);
+    }
+
     public bool IsDirectional => true;
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class DirectionalOffsets : IIndexSource
 {
@@ -33,6 +35,11 @@ internal sealed partial class DirectionalOffsets : IIndexSource
         get { return StringTable.Get(-1748562812); }
     }
 
+    public string GetName()
+    {
+        return Name;
+    }
+
     /// <summary>
     /// Each call builds a new iterator that reads this instance's sizes and the given flow
     /// direction and pause offset.
@@ -48,4 +55,69 @@ internal sealed partial class DirectionalOffsets : IIndexSource
     }
 
     #endregion IFileFormat Members
+
+    private sealed partial class DirectionalOffsetIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    {
+        internal DirectionalOffsets owner;
+        internal byte[] data, payload;
+        internal int offset, start, length, pauseOffset, packetNumber, baseOffset, index;
+        internal Codec.FlowDirection direction;
+
+        protected override void Bind() { payload = data; start = offset; packetNumber = pauseOffset; }
+
+        [DebuggerHidden]
+        public DirectionalOffsetIterator(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        bool IEnumerator.MoveNext()
+        {
+            DirectionalOffsets owner = this.owner;
+            switch (this.state)
+            {
+                case 0:
+                    this.state = -1;
+                    if (this.packetNumber >= 4)
+                    {
+                        return false;
+                    }
+                    if (this.direction == Codec.FlowDirection.ClientToServer)
+                    {
+                        this.baseOffset = owner.origin;
+                    }
+                    else if (this.direction == Codec.FlowDirection.ServerToClient)
+                    {
+                        this.baseOffset = owner.halfSize;
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                    this.index = 0;
+                    break;
+
+                case 1:
+                    this.state = -1;
+                    this.index++;
+                    break;
+
+                default:
+                    return false;
+            }
+            // Stops after the given length, after smallSize bytes, or at the payload end,
+            // whichever comes first.
+            if (this.index >= this.length || this.index >= owner.smallSize || this.start + this.index >= this.payload.Length)
+            {
+                return false;
+            }
+            // Each packet number takes its own quarterSize band above the direction base, and each
+            // byte position takes 16 slots for its folded nibble value.
+            this.current = this.baseOffset + owner.quarterSize * this.packetNumber + this.index * 16 + HashHelper.FoldNibble(this.payload[this.start + this.index]);
+            this.state = 1;
+            return true;
+        }
+    }
 }

@@ -46,7 +46,7 @@ public sealed class EndpointDomainTracker : IDisposable
         // and over-80% tests.
         if (h.Value > 5 && h.Value > 0.8 * requests) // more than 5 requests and more than 80% of the requests
         {
-          foreach (var x in ConfigLoader.ejt(h.Key))
+          foreach (var x in ConfigLoader.GetPrefixes(h.Key))
           {
             if (!string.IsNullOrEmpty(x))
             {
@@ -56,7 +56,7 @@ public sealed class EndpointDomainTracker : IDisposable
         }
         else
         {
-          foreach (var x in ConfigLoader.ejt(h.Key))
+          foreach (var x in ConfigLoader.GetPrefixes(h.Key))
           {
             if (!string.IsNullOrEmpty(x))
             {

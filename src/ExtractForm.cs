@@ -130,7 +130,7 @@ public sealed class ExtractForm : Form
 		{
 			return;
 		}
-		framesStatusLabel.Text = StringTable.aun(-1748549339) + exporter.cpu;
+		framesStatusLabel.Text = StringTable.aun(-1748549339) + exporter.writtenFrames;
 		DateTime @do = (DateTime)elapsedStatusLabel.Tag;
 		DateTime @if = DateTime.Now;
 		TimeSpan @in = @if.Subtract(@do);

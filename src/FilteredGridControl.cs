@@ -949,6 +949,18 @@ public sealed partial class FilteredGridControl : UserControl
     {
         public bool Rebuild;
         public FilteredGridControl Owner;
+
+        /// <summary>
+        /// Marks the view busy while its rows are scanned: wait cursor and "*" in the counters.
+        /// </summary>
+        internal void PrepareView()
+        {
+            Owner.Cursor = Cursors.WaitCursor;
+            Owner.m_Viewer.Cursor = Cursors.WaitCursor;
+            Owner.tslShowProgress.Text = "*";
+            Owner.tslFilterProgress.Text = "*";
+            Owner.tslHiliteProgress.Text = "*";
+        }
     }
 
     private sealed partial class FilterJob
@@ -960,6 +972,50 @@ public sealed partial class FilteredGridControl : UserControl
         public int Matched;
         public int Imported;
         public FilterContext Context;
+
+        /// <summary>
+        /// Shows the result rows. A rebuild refills the table the grid already shows, so column
+        /// layout and sort stay; new data is bound afresh and sorted as the grid was sorted before.
+        /// The three bars show the rows not hidden, those passing the filter, and those also
+        /// passing the highlight filter.
+        /// </summary>
+        internal void ShowResult()
+        {
+            FilteredGridControl owner = Context.Owner;
+            DataGridView grid = owner.m_Viewer;
+            DataTable shown = grid.DataSource as DataTable;
+            if (Context.Rebuild && shown != null && shown.Columns.Count == ResultTable.Columns.Count)
+            {
+                shown.BeginLoadData();
+                shown.Clear();
+                foreach (DataRow row in ResultTable.Rows)
+                {
+                    shown.ImportRow(row);
+                }
+                shown.EndLoadData();
+            }
+            else
+            {
+                grid.DataSource = ResultTable;
+                if (SortColumn != null && grid.Columns.Contains(SortColumn))
+                {
+                    grid.Sort(grid.Columns[SortColumn], SortDirection == SortOrder.Descending ? System.ComponentModel.ListSortDirection.Descending : System.ComponentModel.ListSortDirection.Ascending);
+                }
+            }
+            SetProgress(owner.m_ExclusionProgress, owner.tslShowProgress, Examined, owner.m_Data.Rows.Count);
+            SetProgress(owner.m_FilterProgress, owner.tslFilterProgress, Matched, Examined);
+            SetProgress(owner.m_AutoHiliteProgress, owner.tslHiliteProgress, Imported, Matched);
+            grid.Cursor = Cursors.Default;
+            owner.Cursor = Cursors.Default;
+        }
+
+        private static void SetProgress(GradientProgressBar bar, ToolStripLabel label, int value, int total)
+        {
+            bar.Maximum = Math.Max(total, 1);
+            bar.Value = value;
+            bar.ToolTipText = value + " / " + total;
+            label.Text = value.ToString();
+        }
     }
 
     internal sealed partial class ColumnFilter
@@ -988,11 +1044,27 @@ public sealed partial class FilteredGridControl : UserControl
             { StringTable.aun(-1748548472), new Func<IComparable, object, bool>(OperatorFunctions.Instance.Operator7) }
         };
 
+        // The column filter itself (term parsing, operators, matching) is the filters issue's;
+        // until it is written these members only let the control build.
+        internal bool Matches(DataRow row) => throw new NotImplementedException();
+
+        internal static bool IsValid(string text, DataTable table) => throw new NotImplementedException();
+
+        internal static string Normalize(string text) => throw new NotImplementedException();
+
         [Serializable]
         internal sealed partial class OperatorFunctions
         {
             public static Func<Group, string> GroupValue;
             public static readonly OperatorFunctions Instance = new OperatorFunctions();
+
+            internal bool Operator1(IComparable a, object b) => throw new NotImplementedException();
+            internal bool Operator2(IComparable a, object b) => throw new NotImplementedException();
+            internal bool Operator3(IComparable a, object b) => throw new NotImplementedException();
+            internal bool Operator4(IComparable a, object b) => throw new NotImplementedException();
+            internal bool Operator5(IComparable a, object b) => throw new NotImplementedException();
+            internal bool Operator6(IComparable a, object b) => throw new NotImplementedException();
+            internal bool Operator7(IComparable a, object b) => throw new NotImplementedException();
         }
     }
 }

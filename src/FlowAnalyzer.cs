@@ -5,6 +5,127 @@ using System.Net;
 
 public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
 {
+    private readonly List<CaptureFile> flows;
+    private readonly IMembershipSet<FlowUtils.FiveTuple> fiveTuples;
+    private readonly bool isBidirectional;
+    private readonly bool skipPrivate;
+    /// <summary>
+    /// Frames and bytes of the pipelines finished so far.
+    /// </summary>
+    private long firstSeen;
+    private long lastSeen;
+    private readonly List<Tuple<CaptureFile, CaptureFile>> flowPairs = new List<Tuple<CaptureFile, CaptureFile>>();
+    private readonly Dictionary<IPAddress, HashSet<string>> addressTags = new Dictionary<IPAddress, HashSet<string>>();
+    private readonly Dictionary<IPAddress, double> latencies = new Dictionary<IPAddress, double>();
+
+    /// <summary>
+    /// parseDns collects DNS names and answer/error counts; detectDuplicates looks for files that
+    /// hold the same frames.
+    /// </summary>
+    public FlowAnalyzer(List<CaptureFile> files, IMembershipSet<FlowUtils.FiveTuple> filter, bool parseDns, bool detectDuplicates)
+    {
+        flows = files;
+        fiveTuples = filter;
+        isBidirectional = parseDns;
+        skipPrivate = detectDuplicates;
+    }
+
+    public List<CaptureFile> GetFlows()
+    {
+        return flows;
+    }
+
+    /// <summary>
+    /// Names per address, from DNS answers and the files' name records.
+    /// </summary>
+    public Dictionary<IPAddress, HashSet<string>> GetAddressTags()
+    {
+        return addressTags;
+    }
+
+    /// <summary>
+    /// Per DNS client address, the share of its DNS responses that were errors.
+    /// </summary>
+    public Dictionary<IPAddress, double> GetLatencies()
+    {
+        return latencies;
+    }
+
+    /// <summary>
+    /// Pairs of files found to hold the same frames, the lower version first.
+    /// </summary>
+    public List<Tuple<CaptureFile, CaptureFile>> GetFlowPairs()
+    {
+        return flowPairs;
+    }
+
+    /// <summary>
+    /// Frames read by the finished pipelines.
+    /// </summary>
+    public long GetCount()
+    {
+        return firstSeen;
+    }
+
+    /// <summary>
+    /// Bytes read by the finished pipelines.
+    /// </summary>
+    public long GetTotalLength()
+    {
+        return lastSeen;
+    }
+
+    /// <summary>
+    /// Bytes read of all files against their sizes, e.g. 5 of 20 bytes gives 25.
+    /// </summary>
+    public int GetProgressPercent()
+    {
+        return (int)(100L * flows.Sum(file => file.GetLength()) / flows.Sum(file => file.GetFile().Length));
+    }
+
+    /// <summary>
+    /// The first frame time of all files; unknown start times are skipped.
+    /// </summary>
+    public DateTime GetEarliestEndTime()
+    {
+        return flows.Select(file => file.GetStartTime()).Where(time => time > DateTime.MinValue).DefaultIfEmpty(DateTime.MaxValue).Min();
+    }
+
+    /// <summary>
+    /// The last frame time of all files; unknown end times are skipped.
+    /// </summary>
+    public DateTime GetLatestStartTime()
+    {
+        return flows.Select(file => file.GetEndTime()).Where(time => time < DateTime.MaxValue).DefaultIfEmpty(DateTime.MinValue).Max();
+    }
+
+    /// <summary>
+    /// Peeks at the next packet of every pipeline but the excluded one, and returns the earliest
+    /// with its pipeline; both are null when none has a packet left.
+    /// </summary>
+    private Tuple<CaptureRecord, PacketPipeline> FindEarliestPeer(SortedSet<PacketPipeline> running, PacketPipeline exclude)
+    {
+        CaptureRecord earliest = null;
+        PacketPipeline source = null;
+        foreach (PacketPipeline pipeline in running)
+        {
+            PacketRecord next = pipeline == exclude ? null : pipeline.ReadNext();
+            if (next != null && (earliest == null || next.GetSession().GetHeader().GetTimestamp() < earliest.GetHeader().GetTimestamp()))
+            {
+                earliest = next.GetSession();
+                source = pipeline;
+            }
+        }
+        return new Tuple<CaptureRecord, PacketPipeline>(earliest, source);
+    }
+
+    /// <summary>
+    /// The pipelines are disposed as they finish, so nothing is left to release.
+    /// </summary>
+    public void Dispose()
+    {
+    }
+
     /// <summary>
     /// Merges packets from all capture files in timestamp order, yielding at most about limit
     /// packets overall.
@@ -74,10 +195,10 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                     if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
                     {
                         Tuple<CaptureFile, CaptureFile> pair;
-                        if (peer.GetHeader().GetOwner().GetCaptureFile().GetVersion() < current.GetSource().GetVersion())
-                            pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetOwner().GetCaptureFile(), current.GetSource());
+                        if (peer.GetHeader().GetSource().File.GetVersion() < current.GetSource().GetVersion())
+                            pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetSource().File, current.GetSource());
                         else
-                            pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetOwner().GetCaptureFile());
+                            pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetSource().File);
                         if (!flowPairs.Contains(pair))
                             flowPairs.Add(pair);
                     }
@@ -96,7 +217,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                 // A pipeline reaching here is either empty or hit the limit; its counts are added
                 // and it is disposed.
                 running.Remove(current);
-                firstSeen = firstSeen + current.Frames();
+                firstSeen = firstSeen + current.FrameCount;
                 lastSeen = lastSeen + current.GetCount();
                 // DNS names and answer/error counts are collected only in bidirectional mode.
                 if (isBidirectional)

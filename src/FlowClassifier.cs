@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 /// </summary>
 internal sealed class FlowClassifier : IFrameSink
 {
-	internal FlowClassifier(ConversationFlow conversation, int maxFrames, List<IIndexSource> indexSources, ICollection<ConnectionInfo> knownProfiles)
+	internal FlowClassifier(ConversationFlow conversation, int maxFrames, ICollection<IIndexSource> indexSources, ICollection<ConnectionInfo> knownProfiles)
 	{
 		this.conversation = conversation;
 		this.knownProfiles = knownProfiles;
@@ -19,6 +19,8 @@ internal sealed class FlowClassifier : IFrameSink
 			list.Add(indexSource.GetName());
 		}
 		this.profile = new ConnectionInfo(conversation.FiveTuple.ToString(), list, false);
+		PacketParser.Packets.IPv4Packet.RFC1700Protocols protocol = conversation.FiveTuple.Protocol;
+		this.transport = protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP ? ConnectionInfo.TransportProtocol.UDP : protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP ? ConnectionInfo.TransportProtocol.SCTP : ConnectionInfo.TransportProtocol.TCP;
 		this.maxFrames = maxFrames;
 		this.frameCount = 0;
 		this.result = null;
@@ -39,14 +41,14 @@ internal sealed class FlowClassifier : IFrameSink
 	public void AddFrame(PacketRecord packet)
 	{
 		// After a result is fixed, or once the limit is reached, further packets are ignored.
-		if (packet.ByteCount() > 0 && this.frameCount < this.maxFrames && this.result == null)
+		if (packet.ByteCount > 0 && this.frameCount < this.maxFrames && this.result == null)
 		{
 			Codec.FlowDirection direction;
 			if (this.conversation.InitiatingEndPoint == null)
 			{
 				direction = Codec.FlowDirection.Unknown;
 			}
-			else if (this.conversation.FiveTuple.Equals(packet.ByteCount(), this.conversation.InitiatingEndPoint))
+			else if (this.conversation.FiveTuple.Equals(packet.SourceEndPoint, this.conversation.InitiatingEndPoint))
 			{
 				direction = Codec.FlowDirection.ClientToServer;
 			}
@@ -54,7 +56,7 @@ internal sealed class FlowClassifier : IFrameSink
 			{
 				direction = Codec.FlowDirection.ServerToClient;
 			}
-			this.profile.AddObservation(packet.GetFrame().Data, packet.GetSequence(), packet.ByteCount(), packet.ByteCount(), direction, ConnectionInfo.TransportProtocol.TCP, null);
+			this.profile.AddObservation(packet.GetFrame().Data, packet.GetSequence(), packet.ByteCount, this.frameCount, direction, this.transport, this.indexSources);
 			this.frameCount++;
 			// Reaching the limit fixes the result and drops the profile.
 			if (this.frameCount == this.maxFrames)
@@ -72,6 +74,15 @@ internal sealed class FlowClassifier : IFrameSink
 	{
 		this.result = this.GetBestMatch();
 		this.profile = null;
+	}
+
+	public Tuple<string, double> GetPayloadState()
+	{
+		if (this.result == null && this.frameCount > 0)
+		{
+			this.Complete();
+		}
+		return this.GetBestMatch();
 	}
 
 	public Tuple<string, double> GetBestMatch()
@@ -105,6 +116,8 @@ internal sealed class FlowClassifier : IFrameSink
 	private ConversationFlow conversation;
 
 	private ICollection<IIndexSource> indexSources;
+
+	private ConnectionInfo.TransportProtocol transport;
 
 	private int maxFrames;
 

@@ -177,7 +177,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
 
     void DispatchPacket(CaptureRecord packetArrivalData, bool partitionByDateTime)
     {
-        Frame frame = new Frame(packetArrivalData.GetHeader().dgm(), packetArrivalData.GetPayload(), PacketFactory.GetPacketType(packetArrivalData.GetHeader().ese().__n3aaa81fe3e5786ba0d6df853()), (long)packetArrivalData.GetHeader().esh(), false, true);
+        Frame frame = new Frame(packetArrivalData.GetHeader().GetTimestamp(), packetArrivalData.GetPayload(), PacketFactory.GetPacketType(packetArrivalData.GetHeader().GetSource().GetDataLinkType()), (long)packetArrivalData.GetHeader().GetFrameNumber(), false, true);
         // DNS mappings are only collected when partitioning by date and time is requested.
         if (partitionByDateTime)
         {
@@ -185,11 +185,11 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         }
         PacketRecord flowPacket = new PacketRecord(packetArrivalData, frame);
         // Packets without a five-tuple are dropped and never queued.
-        if (flowPacket.ByteCount() != null)
+        if (flowPacket.FiveTuple != null)
         {
             // Add blocks while the chosen worker's queue is full, which applies back pressure to
             // the reader.
-            packetQueues[GetWorkerIndex(flowPacket.ByteCount())].Add(flowPacket);
+            packetQueues[GetWorkerIndex(flowPacket.FiveTuple)].Add(flowPacket);
         }
     }
 
@@ -220,13 +220,14 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         context.strict = anonymize;
         context.statistics = new EndpointDomainTracker();
         // All workers share one context, so filters, statistics and the tracker are shared across
-        // threads.
+        // threads. Each worker waits on its queue, so it gets its own thread rather than holding one
+        // of the pool's.
         for (int i = 0; i < workers.Length; i++)
         {
             WorkerContext worker = new WorkerContext();
             worker.context = context;
             worker.queue = packetQueues[i];
-            workers[i] = Task.Run(new Action(worker.yl));
+            workers[i] = Task.Factory.StartNew(new Action(worker.yl), TaskCreationOptions.LongRunning);
         }
     }
 
@@ -234,7 +235,29 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     {
         // The 100L factor forces the multiplication into long arithmetic before dividing. For
         // example, 5 of 20 bytes read gives 25. Zero total bytes throws DivideByZeroException.
-        return (int)((100L * GetFlows().Sum(file => file.ekf())) / totalBytes);
+        return (int)((100L * GetFlows().Sum(file => file.GetLength())) / totalBytes);
+    }
+
+    /// <summary>
+    /// Hands the packets to the workers by five-tuple and then, also after an error, tells the
+    /// workers that no more will come.
+    /// </summary>
+    internal void Dispatch(IEnumerable<PacketRecord> packets)
+    {
+        try
+        {
+            foreach (PacketRecord packet in packets)
+            {
+                packetQueues[GetWorkerIndex(packet.FiveTuple)].Add(packet);
+            }
+        }
+        finally
+        {
+            foreach (BlockingCollection<PacketRecord> queue in packetQueues)
+            {
+                queue.CompleteAdding();
+            }
+        }
     }
 
     void EnqueueFlow(ConversationFlow flow)
@@ -398,6 +421,28 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         public long position;
         public bool isTerminal;
         public Action<CaptureRecord> emit;
+
+        /// <summary>
+        /// Reads every file and hands its packets to the workers; the empty dispatch at the end
+        /// completes their queues.
+        /// </summary>
+        public void xw()
+        {
+            try
+            {
+                foreach (CaptureFile file in owner.GetFlows())
+                {
+                    foreach (CaptureRecord record in file.ReadAllFrames())
+                    {
+                        owner.DispatchPacket(record, isTerminal);
+                    }
+                }
+            }
+            finally
+            {
+                owner.Dispatch(new PacketRecord[0]);
+            }
+        }
     }
 
     private sealed class DispatchContext
@@ -418,5 +463,43 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     {
         public BlockingCollection<PacketRecord> queue;
         public DispatchContext context;
+
+        /// <summary>
+        /// Builds the flows, and the hosts when they are asked for, from this worker's packets. Lost
+        /// and expired flows are handed on at once, the others when the queue is done.
+        /// </summary>
+        public void yl()
+        {
+            FlowPopularityTracker tracker = new FlowPopularityTracker(context.maxCount, context.filters, context.processors, context.enabled, context.counts, context.timeout, context.interval, context.statistics);
+            tracker.AddFlowLostHandler(context.owner.EnqueueFlow);
+            Dictionary<IPAddress, HostStatistics> hosts = new Dictionary<IPAddress, HostStatistics>();
+            if (context.owner.reconstructors != null)
+            {
+                lock (context.owner.reconstructors)
+                {
+                    context.owner.reconstructors.Add(() => new List<HostStatistics>(hosts.Values));
+                }
+            }
+            foreach (PacketRecord packet in queue.GetConsumingEnumerable())
+            {
+                tracker.TryGetFlow(packet.FiveTuple, packet.GetSession().GetHeader().GetTimestamp(), out ConversationFlow flow);
+                flow.ProcessPacket(packet);
+                if (context.owner.reconstructors != null)
+                {
+                    foreach (IPAddress address in new[] { packet.SourceEndPoint.Address, packet.DestinationEndPoint.Address }.Distinct())
+                    {
+                        if (!hosts.ContainsKey(address))
+                        {
+                            hosts.Add(address, new HostStatistics(address));
+                        }
+                        hosts[address].RecordPacket(packet, flow);
+                    }
+                }
+            }
+            foreach (ConversationFlow flow in tracker.GetAllFlows())
+            {
+                context.owner.EnqueueFlow(flow);
+            }
+        }
     }
 }

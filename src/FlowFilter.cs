@@ -68,7 +68,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 if (tree is ParentNode == false)
                 {
                     op = new ParentNode(tree);
-                    tree.__n2ceca1cef1d3569dbdee932f(op);
+                    tree.Add(op);
                     tree = op;
                 }
                 else
@@ -89,7 +89,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 else
                 {
                     qr not = new qr(tree);
-                    tree.__n2ceca1cef1d3569dbdee932f(not);
+                    tree.Add(not);
                     tree = not;
                 }
             }
@@ -215,7 +215,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                         {
                             tree = into.ty(0);
                             tree.ty(into.czr());
-                            tree.ty().__n2ceca1cef1d3569dbdee932f(tree);
+                            tree.ty().Add(tree);
                         }
 
                         tree = tree.ty();
@@ -279,13 +279,18 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
     }
 
     /// <summary>
+    /// An expression has no use for an equality comparer: same as ContainsItem.
+    /// </summary>
+    public bool ContainsItemWith(FlowUtils.FiveTuple ip, IEqualityComparer<FlowUtils.FiveTuple> comparer) => ContainsItem(ip);
+
+    /// <summary>
     /// Recursive evaluation. OR and AND short-circuit; NOT and group nodes take their first child.
     /// </summary>
     private bool Evaluate(FlowUtils.FiveTuple ip, FlowSet exp)
     {
         if (exp is he)
         {
-            foreach (FlowSet child in exp.ejs())
+            foreach (FlowSet child in exp.GetChildren())
             {
                 if (this.Evaluate(ip, child))
                     return true;
@@ -294,7 +299,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         }
         else if (exp is df)
         {
-            foreach (FlowSet child in exp.ejs())
+            foreach (FlowSet child in exp.GetChildren())
             {
                 if (!this.Evaluate(ip, child))
                     return false;
@@ -340,7 +345,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             if (type == null)
             {
                 if (iana == null ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.unk ||
+                    iana.Protocol() == ProtocolHolder.QProtocol.any ||
                     iana.Protocol() == ProtocolHolder.QProtocol.Ip ||
                     iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {

@@ -141,7 +141,7 @@ public sealed partial class FlowPopularityTracker
 
 	private void OnFlowExpired(FiveTuple fiveTuple, ConversationFlow flow)
 	{
-		flow.ComputeStatus();
+		flow.GetStartTime();
 		if (flowLostHandler != null)
 		{
 			flowLostHandler(flow);
@@ -157,7 +157,7 @@ public sealed partial class FlowPopularityTracker
 			{
 				return false;
 			}
-			DateTime dateTime = flow.__na503d901657decda9d58123b();
+			DateTime dateTime = flow.GetEndTime();
 			DateTime dateTime2;
 			// Closing TCP flows expire after 10 seconds, whatever the configured timeout.
 			if (flow.State == FlowState.CLOSING)
@@ -178,7 +178,7 @@ public sealed partial class FlowPopularityTracker
 		{
 			return false;
 		}
-		DateTime dateTime3 = flow.__na503d901657decda9d58123b();
+		DateTime dateTime3 = flow.GetEndTime();
 		DateTime dateTime4 = dateTime3.Add(otherTimeout);
 		if (now < dateTime4)
 		{
@@ -243,13 +243,13 @@ public sealed partial class FlowPopularityTracker
 		}
 		if (flow.State == FlowState.CLOSING)
 		{
-			flow.__nf63f0bd108df56b088244f24().__n65cabe9e8052ab0bbc6a4d26();
+			flow.GetFrameSink().GetPayloadState();
 		}
 	}
 
 	private bool IsExpiredPair(ConversationFlow first, ConversationFlow second)
 	{
-		return IsExpired(first, second.ComputeStatus(), IdleTimeout, ActiveTimeout);
+		return IsExpired(first, second.GetStartTime(), IdleTimeout, ActiveTimeout);
 	}
 
 	[Serializable]
@@ -262,6 +262,15 @@ public sealed partial class FlowPopularityTracker
 		public CallbackCache()
 			: base()
 		{
+		}
+
+		/// <summary>
+		/// A full flow table may grow towards its limit while the machine's memory is less than 80%
+		/// used; otherwise it drops its least recently used flow.
+		/// </summary>
+		public bool CanExpand(PopularityList<FiveTuple, ConversationFlow> list)
+		{
+			return MemoryUsageMonitor.Instance().GetUsagePercent() < 80.0;
 		}
 	}
 }

@@ -21,14 +21,20 @@ internal sealed partial class FlowReader : IIndexSource
 		return StringTable.aun(-1748563520);
 	}
 
+	/// <summary>
+	/// One index per packet from the turn it belongs to (a turn is a run of packets in one
+	/// direction), the packet's place in its turn and the direction; the payload is not read.
+	/// </summary>
 	public IEnumerable<int> EnumerateIndices(byte[] @as, int by, int @do, DateTime @if, Codec.FlowDirection @in, int ip)
 	{
-		return new RateLimitIterator(-2)
+		if (@in != currentState)
 		{
-			ddx = this,
-			ddz = @in,
-			deb = @do
-		};
+			currentState = @in;
+			position++;
+			readCount = 0;
+		}
+		readCount++;
+		yield return (@in == Codec.FlowDirection.ServerToClient ? Codec.CodecLimits.GetVectorSize() / 2 : 0) + Math.Min(position, 15) * 32 + Math.Min(readCount, 31);
 	}
 
 	public bool IsEnabled()

@@ -78,7 +78,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	{
 		// This adds the end minus start of every flow and treats the sum as ticks, so overlapping
 		// flows are counted more than once.
-		return TimeSpan.FromTicks(GetPackets().Sum(a => a.EndTimeMicroS - a.StartTimeMicroS));
+		return TimeSpan.FromTicks(GetPackets().Sum(a => a.Duration.Ticks));
 	}
 
 	internal Tuple<string, double> GetRttSummary()
@@ -548,7 +548,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		List<TimeSpan> r = new List<TimeSpan>();
 		foreach (IFlowListener p in packets)
 			r.Add(p.InitialRoundTripTime);
-		// Returns the 70th percentile of the per-flow initial round-trip times, not an average.
-		return SortedRecordEnumerables.GetPercentile(r, 0.7);
+		// Averages the per-flow initial round-trip times within 70% of their median.
+		return SortedRecordEnumerables.GetTrimmedAverage(r, 0.7);
 	}
 }

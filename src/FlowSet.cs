@@ -3,6 +3,36 @@ using System.Collections.Generic;
 
 internal partial class FlowSet
 {
+    private FlowSet parent;
+    private List<FlowSet> children = new List<FlowSet>();
+
+    public FlowSet(FlowSet parent)
+    {
+        this.parent = parent;
+    }
+
+    public FlowSet ty() => parent;
+
+    public void ty(FlowSet parent) => this.parent = parent;
+
+    public FlowSet ty(int index) => children[index];
+
+    public int ejr() => children.Count;
+
+    public virtual void Add(FlowSet node) => children.Add(node);
+
+    public virtual void Replace(FlowSet oldNode, FlowSet newNode) => children[children.IndexOf(oldNode)] = newNode;
+
+    /// <summary>
+    /// Puts node in this node's place under the parent and makes this node the child of node.
+    /// </summary>
+    public void tz(FlowSet node)
+    {
+        parent.Replace(this, node);
+        node.Add(this);
+        parent = node;
+    }
+
     /// <summary>
     /// Lazily yields the direct children only, not deeper descendants.
     /// </summary>

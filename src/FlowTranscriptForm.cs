@@ -13,6 +13,7 @@ using SharedUtils.Utils;
 using PacketParser;
 using PacketParser.Packets;
 using PacketParser.Utils;
+using FlowUtils;
 
 public sealed partial class FlowTranscriptForm : Form
 {
@@ -131,13 +132,13 @@ public sealed partial class FlowTranscriptForm : Form
             StringTable.Get(-1748540279),
             this.RemoteEndPoint.Port.ToString()
         });
-        this.LocalPortLabel.Text = NetworkExtensions.ToDualTimeString(((IFlow)this.Flow).ComputeStatus());
+        this.LocalPortLabel.Text = NetworkExtensions.ToDualTimeString(((IFlow)this.Flow).GetStartTime());
         this.ByteCountLabel.Text = NetworkExtensions.ToDualTimeString(this.Flow.GetEndTime());
         this.RemotePortLabel.Text = this.Flow.Duration.ToString();
         this.DurationValueLabel.Text = this.Flow.GetTotalBytes().ToString();
-        Tuple<string, double> tuple = this.Flow.GetProtocolIdentifier().GetBestGuess();
+        Tuple<string, double> tuple = this.Flow.GetFrameSink().GetBestMatch();
         if (tuple != null && tuple.Item1 != null) {
-            this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + SortedRecordEnumerables.RoundValue(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
+            this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
         }
         else {
             this.IdentificationLabel.Text = string.Empty;
@@ -166,25 +167,30 @@ public sealed partial class FlowTranscriptForm : Form
         this.TranscriptBox.Select();
         this.DragImage.HandleCreated += this.OnDragImageHandleCreated;
     }
-    private IEnumerable<PacketRecord> EnumeratePackets(FlowUtils.FiveTuple fiveTuple)
+    /// <summary>
+    /// Re-reads one flow's packets from its files; without a Flow it yields nothing.
+    /// </summary>
+    private IEnumerable<PacketRecord> GetPackets(FiveTuple fiveTuple)
     {
-        foreach (IPacket current in this.Flow.AcceptIPacket(new HashSet<IPacket.PacketType>
+        if (Flow != null)
         {
-            IPacket.PacketType.Network
-        }))
-        {
-            // One frame can hold more than one IP packet (for example tunneled ones), so each is
-            // yielded as its own record.
-            foreach (IPPacket ipPacket in current.GetChildPacketsPlusOwn(null).OfType<IPPacket>())
+            List<PacketPipeline> pipelines = new List<PacketPipeline>();
+            FilterSet<FiveTuple> filter = new FilterSet<FiveTuple>(true);
+            // A null tuple means the window's own flow.
+            if (fiveTuple == null)
+                filter.Add(Flow.FiveTuple);
+            else
+                filter.Add(fiveTuple);
+            foreach (CaptureFile file in Flow.GetFileRanges().Keys)
             {
-                IpPacketTransportChild transportChild = ipPacket.GetTPDUpacket(null);
-                PacketRecord item = new PacketRecord(current, transportChild.PayloadPacket, transportChild.Length, current.DatePacketArrival);
-                // A null five-tuple yields every IP packet; otherwise only packets whose
-                // five-tuple equals it.
-                if (fiveTuple == null || !(fiveTuple != ipPacket.GetFiveTuple(false))) {
-                    yield return item;
-                }
+                // Each file is read only between the flow's first and last packet positions there.
+                SortedList<long, long> ranges = new SortedList<long, long>();
+                ranges.Add(Flow.GetFileRanges()[file].GetEarliest().GetOffset(), Flow.GetFileRanges()[file].GetLatest().GetOffset());
+                pipelines.Add(new PacketPipeline(file, filter, ranges, false, false));
             }
+            // Merges the per-file pipelines into one time-ordered stream.
+            foreach (PacketRecord packet in SortedRecordEnumerables.GetOrderedRecords(pipelines, 1024, null))
+                yield return packet;
         }
     }
     private void RenderTranscript()
@@ -197,32 +203,32 @@ public sealed partial class FlowTranscriptForm : Form
             this.TranscriptBox.Clear();
             int shown = 0;
             int limit = (int)this.LimitBox.Value;
-            foreach (PacketRecord record in this.EnumeratePackets(null))
+            foreach (PacketRecord record in this.GetPackets(null))
             {
                 // Empty packets are skipped except in the extra timestamped mode, which still
                 // prints its header rows (direction, hop limit, TCP fields) for packets without
                 // payload.
-                if (record.ByteCount() > 0 || transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Time_Hex_ASCII_Extra)
+                if (record.ByteCount > 0 || transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Time_Hex_ASCII_Extra)
                 {
                     StringBuilder stringBuilder = new StringBuilder();
                     // Bytes of this packet that fall past the end of the session buffer; clamped
                     // to zero below so only bytes actually held are rendered. Example: sequence
                     // 90, 20 bytes, buffer of 100 gives overflow 10 and payloadLength 10.
-                    int overflow = record.GetSequence() + record.ByteCount() - record.GetSession().GetBytes().Length;
+                    int overflow = record.GetSequence() + record.ByteCount - record.GetSession().GetPayload().Length;
                     if (overflow < 0)
                     {
                         overflow = 0;
                     }
-                    int payloadLength = record.ByteCount() - overflow;
+                    int payloadLength = record.ByteCount - overflow;
                     if (payloadLength > 0)
                     {
                         if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Ascii)
                         {
-                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetBytes(), record.GetSequence(), payloadLength, true));
+                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), record.GetSequence(), payloadLength, true));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.UTF8)
                         {
-                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetSession().GetBytes(), record.GetSequence(), payloadLength));
+                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetSession().GetPayload(), record.GetSequence(), payloadLength));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Hex)
                         {
@@ -234,7 +240,7 @@ public sealed partial class FlowTranscriptForm : Form
                             int lineWidth = bytesPerLine * 2 + bytesPerLine - 1;
                             for (int i = record.GetSequence(); i < record.GetSequence() + payloadLength; i++)
                             {
-                                stringBuilder.Append(record.GetSession().GetBytes()[i].ToString(StringTable.Get(-1748557442)));
+                                stringBuilder.Append(record.GetSession().GetPayload()[i].ToString(StringTable.Get(-1748557442)));
                                 // Measured from lineStart rather than the whole builder so each
                                 // line wraps independently of earlier output.
                                 if (stringBuilder.Length - lineStart >= lineWidth)
@@ -311,7 +317,7 @@ public sealed partial class FlowTranscriptForm : Form
                                             // the raw flag value.
                                             if (tcpPacket == null)
                                             {
-                                                value += StringTable.Get(-1748556034) + record.GetTcpFlags().FlagsRaw.ToString(StringTable.Get(-1748557442));
+                                                value += StringTable.Get(-1748556034) + record.GetTransportPacket().FlagsRaw.ToString(StringTable.Get(-1748557442));
                                             }
                                             else
                                             {
@@ -337,10 +343,10 @@ public sealed partial class FlowTranscriptForm : Form
                                     StringBuilder stringBuilder2 = new StringBuilder(value.PadRight(timeString.Length + 2, ' '));
                                     // A row holds at most 16 bytes and never reads past the buffer
                                     // end or the clamped payload end.
-                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetBytes().Length - j), record.GetSequence() + payloadLength - j);
+                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetPayload().Length - j), record.GetSequence() + payloadLength - j);
                                     for (int k = 0; k < rowLength; k++)
                                     {
-                                        stringBuilder2.Append(record.GetSession().GetBytes()[j + k].ToString(StringTable.Get(-1748557442)));
+                                        stringBuilder2.Append(record.GetSession().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
                                         if (k % 2 == 1)
                                         {
                                             stringBuilder2.Append(' ');
@@ -350,7 +356,7 @@ public sealed partial class FlowTranscriptForm : Form
                                     // lines up on a short last row. With 16 bytes: 32 hex digits +
                                     // 8 spaces + label width + 3.
                                     stringBuilder2 = new StringBuilder(stringBuilder2.ToString().PadRight(bytesPerRow * 2 + bytesPerRow / 2 + timeString.Length + 3, ' '));
-                                    stringBuilder2.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetBytes(), j, rowLength, false));
+                                    stringBuilder2.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), j, rowLength, false));
                                     stringBuilder.AppendLine(stringBuilder2.ToString());
                                 }
                                 else
@@ -437,7 +443,7 @@ public sealed partial class FlowTranscriptForm : Form
     private void OnImageDoubleClick(object sender, EventArgs e)
     {
         CaptureFile captureFile = null;
-        SortedRecordEnumerables.GetTaggedItem<CaptureFile>(sender as Control, out captureFile, this.DragImage.Tag as CaptureFile);
+        SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out captureFile, this.DragImage.Tag as CaptureFile);
         this.ShellHost.StartProcess(captureFile, null);
     }
     private void OnImageMouseEnter(object sender, EventArgs e)
@@ -467,6 +473,23 @@ public sealed partial class FlowTranscriptForm : Form
         this.TranscriptBox.Focus();
     }
     /// <summary>
+    /// Writes the flow's packets to a capture file off the UI thread; the drag image then offers
+    /// that file for dragging and opening.
+    /// </summary>
+    private void OnDragImageHandleCreated(object sender, EventArgs e)
+    {
+        System.Threading.Tasks.Task.Run(() => {
+            CaptureFile captureFile = CaptureFile.OpenFromFlows(new IFlowListener[] { this.Flow }, null, null);
+            this.DragImage.BeginInvoke(new Action(() => {
+                this.DragImage.Tag = captureFile;
+                this.DragImage.Image = ImageResources.GetBitmap6();
+            }));
+        });
+    }
+    // Time texts handed to the TCP session, in the form the window shows the flow's times.
+    private static string FormatSessionStartTime(DateTime time) => NetworkExtensions.ToDualTimeString(time);
+    private static string FormatSessionTime(DateTime time) => NetworkExtensions.ToDualTimeString(time);
+    /// <summary>
     /// Writes one direction of a TCP flow, reassembled from the captured segments, to a new file
     /// that replaces any existing one. Throws for non-TCP flows.
     /// </summary>
@@ -492,7 +515,7 @@ public sealed partial class FlowTranscriptForm : Form
         // Large buffer and sequential-scan hint because the file is written front to back once.
         using (FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read, 524288, FileOptions.SequentialScan))
         {
-            foreach (PacketRecord record in this.EnumeratePackets(null)) {
+            foreach (PacketRecord record in this.GetPackets(null)) {
                 // Keeps only packets from the chosen side: sent by the initiator for the client
                 // stream, by the other endpoint otherwise.
                 if (record.GetSourceEndPoint().Equals(this.Flow.InitiatingEndPoint) == clientToServer)

@@ -12,9 +12,14 @@ public string Name
         get { return StringTable.aun(-1748562653); }
     }
 
+public string GetName()
+    {
+        return Name;
+    }
+
 public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int orderNumber)
     {
-        return new FrequencyEnumerator(-2) { data = data, offset = offset, length = length, direction = direction, orderNumber = orderNumber };
+        return GetIndices(orderNumber, direction, data, offset, length);
     }
 
 public bool IsEnabled

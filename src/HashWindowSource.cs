@@ -16,11 +16,14 @@ public string Name
         get { return StringTable.aun(-1748563044); }
     }
 
+public string GetName()
+    {
+        return Name;
+    }
+
 public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int orderNumber)
     {
-        // -2 is passed as the enumerator's initial state; owner gives it access to maxSlots and
-        // slotExponent.
-        return new HashWindowEnumerator(-2) { owner = this, data = data, length = length, orderNumber = orderNumber };
+        return GetIndices(orderNumber, direction, data, offset, length);
     }
 
 public bool IsEnabled

@@ -16,6 +16,8 @@ sealed class HistogramUpdater : IIndexSource
 
 	public string Key { get { return DNA.TINY_3_HASH; } }
 
+	public string GetName() { return Key; }
+
 	public bool IsEnabled { get { return true; } }
 
 	/// <summary>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -124,14 +126,14 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     public string GetServiceName()
     {
         // Without a range entry, the address is passed to MaskAddress with -1.
-        return serviceInfo != null ? serviceInfo.dpi.dps() : IpNetworkHelper.MaskAddress(address, -1);
+        return serviceInfo != null ? serviceInfo.Subnet.FormatNotation() : IpNetworkHelper.MaskAddress(address, -1);
     }
 
     public IEnumerable<ushort> EnumerateTcpSourcePorts()
     {
         return new PortEnumerator(-2)
         {
-            chc = this
+            owner = this
         };
     }
 
@@ -139,7 +141,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     {
         return new AltSetKeyEnumerator(-2)
         {
-            chi = this
+            owner = this
         };
     }
 
@@ -151,7 +153,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         var num = 0L;
         foreach (var item in flows ?? Enumerable.Empty<IFlowListener>())
         {
-            num += item.__n4535ec35d85967ff9abfa3bf();
+            num += item.GetFrameCount();
         }
         return num;
     }
@@ -391,7 +393,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
                 {
                     continue;
                 }
-                var valueTuple = item.__nf63f0bd108df56b088244f24().__n65cabe9e8052ab0bbc6a4d26();
+                var valueTuple = item.GetFrameSink().GetBestMatch();
                 // Guesses with a second value of 9.9 or more are ignored; the first item is the
                 // application name.
                 if (valueTuple == null || valueTuple.Item2 >= 9.9)
@@ -458,18 +460,18 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     {
         if (packet.GetSourceEndPoint().Address.Equals(address))
         {
-            if (packet.GetSession().cih().dgm() < firstSeen)
+            if (packet.GetSession().GetHeader().GetTimestamp() < firstSeen)
             {
-                firstSeen = packet.GetSession().cih().dgm();
+                firstSeen = packet.GetSession().GetHeader().GetTimestamp();
             }
-            if (packet.GetSession().cih().dgm() > lastSeen)
+            if (packet.GetSession().GetHeader().GetTimestamp() > lastSeen)
             {
-                lastSeen = packet.GetSession().cih().dgm();
+                lastSeen = packet.GetSession().GetHeader().GetTimestamp();
             }
         }
         // Only a UDP flow whose count is exactly 2 and that was started by another host is used to
         // classify the port this host answered from.
-        if (flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.Udp && flow.__n4535ec35d85967ff9abfa3bf() == 2L &&
+        if (flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.Udp && flow.GetFrameCount() == 2L &&
             flow.InitiatingEndPoint != null && !flow.InitiatingEndPoint.Address.Equals(address) &&
             packet.GetSourceEndPoint().Address.Equals(address))
         {
@@ -482,7 +484,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
                 udpServerPorts ??= new HashSet<ushort>();
                 udpServerPorts.Add(num);
             }
-            else if (packet.GetSourceEndPoint().Port < packet.__n375cacd4c91a1628f02e69af().Port)
+            else if (packet.GetSourceEndPoint().Port < packet.DestinationEndPoint.Port)
             {
                 if (udpServerPorts == null)
                 {
@@ -502,7 +504,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         }
         // Packets with no bytes only feed the SYN window and TCP server-port statistics, and only
         // while the flow has carried no application data.
-        if (packet.ByteCount() == 0)
+        if (packet.ByteCount == 0)
         {
             if (flow.ApplicationLayerDataBytes == 0L &&
                 flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.Tcp &&
@@ -549,7 +551,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
             RecordFlow((IFlowListener) flow);
             if (packet.GetSourceEndPoint().Address.Equals(address))
             {
-                bytesOut += packet.ByteCount();
+                bytesOut += packet.ByteCount;
                 if (hopLimitCounts == null)
                 {
                     hopLimitCounts = new long[256];
@@ -558,9 +560,9 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
                 hopLimitCounts[packet.GetIpPacket().HopLimit]++;
                 return;
             }
-            if (packet.__n375cacd4c91a1628f02e69af().Address.Equals(address))
+            if (packet.DestinationEndPoint.Address.Equals(address))
             {
-                bytesIn += packet.ByteCount();
+                bytesIn += packet.ByteCount;
             }
         }
     }
@@ -581,13 +583,13 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         {
             return;
         }
-        if (((IFlow) flow).__n99d9ab7fe8ce5dfa2a474fa8() < firstSeen)
+        if (((IFlow) flow).GetStartTime() < firstSeen)
         {
-            firstSeen = ((IFlow) flow).__n99d9ab7fe8ce5dfa2a474fa8();
+            firstSeen = ((IFlow) flow).GetStartTime();
         }
-        if (flow.__na503d901657decda9d58123b() > lastSeen)
+        if (flow.GetEndTime() > lastSeen)
         {
-            lastSeen = flow.__na503d901657decda9d58123b();
+            lastSeen = flow.GetEndTime();
         }
         // When this host initiated the flow it is the client, so client bytes count as outgoing
         // and server bytes as incoming, and the reverse otherwise. Requires InitiatingEndPoint to
@@ -628,4 +630,217 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     {
         return NetworkExtensions.CompareAddresses(address, other.address);
     }
+}
+
+public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEqualityComparer<HostStatistics>, IComparable<HostStatistics>
+{
+	private sealed partial class PortEnumerator : IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
+	{
+		internal HostStatistics owner;
+		private int state;
+		private int initialThreadId;
+		private ushort current;
+		private HashSet<ushort>.Enumerator portEnumerator;
+
+		ushort IEnumerator<ushort>.Current => current;
+
+		object IEnumerator.Current => current;
+
+		private void DisposePortEnumerator()
+		{
+			state = -1;
+			portEnumerator.Dispose();
+		}
+
+		void IDisposable.Dispose()
+		{
+			if (state == -3 || state == 1)
+			{
+				DisposePortEnumerator();
+			}
+		}
+
+		void IEnumerator.Reset()
+		{
+			throw new NotSupportedException();
+		}
+
+		IEnumerator<ushort> IEnumerable<ushort>.GetEnumerator()
+		{
+			// The first enumeration on the creating thread reuses this object, as a compiled
+			// iterator does; any other gets a fresh one.
+			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId)
+			{
+				state = 0;
+				return this;
+			}
+			return new PortEnumerator(0) { owner = owner };
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return ((IEnumerable<ushort>)this).GetEnumerator();
+		}
+
+		[DebuggerHidden]
+		public PortEnumerator(
+			int state)
+		{
+			this.state = state;
+			this.initialThreadId = Environment.CurrentManagedThreadId;
+		}
+
+		bool IEnumerator.MoveNext()
+		{
+			bool handled = false;
+			try
+			{
+				HostStatistics owner = this.owner;
+				switch (this.state)
+				{
+					case 0:
+						this.state = -1;
+						if (owner.tcpSourcePorts == null)
+						{
+							handled = true;
+							return false;
+						}
+						this.portEnumerator = owner.tcpSourcePorts.GetEnumerator();
+						this.state = -3;
+						break;
+
+					case 1:
+						this.state = -3;
+						break;
+
+					default:
+						handled = true;
+						return false;
+				}
+				if (this.portEnumerator.MoveNext())
+				{
+					this.current = this.portEnumerator.Current;
+					this.state = 1;
+					handled = true;
+					return true;
+				}
+				this.DisposePortEnumerator();
+				this.portEnumerator = default(HashSet<ushort>.Enumerator);
+				handled = true;
+				return false;
+			}
+			finally
+			{
+				if (!handled)
+				{
+					((IDisposable)this).Dispose();
+				}
+			}
+		}
+	}
+
+	private sealed partial class AltSetKeyEnumerator : IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
+	{
+		internal HostStatistics owner;
+		private int state;
+		private int initialThreadId;
+		private ushort current;
+		private HashSet<ushort>.Enumerator portEnumerator;
+
+		ushort IEnumerator<ushort>.Current => current;
+
+		object IEnumerator.Current => current;
+
+		private void DisposePortEnumerator()
+		{
+			state = -1;
+			portEnumerator.Dispose();
+		}
+
+		void IDisposable.Dispose()
+		{
+			if (state == -3 || state == 1)
+			{
+				DisposePortEnumerator();
+			}
+		}
+
+		void IEnumerator.Reset()
+		{
+			throw new NotSupportedException();
+		}
+
+		IEnumerator<ushort> IEnumerable<ushort>.GetEnumerator()
+		{
+			// The first enumeration on the creating thread reuses this object, as a compiled
+			// iterator does; any other gets a fresh one.
+			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId)
+			{
+				state = 0;
+				return this;
+			}
+			return new AltSetKeyEnumerator(0) { owner = owner };
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return ((IEnumerable<ushort>)this).GetEnumerator();
+		}
+
+		[DebuggerHidden]
+		public AltSetKeyEnumerator(
+			int state)
+		{
+			this.state = state;
+			this.initialThreadId = Environment.CurrentManagedThreadId;
+		}
+
+		bool IEnumerator.MoveNext()
+		{
+			bool handled = false;
+			try
+			{
+				HostStatistics owner = this.owner;
+				switch (this.state)
+				{
+					case 0:
+						this.state = -1;
+						if (owner.udpServerPorts == null)
+						{
+							handled = true;
+							return false;
+						}
+						this.portEnumerator = owner.udpServerPorts.GetEnumerator();
+						this.state = -3;
+						break;
+
+					case 1:
+						this.state = -3;
+						break;
+
+					default:
+						handled = true;
+						return false;
+				}
+				if (this.portEnumerator.MoveNext())
+				{
+					this.current = this.portEnumerator.Current;
+					this.state = 1;
+					handled = true;
+					return true;
+				}
+				this.DisposePortEnumerator();
+				this.portEnumerator = default(HashSet<ushort>.Enumerator);
+				handled = true;
+				return false;
+			}
+			finally
+			{
+				if (!handled)
+				{
+					((IDisposable)this).Dispose();
+				}
+			}
+		}
+	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using FlowUtils;
 using PacketParser.Packets;
@@ -39,6 +40,15 @@ public interface IFlow
 
     DateTime GetStartTime();
 
+    DateTime GetEndTime();
+
+    long GetFrameCount();
+
+    /// <summary>
+    /// Finishes the flow's payload inspection; the protocol guess is kept.
+    /// </summary>
+    void Refresh();
+
     /// <summary>
     /// The reverse flag selects which side's view the returned key is computed for.
     /// </summary>
@@ -55,9 +65,23 @@ public interface IFlowListener : IFlow
     void Unsubscribe(FlowPopularityTracker.StateChangeHandler handler);
 
     void Subscribe(IFlowListener listener);
+
+    ConversationFlow GetFlow();
+
+    IFrameSink GetFrameSink();
+
+    SortedList<CaptureFile, PacketRangeTracker> GetFileRanges();
 }
 
 public interface IEndPointSource
 {
-    IPEndPoint GetEndPoint();
+    IPEndPoint GetSourceEndPoint();
+
+    FiveTuple GetFiveTuple();
+
+    ITransportLayerPacket GetTransportPacket();
+
+    int GetPayloadLength();
+
+    DateTime GetTimestamp();
 }

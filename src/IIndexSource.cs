@@ -1,5 +1,6 @@
 using FlowUtils;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -12,4 +13,43 @@ public interface IIndexSource
     /// the flow.
     /// </summary>
     IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber);
+
+    /// <summary>
+    /// Names the source's codec in a protocol model.
+    /// </summary>
+    string GetName();
+}
+
+/// <summary>
+/// What the index sources' hand-written iterators share: their state, Current and the enumerable
+/// plumbing. Each iterator's MoveNext is its own; Bind copies the arguments that the creating
+/// method stored into the fields that MoveNext reads, so each enumeration starts from them.
+/// </summary>
+internal abstract class IndexIterator : IEnumerable<int>, IEnumerator<int>
+{
+    protected int state;
+    protected int current;
+    protected int initialThreadId;
+
+    public int Current { get { return current; } }
+
+    object IEnumerator.Current { get { return current; } }
+
+    bool IEnumerator.MoveNext() { return false; }
+
+    public void Dispose() { }
+
+    public void Reset() { throw new NotSupportedException(); }
+
+    public IEnumerator<int> GetEnumerator()
+    {
+        IndexIterator iterator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : (IndexIterator)MemberwiseClone();
+        iterator.state = 0;
+        iterator.Bind();
+        return iterator;
+    }
+
+    IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+    protected virtual void Bind() { }
 }

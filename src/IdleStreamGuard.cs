@@ -28,6 +28,8 @@ internal sealed partial class IdleStreamGuard
 
 		private List<byte> pending;
 
+		private bool messageEnded;
+
 		public override bool CanRead
 		{
 			get
@@ -221,6 +223,46 @@ internal sealed partial class IdleStreamGuard
 			Close();
 			base.Dispose();
 		}
+
+		internal bool IsActive()
+		{
+			return isOpen;
+		}
+
+		/// <summary>
+		/// Reads one block into the buffer and returns its length. The zero length byte that ends
+		/// the message, or the end of the base stream, gives 0, and so does every call after it.
+		/// </summary>
+		internal int ReadChunk(byte[] buffer)
+		{
+			int length = messageEnded ? 0 : inner.ReadByte();
+			if (length <= 0)
+			{
+				messageEnded = true;
+				return 0;
+			}
+			for (int read = 0, count; read < length; read += count)
+			{
+				count = inner.Read(buffer, read, length - read);
+				if (count <= 0)
+				{
+					throw new EndOfStreamException();
+				}
+			}
+			return length;
+		}
+
+		/// <summary>
+		/// Hands this reader to the action and closes it afterwards, so the rest of the message is
+		/// drained.
+		/// </summary>
+		internal void Consume(Action<Stream> action)
+		{
+			using (this)
+			{
+				action(this);
+			}
+		}
 	}
 
 	public sealed class StreamTimeoutException : IOException
@@ -273,7 +315,7 @@ internal sealed partial class IdleStreamGuard
 	{
 		if (lastActivity.Add(idleLimit) < DateTime.Now)
 		{
-			ok.dly("Watchdog Timeout");
+			SharedUtils.Logger.Log("Watchdog Timeout", SharedUtils.Logger.EventLogEntryType.Information, false);
 			Shutdown();
 		}
 	}
@@ -316,7 +358,7 @@ internal sealed partial class IdleStreamGuard
 	/// </summary>
 	public void Shutdown()
 	{
-		ok.dly("Enter Dispose()");
+		SharedUtils.Logger.Log("Enter Dispose()", SharedUtils.Logger.EventLogEntryType.Information, false);
 		isOpen = false;
 		if (watchdog != null)
 		{

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 internal sealed partial class IndexedTable : IIndexSource
 {
@@ -37,6 +39,8 @@ internal sealed partial class IndexedTable : IIndexSource
     get { return StringTable.aun(-1748562911); }
   }
 
+  public string GetName() { return Description; }
+
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
                                            Codec.FlowDirection direction, int layer)
@@ -52,4 +56,50 @@ internal sealed partial class IndexedTable : IIndexSource
   }
 
   #endregion Properties
+
+  private sealed partial class IndexedTableIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  {
+    internal IndexedTable owner, cvi;
+    internal int length, cvk, packetNumber, cvf;
+    internal Codec.FlowDirection tableIndex, cvh;
+
+    protected override void Bind() { owner = cvi; length = cvk; tableIndex = cvh; packetNumber = cvf; }
+
+    [DebuggerHidden]
+    public IndexedTableIterator(
+      int state)
+    {
+      this.state = state;
+      this.initialThreadId = Environment.CurrentManagedThreadId;
+    }
+
+    bool IEnumerator.MoveNext()
+    {
+      IndexedTable owner = this.owner;
+      if (this.state == 0)
+      {
+        this.state = -1;
+        if (this.packetNumber >= 4)
+        {
+          return false;
+        }
+        if (this.tableIndex == 0)
+        {
+          // Table index 0 yields nothing.
+          return false;
+        }
+        // Each packet number takes a band of maxSize values above the threshold for the
+        // table index, and the scaled length picks the place inside the band.
+        this.current = owner.thresholds[this.tableIndex] + this.packetNumber * owner.maxSize + owner.ScaleSize(this.length);
+        this.state = 1;
+        return true;
+      }
+      if (this.state != 1)
+      {
+        return false;
+      }
+      this.state = -1;
+      return false;
+    }
+  }
 }

@@ -5,6 +5,19 @@ using System.Linq;
 
 internal sealed partial class KeyedBytesIndexer : IIndexSource
 {
+    private bool isStarted, isReset, isPrimed, isFinished;
+    private readonly byte[] rightBuffer = new byte[5], leftBuffer = new byte[5];
+
+    public string GetName() { return "KeyedBytesIndexer"; }
+
+    /// <summary>
+    /// How far apart two byte values are, kept below half the vector size.
+    /// </summary>
+    private int GetBoundedDistance(byte a, byte b)
+    {
+        return Math.Min(Math.Abs(a - b), Codec.CodecLimits.GetVectorSize() / 2 - 1);
+    }
+
     /// <summary>
     /// Each direction remembers up to five bytes of its first packet and compares them with its
     /// second packet; after that it yields nothing.

@@ -213,7 +213,7 @@ public sealed partial class MainForm : Form
         ConversationFlow conversationFlow = flow as ConversationFlow;
         if (conversationFlow != null)
         {
-            Tuple<string, double> guess = conversationFlow.GetProtocolGuesser().GetBestGuess();
+            Tuple<string, double> guess = conversationFlow.GetFrameSink().GetBestMatch();
             if (guess != null && guess.Item2 < 9.9)
             {
                 // A TCP flow whose SYN was never seen gets a protocol label only on a stronger
@@ -222,7 +222,7 @@ public sealed partial class MainForm : Form
                 if (flow.FiveTuple.Protocol != IPv4Packet.RFC1700Protocols.TCP || flow.Flags.Synchronize || guess.Item2 < 6.7)
                 {
                     protocol = guess.Item1;
-                    certainty = SortedRecordEnumerables.ScaleCertainty(guess.Item2, 9.9);
+                    certainty = SortedRecordEnumerables.GetPercentageRemaining(guess.Item2, 9.9);
                 }
             }
             // If the protocol contains this marker, it is expected to also contain a comma.
@@ -238,7 +238,7 @@ public sealed partial class MainForm : Form
                 }
                 protocol = protocol.Substring(0, commaIndex).Trim();
             }
-            foreach (CaptureFile file in conversationFlow.GetCaptureFiles().Keys)
+            foreach (CaptureFile file in conversationFlow.GetFileRanges().Keys)
             {
                 fileIds.Append(StringTable.GetString(-1748537597) + file.GetVersion().ToString());
             }
@@ -383,7 +383,7 @@ public sealed partial class MainForm : Form
     {
         // Ids are read from the first bound column of each selected row. Each id is used as an
         // index into the list that filled that grid.
-        return new RowIndexEnumerable(-2) { Grid = grid };
+        return grid.SelectedRows.Cast<DataGridViewRow>().Select(row => (int)((DataRowView)row.DataBoundItem).Row.ItemArray[0]);
     }
 
     private IEnumerable<IFlowListener> GetSelectedFlows()
@@ -533,7 +533,7 @@ public sealed partial class MainForm : Form
         }
     }
 
-    private void OnClearClick(object sender, EventArgs e)
+    private void OnQuitClick(object sender, EventArgs e)
     {
         ClearAll();
         CaptureFile.ClearCache();
@@ -579,6 +579,15 @@ public sealed partial class MainForm : Form
         }
         this.Cursor = Cursors.Default;
         jobState = JobState.Ready;
+    }
+
+    /// <summary>
+    /// A remote flow could not be fetched because its connection had closed; the wait cursor that
+    /// the caller left is reset.
+    /// </summary>
+    internal void RecoverFromTimeout()
+    {
+        this.Cursor = Cursors.Default;
     }
 
     private void OnSaveSelectedClick(object sender, EventArgs e)
@@ -691,7 +700,7 @@ public sealed partial class MainForm : Form
         FlowListForm form = new FlowListForm();
         if (form.ShowDialog(this) == DialogResult.OK)
         {
-            MessageBox.Show(StringTable.GetString(-1748534937));
+            SelectFlowsByTuple(form.GetFlowTuples(), false, true);
         }
     }
 

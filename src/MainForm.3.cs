@@ -34,12 +34,12 @@ public sealed partial class MainForm : Form {
 
 	private void OnPreviewOpenClick(object sender, EventArgs e) {
 		CaptureFile fileWrap = null;
-		SortedRecordEnumerables.GetTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
+		SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
 		StartProcess(fileWrap, null);
 	}
 	private void OnPreviewMouseClick(object sender, MouseEventArgs e) {
 		CaptureFile fileWrap = null;
-		SortedRecordEnumerables.GetTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
+		SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
 		StartProcess(fileWrap, null);
 	}
 
@@ -47,7 +47,7 @@ public sealed partial class MainForm : Form {
 		if (this.importDialog.ShowDialog() == DialogResult.OK) {
 			string fileName = this.importDialog.FileName;
 			CaptureFile fileWrap = null;
-			SortedRecordEnumerables.GetMenuTag<CaptureFile>(GridMenu, out fileWrap, previewBox.Tag as CaptureFile);
+			SortedRecordEnumerables.FindToolStripTag<CaptureFile>(GridMenu, out fileWrap, previewBox.Tag as CaptureFile);
 			if (fileWrap != null && File.Exists(fileName)) {
 				// Here the chosen file is the program, and the capture's path is passed to it as
 				// the argument.
@@ -107,7 +107,7 @@ public sealed partial class MainForm : Form {
 
 	private void OnCopyFileClick(object sender, EventArgs e) {
 		CaptureFile file = null;
-		SortedRecordEnumerables.GetItemTag<CaptureFile>(sender as ToolStripItem, out file, previewBox.Tag as CaptureFile);
+		SortedRecordEnumerables.FindToolStripItemTag<CaptureFile>(sender as ToolStripItem, out file, previewBox.Tag as CaptureFile);
 		if (file != null && file.GetFile() != null && file.GetFile().FullName!=null) {
 			string text = file.GetFile().FullName;
 			StringCollection sc=new StringCollection();
@@ -130,17 +130,17 @@ public sealed partial class MainForm : Form {
 			jobState = JobState.Sorting;
 			if (sender == SessionGrid) {
 				MarkedIds.Clear();
-				foreach (int i in GetSelectedRowsIndices((DataGridView)sender)) {
+				foreach (int i in GetSelectedRowIds((DataGridView)sender)) {
 					MarkedIds.Add(i);
 				}
 			} else if(sender==HostGrid) {
 				PinnedIds.Clear();
-				foreach (int i in GetSelectedRowsIndices((DataGridView)sender)) {
+				foreach (int i in GetSelectedRowIds((DataGridView)sender)) {
 					PinnedIds.Add(i);
 				}
 			} else if (sender == hostGrid) {
 				HiddenIds.Clear();
-				foreach (int i in GetSelectedRowsIndices((DataGridView)sender)) {
+				foreach (int i in GetSelectedRowIds((DataGridView)sender)) {
 					HiddenIds.Add(i);
 				}
 			}
@@ -157,13 +157,13 @@ public sealed partial class MainForm : Form {
 			dg.ClearSelection();
 			if (dg == SessionGrid) {
 				if(MarkedIds.Count>0)
-					this.SelectDataGridViewByIdsAddToFilter(new FlowFilter(this.MarkedIds.Contains), dg, false);
+					this.SelectMatchingRows(new FlowFilter(this.MarkedIds.Contains), dg, false);
 			} else if (dg == hostGrid) {
 				if (HiddenIds.Count > 0)
-					this.SelectDataGridViewByIdsAddToFilter(new FlowFilter(this.HiddenIds.Contains), dg, false);
+					this.SelectMatchingRows(new FlowFilter(this.HiddenIds.Contains), dg, false);
 			} else if (dg == HostGrid) {
 				if (PinnedIds.Count > 0)
-					this.SelectDataGridViewByIdsAddToFilter(new FlowFilter(this.PinnedIds.Contains), dg, false);
+					this.SelectMatchingRows(new FlowFilter(this.PinnedIds.Contains), dg, false);
 			}
 		}
 	}
@@ -176,7 +176,7 @@ public sealed partial class MainForm : Form {
 				// requires that cell to hold a boxed int.
 				int i = (int)SessionGrid.Rows[hti.RowIndex].Cells[0].Value;
 				IFlowListener flow = Sessions[i];
-				this.CreateDetailsHandler(flow).Invoke(sender, e);
+				this.CreateDetailHandler(flow).Invoke(sender, e);
 			}
 		}
 	}
@@ -216,13 +216,13 @@ public sealed partial class MainForm : Form {
 		for (int c = 1; c < row.Cells.Count; c++) {
 			object o = row.Cells[c].Value;
 			if (CanFilterValue(o)) {
-				tooltip.DropDownItems.Add(dgFlows.Columns[c].Name + " = " + (o == null ? null : o.ToString()), null, this.CreateColumnFilterHandler(dgFlows, c, o, ColumnCompareMode.FilterEquals));
+				tooltip.DropDownItems.Add(dgFlows.Columns[c].Name + " = " + (o == null ? null : o.ToString()), null, this.CreateCellFilterHandler(dgFlows, c, o, ColumnCompareMode.If_Equal));
 			}
 			// Strings are left out of the "<" and ">" items even though they are IComparable.
 			// Those items are for ordered values such as numbers.
 			if (o is IComparable && !(o is String)) {
-				tooltip.DropDownItems.Add(dgFlows.Columns[c].Name + " < " + (o == null ? null : o.ToString()), null, this.CreateColumnFilterHandler(dgFlows, c, o, ColumnCompareMode.FilterLessThan));
-				tooltip.DropDownItems.Add(dgFlows.Columns[c].Name + " > " + (o == null ? null : o.ToString()), null, this.CreateColumnFilterHandler(dgFlows, c, o, ColumnCompareMode.FilterBigger));
+				tooltip.DropDownItems.Add(dgFlows.Columns[c].Name + " < " + (o == null ? null : o.ToString()), null, this.CreateCellFilterHandler(dgFlows, c, o, ColumnCompareMode.If_Less_Than));
+				tooltip.DropDownItems.Add(dgFlows.Columns[c].Name + " > " + (o == null ? null : o.ToString()), null, this.CreateCellFilterHandler(dgFlows, c, o, ColumnCompareMode.If_Greater_Than));
 			}
 		}
 	}
@@ -260,7 +260,7 @@ public sealed partial class MainForm : Form {
 				DataGridViewRow row = SessionGrid.Rows[hti.RowIndex];
 				int i = (int)row.Cells[0].Value;
 				IFlowListener flow = Sessions[i];
-				flowGridMenu.Items.Add("Flow Details", null, this.CreateDetailsHandler(flow));
+				flowGridMenu.Items.Add("Flow Details", null, this.CreateDetailHandler(flow));
 				flowGridMenu.Items.Add(new ToolStripSeparator());
 				ToolStripMenuItem srcToDst = new ToolStripMenuItem("Src -> Dst"), dstToSrc = new ToolStripMenuItem("Dst -> Src");
 				flowGridMenu.Items.Add(srcToDst);
@@ -300,11 +300,11 @@ public sealed partial class MainForm : Form {
 				BuildRowFilterMenu(flowGridMenu, row);
 				flowGridMenu.Items.Add(new ToolStripSeparator());
 				flowGridMenu.Items.Add(new ToolStripMenuItem("Select all", null, this.OnRefreshClick, (Keys.Control | Keys.A)));
-				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.DataGridViewByIp(flow.FiveTuple.EndPointSmall.Address));
+				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateAddressFilterHandler(flow.FiveTuple.EndPointSmall.Address));
 
-				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.DataGridViewByIp(flow.FiveTuple.EndPointBig.Address));
-				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.Protocol + ":" + flow.FiveTuple.EndPointSmall.Port, null, this.DataGridViewByPort(flow.FiveTuple.EndPointSmall.Port, flow.FiveTuple.Protocol));
-				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.Protocol + ":" + flow.FiveTuple.EndPointBig.Port, null, this.DataGridViewByPort(flow.FiveTuple.EndPointBig.Port, flow.FiveTuple.Protocol));
+				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateAddressFilterHandler(flow.FiveTuple.EndPointBig.Address));
+				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.Protocol + ":" + flow.FiveTuple.EndPointSmall.Port, null, this.CreatePortFilterHandler(flow.FiveTuple.EndPointSmall.Port, flow.FiveTuple.Protocol));
+				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.Protocol + ":" + flow.FiveTuple.EndPointBig.Port, null, this.CreatePortFilterHandler(flow.FiveTuple.EndPointBig.Port, flow.FiveTuple.Protocol));
 
 				ToolStripMenuItem deselect = new ToolStripMenuItem("Deselect by Value");
 				flowGridMenu.Items.Add(deselect);
@@ -314,24 +314,24 @@ public sealed partial class MainForm : Form {
 				// These are the standard TCP flag bits: FIN 0x01, SYN 0x02, RST 0x04, PSH 0x08,
 				// ACK 0x10. A plain flag passes its bit as the first argument. The NOT variant
 				// passes it as the second.
-				tcpFlags.DropDownItems.Add("ACK", null, GetFlagFor(0x10, 0));
-				tcpFlags.DropDownItems.Add("NOTACK", null, GetFlagFor(0, 0x10));
+				tcpFlags.DropDownItems.Add("ACK", null, CreateFlagFilterHandler(0x10, 0));
+				tcpFlags.DropDownItems.Add("NOTACK", null, CreateFlagFilterHandler(0, 0x10));
 				
-				tcpFlags.DropDownItems.Add("PSH", null, GetFlagFor(0x8, 0));
-				tcpFlags.DropDownItems.Add("NOTPSH", null, GetFlagFor(0, 0x8));
+				tcpFlags.DropDownItems.Add("PSH", null, CreateFlagFilterHandler(0x8, 0));
+				tcpFlags.DropDownItems.Add("NOTPSH", null, CreateFlagFilterHandler(0, 0x8));
 				
-				tcpFlags.DropDownItems.Add("RST", null, GetFlagFor(0x4, 0));
-				tcpFlags.DropDownItems.Add("NOTRST", null, GetFlagFor(0, 0x4));
+				tcpFlags.DropDownItems.Add("RST", null, CreateFlagFilterHandler(0x4, 0));
+				tcpFlags.DropDownItems.Add("NOTRST", null, CreateFlagFilterHandler(0, 0x4));
 				
-				tcpFlags.DropDownItems.Add("SYN", null, GetFlagFor(0x02, 0));
-				tcpFlags.DropDownItems.Add("NOTSYN", null, GetFlagFor(0, 0x02));
+				tcpFlags.DropDownItems.Add("SYN", null, CreateFlagFilterHandler(0x02, 0));
+				tcpFlags.DropDownItems.Add("NOTSYN", null, CreateFlagFilterHandler(0, 0x02));
 				
-				tcpFlags.DropDownItems.Add("FIN", null, GetFlagFor(0x1, 0));
-				tcpFlags.DropDownItems.Add("NOTFIN", null, GetFlagFor(0, 0x1));
+				tcpFlags.DropDownItems.Add("FIN", null, CreateFlagFilterHandler(0x1, 0));
+				tcpFlags.DropDownItems.Add("NOTFIN", null, CreateFlagFilterHandler(0, 0x1));
 				PacketParser.Packets.TcpPacket.Flags f = flow.Flags;
 				// The last entry is labelled with this flow's own flag combination and uses its
 				// raw flag value.
-				tcpFlags.DropDownItems.Add(f.ToString(), null, EventHandlerByFlags(flow.FlagsRaw, 0));
+				tcpFlags.DropDownItems.Add(f.ToString(), null, CreateFlagFilterHandler(flow.FlagsRaw, (byte)0));
 
 				flowGridMenu.Items.Add(new ToolStripSeparator());
 				MenuHelper.DisableItem(flowGridMenu.Items.Add("Filter event for " + flow.FiveTuple.EndPointSmall.Address?.ToString()));
@@ -364,11 +364,11 @@ public sealed partial class MainForm : Form {
 	}
 
 	/// <summary>
-	/// The capture file cache is cleared before end() runs during shutdown.
+	/// The capture file cache is cleared before ClearAll() runs during shutdown.
 	/// </summary>
 	private void OnFormClosing(object sender, FormClosingEventArgs e) {
 		CaptureFile.ClearCache();
-		end();
+		ClearAll();
 	}
 
 	private void OnCloseClick(object sender, EventArgs e) {
@@ -384,7 +384,7 @@ public sealed partial class MainForm : Form {
 	}
 
 	private void OnOpenNewWindowClick(object sender, EventArgs e) {
-		ChildWindow multiAn = new ChildWindow();
+		MainForm multiAn = new MainForm();
 		multiAn.Show();
 	}
 
@@ -554,7 +554,7 @@ public sealed partial class MainForm : Form {
 				if (filterForm.ShowDialog(this) == DialogResult.OK) {
 					this.jobState = JobState.Ready;
 					dgav.GetGrid().ClearSelection();
-					this.ApplyNewClauses(filterForm.SnapshotFlows(), filterForm.MatchAll());
+					this.SelectFlowsByTimestamps(filterForm.SnapshotFlows(), filterForm.MatchAll());
 				}
 		}
 	}
@@ -569,12 +569,12 @@ public sealed partial class MainForm : Form {
 		ExtractForm form = new ExtractForm();
 		if (form.openFileDialog.ShowDialog() == DialogResult.OK) {
 			// Only the first chosen file is checked against the size limit. Returning early leaves
-			// the current analysis untouched, because end() runs only after the check passes.
+			// the current analysis untouched, because ClearAll() runs only after the check passes.
 			if (!this.CheckSizeLimit(new FileInfo(form.openFileDialog.FileNames[0]).Length, null)) {
 				return;
 			}
 			form.SetInputPath(form.openFileDialog.FileNames[0]);
-			this.end();
+			this.ClearAll();
 			DialogResult drg = form.ShowDialog(this);
 			if (drg == DialogResult.OK) {
 				importState.Names = new string[] { form.GetOutputPath() };
@@ -590,7 +590,7 @@ public sealed partial class MainForm : Form {
 		MessageBox.Show("This software is opensource and can be found on https://github.com/mikweb123456/NetAnalyzer\nNote that there is no Assosiation between the authors and any commercial entity mentioned");
 	}
 
-	private void OnOpenFilesClick(object sender, EventArgs e) {
+	private void OnOpenClick(object sender, EventArgs e) {
 		if (this.OpenDialog.ShowDialog() == DialogResult.OK) {
 			this.StartAnalysis(this.OpenDialog.FileNames);
 		}
@@ -598,11 +598,11 @@ public sealed partial class MainForm : Form {
 
 	private void OnTabSelectionChanged(object sender, EventArgs e) {
 		if (this.mainTabs.SelectedTab == SessionsTab) {
-			this.RestoreSelection(SessionGrid);
+			this.InvertSelection(SessionGrid);
 		} else if(this.mainTabs.SelectedTab == PeersTab) {
-			this.RestoreSelection(hostGrid);
+			this.InvertSelection(hostGrid);
 		} else if(this.mainTabs.SelectedTab==HostsTab) {
-			this.RestoreSelection(HostGrid);
+			this.InvertSelection(HostGrid);
 		}
 	}
 

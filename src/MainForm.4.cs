@@ -117,7 +117,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             // items below can still appear.
             if (holder.Conversation.GetPackets().Count > 0)
             {
-                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateOpenFlowHandler(holder.Conversation.GetPackets()[0]));
+                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
                 // With a cell selection the entry acts on the selection. Without one it acts only
                 // on the clicked conversation through the holder.
                 if (hostGrid.SelectedCells.Count > 0)
@@ -137,36 +137,36 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 hostGridMenu.Items.Add(toolStripMenuItem2);
                 // The first submenu passes true as its last flag and the second passes false.
                 // Apart from that, the two submenus build the same entries.
-                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().ejx().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().ejx().ToString(), false, true, PeerView)));
-                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().wt().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().wt().Address.ToString(), false, true, PeerView)));
+                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), false, true, PeerView)));
+                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), false, true, PeerView)));
                 System.Windows.Forms.ToolStripItemCollection dropDownItems = toolStripMenuItem.DropDownItems;
-                string text = StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().wt().Port.ToString();
-                System.Windows.Forms.ToolStripMenuItem value = new System.Windows.Forms.ToolStripMenuItem(text, null, this.CreateFilterHandler(StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().wt().Port.ToString(), false, true, PeerView));
+                string text = StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString();
+                System.Windows.Forms.ToolStripMenuItem value = new System.Windows.Forms.ToolStripMenuItem(text, null, this.CreateFilterHandler(StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString(), false, true, PeerView));
                 dropDownItems.Add(value);
                 // The entries that pass true as the first flag, and use different label and filter
                 // prefixes, are offered only when the peer view already has filter text.
                 if (PeerView.GetFilterText().Length > 0)
                 {
-                    toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().ejx().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().ejx().ToString(), true, true, PeerView)));
-                    toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().wt().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().wt().Address.ToString(), true, true, PeerView)));
+                    toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().GetAddress().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().GetAddress().ToString(), true, true, PeerView)));
+                    toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), true, true, PeerView)));
                     System.Windows.Forms.ToolStripItemCollection dropDownItems2 = toolStripMenuItem.DropDownItems;
-                    string text2 = StringTable.aun(-1748535188) + holder.Conversation.GetFlowKey().wt().Port.ToString();
-                    System.Windows.Forms.ToolStripMenuItem value2 = new System.Windows.Forms.ToolStripMenuItem(text2, null, this.CreateFilterHandler(StringTable.aun(-1748535176) + holder.Conversation.GetFlowKey().wt().Port.ToString(), true, true, PeerView));
+                    string text2 = StringTable.aun(-1748535188) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString();
+                    System.Windows.Forms.ToolStripMenuItem value2 = new System.Windows.Forms.ToolStripMenuItem(text2, null, this.CreateFilterHandler(StringTable.aun(-1748535176) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString(), true, true, PeerView));
                     dropDownItems2.Add(value2);
                 }
-                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().ejx().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().ejx().ToString(), false, false, PeerView)));
-                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().wt().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().wt().Address.ToString(), false, false, PeerView)));
+                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), false, false, PeerView)));
+                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), false, false, PeerView)));
                 System.Windows.Forms.ToolStripItemCollection dropDownItems3 = toolStripMenuItem2.DropDownItems;
-                string text3 = StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().wt().Port.ToString();
-                System.Windows.Forms.ToolStripMenuItem value3 = new System.Windows.Forms.ToolStripMenuItem(text3, null, this.CreateFilterHandler(StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().wt().Port.ToString(), false, false, PeerView));
+                string text3 = StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString();
+                System.Windows.Forms.ToolStripMenuItem value3 = new System.Windows.Forms.ToolStripMenuItem(text3, null, this.CreateFilterHandler(StringTable.aun(-1748535236) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString(), false, false, PeerView));
                 dropDownItems3.Add(value3);
                 if (PeerView.GetFilterText().Length > 0)
                 {
-                    toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().ejx().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().ejx().ToString(), true, false, PeerView)));
-                    toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().wt().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().wt().Address.ToString(), true, false, PeerView)));
+                    toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().GetAddress().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().GetAddress().ToString(), true, false, PeerView)));
+                    toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535296) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), null, CreateFilterHandler(StringTable.aun(-1748535268) + holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString(), true, false, PeerView)));
                     System.Windows.Forms.ToolStripItemCollection dropDownItems4 = toolStripMenuItem2.DropDownItems;
-                    string text4 = StringTable.aun(-1748535188) + holder.Conversation.GetFlowKey().wt().Port.ToString();
-                    System.Windows.Forms.ToolStripMenuItem value4 = new System.Windows.Forms.ToolStripMenuItem(text4, null, this.CreateFilterHandler(StringTable.aun(-1748535176) + holder.Conversation.GetFlowKey().wt().Port.ToString(), true, false, PeerView));
+                    string text4 = StringTable.aun(-1748535188) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString();
+                    System.Windows.Forms.ToolStripMenuItem value4 = new System.Windows.Forms.ToolStripMenuItem(text4, null, this.CreateFilterHandler(StringTable.aun(-1748535176) + holder.Conversation.GetFlowKey().GetEndPoint().Port.ToString(), true, false, PeerView));
                     dropDownItems4.Add(value4);
                 }
                 // The row-based filters, reset and column filters come after the address and port
@@ -178,8 +178,8 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 hostGridMenu.Items.Add(toolStripMenuItem3);
                 AddColumnFilterItems(hostGrid, dataGridViewRow, toolStripMenuItem3);
                 hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                MenuHelper.sy(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().ejx().ToString())));
-                MenuHelper.sy(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().wt().Address.ToString())));
+                MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetAddress().ToString())));
+                MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString())));
                 // The hostname cell may hold several names separated by commas. Each name gets its
                 // own entry, with surrounding spaces trimmed.
                 string hostnames = dataGridViewRow.Cells[MainForm.ServiceColumn.Hostname.ToString()].Value as string;
@@ -187,7 +187,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     foreach (string hostname in hostnames.Split(new char[] { ',' }))
                     {
-                        MenuHelper.sy(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
+                        MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
                     }
                 }
             }
@@ -216,7 +216,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 FlowRoundTripTracker tracker = hosts[index];
                 if (tracker.GetPackets().Count > 0)
                 {
-                    CreateOpenFlowHandler(tracker.GetPackets()[0]).Invoke(sender, e);
+                    CreateDetailHandler(tracker.GetPackets()[0]).Invoke(sender, e);
                 }
             }
         }
@@ -265,12 +265,12 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 IFlowListener selectedFlow = System.Linq.Enumerable.First(state.Source.GetFlows());
                 foreach (IFlowListener flow in state.Source.GetFlows())
                 {
-                    if (((IFlow)flow).ComputeStatus() < ((IFlow)selectedFlow).ComputeStatus())
+                    if (((IFlow)flow).GetStartTime() < ((IFlow)selectedFlow).GetStartTime())
                     {
                         selectedFlow = flow;
                     }
                 }
-                flowMenu.Items.Add(StringTable.aun(-1748534541), null, CreateOpenFlowHandler(selectedFlow));
+                flowMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(selectedFlow));
                 if (HostGrid.SelectedCells.Count > 0)
                 {
                     System.EventHandler eventHandler = OnFilterClick;
@@ -326,13 +326,13 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             }
             // The address and hostname entries sit outside the flow check, so they appear even
             // when the host has no flows.
-            MenuHelper.sy(flowMenu.Items.Add(StringTable.aun(-1748534409) + state.Source.GetAddress().ToString()));
+            MenuHelper.DisableItem(flowMenu.Items.Add(StringTable.aun(-1748534409) + state.Source.GetAddress().ToString()));
             string hostnames = dataGridViewRow.Cells[MainForm.HostColumn.Hostname.ToString()].Value as string;
             if (hostnames != null && hostnames.Length > 0)
             {
                 foreach (string hostname in hostnames.Split(new char[] { ',' }))
                 {
-                    MenuHelper.sy(flowMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
+                    MenuHelper.DisableItem(flowMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
                 }
             }
         }
@@ -400,7 +400,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         CaptureFile file;
         // Uses the capture file from the clicked menu item if it has one, and otherwise the one in
         // the preview box's Tag.
-        SortedRecordEnumerables.byi<CaptureFile>(sender as System.Windows.Forms.ToolStripItem, out file, previewBox.Tag as CaptureFile);
+        SortedRecordEnumerables.FindToolStripItemTag<CaptureFile>(sender as System.Windows.Forms.ToolStripItem, out file, previewBox.Tag as CaptureFile);
         if (file != null && file.GetFile() != null && file.GetFile().FullName != null && saveDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
             try
@@ -440,12 +440,12 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                     IFlowListener selectedFlow = System.Linq.Enumerable.First(host.GetFlows());
                     foreach (IFlowListener flow in host.GetFlows())
                     {
-                        if (((IFlow)flow).ComputeStatus() < ((IFlow)selectedFlow).ComputeStatus())
+                        if (((IFlow)flow).GetStartTime() < ((IFlow)selectedFlow).GetStartTime())
                         {
                             selectedFlow = flow;
                         }
                     }
-                    CreateOpenFlowHandler(selectedFlow).Invoke(sender, e);
+                    CreateDetailHandler(selectedFlow).Invoke(sender, e);
                 }
             }
         }

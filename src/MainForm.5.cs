@@ -214,7 +214,7 @@ public sealed partial class MainForm : Form
         filterMenuItem.Name = StringTable.aun(-1748533469);
         filterMenuItem.Size = new Size(201, 22);
         filterMenuItem.Text = StringTable.aun(-1748533486);
-        filterMenuItem.Click += OnFilterMenuClick;
+        filterMenuItem.Click += OnCopyRowsClick;
         openMenuItem.Name = StringTable.aun(-1748533397);
         openMenuItem.ShortcutKeys = Keys.U | Keys.Control;
         openMenuItem.Size = new Size(201, 22);
@@ -260,7 +260,7 @@ public sealed partial class MainForm : Form
         exportMenu.Name = StringTable.aun(-1748536905);
         exportMenu.Size = new Size(218, 22);
         exportMenu.Text = StringTable.aun(-1748536939);
-        exportMenu.Click += OnExportClick;
+        exportMenu.Click += OnOpenFolderClick;
         resetZoomItem.DropDownItems.AddRange(new ToolStripItem[]
         {
             addressBox
@@ -311,7 +311,7 @@ public sealed partial class MainForm : Form
         exportFlowsItem.ShortcutKeys = Keys.S | Keys.Control;
         exportFlowsItem.Size = new Size(218, 22);
         exportFlowsItem.Text = StringTable.aun(-1748536544);
-        exportFlowsItem.Click += OnExportFlowsClick;
+        exportFlowsItem.Click += OnSaveSelectedClick;
         separatorD.Name = StringTable.aun(-1748536569);
         separatorD.Size = new Size(215, 6);
         detailsItemThree.Name = StringTable.aun(-1748536547);
@@ -341,7 +341,7 @@ public sealed partial class MainForm : Form
         servicesItemA.Name = StringTable.aun(-1748536617);
         servicesItemA.Size = new Size(115, 22);
         servicesItemA.Text = StringTable.aun(-1748536778);
-        servicesItemA.Click += OnServicesItemAClick;
+        servicesItemA.Click += OnFlowListClick;
         servicesItemR.Name = StringTable.aun(-1748536826);
         servicesItemR.ShortcutKeys = Keys.F | Keys.Control;
         servicesItemR.Size = new Size(228, 22);
@@ -671,10 +671,10 @@ public sealed partial class MainForm : Form
         previewBox.TabIndex = 16;
         previewBox.TabStop = false;
         previewBox.DoubleClick += OnPreviewOpenClick;
-        previewBox.MouseDown += OnPreviewMouseDown;
+        previewBox.MouseDown += OnDragSourceMouseDown;
         previewBox.MouseEnter += OnPreviewMouseEnter;
         previewBox.MouseLeave += OnPreviewMouseLeave;
-        previewBox.MouseMove += OnPreviewMouseMove;
+        previewBox.MouseMove += OnDragSourceMouseMove;
         SelectedOnlyBox.AutoSize = true;
         SelectedOnlyBox.Checked = true;
         SelectedOnlyBox.CheckState = CheckState.Checked;
@@ -897,8 +897,8 @@ public sealed partial class MainForm : Form
         FormClosing += OnFormClosing;
         Load += OnLoadArgsClick;
         Shown += ExitIfOffline;
-        DragDrop += HandleDragDrop;
-        DragEnter += HandleDragEnter;
+        DragDrop += OnDragDrop;
+        DragEnter += OnDragEnter;
         ((ISupportInitialize)SessionGrid).EndInit();
         flowGridMenu.ResumeLayout(false);
         mainMenu.ResumeLayout(false);

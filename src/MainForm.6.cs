@@ -18,7 +18,7 @@ public sealed partial class MainForm : Form
 
 	private void OnRefreshClick(object sender, EventArgs e)
 	{
-		ResetFilters();
+		SelectAllRows();
 	}
 
 	private void OnAnalyzeClick(object sender, EventArgs e)
@@ -36,7 +36,7 @@ public sealed partial class MainForm : Form
 
 	private void OnResetClick(object sender, EventArgs e)
 	{
-		ResetFilters();
+		SelectAllRows();
 	}
 
 	private void OnFilterClick(object sender, EventArgs e)
@@ -50,7 +50,7 @@ public sealed partial class MainForm : Form
 
 	private void OnClearClick(object sender, EventArgs e)
 	{
-		ResetFilters();
+		SelectAllRows();
 	}
 
 	[Serializable]
@@ -63,6 +63,28 @@ public sealed partial class MainForm : Form
 		public static Action SharedCallback;
 
 		public static readonly ComparerHolder Instance = new ComparerHolder();
+
+		/// <summary>
+		/// Orders flows by start time, ties by five-tuple, so Flow_ID follows the time line.
+		/// </summary>
+		internal int CompareFlows(IFlow a, IFlow b)
+		{
+			int byTime = a.GetStartTime().CompareTo(b.GetStartTime());
+			return byTime != 0 ? byTime : a.FiveTuple.CompareTo(b.FiveTuple);
+		}
+
+		/// <summary>
+		/// Tells that the extraction found no frame, with ExtractForm's frame-count label and 0.
+		/// </summary>
+		internal void CancelImport()
+		{
+			MessageBox.Show(StringTable.aun(-1748549339) + 0);
+		}
+
+		internal void OnImportAborted()
+		{
+			CancelImport();
+		}
 	}
 
 	private sealed class AnalysisTask
@@ -129,6 +151,11 @@ public sealed partial class MainForm : Form
 		public MainForm Owner;
 
 		public string[] Names;
+
+		internal void LoadNames()
+		{
+			Owner.StartAnalysis(Names);
+		}
 	}
 
 	private sealed class SizeGuard
@@ -161,7 +188,7 @@ public sealed partial class MainForm : Form
 					ImageLoader imageLoader = new ImageLoader();
 					imageLoader.Parent = this;
 					int flowCount;
-					imageLoader.File = Owner.ExportSelection(null, out flowCount);
+					imageLoader.File = Owner.CreateCaptureFromSelection(null, out flowCount);
 					// The selection key is checked again after the export, because the user may
 					// have changed the selection while the file was being written; a stale result
 					// is discarded.
@@ -206,7 +233,7 @@ public sealed partial class MainForm : Form
 					hashSet.Add(Owner.Sessions[i].FiveTuple);
 				}
 			}
-			Owner.SelectCertainFlows(hashSet, false, false);
+			Owner.SelectFlowsByTuple(hashSet, false, false);
 		}
 	}
 
@@ -215,6 +242,9 @@ public sealed partial class MainForm : Form
 		public FlowRoundTripTracker Conversation;
 
 		public MainForm Owner;
+
+		// Written by the filters issue; until then it only lets the window build.
+		internal void bdd(object sender, EventArgs e) => throw new NotImplementedException();
 	}
 
 	private sealed class ExportContext2
@@ -245,7 +275,7 @@ public sealed partial class MainForm : Form
 		{
 			Parent.Owner.previewBox.Image = ImageResources.GetBitmap6();
 			Parent.Owner.previewBox.Cursor = Cursors.Default;
-			Parent.Owner.previewBox.MouseDown += Parent.Owner.OnPreviewMouseDown;
+			Parent.Owner.previewBox.MouseDown += Parent.Owner.OnPreviewRightClick;
 			ToolTip toolTip = new ToolTip();
 			toolTip.SetToolTip(Parent.Owner.previewBox, File.GetFile().Name);
 		}
@@ -274,7 +304,7 @@ public sealed partial class MainForm : Form
 					}
 				}
 			}
-			Owner.SelectCertainFlows(hashSet, false, false);
+			Owner.SelectFlowsByTuple(hashSet, false, false);
 		}
 	}
 
@@ -283,6 +313,9 @@ public sealed partial class MainForm : Form
 		public HostStatistics Source;
 
 		public MainForm Owner;
+
+		// Written by the filters issue; until then it only lets the window build.
+		internal void bdt(object sender, EventArgs e) => throw new NotImplementedException();
 	}
 
 	private sealed class ConversationReporter
@@ -358,6 +391,9 @@ public sealed partial class MainForm : Form
 		public HashSet<IFlowListener> Flows2;
 
 		public MainForm Owner;
+
+		// Written by the filters issue; until then it only lets the window build.
+		internal bool ContainsFlow(int index) => throw new NotImplementedException();
 	}
 
 	private sealed class FileItem
@@ -482,7 +518,7 @@ public sealed partial class MainForm : Form
 			CaptureFile captureFile = null;
 			// The grid's selected capture takes precedence; the file shown in the preview box is
 			// used as a fallback.
-			SortedRecordEnumerables.TryGetSelected<CaptureFile>(Owner.GridMenu, out captureFile, Owner.previewBox.Tag as CaptureFile);
+			SortedRecordEnumerables.FindToolStripTag<CaptureFile>(Owner.GridMenu, out captureFile, Owner.previewBox.Tag as CaptureFile);
 			if (captureFile != null)
 			{
 				Owner.StartProcess(captureFile, FilePath);
@@ -495,6 +531,9 @@ public sealed partial class MainForm : Form
 		public HashSet<IFlowListener> Flows3;
 
 		public MainForm Owner;
+
+		// Written by the filters issue; until then it only lets the window build.
+		internal bool ContainsFlow(int index) => throw new NotImplementedException();
 	}
 
 	private sealed class FileListEntry
@@ -526,7 +565,7 @@ public sealed partial class MainForm : Form
 					hashSet.Add(Owner.Sessions[i].FiveTuple);
 				}
 			}
-			Owner.SelectCertainFlows(hashSet, false, false);
+			Owner.SelectFlowsByTuple(hashSet, false, false);
 		}
 	}
 
@@ -558,6 +597,9 @@ public sealed partial class MainForm : Form
 		public bool FirstFlag;
 
 		public bool SecondFlag;
+
+		// Written by the filters issue; until then it only lets the window build.
+		internal void bfn(object sender, EventArgs e) => throw new NotImplementedException();
 	}
 
 	private sealed partial class FilterEvaluator
@@ -589,11 +631,11 @@ public sealed partial class MainForm : Form
 				// tested against this host alone rather than the full flow.
 				if (host.GetAddress().Equals(flow.FiveTuple.EndPointBig.Address))
 				{
-					fiveTuple = new FiveTuple(flow.FiveTuple.EndPointBig, flow.FiveTuple.EndPointBig, flow.FiveTuple.Protocol, flow.GetDetectionMode());
+					fiveTuple = new FiveTuple(flow.FiveTuple.EndPointBig, flow.FiveTuple.EndPointBig, flow.FiveTuple.Protocol, flow.FiveTuple.VLAN);
 				}
 				else
 				{
-					fiveTuple = new FiveTuple(flow.FiveTuple.EndPointSmall, flow.FiveTuple.EndPointSmall, flow.FiveTuple.Protocol, flow.GetDetectionMode());
+					fiveTuple = new FiveTuple(flow.FiveTuple.EndPointSmall, flow.FiveTuple.EndPointSmall, flow.FiveTuple.Protocol, flow.FiveTuple.VLAN);
 				}
 				if (filter.ContainsItem(fiveTuple))
 				{
@@ -617,13 +659,13 @@ public sealed partial class MainForm : Form
 				// Builds a tuple of client address with server port against the server endpoint,
 				// so flows are matched by conversation (client to server service) instead of by
 				// client port.
-				if (tracker.GetFlowKey().GetServerEndPoint().Equals(flow.FiveTuple.EndPointBig))
+				if (tracker.GetFlowKey().GetEndPoint().Equals(flow.FiveTuple.EndPointBig))
 				{
-					fiveTuple = new FiveTuple(new IPEndPoint(flow.FiveTuple.EndPointSmall.Address, flow.FiveTuple.EndPointBig.Port), flow.FiveTuple.EndPointBig, flow.FiveTuple.Protocol, flow.GetDetectionMode());
+					fiveTuple = new FiveTuple(new IPEndPoint(flow.FiveTuple.EndPointSmall.Address, flow.FiveTuple.EndPointBig.Port), flow.FiveTuple.EndPointBig, flow.FiveTuple.Protocol, flow.FiveTuple.VLAN);
 				}
 				else
 				{
-					fiveTuple = new FiveTuple(new IPEndPoint(flow.FiveTuple.EndPointBig.Address, flow.FiveTuple.EndPointSmall.Port), flow.FiveTuple.EndPointSmall, flow.FiveTuple.Protocol, flow.GetDetectionMode());
+					fiveTuple = new FiveTuple(new IPEndPoint(flow.FiveTuple.EndPointBig.Address, flow.FiveTuple.EndPointSmall.Port), flow.FiveTuple.EndPointSmall, flow.FiveTuple.Protocol, flow.FiveTuple.VLAN);
 				}
 				if (filter.ContainsItem(fiveTuple))
 				{

@@ -10,6 +10,7 @@ public sealed partial class MainForm : Form
     internal enum ServiceColumn { Service_ID, Client_IP, Server_IP, Server_Port, Transport, Flows, Total_Duration, Periodicity, Period, Protocol, Client_Payload_Bytes, Server_Payload_Bytes, Hostname, Alexa_Domain, Umbrella_Domain, iRTT_ms, ASN, AS_Org }
     internal delegate bool FlowFilter(Int32 it);
     private enum ProtocolDetectionMode { Fast, Thorough, Normal }
+    private enum JobState { None, Idle, Running, Loading, Selecting, Sorting, Ready, Done }
 
     private sealed partial class FilterEvaluator
     {

@@ -307,7 +307,7 @@ public sealed partial class MainForm : Form
                 }
                 else if (Directory.Exists(path))
                 {
-                    AddFilesFromDirectory(files, path);
+                    CollectFiles(files, path);
                 }
             }
             StartAnalysis(files);
@@ -333,7 +333,7 @@ public sealed partial class MainForm : Form
         }
         // Results are cleared even when the path list turns out to be empty, so an empty selection
         // still empties the tables.
-        ClearResults();
+        ClearAll();
         if (task.Paths.Count > 0)
         {
             jobState = JobState.Running;
@@ -508,7 +508,7 @@ public sealed partial class MainForm : Form
                         // leaves this run's results unshown.
                         trackersByKey.Add(tracker.GetFlowKey(), tracker);
                     }
-                    this.ShowResults(flows, reporter.Conversations.GetEarliestEndTime(), reporter.Conversations.GetLatestStartTime(), reporter.Conversations.GetAddressTags(), hostsByAddress, trackersByKey, reporter.Conversations.GetLatencies());
+                    this.PopulateTables(flows, reporter.Conversations.GetEarliestEndTime(), reporter.Conversations.GetLatestStartTime(), reporter.Conversations.GetAddressTags(), hostsByAddress, trackersByKey, reporter.Conversations.GetLatencies());
 
                     // The duplicate-frame report only appears when detection was on and at least
                     // one flow pair was found.
@@ -571,14 +571,14 @@ public sealed partial class MainForm : Form
         HashSet<string> seen = new HashSet<string>();
         foreach (FlowPacket item in captureFile.GetPackets())
         {
-            if (!seen.Contains(item.IsExtended().ToString() + item.GetDataLinkType().ToString()))
+            if (!seen.Contains(item.IsLittleEndian.ToString() + item.GetDataLinkType().ToString()))
             {
                 FileListEntry entry = new FileListEntry();
                 entry.Owner = this;
 
-                seen.Add(item.IsExtended().ToString() + item.GetDataLinkType().ToString());
+                seen.Add(item.IsLittleEndian.ToString() + item.GetDataLinkType().ToString());
                 string extendedText = StringTable.Get(-1748539858);
-                if (item.IsExtended()) extendedText = StringTable.Get(-1748539841);
+                if (item.IsLittleEndian) extendedText = StringTable.Get(-1748539841);
 
                 string linkType = item.GetDataLinkType().ToString();
                 // The prefix length is assumed to be 11 characters; names that do not start with
@@ -670,6 +670,6 @@ public sealed partial class MainForm : Form
             trackersByKey.Add(tracker.GetFlowKey(), tracker);
         }
 
-        this.ShowResults(flows, firstSeen, lastSeen, new Dictionary<IPAddress, HashSet<string>>(), hostsByAddress, trackersByKey, new Dictionary<IPAddress, double>());
+        this.PopulateTables(flows, firstSeen, lastSeen, new Dictionary<IPAddress, HashSet<string>>(), hostsByAddress, trackersByKey, new Dictionary<IPAddress, double>());
     }
 }

@@ -1,9 +1,11 @@
+using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Diagnostics;
 internal sealed partial class MaskSequence : IIndexSource
 {
-   private uint counter;
-   private readonly int[] primes = new int[24]
+   private uint mask;
+   private readonly int[] divisors = new int[24]
    {
       2,
       3,
@@ -31,7 +33,7 @@ internal sealed partial class MaskSequence : IIndexSource
       89
    };
 
-   public MaskSequence() => this.counter = 0U;
+   public MaskSequence() => this.mask = 0U;
 
    string IIndexSource.GetName() => StringTable.aun(-1748565537);
 
@@ -55,4 +57,54 @@ internal sealed partial class MaskSequence : IIndexSource
    }
 
    public bool IsDynamic() => true;
+
+   private sealed partial class MaskIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+   {
+      internal MaskSequence owner, cbh;
+      internal int value, cbj;
+
+      protected override void Bind() { owner = cbh; value = cbj; }
+
+      [DebuggerHidden]
+      public MaskIterator(
+         int state)
+      {
+         this.state = state;
+         this.initialThreadId = Environment.CurrentManagedThreadId;
+      }
+
+      bool IEnumerator.MoveNext()
+      {
+         switch (this.state)
+         {
+            case 0:
+            {
+               this.state = -1;
+               // The mask is a sliding window of bits. The previous 5 bits move down and the
+               // new 5 divisibility bits fill bits 5 to 9, so each result encodes this value
+               // and the one before it.
+               this.owner.mask >>= 5;
+               uint bits = 0U;
+               for (int i = 0; i < 5; i++)
+               {
+                  // Bit i is set when the value is divisible by divisors[i]. A zero divisor
+                  // would throw here.
+                  if (this.value % this.owner.divisors[i] == 0)
+                  {
+                     bits |= 1U << i;
+                  }
+               }
+               this.owner.mask |= bits << 5;
+               this.current = (int)this.owner.mask;
+               this.state = 1;
+               return true;
+            }
+
+            case 1:
+               this.state = -1;
+               break;
+         }
+         return false;
+      }
+   }
 }

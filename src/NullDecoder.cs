@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 internal sealed class NullDecoder : IIndexSource
 {
+    public string GetName() { return "NullDecoder"; }
+
     public IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
         // Only the first four packets count; each adjacent byte pair forms a 16-bit value, at most

@@ -81,6 +81,10 @@ public sealed partial class PacketPipeline: IDisposable, ITrafficCounter, ICompa
     }
   }
   
+  public long GetCount() {
+    return this.byteCount;
+  }
+  
   public ConcurrentBag<Tuple<IPAddress, string>> GetDnsRecords() {
     return this.dnsRecords;
   }
@@ -281,6 +285,14 @@ public sealed partial class PacketPipeline: IDisposable, ITrafficCounter, ICompa
     
     public DelegateCache() {
     }
+    
+    public long IncrementAnswerCount(IPAddress address, long count) {
+      return count + 1;
+    }
+    
+    public long IncrementErrorCount(IPAddress address, long count) {
+      return count + 1;
+    }
   }
   
   private sealed class ProcessingContext {
@@ -299,6 +311,76 @@ public sealed partial class PacketPipeline: IDisposable, ITrafficCounter, ICompa
     public ProcessingContext context;
     
     public QueueContext() {
+    }
+    
+    /// <summary>
+    /// Reads the file's records (all of them, or those of the time index's ranges) into the raw
+    /// queue, holding back while 4000 records wait there.
+    /// </summary>
+    public void ReadFrames() {
+      PacketPipeline owner = this.context.owner;
+      IEnumerable<CaptureRecord> records = this.context.timeIndex == null ? owner.source.ReadAllFrames() : owner.source.ReadRanges(this.context.timeIndex);
+      foreach(CaptureRecord record in records) {
+        while(owner.running && this.queue.Count >= 4000) {
+          owner.inputSignal.Reset();
+          owner.inputSignal.Wait(100);
+        }
+        if(!owner.running) {
+          break;
+        }
+        this.queue.Enqueue(record);
+        owner.readySignal.Set();
+      }
+    }
+    
+    /// <summary>
+    /// Parses each raw record into a frame and queues its PacketRecord, with DNS inspected when
+    /// asked, until the reader is done and its queue is empty. Holds back while 3000 records wait
+    /// in the output queue.
+    /// </summary>
+    public void ProcessFrames() {
+      PacketPipeline owner = this.context.owner;
+      while(owner.running && (!owner.readerTask.IsCompleted || !this.queue.IsEmpty)) {
+        CaptureRecord record;
+        if(!this.queue.TryDequeue(out record)) {
+          owner.readySignal.Reset();
+          owner.readySignal.Wait(100);
+          continue;
+        }
+        owner.inputSignal.Set();
+        RecordHeader header = record.GetHeader();
+        PacketParser.Frame frame = new PacketParser.Frame(header.GetTimestamp(), record.GetPayload(), PacketParser.PacketFactory.GetPacketType(header.GetSource().GetDataLinkType()), header.GetFrameNumber(), false, true);
+        if(this.context.isRealTime) {
+          owner.InspectDns(frame);
+        }
+        while(owner.running && owner.outputQueue.Count >= 3000) {
+          owner.spaceAvailable.Reset();
+          owner.spaceAvailable.Wait(100);
+        }
+        owner.outputQueue.Enqueue(new PacketRecord(record, frame));
+        Interlocked.Increment(ref owner.frameCount);
+        Interlocked.Add(ref owner.byteCount, record.GetPayload().Length);
+        owner.dataAvailable.Set();
+      }
+      owner.dataAvailable.Set();
+    }
+  }
+  
+  private sealed class TrafficFlowIterator : IEnumerable<PacketRecord> {
+    public PacketPipeline owner;
+    
+    public TrafficFlowIterator(int state) {
+    }
+    
+    public IEnumerator<PacketRecord> GetEnumerator() {
+      PacketRecord record;
+      while((record = this.owner.Dequeue()) != null) {
+        yield return record;
+      }
+    }
+    
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
+      return this.GetEnumerator();
     }
   }
 }

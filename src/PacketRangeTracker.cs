@@ -60,23 +60,23 @@ public sealed class PacketRangeTracker
 
     public void Add2(RecordHeader header)
     {
-        // A record with a timestamp equal to the current earliest does not replace it, so the
+        // A record at an offset equal to the current earliest does not replace it, so the
         // first one seen is kept.
-        if (GetEarliest() == null || header.esf() < GetEarliest().esf())
+        if (GetEarliest() == null || header.GetOffset() < GetEarliest().GetOffset())
         {
             SetEarliest(header);
         }
 
-        // Ties go to the newer call, so among equal timestamps the last record added becomes
+        // Ties go to the newer call, so among equal offsets the last record added becomes
         // latest.
-        if (GetLatest() == null || header.esf() >= GetLatest().esf())
+        if (GetLatest() == null || header.GetOffset() >= GetLatest().GetOffset())
         {
             SetLatest(header);
         }
 
-        if (!GetDistinctKeys().Contains(header.ese()))
+        if (!GetDistinctKeys().Contains(header.GetSource()))
         {
-            GetDistinctKeys().Add(header.ese());
+            GetDistinctKeys().Add(header.GetSource());
         }
         var current = GetCount();
         SetCount(current + 1);
@@ -88,11 +88,11 @@ public sealed class PacketRangeTracker
     /// </summary>
     public void Merge(PacketRangeTracker other)
     {
-        if (GetEarliest().dgm() > other.GetEarliest().dgm())
+        if (GetEarliest().GetTimestamp() > other.GetEarliest().GetTimestamp())
         {
             SetEarliest(other.GetEarliest());
         }
-        if (GetLatest().dgm() < other.GetLatest().dgm())
+        if (GetLatest().GetTimestamp() < other.GetLatest().GetTimestamp())
         {
             SetLatest(other.GetLatest());
         }

@@ -14,6 +14,35 @@ public sealed class PacketRecord: IEndPointSource {
   private int sequence;
   private Nullable<ushort> port;
   
+  /// <summary>
+  /// Takes the innermost IP layer before the first transport layer (TCP, UDP or SCTP) and that
+  /// transport layer. The payload is what the transport layer carries, or the IP layer when there
+  /// is none: it starts at GetSequence() in the frame's data and is ByteCount bytes long. A VLAN tag
+  /// before the IP layer gives the VLAN id (GetPort()).
+  /// </summary>
+  public PacketRecord(CaptureRecord session, PacketParser.Frame frame) {
+    this.session = session;
+    this.frame = frame;
+    System.Collections.Generic.List<PacketParser.Packets.AbstractPacket> layers = new System.Collections.Generic.List<PacketParser.Packets.AbstractPacket>(frame.PacketList);
+    int carrier = -1;
+    for(int i = 0; i < layers.Count && this.transportLayerPacket == null; i++) {
+      if(layers[i] is PacketParser.Packets.IIPPacket) {
+        this.ipPacket = (PacketParser.Packets.IIPPacket)layers[i];
+        carrier = i;
+      } else if(layers[i] is PacketParser.Packets.ITransportLayerPacket && this.ipPacket != null) {
+        this.transportLayerPacket = (PacketParser.Packets.ITransportLayerPacket)layers[i];
+        carrier = i;
+      } else if(layers[i] is PacketParser.Packets.VlanTagPacket && this.ipPacket == null) {
+        this.SetPort(((PacketParser.Packets.VlanTagPacket)layers[i]).VlanId);
+      }
+    }
+    if(carrier >= 0) {
+      this.sequence = carrier + 1 < layers.Count ? layers[carrier + 1].PacketStartIndex : layers[carrier].PacketEndIndex;
+      this.byteCount = layers[carrier].PacketEndIndex - this.sequence;
+      this.fiveTuple = new FlowUtils.FiveTuple(this.SourceEndPoint, this.DestinationEndPoint, this.transportLayerPacket != null ? this.transportLayerPacket.Protocol : this.ipPacket.NextRFC1700Protocol, this.port);
+    }
+  }
+  
   public PacketParser.Frame GetFrame() {
     return this.frame;
   }
@@ -63,6 +92,26 @@ public sealed class PacketRecord: IEndPointSource {
   
   private void SetPort(Nullable<ushort> port) {
     this.port = port;
+  }
+  
+  public FlowUtils.FiveTuple GetFiveTuple() {
+    return this.fiveTuple;
+  }
+  
+  public System.Net.IPEndPoint GetSourceEndPoint() {
+    return this.SourceEndPoint;
+  }
+  
+  public PacketParser.Packets.ITransportLayerPacket GetTransportPacket() {
+    return this.transportLayerPacket;
+  }
+  
+  public int GetPayloadLength() {
+    return this.byteCount;
+  }
+  
+  public DateTime GetTimestamp() {
+    return this.TimestampUtc;
   }
   
   /// <summary>

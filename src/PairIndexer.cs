@@ -5,6 +5,11 @@ using System.Linq;
 
 internal sealed partial class PairIndexer : IIndexSource
 {
+    private readonly int quarterStep = Codec.CodecLimits.GetVectorSize() / 4;
+    private readonly int halfStep = Codec.CodecLimits.GetVectorSize() / 2;
+
+    public string GetName() { return "PairIndexer"; }
+
     public IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
         // Only the first two packets count; packetNumber*halfStep keeps their index ranges apart.

@@ -161,7 +161,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         var flows = (System.Collections.Generic.List<IFlowListener>) e.Argument;
         lock (this.streamSessions) {
             foreach (ConversationFlow flow in flows) {
-                foreach (var file in flow.__nf63f0bd108df56b088244f24().Keys) {
+                foreach (var file in flow.GetFileRanges().Keys) {
                     if (!this.streamSessions.ContainsKey(file)) {
                         this.streamSessions.Add(file, new System.Collections.Generic.List<ConversationFlow>());
 
@@ -312,7 +312,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                 var ranges = new System.Collections.Generic.SortedList<long, long>();
                 // Each file is read as one range, from the start value the file returns to the end
                 // of the file.
-                ranges.Add((long) file.__n5ddff8d90accc8f1764626cb(), long.MaxValue);
+                ranges.Add((long) file.GetDataOffset(), long.MaxValue);
                 System.Threading.Tasks.Parallel.ForEach(
                         file.ReadChunks(ranges, 100),
                         delegate (System.Collections.Generic.List<CaptureRecord> records) {
@@ -322,13 +322,13 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                                             patterns.Values,
                                             ignoreCase,
                                             regex)) {
-                                    var flow = record.epf();
+                                    var flow = record.GetFiveTuple();
                                     // Only the first match of a flow creates its entry. TryAdd
                                     // makes the check and the insert one step, so two threads
                                     // cannot both create it.
                                     if (this.flowTimestamps.TryAdd(
                                                 flow,
-                                                new System.Collections.Generic.List<System.DateTime>() { record.epe() })) {
+                                                new System.Collections.Generic.List<System.DateTime>() { record.GetHeader().GetTimestamp() })) {
                                         matches.Add(flow);
                                     } else {
                                         // Keep at most three timestamps with a matched request.
@@ -339,7 +339,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                                             // This holds the cap at three.
                                             lock (timestamps) {
                                                 if (timestamps.Count < 3) {
-                                                    timestamps.Add(record.epe());
+                                                    timestamps.Add(record.GetHeader().GetTimestamp());
                                                 }
                                             }
                                         }
@@ -388,6 +388,18 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         }
 
         this.DialogResult = System.Windows.Forms.DialogResult.OK;
+    }
+
+
+    /// <summary>
+    ///   The byte forms of the search text, one or more for each encoding (upper-cased first
+    ///   when the search ignores case).
+    /// </summary>
+    private System.Collections.Generic.IEnumerable<byte[]> GeneratePayloads(
+        string text,
+        bool upperCase,
+        System.Collections.Generic.IEnumerable<PayloadEncodings> encodings) {
+        return new PayloadEncodingIterator(-2) { searchText = text, upperCase = upperCase, encodings = encodings };
     }
 
 
@@ -473,7 +485,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         // Colours the box green when the pattern parses and pink when it throws. Any exception
         // counts as invalid.
         try {
-            SortedRecordEnumerables.byi(this.regexTextBox.Text);
+            new System.Text.RegularExpressions.Regex(this.regexTextBox.Text);
             this.regexTextBox.BackColor = System.Drawing.Color.LightGreen;
         } catch {
             this.regexTextBox.BackColor = System.Drawing.Color.Pink;

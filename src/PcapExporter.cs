@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using PacketParser.Packets;
 using SharedUtils.Pcap;
@@ -97,7 +99,7 @@ internal sealed partial class PcapExporter
 		{
 			if (protocol == 17)
 			{
-				return SortedRecordEnumerables.ToUInt16(buffer, offset + 4L, 1048576, false) == length;
+				return SortedRecordEnumerables.ReadUInt16Circular(buffer, offset + 4L, 1048576, false) == length;
 			}
 		}
 		else
@@ -220,4 +222,145 @@ internal sealed partial class PcapExporter
 	};
 
 	private static readonly bool isLittleEndian = BitConverter.IsLittleEndian;
+
+	/// <summary>
+	/// Folds the 16-bit big-endian words of count bytes (odd end padded with zero) into sum, as the
+	/// IP, TCP and UDP checksums add them; a correct header or packet adds up to 0xFFFF.
+	/// </summary>
+	private static long OnesComplementSum(byte[] buffer, long offset, int count, long sum)
+	{
+		for (int i = 0; i < count; i += 2)
+		{
+			sum += buffer[(offset + i) % 1048576L] << 8 | (i + 1 < count ? buffer[(offset + i + 1) % 1048576L] : 0);
+		}
+		while (sum >> 16 != 0)
+		{
+			sum = (sum & 0xFFFF) + (sum >> 16);
+		}
+		return sum;
+	}
+
+	/// <summary>
+	/// Scans the source file byte by byte through the 1 MiB ring for an IPv4 (option2) or IPv6
+	/// (option3) header whose TCP or UDP packet passes IsValidPacket and that the file holds whole.
+	/// IPv4 needs a known TOS and a correct header checksum unless option1; IPv6 a known traffic
+	/// class and, with option5, a correct TCP/UDP checksum. With option4 an Ethernet header just
+	/// before it is taken along (link type 1); otherwise the packet is raw IP (101, or 229 for
+	/// IPv6). The file offset serves as the timestamp, and the search goes on after the packet.
+	/// </summary>
+	private sealed partial class FrameEnumerator : IEnumerable<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>>, IEnumerable, IEnumerator<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>>, IDisposable, IEnumerator
+	{
+		internal PcapExporter owner;
+
+		internal string sourcePath;
+
+		internal bool option1, option2, option3, option4, option5;
+
+		private int state, initialThreadId;
+
+		private Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]> current;
+
+		private FileStream stream;
+
+		private byte[] buffer;
+
+		private long offset, end, size;
+
+		[DebuggerHidden]
+		public FrameEnumerator(
+			int state)
+		{
+			this.state = state;
+			this.initialThreadId = Environment.CurrentManagedThreadId;
+		}
+
+		public Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]> Current => this.current;
+
+		object IEnumerator.Current => this.current;
+
+		public IEnumerator<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>> GetEnumerator()
+		{
+			FrameEnumerator enumerator = this.state == -2 && this.initialThreadId == Environment.CurrentManagedThreadId ? this : (FrameEnumerator)this.MemberwiseClone();
+			enumerator.state = 0;
+			return enumerator;
+		}
+
+		IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
+
+		public void Reset() => throw new NotSupportedException();
+
+		public void Dispose() => this.stream?.Dispose();
+
+		public bool MoveNext()
+		{
+			if (this.state == 0)
+			{
+				this.stream = new FileStream(this.sourcePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				this.buffer = new byte[1048576];
+				this.size = this.stream.Length;
+				this.state = 1;
+			}
+			for (; this.state == 1; this.offset++)
+			{
+				// Keeps at least 128 KiB ahead loaded, in 64 KiB reads that never cross the ring's
+				// end, so the largest IP packet and the 14 bytes behind the offset are both held.
+				while (this.end < this.size && this.end - this.offset < 131072L)
+				{
+					this.end += this.stream.Read(this.buffer, (int)(this.end % 1048576L), 65536 - (int)(this.end % 65536L));
+				}
+				this.owner.byteOffset = this.offset;
+				this.owner.totalFrames = (int)(100L * this.offset / Math.Max(1L, this.size));
+				if (this.offset + 28L > this.end)
+				{
+					this.state = -1;
+					break;
+				}
+				byte first = this.buffer[this.offset % 1048576L];
+				int headerLength, length;
+				byte protocol;
+				bool valid;
+				PcapFrame.DataLinkTypeEnum linkType;
+				if (this.option2 && first >> 4 == 4 && (first & 15) >= 5)
+				{
+					headerLength = (first & 15) * 4;
+					length = SortedRecordEnumerables.ReadUInt16Circular(this.buffer, this.offset + 2L, 1048576, false);
+					protocol = this.buffer[(this.offset + 9L) % 1048576L];
+					linkType = (PcapFrame.DataLinkTypeEnum)101;
+					valid = PcapExporter.knownProtocols.Contains(this.buffer[(this.offset + 1L) % 1048576L]) && this.buffer[(this.offset + 8L) % 1048576L] != 0 && (this.option1 || PcapExporter.OnesComplementSum(this.buffer, this.offset, headerLength, 0L) == 0xFFFF);
+				}
+				else if (this.option3 && first >> 4 == 6 && this.offset + 48L <= this.end)
+				{
+					headerLength = 40;
+					length = 40 + SortedRecordEnumerables.ReadUInt16Circular(this.buffer, this.offset + 4L, 1048576, false);
+					protocol = this.buffer[(this.offset + 6L) % 1048576L];
+					linkType = (PcapFrame.DataLinkTypeEnum)229;
+					valid = PcapExporter.knownProtocols.Contains((byte)(first << 4 | this.buffer[(this.offset + 1L) % 1048576L] >> 4)) && this.buffer[(this.offset + 7L) % 1048576L] != 0;
+				}
+				else
+				{
+					continue;
+				}
+				if (!valid || length < headerLength + 8 || this.offset + length > this.end || !this.owner.IsValidPacket(protocol, this.offset + headerLength, length - headerLength, this.buffer))
+				{
+					continue;
+				}
+				if (linkType != (PcapFrame.DataLinkTypeEnum)101 && this.option5 && PcapExporter.OnesComplementSum(this.buffer, this.offset + 8L, length - 8, length - 40 + protocol) != 0xFFFF)
+				{
+					continue;
+				}
+				long start = this.offset;
+				this.offset += length;
+				if (this.option4 && this.owner.IsEthernetFrame(this.buffer, start, linkType == (PcapFrame.DataLinkTypeEnum)101 ? (ushort)0x0800 : (ushort)0x86DD))
+				{
+					this.current = this.owner.MakeFrameTuple(this.buffer, start - 14L, length + 14, (PcapFrame.DataLinkTypeEnum)1);
+				}
+				else
+				{
+					this.current = this.owner.MakeFrameTuple(this.buffer, start, length, linkType);
+				}
+				return true;
+			}
+			return false;
+		}
+	}
 }

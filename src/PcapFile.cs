@@ -23,20 +23,20 @@ public sealed class PcapFile : CaptureFile, FlowPacket
     using (FileStream fileStream = GetFile().OpenRead())
       firstData = ReadBytes(fileStream, FirstRecordOffset);
 
-    // The signature is tried big-endian first, then little-endian, and the matching order is used
+    // The signature is tried little-endian first (foundBe), then big-endian; the matching order is used
     // for every later field. If neither order matches, the file is refused.
-    UInt32 magicValue = (UInt32)SortedRecordEnumerables.byi(firstData, 0, true);
+    UInt32 magicValue = (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, true);
     if (0xA1B2C3D4u == magicValue)
       foundBe = true;
-    else if (0xA1B2C3D4u == (UInt32)SortedRecordEnumerables.byi(firstData, 0, false))
+    else if (0xA1B2C3D4u == (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, false))
       foundBe = false;
     else
       throw new InvalidDataException(StringTable.aun(-1748554226));
 
     // The header fields at offsets 8 and 20 are read in the byte order found above, so they are
     // only valid after the signature check.
-    blockTotalLength = (Int32)SortedRecordEnumerables.byi(firstData, 8, foundBe);
-    network = SortedRecordEnumerables.byi(firstData, 20, foundBe);
+    blockTotalLength = (Int32)SortedRecordEnumerables.ReadUInt32(firstData, 8, foundBe);
+    network = SortedRecordEnumerables.ReadUInt32(firstData, 20, foundBe);
   }
   #endregion
 
@@ -61,7 +61,7 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   /// Returns null rather than throwing when the first record header is truncated or fails
   /// validation, so callers can treat the file as having no readable records.
   /// </summary>
-  public override RecordHeader ReadFirstRecordHeader()
+  public override RecordHeader ReadFirstHeader()
   {
     using (FileStream fileStream = OpenStream(false))
     {
@@ -87,7 +87,7 @@ public sealed class PcapFile : CaptureFile, FlowPacket
 
     // Variable length Packet Data
     byte[] packetData = ReadBytes(fileStream,
-      (int)header.esg());
+      (int)header.GetCapturedLength());
 
     return new CaptureRecord(this, header, packetData, headerBytes);
   }
@@ -103,12 +103,12 @@ public sealed class PcapFile : CaptureFile, FlowPacket
 
     // 32-bit seconds, microseconds, captured length and original length
     headerBytes = ReadBytes(fileStream, sizeof(Int32) * 4);
-    UInt64 seconds = SortedRecordEnumerables.byi(headerBytes, 0, FoundBe);
-    Int64 microseconds = SortedRecordEnumerables.byi(headerBytes, 4, FoundBe);
+    UInt64 seconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 0, FoundBe);
+    Int64 microseconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 4, FoundBe);
     // Ticks are 100 ns units. For example, 2 s and 500000 µs give (2 * 1000000 + 500000) * 10 =
     // 25000000 ticks, which is 2.5 s.
     Int64 timestampTicks = ((Int64)seconds * 1000000L + microseconds) * 10L;
-    timestamp = SortedRecordEnumerables.byh.AddTicks(timestampTicks);
+    timestamp = SortedRecordEnumerables.UnixEpoch.AddTicks(timestampTicks);
 
     // The first record seen sets both the start and the end time. This relies on the start time
     // still being DateTime.MinValue at that point.
@@ -155,8 +155,8 @@ public sealed class PcapFile : CaptureFile, FlowPacket
       throw exc;
     }
 
-    UInt32 cso = SortedRecordEnumerables.byi(headerBytes, 8, FoundBe);
-    UInt32 oco = SortedRecordEnumerables.byi(headerBytes, 12, FoundBe);
+    UInt32 cso = SortedRecordEnumerables.ReadUInt32(headerBytes, 8, FoundBe);
+    UInt32 oco = SortedRecordEnumerables.ReadUInt32(headerBytes, 12, FoundBe);
     if (cso > maxSnapLen) {
       ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557475) + cso.ToString()
         + StringTable.aun(-1748557643) + maxSnapLen.ToString());
@@ -201,22 +201,22 @@ public sealed class PcapFile : CaptureFile, FlowPacket
     Int32 readByte;
     // A candidate timestamp must lie within one year before the start time or one year after the
     // end time.
-    UInt32 floorTime = SortedRecordEnumerables.byi(
+    UInt32 floorTime = SortedRecordEnumerables.ToUnixTime(
       GetStartTime().Subtract(year));
-    UInt32 ceilingTime = SortedRecordEnumerables.byi(
+    UInt32 ceilingTime = SortedRecordEnumerables.ToUnixTime(
       GetEndTime().Add(year));
 
     do
     {
       byte[] byteArray = shifter.ToArray();
-      maybeTimestamp = SortedRecordEnumerables.byi(byteArray, 0, foundBe);
+      maybeTimestamp = SortedRecordEnumerables.ReadUInt32(byteArray, 0, foundBe);
 
       if (maybeTimestamp > floorTime)
         if (maybeTimestamp < ceilingTime)
         {
           byte[] caplenChecker = ReadBytes(fileStream, sizeof(UInt32) * 3); // microseconds + captured length + original length
-          UInt32 captured = SortedRecordEnumerables.byi(caplenChecker, sizeof(UInt32), foundBe);
-          UInt32 actual = SortedRecordEnumerables.byi(caplenChecker, sizeof(UInt32) * 2, foundBe);
+          UInt32 captured = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32), foundBe);
+          UInt32 actual = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, foundBe);
           // The candidate is accepted only when the captured length is at most the original length
           // and the original length is below maxSnapLen.
           if (captured <= actual && actual < maxSnapLen)
@@ -238,7 +238,7 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   /// <summary>
   /// The whole file acts as a single flow packet.
   /// </summary>
-  public override IEnumerable<FlowPacket> FlowPackets
+  public IEnumerable<FlowPacket> FlowPackets
   {
     get { return new FlowPacket[] { this }; }
   }
@@ -246,12 +246,12 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   /// <summary>
   /// Size of the classic file header; the first record always starts here.
   /// </summary>
-  public override int FirstRecordOffset
+  public int FirstRecordOffset
   {
     get { return 24; }
   }
 
-  public override bool IsCompressed
+  public override bool IsPcapNg
   {
     get { return false; }
   }
@@ -266,7 +266,16 @@ public sealed class PcapFile : CaptureFile, FlowPacket
     get { return 0L; }
   }
 
-  CaptureFile FlowPacket.SourceFile
+  public bool IsLittleEndian
+  { get { return foundBe; } }
+
+  public PcapFrame.DataLinkTypeEnum GetDataLinkType() { return DataLinkType; }
+
+  public override IEnumerable<FlowPacket> GetPackets() { return FlowPackets; }
+
+  public override int GetDataOffset() { return FirstRecordOffset; }
+
+  CaptureFile FlowPacket.File
   {
     get { return this; }
   }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 internal sealed partial class PortPairSegmenter : IIndexSource
@@ -21,6 +23,11 @@ internal sealed partial class PortPairSegmenter : IIndexSource
     public string GetLabel()
     {
         return StringTable.aun(-1748563763);
+    }
+
+    public string GetName()
+    {
+        return GetLabel();
     }
 
     public IEnumerable<int> EnumerateIndices(byte[] availableBytes, int startingOffset, int maxLength,
@@ -73,5 +80,69 @@ internal sealed partial class PortPairSegmenter : IIndexSource
             num += 2 * segmentSize;
         }
         return num;
+    }
+
+    private sealed partial class SegmentEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    {
+        internal PortPairSegmenter owner, cfs;
+        internal byte[] payload, cfu;
+        internal int start, cfw, length, cfy;
+        internal Codec.FlowDirection direction, cga;
+
+        protected override void Bind() { owner = cfs; payload = cfu; start = cfw; length = cfy; direction = cga; }
+
+        [DebuggerHidden]
+        public SegmentEnumerator(
+            int state)
+        {
+            this.state = state;
+            this.initialThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        bool IEnumerator.MoveNext()
+        {
+            PortPairSegmenter owner = this.owner;
+            switch (this.state)
+            {
+                case 0:
+                {
+                    this.state = -1;
+                    List<ushort> ports = new List<ushort>();
+                    // Reads at most 16 two-byte pairs. The payload end, the given length and the
+                    // pair count all bound it, so an odd trailing byte is ignored.
+                    for (int i = 0; this.start + 2 * i + 1 < this.payload.Length && 2 * i + 1 < this.length && i < 16; i++)
+                    {
+                        ushort port = owner.CombinePorts(this.payload[this.start + i * 2], this.payload[this.start + i * 2 + 1]);
+                        if (!ports.Contains(port))
+                        {
+                            ports.Add(port);
+                        }
+                    }
+                    int matches = 0;
+                    foreach (ushort port in ports)
+                    {
+                        if (owner.segmentPorts.Contains(port))
+                        {
+                            matches++;
+                        }
+                    }
+                    // The match count is capped at segmentSize - 1 so the result stays inside the
+                    // block picked by the direction offset.
+                    int result = owner.ComputeDirectionOffset(owner.direction, this.direction) + Math.Min(matches, owner.segmentSize - 1);
+                    // These ports and this direction become the reference for the next packet, so
+                    // results depend on packet order.
+                    owner.segmentPorts = ports;
+                    owner.direction = this.direction;
+                    this.current = result;
+                    this.state = 1;
+                    return true;
+                }
+
+                case 1:
+                    this.state = -1;
+                    return false;
+            }
+            return false;
+        }
     }
 }

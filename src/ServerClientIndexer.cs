@@ -6,6 +6,13 @@ using System.Linq;
 
 internal sealed partial class ServerClientIndexer : IIndexSource
 {
+    private bool serverHandled;
+    private readonly int maxLength = Codec.CodecLimits.GetVectorSize() / 16;
+    private readonly int setBitBase = 0;
+    private readonly int clearBitBase = Codec.CodecLimits.GetVectorSize() / 2;
+
+    public string GetName() { return "ServerClientIndexer"; }
+
     public IEnumerable<int> EnumerateIndices(byte[] payload, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
         // Only the first server-to-client packet contributes; later ones yield nothing.

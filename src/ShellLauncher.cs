@@ -114,10 +114,23 @@ internal sealed partial class ShellLauncher
 	private sealed partial class MenuState
 	{
 		public List<string> labels;
+
+		internal void OpenAll(object sender, EventArgs e)
+		{
+			foreach (string label in labels)
+			{
+				ShellLauncher.Open(label);
+			}
+		}
 	}
 
 	private sealed partial class MenuEntry
 	{
 		public KeyValuePair<string, Tuple<string, string>> entry;
+
+		internal void OnClick(object sender, EventArgs e)
+		{
+			ShellLauncher.Open(entry.Value.Item1);
+		}
 	}
 }

@@ -203,6 +203,8 @@ internal sealed partial class SortedRecordEnumerables
    /// </summary>
    public static bool HasRuntimeType() => Type.GetType(StringTable.aun(-1748539267)) != null;
 
+   public static bool Is64BitProcess() => Environment.Is64BitProcess;
+
    public static IEnumerable<IList<string>> ParseDelimited(string text, char[] separators) => new CsvLineEnumerator(-2)
    {
       bzm = text,
@@ -333,5 +335,71 @@ internal sealed partial class SortedRecordEnumerables
       }
       result = text;
       return type == typeof(string);
+   }
+
+   /// <summary>
+   /// Repeatedly takes the earliest next record of all pipelines. Up to byw records are held back
+   /// and released in timestamp order, so records slightly out of order in a file come out in order.
+   /// bza is asked every byw records whether to stop.
+   /// </summary>
+   private sealed class OrderedRecordEnumerator : IEnumerable<PacketRecord>
+   {
+      public IList<PacketPipeline> byy;
+      public int byw;
+      public Func<bool> bza;
+
+      public OrderedRecordEnumerator(int state)
+      {
+      }
+
+      public IEnumerator<PacketRecord> GetEnumerator()
+      {
+         SortedList<Tuple<DateTime, long>, PacketRecord> window = new SortedList<Tuple<DateTime, long>, PacketRecord>();
+         for (long count = 0; ; count++)
+         {
+            if (bza != null && count % byw == 0 && bza())
+               yield break;
+            PacketPipeline earliest = null;
+            DateTime earliestTime = DateTime.MaxValue;
+            foreach (PacketPipeline pipeline in byy)
+            {
+               PacketRecord next = pipeline.ReadNext();
+               if (next != null && (earliest == null || next.GetSession().GetHeader().GetTimestamp() < earliestTime))
+               {
+                  earliest = pipeline;
+                  earliestTime = next.GetSession().GetHeader().GetTimestamp();
+               }
+            }
+            if (earliest != null)
+               window.Add(Tuple.Create(earliestTime, count), earliest.Dequeue());
+            else if (window.Count == 0)
+               yield break;
+            if (earliest == null || window.Count >= byw)
+            {
+               yield return window.Values[0];
+               window.RemoveAt(0);
+            }
+         }
+      }
+
+      System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+   }
+
+   private sealed class CsvLineEnumerator : IEnumerable<IList<string>>
+   {
+      public string bzm;
+      public char[] bzo;
+
+      public CsvLineEnumerator(int state)
+      {
+      }
+
+      public IEnumerator<IList<string>> GetEnumerator()
+      {
+         foreach (string line in bzm.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            yield return line.Split(bzo);
+      }
+
+      System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
    }
 }

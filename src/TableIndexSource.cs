@@ -14,6 +14,11 @@ internal sealed partial class TableIndexSource : IIndexSource
    /// </summary>
    public string GetName() => StringTable.aun(-1748562232) + this.tableNumber.ToString();
 
+   /// <summary>
+   /// Reads only the packet whose index is the table number: each of its first 32 bytes takes 16
+   /// slots for its folded nibble, server-to-client bytes in the upper half. The timestamp is not
+   /// read.
+   /// </summary>
    public IEnumerable<int> EnumerateIndices(
       byte[] data,
       int offset,
@@ -22,16 +27,11 @@ internal sealed partial class TableIndexSource : IIndexSource
       Codec.FlowDirection direction,
       int packetIndex)
    {
-      // The timestamp argument is not handed to the enumerator.
-      return new TableIndexEnumerator(-2)
-      {
-         bzz = this,
-         cad = data,
-         caf = offset,
-         cah = length,
-         cab = direction,
-         bzy = packetIndex
-      };
+      if (packetIndex != this.tableNumber)
+         yield break;
+      int half = Codec.CodecLimits.GetVectorSize() / 2;
+      for (int i = 0; i < length && i < half / 16 && offset + i < data.Length; i++)
+         yield return (direction == Codec.FlowDirection.ServerToClient ? half : 0) + i * 16 + HashHelper.FoldNibble(data[offset + i]);
    }
 
    public bool IsDynamic() => false;

@@ -86,16 +86,16 @@ internal sealed class TimelineBitmap {
       Color color = flow.FiveTuple.GetColor();
       int startX;
       // Flow times outside 1970 to 2099 are clamped before mapping.
-      if(flow.StartTimestampUTC < this.minTime) {
+      if(flow.GetStartTime() < this.minTime) {
         startX = this.GetX(this.minTime);
       } else {
-        startX = this.GetX(flow.StartTimestampUTC);
+        startX = this.GetX(flow.GetStartTime());
       }
       int endX;
-      if(flow.EndTimestampUTC > this.maxTime) {
+      if(flow.GetEndTime() > this.maxTime) {
         endX = this.GetX(this.maxTime);
       } else {
-        endX = this.GetX(flow.EndTimestampUTC);
+        endX = this.GetX(flow.GetEndTime());
       }
       // Histogram mode draws one column per pixel of the flow's span, at least one column. It
       // draws nothing when every count is zero.

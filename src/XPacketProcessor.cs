@@ -28,11 +28,26 @@ internal interface IResettable
 {
     void Reset();
 }
+/// <summary>
+/// Where a flow hands its packets for protocol identification.
+/// </summary>
 public interface IFrameSink
 {
-    void Accept(PacketRecord record);
+    void AddFrame(PacketRecord record);
+    ICollection<IIndexSource> GetIndexSources();
+    ICollection<ConnectionInfo> GetKnownProfiles();
+    /// <summary>
+    /// The best guess so far: (application id, divergence), lower is better; null before any data.
+    /// </summary>
+    Tuple<string, double> GetBestMatch();
+    /// <summary>
+    /// Fixes the guess, as Complete does, and returns it.
+    /// </summary>
+    Tuple<string, double> GetPayloadState();
+    void Complete();
 }
 internal interface IFrameTransformer : IDisposable
 {
     IEnumerable<ConversationFlow> Transform(IEnumerable<PacketRecord> records);
+    IEnumerable<HostStatistics> GetMergedResults();
 }

@@ -32,9 +32,15 @@ namespace FlowUtils
             InitiatingEndPointConfirmed = false;
         }
 
-        public abstract DateTime GetEnd();
+        public abstract DateTime GetStartTime();
+
+        public abstract DateTime GetEndTime();
 
         public abstract long GetFrameCount();
+
+        public abstract void Refresh();
+
+        public long GetTotalBytes() => ApplicationLayerDataBytes;
 
         protected abstract void OnStateChanged(FlowState previousState);
         
@@ -87,7 +93,7 @@ namespace FlowUtils
             }
         }
 
-        public TimeSpan Duration => GetEnd().Subtract(GetStart());
+        public TimeSpan Duration => GetEndTime().Subtract(GetStartTime());
 
         public FiveTuple FiveTuple { get; set; }
 

@@ -17,7 +17,7 @@ namespace FlowUtils
         {
 
         }
-        public override DateTime GetEnd()
+        public override DateTime GetEndTime()
         {
             // The sentinel still being in place means no packet was added; that is reported by an
             // exception rather than by a fake time.
@@ -27,7 +27,7 @@ namespace FlowUtils
             }
             return FlowEnd;
         }
-        public override DateTime GetStart()
+        public override DateTime GetStartTime()
         {
             if (FlowStart == DateTime.MaxValue)
             {
@@ -47,7 +47,7 @@ namespace FlowUtils
             return FramesCount;
         }
 
-        public override void Complete()
+        public override void Refresh()
         {
         }
 

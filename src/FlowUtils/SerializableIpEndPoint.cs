@@ -15,16 +15,12 @@ namespace FlowUtils
         [XmlIgnore]
         public IPEndPoint IpEndPoint { get; set; }
 
-        /// <summary>
-        /// The getter joins with ';' but the setter splits on a tab, so a value read back from the
-        /// getter does not parse.
-        /// </summary>
         public string StringRepresentation
         {
             get => IpEndPoint.Address.ToString() + ";" + IpEndPoint.Port.ToString();
             set
             {
-                var fragments = value.Split('\t');
+                var fragments = value.Split(';');
                 IpEndPoint = new IPEndPoint(IPAddress.Parse(fragments[0]), int.Parse(fragments[1]));
             }
         }

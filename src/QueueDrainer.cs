@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Turns the merged packets of the opened files into flows and hosts on a FlowDispatcher's
+/// workers: the packets are handed out by five-tuple, and the flows come back as the workers lose
+/// them or finish.
+/// </summary>
+internal sealed class QueueDrainer : IFrameTransformer
+{
+    private readonly FlowDispatcher dispatcher;
+    private volatile bool stopped;
+    private volatile bool drained;
+
+    internal QueueDrainer(int processingRoutines, int lruCapacity, int maxFifoPerConsumer, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool identify, IDictionary<string, int> overlapDict, bool buildHosts, TimeSpan tcpTimeout, TimeSpan timeout, bool anonymize)
+    {
+        // Every flow is handed on, empty ones too; the caller decides which of them to list.
+        dispatcher = new FlowDispatcher(new List<CaptureFile>(), processingRoutines, buildHosts, true, maxFifoPerConsumer);
+        dispatcher.StartDispatchTasks(anonymize, tcpTimeout, timeout, identify, connections, sources, overlapDict, lruCapacity);
+    }
+
+    public IEnumerable<ConversationFlow> Transform(IEnumerable<PacketRecord> records)
+    {
+        dispatcher.Dispatch(records.TakeWhile(record => !stopped));
+        foreach (ConversationFlow flow in dispatcher.Transform(null))
+        {
+            yield return flow;
+        }
+        drained = true;
+    }
+
+    /// <summary>
+    /// Stops the reading. The hosts are merged once every flow has been drained; before that there
+    /// are none.
+    /// </summary>
+    public IEnumerable<HostStatistics> GetMergedResults()
+    {
+        stopped = true;
+        return drained ? dispatcher.GetMergedResults() : new HostStatistics[0];
+    }
+
+    public void Dispose()
+    {
+        dispatcher.Dispose();
+    }
+}
