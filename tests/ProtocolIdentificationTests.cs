@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Xunit;
 
@@ -15,10 +17,10 @@ public class ProtocolIdentificationTests
         new BitPatternTable(), new NibbleSequence() };
 
     // Built as FlowClassifier builds a flow's profile: client and server packets take turns.
-    static ConnectionInfo Profile(ConnectionInfo.TransportProtocol transport, params byte[][] payloads)
+    static ConnectionInfo Profile(string name, ConnectionInfo.TransportProtocol transport, params byte[][] payloads)
     {
         List<IIndexSource> sources = IndexSources();
-        ConnectionInfo profile = new ConnectionInfo("flow", sources.Select(s => s.GetName()).ToList(), false);
+        ConnectionInfo profile = new ConnectionInfo(name, sources.Select(s => s.GetName()).ToList(), false);
         for (int i = 0; i < payloads.Length; i++)
             profile.AddObservation(payloads[i], 0, payloads[i].Length, i, i % 2 == 0 ? Codec.FlowDirection.ClientToServer : Codec.FlowDirection.ServerToClient, transport, sources);
         profile.Finish();
@@ -27,7 +29,7 @@ public class ProtocolIdentificationTests
 
     static byte[] Text(string s) => Encoding.ASCII.GetBytes(s);
 
-    static byte[] Hex(string s) => Enumerable.Range(0, s.Length / 2).Select(i => System.Convert.ToByte(s.Substring(2 * i, 2), 16)).ToArray();
+    static byte[] Hex(string s) => Enumerable.Range(0, s.Length / 2).Select(i => Convert.ToByte(s.Substring(2 * i, 2), 16)).ToArray();
 
     static readonly byte[][] Dns = {
         Hex("abcd0100000100000000000003777777076578616d706c6503636f6d0000010001"),
@@ -36,22 +38,41 @@ public class ProtocolIdentificationTests
     [Fact]
     public void HttpProfileIsCloserToHttpThanToDns()
     {
-        ConnectionInfo http = Profile(ConnectionInfo.TransportProtocol.TCP,
+        ConnectionInfo http = Profile("http", ConnectionInfo.TransportProtocol.TCP,
             Text("GET /index.html HTTP/1.1\r\nHost: www.example.com\r\nUser-Agent: curl/7.64\r\nAccept: */*\r\n\r\n"),
             Text("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: 1256\r\nServer: nginx\r\n\r\n<html><head><title>Example</title></head>"));
-        ConnectionInfo otherHttp = Profile(ConnectionInfo.TransportProtocol.TCP,
+        ConnectionInfo otherHttp = Profile("http", ConnectionInfo.TransportProtocol.TCP,
             Text("GET /images/logo.png HTTP/1.1\r\nHost: static.example.org\r\nAccept: image/png\r\nConnection: keep-alive\r\n\r\n"),
             Text("HTTP/1.1 404 Not Found\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: 162\r\n\r\n<html><body>Not found</body></html>"));
-        ConnectionInfo dns = Profile(ConnectionInfo.TransportProtocol.TCP, Dns);
+        ConnectionInfo dns = Profile("dns", ConnectionInfo.TransportProtocol.TCP, Dns);
 
         Assert.True(http.GetDivergence(otherHttp) < http.GetDivergence(dns));
     }
 
+    /// <summary>
+    /// An analysis with identification on, as MainForm runs it: each flow's guess is the model of
+    /// its kind, and only among the models of its transport.
+    /// </summary>
     [Fact]
-    public void ModelOfAnotherTransportNeverMatches()
+    public void AnalysisGuessesEachFlowFromTheModelsOfItsTransport()
     {
-        ConnectionInfo udpModel = Profile(ConnectionInfo.TransportProtocol.UDP, Dns);
-        Assert.Equal(double.MaxValue, Profile(ConnectionInfo.TransportProtocol.TCP, Dns).GetDivergence(udpModel));
-        Assert.True(Profile(ConnectionInfo.TransportProtocol.UDP, Dns).GetDivergence(udpModel) < 0.001);
+        // CachedSource keeps the first flow's index sources and models for the process; start anew.
+        typeof(CachedSource).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        List<ConnectionInfo> models = new List<ConnectionInfo> {
+            Profile("http", ConnectionInfo.TransportProtocol.TCP, Text("GET / HTTP/1.1\r\nHost: a.example\r\n\r\n"), Text("HTTP/1.1 200 OK\r\nContent-Length: 5\r\n\r\nhello")),
+            Profile("dns", ConnectionInfo.TransportProtocol.UDP, Dns) };
+        string path = new CaptureBuilder()
+            .Add(0, "10.0.0.1", 40000, "10.0.0.2", 80, 0x18, 0, "GET /index.html HTTP/1.1\r\nHost: www.example.com\r\n\r\n")
+            .Add(1, "10.0.0.2", 80, "10.0.0.1", 40000, 0x18, 0, "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n")
+            .Add(2, "10.0.0.1", 50000, "10.0.0.3", 53, null, 33)
+            .Add(3, "10.0.0.3", 53, "10.0.0.1", 50000, null, 49)
+            .Write();
+
+        List<IFlowListener> flows;
+        using (CaptureProgressForm form = new CaptureProgressForm(new AppDataPaths()))
+            flows = form.RunCaptureInternal(FlowAnalysisTests.Analyzer(false, path), models, IndexSources(), true, false, null, out _, false, out _, false, TimeSpan.FromHours(2), TimeSpan.FromMinutes(1), -1);
+
+        Assert.Equal(new[] { "10.0.0.1:40000 http", "10.0.0.1:50000 dns" },
+            flows.Select(f => f.InitiatingEndPoint + " " + f.GetFrameSink().GetBestMatch().Item1).OrderBy(s => s));
     }
 }

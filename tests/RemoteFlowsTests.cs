@@ -36,7 +36,7 @@ public class RemoteFlowsTests
                     CachedFlow cached = new CachedFlow(flow, picker.GetEngine(), new List<ConnectionInfo>(), new List<IIndexSource>(), false, null);
                     string fetched = cached.GetFileRanges().Keys.Single().GetFile().FullName;
                     Assert.Equal(Frames(capture).Where(p => p.FiveTuple.Equals(flow.FiveTuple)).Select(p => p.GetFrame().Data), Frames(fetched).Select(p => p.GetFrame().Data));
-                    Assert.Equal(flow.GetFrameCount(), cached.GetFlow().GetPacketCount());
+                    Assert.Equal(flow.GetFrameCount(), cached.GetFlow().GetFrameCount());
                     File.Delete(fetched);
                 }
             }
