@@ -1013,7 +1013,6 @@ public sealed partial class FilteredGridControl : UserControl
         {
             bar.Maximum = Math.Max(total, 1);
             bar.Value = value;
-            bar.ToolTipText = value + " / " + total;
             label.Text = value.ToString();
         }
     }
