@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -234,7 +235,7 @@ public sealed partial class FilteredGridControl : UserControl
         tsbFilterSet.Name = "tsbFilterSet";
         tsbFilterSet.Size = new System.Drawing.Size(38, 22);
         tsbFilterSet.Text = "Go";
-        tsbFilterSet.Click += filterClearAction;
+        tsbFilterSet.Click += filterSetAction;
         // 
         // tssFilterSet
         // 
@@ -249,7 +250,7 @@ public sealed partial class FilteredGridControl : UserControl
         tsbFilterClear.Name = "tsbFilterClear";
         tsbFilterClear.Size = new System.Drawing.Size(42, 22);
         tsbFilterClear.Text = "Clear";
-        tsbFilterClear.Click += filterSetAction;
+        tsbFilterClear.Click += filterClearAction;
         // 
         // m_FilterProgress
         // 
@@ -296,7 +297,7 @@ public sealed partial class FilteredGridControl : UserControl
         tsbAutoHiliteSet.Name = "tsbAutoHiliteSet";
         tsbAutoHiliteSet.Size = new System.Drawing.Size(38, 22);
         tsbAutoHiliteSet.Text = "Go";
-        tsbAutoHiliteSet.Click += hiliteClearAction;
+        tsbAutoHiliteSet.Click += hiliteSetAction;
         // 
         // tsbAutoHiliteClear
         // 
@@ -306,7 +307,7 @@ public sealed partial class FilteredGridControl : UserControl
         tsbAutoHiliteClear.Name = "tsbAutoHiliteClear";
         tsbAutoHiliteClear.Size = new System.Drawing.Size(42, 22);
         tsbAutoHiliteClear.Text = "Clear";
-        tsbAutoHiliteClear.Click += hiliteSetAction;
+        tsbAutoHiliteClear.Click += hiliteClearAction;
         // 
         // tsHilite
         // 
@@ -670,9 +671,8 @@ public sealed partial class FilteredGridControl : UserControl
         string flaggedText;
         if (combine)
         {
-            // With combine, "a" joined with "b" gives "(a) and (b"; the closing parenthesis must
-            // come from the caller's filter text.
-            flaggedText = "(" + tscFilterCombo.Text + ") and (" + filter;
+            // With combine, "a" joined with "b" gives "(a) and (b)".
+            flaggedText = "(" + tscFilterCombo.Text + ") and (" + filter + ")";
         }
         else
         {
@@ -728,7 +728,7 @@ public sealed partial class FilteredGridControl : UserControl
     private void hiliteClearCoreAction()
     {
         tscAutoHilite.Text = string.Empty;
-        parseHiliteText();
+        m_AutoHiliteFilter = null;
     }
 
     private void hiliteSetAction(object sender, EventArgs e)
@@ -1043,13 +1043,63 @@ public sealed partial class FilteredGridControl : UserControl
             { StringTable.aun(-1748548472), new Func<IComparable, object, bool>(OperatorFunctions.Instance.Operator7) }
         };
 
-        // The column filter itself (term parsing, operators, matching) is the filters issue's;
-        // until it is written these members only let the control build.
-        internal bool Matches(DataRow row) => throw new NotImplementedException();
+        /// <summary>
+        /// An empty text lets every row through. Regex reads the text as terms; "(All)" looks for
+        /// the text in any cell (the whole cell when IsExact); the address kinds compare address
+        /// cells by the first octet, by as many octets as the text has, or whole.
+        /// </summary>
+        internal bool Matches(DataRow row)
+        {
+            if (string.IsNullOrEmpty(Text))
+            {
+                return true;
+            }
+            if (Operator == "Regex")
+            {
+                // Every term (column, operator token, value) must hold; the value is read as the
+                // cell's type.
+                foreach (Match term in TermPattern.Matches(Text))
+                {
+                    object cell = row[term.Groups[1].Value];
+                    if (!(cell is IComparable comparable) || !OperatorTable[term.Groups[2].Value](comparable, System.ComponentModel.TypeDescriptor.GetConverter(cell.GetType()).ConvertFromString(term.Groups[3].Value))) return false;
+                }
+                return true;
+            }
+            string[] wanted = Text.Split('.');
+            foreach (object cell in row.ItemArray)
+            {
+                if (Operator == "(All)")
+                {
+                    if (IsExact ? cell.ToString() == Text : cell.ToString().IndexOf(Text, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+                }
+                else if (cell is System.Net.IPAddress)
+                {
+                    string[] octets = cell.ToString().Split('.');
+                    int count = Operator == "1st octet" ? 1 : Operator == "# of octets" ? wanted.Length : Math.Max(octets.Length, wanted.Length);
+                    if (octets.Length >= count && wanted.Length >= count && octets.Take(count).SequenceEqual(wanted.Take(count))) return true;
+                }
+            }
+            return false;
+        }
 
-        internal static bool IsValid(string text, DataTable table) => throw new NotImplementedException();
+        /// <summary>
+        /// Valid when the text holds a term and every term names a column of the table and an
+        /// operator token of the table.
+        /// </summary>
+        internal static bool IsValid(string text, DataTable table)
+        {
+            MatchCollection terms = TermPattern.Matches(text);
+            return terms.Count > 0 && terms.Cast<Match>().All(term => table.Columns.Contains(term.Groups[1].Value) && OperatorTable.ContainsKey(term.Groups[2].Value));
+        }
 
-        internal static string Normalize(string text) => throw new NotImplementedException();
+        /// <summary>
+        /// Writes each term as its parts joined by single spaces, keeping the text between terms.
+        /// </summary>
+        internal static string Normalize(string text)
+        {
+            Func<Group, string> value = OperatorFunctions.GroupValue ?? (OperatorFunctions.GroupValue = group => group.Value);
+            return TermPattern.Replace(text, term => string.Join(" ", term.Groups.Cast<Group>().Skip(1).Select(value).Where(part => part.Length > 0))).Trim();
+        }
 
         [Serializable]
         internal sealed partial class OperatorFunctions
@@ -1057,13 +1107,15 @@ public sealed partial class FilteredGridControl : UserControl
             public static Func<Group, string> GroupValue;
             public static readonly OperatorFunctions Instance = new OperatorFunctions();
 
-            internal bool Operator1(IComparable a, object b) => throw new NotImplementedException();
-            internal bool Operator2(IComparable a, object b) => throw new NotImplementedException();
-            internal bool Operator3(IComparable a, object b) => throw new NotImplementedException();
-            internal bool Operator4(IComparable a, object b) => throw new NotImplementedException();
-            internal bool Operator5(IComparable a, object b) => throw new NotImplementedException();
-            internal bool Operator6(IComparable a, object b) => throw new NotImplementedException();
-            internal bool Operator7(IComparable a, object b) => throw new NotImplementedException();
+            // Equal, unequal, less, greater, at most, at least, regex match; which token names
+            // each is in the hidden operator table.
+            internal bool Operator1(IComparable a, object b) => a.CompareTo(b) == 0;
+            internal bool Operator2(IComparable a, object b) => a.CompareTo(b) != 0;
+            internal bool Operator3(IComparable a, object b) => a.CompareTo(b) < 0;
+            internal bool Operator4(IComparable a, object b) => a.CompareTo(b) > 0;
+            internal bool Operator5(IComparable a, object b) => a.CompareTo(b) <= 0;
+            internal bool Operator6(IComparable a, object b) => a.CompareTo(b) >= 0;
+            internal bool Operator7(IComparable a, object b) => Regex.IsMatch(a.ToString(), b.ToString());
         }
     }
 }

@@ -243,8 +243,14 @@ public sealed partial class MainForm : Form
 
 		public MainForm Owner;
 
-		// Written by the filters issue; until then it only lets the window build.
-		internal void bdd(object sender, EventArgs e) => throw new NotImplementedException();
+		/// <summary>
+		/// The clicked service alone: as OnAnalyzeClick, with its flows in place of the selection.
+		/// </summary>
+		internal void bdd(object sender, EventArgs e)
+		{
+			Owner.exportOptionC.CountMatchingRows(new FlowFilter(new SelectionContext { Owner = Owner, Flows2 = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
+			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
+		}
 	}
 
 	private sealed class ExportContext2
@@ -314,8 +320,14 @@ public sealed partial class MainForm : Form
 
 		public MainForm Owner;
 
-		// Written by the filters issue; until then it only lets the window build.
-		internal void bdt(object sender, EventArgs e) => throw new NotImplementedException();
+		/// <summary>
+		/// The clicked host alone: as OnFilterClick, with its flows in place of the selection.
+		/// </summary>
+		internal void bdt(object sender, EventArgs e)
+		{
+			Owner.exportOptionC.CountMatchingRows(new FlowFilter(new ExportSelectionContext { Owner = Owner, Flows3 = new HashSet<IFlowListener>(Source.GetFlows()) }.ContainsFlow), true);
+			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
+		}
 	}
 
 	private sealed class ConversationReporter
@@ -392,8 +404,7 @@ public sealed partial class MainForm : Form
 
 		public MainForm Owner;
 
-		// Written by the filters issue; until then it only lets the window build.
-		internal bool ContainsFlow(int index) => throw new NotImplementedException();
+		internal bool ContainsFlow(int index) => Flows2.Contains(Owner.Sessions[index]);
 	}
 
 	private sealed class FileItem
@@ -532,8 +543,7 @@ public sealed partial class MainForm : Form
 
 		public MainForm Owner;
 
-		// Written by the filters issue; until then it only lets the window build.
-		internal bool ContainsFlow(int index) => throw new NotImplementedException();
+		internal bool ContainsFlow(int index) => Flows3.Contains(Owner.Sessions[index]);
 	}
 
 	private sealed class FileListEntry
@@ -598,8 +608,11 @@ public sealed partial class MainForm : Form
 
 		public bool SecondFlag;
 
-		// Written by the filters issue; until then it only lets the window build.
-		internal void bfn(object sender, EventArgs e) => throw new NotImplementedException();
+		/// <summary>
+		/// Puts the entry's filter in the view's box, joined to the text there when FirstFlag is
+		/// set, and applies it when SecondFlag is set.
+		/// </summary>
+		internal void bfn(object sender, EventArgs e) => Tracker.TryApplyFilter(Text, FirstFlag, SecondFlag);
 	}
 
 	private sealed partial class FilterEvaluator
