@@ -56,9 +56,12 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         return addressText;
     }
 
+    /// <summary>
+    /// Empty for a host seen only in packets without payload, which record no flow.
+    /// </summary>
     public HashSet<IFlowListener> GetFlows()
     {
-        return flows;
+        return flows ?? new HashSet<IFlowListener>();
     }
 
     public long GetBytesOut()

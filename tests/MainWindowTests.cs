@@ -10,7 +10,7 @@ using Timer = System.Windows.Forms.Timer;
 
 public class MainWindowTests
 {
-    private const string A = "10.0.0.1", B = "10.0.0.2", C = "10.0.0.3";
+    private const string A = "10.0.0.1", B = "10.0.0.2", C = "10.0.0.3", D = "10.0.0.4";
 
     /// <summary>
     /// The window is constructed behind the licence check and given its handle, but not shown, so
@@ -24,7 +24,8 @@ public class MainWindowTests
         string first = new CaptureBuilder()
             .Add(0, A, 40000, B, 80, 0x02, 0).Add(1, B, 80, A, 40000, 0x12, 0)
             .Add(2, A, 40000, B, 80, 0x18, 10).Add(3, B, 80, A, 40000, 0x18, 20)
-            .Add(4, A, 50000, C, 53, null, 12).Add(5, C, 53, A, 50000, null, 30).Write();
+            .Add(4, A, 50000, C, 53, null, 12).Add(5, C, 53, A, 50000, null, 30)
+            .Add(6, D, 41000, B, 22, 0x02, 0).Add(7, B, 22, D, 41000, 0x14, 0).Write();
         string second = new CaptureBuilder().Add(0, C, 42000, B, 443, 0x18, 5).Write();
         using (MainForm form = new MainForm())
         using (Timer closer = new Timer { Interval = 50 })
@@ -44,6 +45,7 @@ public class MainWindowTests
                 Rows(form, "SessionGrid", "Flow_ID", "Client_IP", "Client_Port", "Server_IP", "Server_Port", "Transport", "Frames"));
             Assert.Equal(new[] { $"0 {A} {B} 80 {tcp} 1", $"1 {A} {C} 53 {udp} 1" },
                 Rows(form, "hostGrid", "Service_ID", "Client_IP", "Server_IP", "Server_Port", "Transport", "Flows"));
+            // D, seen only in packets without payload, has no flow to show it by.
             Assert.Equal(new[] { $"0 {A} 2", $"1 {B} 1", $"2 {C} 1" }, Rows(form, "HostGrid", "Host_ID", "IP", "Flows"));
             Assert.Equal(new[] { first }, Get<ListView>(form, "SummaryList").Items.Cast<ListViewItem>().Select(item => (string)item.Tag));
         }
