@@ -30,7 +30,7 @@ internal sealed partial class BigEndianReader : IIndexSource
     get { return false; }
   }
 
-  private sealed partial class BigEndianIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  private sealed partial class BigEndianIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
     internal byte[] payload, cur;
     internal int start, cut, length, cup, packetNumber, cun;

@@ -20,7 +20,7 @@ internal sealed partial class BitPatternTable : IIndexSource
 		return new BitMaskIterator(-2) { owner = this, payload = payload, start = index, length = length, packetNumber = packetNumber };
 	}
 
-	private sealed partial class BitMaskIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+	private sealed partial class BitMaskIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
 	{
 		internal BitPatternTable owner;
 		internal byte[] payload;

@@ -38,7 +38,7 @@ internal sealed partial class BitmaskCodec : IIndexSource
         return new BitmaskCodec.ModuloIndexIterator(-2){cwb = this, cwd = readBytes, cwf = offset, cwh = remainingLength, cwa = linkType};
     }
 
-    private sealed partial class ModuloIndexIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    private sealed partial class ModuloIndexIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal BitmaskCodec owner, cwb;
         internal byte[] payload, cwd;

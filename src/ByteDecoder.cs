@@ -28,7 +28,7 @@ internal sealed partial class ByteDecoder : IIndexSource
         return new ByteDecoder.HalfByteIterator(-2){cxq = readBytes, cxo = offset, cxs = remainingLength, cxm = linkType};
     }
 
-    private sealed partial class HalfByteIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    private sealed partial class HalfByteIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal byte[] payload, cxq;
         internal int start, cxo, length, cxs, packetNumber, cxm, index;

@@ -82,7 +82,7 @@ internal sealed partial class CandidateMatcher : IIndexSource
 
   #endregion Non-Public Methods
 
-  private sealed partial class CandidateIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  private sealed partial class CandidateIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
     internal CandidateMatcher owner, csq;
     internal byte[] payload, css;

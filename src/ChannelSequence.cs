@@ -53,7 +53,7 @@ internal sealed partial class ChannelSequence : IIndexSource
         return false;
     }
 
-    private sealed partial class ChannelSequenceIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    private sealed partial class ChannelSequenceIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal ChannelSequence owner, chv;
         internal byte[] payload, chz;

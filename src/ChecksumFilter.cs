@@ -86,7 +86,7 @@ internal sealed partial class ChecksumFilter : IIndexSource
 
   #endregion Non-Public Methods
 
-  private sealed partial class ChecksumEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  private sealed partial class ChecksumEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
     internal ChecksumFilter owner, crs;
     internal byte[] payload, crw;

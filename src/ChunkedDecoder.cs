@@ -32,7 +32,7 @@ internal sealed partial class ChunkedDecoder : IIndexSource
 
     #endregion
 
-    private sealed partial class DecodeEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    private sealed partial class DecodeEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal byte[] data, payload, histogram;
         internal int offset, start, count, length, seed, packetNumber, index;

@@ -56,7 +56,7 @@ internal sealed partial class DirectionalOffsets : IIndexSource
 
     #endregion IFileFormat Members
 
-    private sealed partial class DirectionalOffsetIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    private sealed partial class DirectionalOffsetIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal DirectionalOffsets owner;
         internal byte[] data, payload;

@@ -33,7 +33,7 @@ internal sealed partial class EmptySequenceSource : IIndexSource
     get { return true; }
   }
 
-  private sealed partial class EmptyEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  private sealed partial class EmptyEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
     internal EmptySequenceSource owner, cui;
     internal int value, cuh;

@@ -637,17 +637,10 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 
 public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEqualityComparer<HostStatistics>, IComparable<HostStatistics>
 {
-	private sealed partial class PortEnumerator : IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
+	private sealed partial class PortEnumerator : IteratorBase<ushort>, IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
 	{
 		internal HostStatistics owner;
-		private int state;
-		private int initialThreadId;
-		private ushort current;
 		private HashSet<ushort>.Enumerator portEnumerator;
-
-		ushort IEnumerator<ushort>.Current => current;
-
-		object IEnumerator.Current => current;
 
 		private void DisposePortEnumerator()
 		{
@@ -661,28 +654,6 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 			{
 				DisposePortEnumerator();
 			}
-		}
-
-		void IEnumerator.Reset()
-		{
-			throw new NotSupportedException();
-		}
-
-		IEnumerator<ushort> IEnumerable<ushort>.GetEnumerator()
-		{
-			// The first enumeration on the creating thread reuses this object, as a compiled
-			// iterator does; any other gets a fresh one.
-			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId)
-			{
-				state = 0;
-				return this;
-			}
-			return new PortEnumerator(0) { owner = owner };
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return ((IEnumerable<ushort>)this).GetEnumerator();
 		}
 
 		[DebuggerHidden]
@@ -742,17 +713,10 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 		}
 	}
 
-	private sealed partial class AltSetKeyEnumerator : IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
+	private sealed partial class AltSetKeyEnumerator : IteratorBase<ushort>, IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
 	{
 		internal HostStatistics owner;
-		private int state;
-		private int initialThreadId;
-		private ushort current;
 		private HashSet<ushort>.Enumerator portEnumerator;
-
-		ushort IEnumerator<ushort>.Current => current;
-
-		object IEnumerator.Current => current;
 
 		private void DisposePortEnumerator()
 		{
@@ -766,28 +730,6 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 			{
 				DisposePortEnumerator();
 			}
-		}
-
-		void IEnumerator.Reset()
-		{
-			throw new NotSupportedException();
-		}
-
-		IEnumerator<ushort> IEnumerable<ushort>.GetEnumerator()
-		{
-			// The first enumeration on the creating thread reuses this object, as a compiled
-			// iterator does; any other gets a fresh one.
-			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId)
-			{
-				state = 0;
-				return this;
-			}
-			return new AltSetKeyEnumerator(0) { owner = owner };
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return ((IEnumerable<ushort>)this).GetEnumerator();
 		}
 
 		[DebuggerHidden]

@@ -21,17 +21,18 @@ public interface IIndexSource
 }
 
 /// <summary>
-/// What the index sources' hand-written iterators share: their state, Current and the enumerable
-/// plumbing. Each iterator's MoveNext is its own; Bind copies the arguments that the creating
-/// method stored into the fields that MoveNext reads, so each enumeration starts from them.
+/// What the hand-written iterators (the index sources', the hosts' port lists) share: their state,
+/// Current and the enumerable plumbing. Each iterator's MoveNext is its own; Bind copies the
+/// arguments that the creating method stored into the fields that MoveNext reads, so each
+/// enumeration starts from them.
 /// </summary>
-internal abstract class IndexIterator : IEnumerable<int>, IEnumerator<int>
+internal abstract class IteratorBase<T> : IEnumerable<T>, IEnumerator<T>
 {
     protected int state;
-    protected int current;
+    protected T current;
     protected int initialThreadId;
 
-    public int Current { get { return current; } }
+    public T Current { get { return current; } }
 
     object IEnumerator.Current { get { return current; } }
 
@@ -41,9 +42,9 @@ internal abstract class IndexIterator : IEnumerable<int>, IEnumerator<int>
 
     public void Reset() { throw new NotSupportedException(); }
 
-    public IEnumerator<int> GetEnumerator()
+    public IEnumerator<T> GetEnumerator()
     {
-        IndexIterator iterator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : (IndexIterator)MemberwiseClone();
+        IteratorBase<T> iterator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : (IteratorBase<T>)MemberwiseClone();
         iterator.state = 0;
         iterator.Bind();
         return iterator;

@@ -57,7 +57,7 @@ internal sealed partial class IndexedTable : IIndexSource
 
   #endregion Properties
 
-  private sealed partial class IndexedTableIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+  private sealed partial class IndexedTableIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
     internal IndexedTable owner, cvi;
     internal int length, cvk, packetNumber, cvf;

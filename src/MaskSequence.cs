@@ -58,7 +58,7 @@ internal sealed partial class MaskSequence : IIndexSource
 
    public bool IsDynamic() => true;
 
-   private sealed partial class MaskIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+   private sealed partial class MaskIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
    {
       internal MaskSequence owner, cbh;
       internal int value, cbj;

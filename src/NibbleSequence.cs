@@ -15,7 +15,7 @@ internal sealed partial class NibbleSequence : IIndexSource
 		return new NibbleIterator(-2) { payload = payload, start = index, length = length, packetNumber = packetNumber };
 	}
 
-	private sealed partial class NibbleIterator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+	private sealed partial class NibbleIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
 	{
 		internal byte[] payload;
 		internal int start, length, packetNumber, index;

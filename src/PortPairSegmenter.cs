@@ -82,7 +82,7 @@ internal sealed partial class PortPairSegmenter : IIndexSource
         return num;
     }
 
-    private sealed partial class SegmentEnumerator : IndexIterator, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
+    private sealed partial class SegmentEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal PortPairSegmenter owner, cfs;
         internal byte[] payload, cfu;
