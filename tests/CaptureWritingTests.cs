@@ -63,11 +63,7 @@ public class CaptureWritingTests
         Assert.Equal(new uint[] { 1, 101, 1 }, records.Select(r => (uint)r.GetHeader().GetSource().GetDataLinkType()));
     }
 
-    private static List<IFlowListener> Analyze(string path)
-    {
-        using (CaptureProgressForm form = new CaptureProgressForm(new AppDataPaths()))
-            return form.RunCaptureInternal(new FlowAnalyzer(new List<CaptureFile> { CaptureFile.OpenFile(path, 1, null) }, null, false, false), new List<ConnectionInfo>(), new List<IIndexSource>(), false, false, null, out _, true, out _, true, TimeSpan.FromHours(2), TimeSpan.FromMinutes(1), -1);
-    }
+    private static List<IFlowListener> Analyze(string path) => FlowAnalysisTests.Analyze(FlowAnalysisTests.Analyzer(false, path), -1, out _, out _);
 
     private static string Describe(CaptureRecord record) => record.GetHeader().GetTimestamp().ToString("o") + " " + BitConverter.ToString(record.GetPayload());
 
