@@ -12,12 +12,14 @@ internal sealed class QueueDrainer : IFrameTransformer
     private readonly FlowDispatcher dispatcher;
     private volatile bool stopped;
     private volatile bool drained;
+    private readonly Lazy<IEnumerable<HostStatistics>> hosts;
 
     internal QueueDrainer(int processingRoutines, int lruCapacity, int maxFifoPerConsumer, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool identify, IDictionary<string, int> overlapDict, bool buildHosts, TimeSpan tcpTimeout, TimeSpan timeout, bool anonymize)
     {
         // Every flow is handed on, empty ones too; the caller decides which of them to list.
         dispatcher = new FlowDispatcher(new List<CaptureFile>(), processingRoutines, buildHosts, true, maxFifoPerConsumer);
         dispatcher.StartDispatchTasks(anonymize, tcpTimeout, timeout, identify, connections, sources, overlapDict, lruCapacity);
+        hosts = new Lazy<IEnumerable<HostStatistics>>(dispatcher.GetMergedResults);
     }
 
     public IEnumerable<ConversationFlow> Transform(IEnumerable<PacketRecord> records)
@@ -32,12 +34,13 @@ internal sealed class QueueDrainer : IFrameTransformer
 
     /// <summary>
     /// Stops the reading. The hosts are merged once every flow has been drained; before that there
-    /// are none.
+    /// are none. Merging adds the workers' counts into the first worker's hosts, so it is done once
+    /// and every later call gets the same hosts.
     /// </summary>
     public IEnumerable<HostStatistics> GetMergedResults()
     {
         stopped = true;
-        return drained ? dispatcher.GetMergedResults() : new HostStatistics[0];
+        return drained ? hosts.Value : new HostStatistics[0];
     }
 
     public void Dispose()

@@ -45,8 +45,9 @@ public class MainWindowTests
                 Rows(form, "SessionGrid", "Flow_ID", "Client_IP", "Client_Port", "Server_IP", "Server_Port", "Transport", "Frames"));
             Assert.Equal(new[] { $"0 {A} {B} 80 {tcp} 1", $"1 {A} {C} 53 {udp} 1" },
                 Rows(form, "hostGrid", "Service_ID", "Client_IP", "Server_IP", "Server_Port", "Transport", "Flows"));
-            // D, seen only in packets without payload, has no flow to show it by.
-            Assert.Equal(new[] { $"0 {A} 2", $"1 {B} 1", $"2 {C} 1" }, Rows(form, "HostGrid", "Host_ID", "IP", "Flows"));
+            // D, seen only in packets without payload, has no flow to show it by. A's bytes are the
+            // payloads of its two flows, each counted once.
+            Assert.Equal(new[] { $"0 {A} 2 22 50", $"1 {B} 1 20 10", $"2 {C} 1 30 12" }, Rows(form, "HostGrid", "Host_ID", "IP", "Flows", "Bytes_Sent", "Bytes_Received"));
             Assert.Equal(new[] { first }, Get<ListView>(form, "SummaryList").Items.Cast<ListViewItem>().Select(item => (string)item.Tag));
         }
     }
