@@ -220,7 +220,7 @@ public sealed partial class FlowTranscriptForm : Form
                         overflow = 0;
                     }
                     int payloadLength = record.ByteCount - overflow;
-                    if (payloadLength > 0)
+                    if (payloadLength > 0 || transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Time_Hex_ASCII_Extra)
                     {
                         if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Ascii)
                         {

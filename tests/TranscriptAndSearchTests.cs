@@ -51,6 +51,13 @@ public class TranscriptAndSearchTests
             // Each byte in the program's hex format, followed by a space.
             encodings.SelectedItem = FlowTranscriptForm.TranscriptEncoding.Hex;
             Assert.Equal(string.Concat(payloads.Select(p => string.Concat(Encoding.ASCII.GetBytes(p).Select(b => b.ToString(StringTable.Get(-1748557442)) + " ")) + "\n")), transcript.Text);
+
+            // The extra timestamped mode shows the SYN, which has no payload, by its header rows:
+            // time, direction, hop limit, flags, sequence and acknowledgment.
+            encodings.Items.Add(FlowTranscriptForm.TranscriptEncoding.Time_Hex_ASCII_Extra);
+            encodings.SelectedItem = FlowTranscriptForm.TranscriptEncoding.Time_Hex_ASCII_Extra;
+            Assert.Equal(new[] { CaptureBuilder.Start.ToString(StringTable.Get(-1748555954)), StringTable.Get(-1748555946), StringTable.Get(-1748556140) + 64,
+                StringTable.Get(-1748556061) + "SYN", StringTable.Get(-1748556089) + 100, StringTable.Get(-1748556078) + 0 }, transcript.Lines.Take(6));
         }
     }
 
