@@ -580,7 +580,7 @@ public sealed partial class MainForm : Form {
 				importState.Names = new string[] { form.GetOutputPath() };
 				// A successful extraction loads the produced output file as the new input.
 				this.Invoke(new Action(importState.LoadNames));
-			} else if (drg == DialogResult.None) {
+			} else if (drg == DialogResult.No) {
 				this.Invoke(new Action(ComparerHolder.Instance.OnImportAborted));
 			}
 		}

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 public class CaptureWritingTests
 {
@@ -61,6 +64,51 @@ public class CaptureWritingTests
 
         Assert.Equal(new[] { frames[0], frames[1], frames[3] }, records.Select(r => r.GetPayload()));
         Assert.Equal(new uint[] { 1, 101, 1 }, records.Select(r => (uint)r.GetHeader().GetSource().GetDataLinkType()));
+    }
+
+    /// <summary>
+    /// Carving a file of plain text from the File menu finds nothing, and the program says so: the
+    /// file is chosen in the open dialog, Extract is clicked, and one message follows.
+    /// </summary>
+    [Fact]
+    public void CarvingAFileWithoutPacketsFromTheMenuSaysSo()
+    {
+        // The output is written in the temporary folder under the input's name, so the input is
+        // kept in a folder of its own.
+        string input = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllText(input, string.Concat(Enumerable.Repeat("nothing but plain text here\n", 150)));
+        int told = 0;
+        using (MainForm main = new MainForm())
+        using (Timer answer = new Timer { Interval = 100 })
+        {
+            Assert.NotEqual(IntPtr.Zero, main.Handle);
+            answer.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != main).ToList())
+                {
+                    if (open is ExtractForm)
+                    {
+                        Button extract = (Button)typeof(ExtractForm).GetField("extractButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(open);
+                        if (extract.Enabled)
+                            extract.PerformClick();
+                    }
+                    else if (open.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(open) is FileDialog dialog)
+                    {
+                        // Mono's file dialog: the path typed in its file name box, then Open clicked.
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = input;
+                        ((Button)open.AcceptButton).PerformClick();
+                    }
+                    else
+                    {
+                        told++;
+                        open.Close();
+                    }
+                }
+            };
+            answer.Start();
+            ((ToolStripMenuItem)typeof(MainForm).GetField("servicesItemU", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main)).PerformClick();
+        }
+        Assert.Equal(1, told);
     }
 
     private static List<IFlowListener> Analyze(string path) => FlowAnalysisTests.Analyze(FlowAnalysisTests.Analyzer(false, path), -1, out _, out _);
