@@ -29,11 +29,11 @@ internal sealed class BucketWalker : IIndexSource
 			int digitCount = 0;
 			int port = 0;
 			int digit;
-			while (position < len && position + digitCount < len)
+			while (position < len)
 			{
 				// Subtracting 48 maps ASCII digits to 0 to 9; a comma gives -4 and a newline gives
 				// -38.
-				digit = data[off + position + digitCount] - 48;
+				digit = data[off + position] - 48;
 				if (digit >= 0 && digit <= 9)
 				{
 					value = value * 10 + digit;
@@ -49,10 +49,8 @@ internal sealed class BucketWalker : IIndexSource
 					}
 					separator = (char)(digit + 48);
 					digitCount = 0;
-					value = 0;
 					if (port <= 256 && digit != -38)
 					{
-						// Value was reset just above, so this yields port times 256.
 						port = port * 256 + value;
 						yield return port;
 						port = 0;
@@ -61,6 +59,7 @@ internal sealed class BucketWalker : IIndexSource
 					{
 						port *= 256;
 					}
+					value = 0;
 				}
 				position++;
 			}

@@ -10,7 +10,7 @@ internal sealed class CsvLineReader
 		{
 			@do = new char[1] { ',' };
 		}
-		Func<char, bool> func = (char ch) => ch.Equals(',');
+		Func<char, bool> func = (char ch) => Array.IndexOf(@do, ch) >= 0;
 		Func<char, bool> func2 = (char ch) => ch.Equals(StringTable.aun(-1748549318)[0]);
 		StringBuilder @in = new StringBuilder();
 		List<string> ip = null;
@@ -60,6 +60,13 @@ internal sealed class CsvLineReader
 				@in.Append(ch);
 			}
 		}
-		yield return ip;
+		if (ip == null)
+		{
+			yield return ip = new List<string>();
+		}
+		if (@in.Length > 0)
+		{
+			ip.Add(@in.ToString());
+		}
 	}
 }

@@ -18,8 +18,8 @@ internal sealed partial class HashWindowSource : IIndexSource
 
         var slot = 0;
         for (
-            var position = 0;
-            position < length - 1
+            var position = offset;
+            position < offset + length - 1
             && position < data.Length - 1
             && slot < maxSlots;
             ++position)

@@ -59,7 +59,7 @@ internal sealed class IpNetworkHelper
 			uint mask = 255u;
 			// Byte i keeps its top bits only as far as the prefix reaches; with prefix 20, byte 2
 			// is masked with 0xF0 and byte 3 is cleared.
-			mask <<= System.Math.Max(0, (i + 1) * 8 - prefixLength);
+			mask <<= System.Math.Min(8, System.Math.Max(0, (i + 1) * 8 - prefixLength));
 			addressBytes[i] &= (byte)mask;
 		}
 		return new IPAddress(addressBytes).ToString() + "/" + prefixLength;

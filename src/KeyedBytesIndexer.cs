@@ -29,14 +29,14 @@ internal sealed partial class KeyedBytesIndexer : IIndexSource
             if (!isStarted)
             {
                 isStarted = true;
-                // Fewer than five bytes remaining copies only what is there; the rest of the
+                // A payload of fewer than five bytes copies only what it has; the rest of the
                 // buffer is left as it was.
-                Array.Copy(payload, index, rightBuffer, 0, Math.Min(5, payload.Length - index));
+                Array.Copy(payload, index, rightBuffer, 0, Math.Min(5, length));
             }
             else if (!isReset)
             {
                 isReset = true;
-                for (int i = 0; i < 5 && payload.Length > index + i; i++)
+                for (int i = 0; i < 5 && i < length; i++)
                     yield return GetBoundedDistance(rightBuffer[i], payload[index + i]);
             }
         }
@@ -45,12 +45,12 @@ internal sealed partial class KeyedBytesIndexer : IIndexSource
             if (!isPrimed)
             {
                 isPrimed = true;
-                Array.Copy(payload, index, leftBuffer, 0, Math.Min(5, payload.Length - index));
+                Array.Copy(payload, index, leftBuffer, 0, Math.Min(5, length));
             }
             else if (!isFinished)
             {
                 isFinished = true;
-                for (int i = 0; i < 5 && payload.Length > index + i; i++)
+                for (int i = 0; i < 5 && i < length; i++)
                     yield return Codec.CodecLimits.GetVectorSize() / 2 + GetBoundedDistance(leftBuffer[i], payload[index + i]);
             }
         }

@@ -45,6 +45,15 @@ public class FlowAnalysisTests
     }
 
     /// <summary>
+    /// A host without a range entry is shown by its network; for IPv6 that is its /64.
+    /// </summary>
+    [Fact]
+    public void HostWithoutARangeEntryIsShownByItsNetwork()
+    {
+        Assert.Equal("2001:db8:0:1::/64", new HostStatistics(System.Net.IPAddress.Parse("2001:db8:0:1:a:b:c:d")).GetServiceName());
+    }
+
+    /// <summary>
     /// A flow idle for longer than its timeout ends, and a later packet of its five-tuple starts a
     /// flow listed apart: TCP flows wait for the TCP timeout, closing TCP flows for 10 seconds and
     /// others for the other timeout.

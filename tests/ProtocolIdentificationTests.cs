@@ -50,6 +50,27 @@ public class ProtocolIdentificationTests
     }
 
     /// <summary>
+    /// The program hands each source a payload inside its frame, from the payload's offset and for
+    /// its length; each source yields the same bins as for the payload alone.
+    /// </summary>
+    [Fact]
+    public void SourcesReadThePayloadWithinItsFrame()
+    {
+        byte[][] payloads = { Text("USER anonymous\r\n"), Text("331 Password required\r\n"), Text("PASS guest\r\n") };
+        List<IIndexSource> alone = IndexSources(), inFrame = IndexSources();
+        for (int i = 0; i < payloads.Length; i++)
+        {
+            byte[] frame = Text("\n\n\n\n").Concat(payloads[i]).Concat(Text("\n\n\0\0\0\0")).ToArray();
+            Codec.FlowDirection direction = i % 2 == 0 ? Codec.FlowDirection.ClientToServer : Codec.FlowDirection.ServerToClient;
+            Assert.Empty(Enumerable.Range(0, alone.Count).Where(s => !alone[s].EnumerateIndices(payloads[i], 0, payloads[i].Length, DateTime.MinValue, direction, i)
+                .SequenceEqual(inFrame[s].EnumerateIndices(frame, 4, payloads[i].Length, DateTime.MinValue, direction, i))).Select(s => alone[s].GetType().Name));
+        }
+        // The FTP data port detector reads each digit once and yields the number its digits make.
+        byte[] passive = Text("227 Entering Passive Mode (10,0,0,1,4,1)\r\n");
+        Assert.Equal(new[] { 227 }, new BucketWalker().EnumerateIndices(passive, 0, passive.Length, DateTime.MinValue, Codec.FlowDirection.ServerToClient, 1));
+    }
+
+    /// <summary>
     /// An analysis with identification on, as MainForm runs it: each flow's guess is the model of
     /// its kind, and only among the models of its transport.
     /// </summary>
