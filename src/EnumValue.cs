@@ -31,13 +31,14 @@ internal sealed class EnumValue : DynamicValue
 	public EnumValue()
 		: base(15)
 	{
+		enumValue = (Enum)(object)DefaultEnumSource.Value;
 	}
 
 	public EnumValue(Enum initial)
 		: this()
 	{
-		// A null initial value falls back to the private placeholder enum, so later conversions
-		// always have a concrete enum type.
+		// A null initial value falls back to the private placeholder enum, as the parameterless
+		// constructor does, so later conversions always have a concrete enum type.
 		enumValue = initial ?? ((Enum)(object)DefaultEnumSource.Value);
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 internal sealed class ObjectValueNode : DynamicValue
 {
@@ -110,7 +111,8 @@ internal sealed class ObjectValueNode : DynamicValue
 
   public override DynamicValue Copy()
   {
-    var ret = new ObjectValueNode(_object);
+    // A boxed struct is copied into a new box, so changing either node in place leaves the other.
+    var ret = new ObjectValueNode(RuntimeHelpers.GetObjectValue(_object));
     ret.SetValueType(GetValueType());
     return ret;
   }

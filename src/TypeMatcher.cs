@@ -10,8 +10,9 @@ internal static class TypeMatcher
     {
         specificity = 0;
 
-        //  Trivial case first!!
-        if (t1 == t2)
+        //  Trivial case first!! Generic and wrapped types go on below, so that they count their
+        //  structure levels the same way as a match of two different instances.
+        if ((t1 == t2) && ((t1 == null) || !(t1.IsGenericType || t1.HasElementType)))
         {
             specificity = 1;
             return true;
