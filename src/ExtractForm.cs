@@ -95,12 +95,28 @@ public sealed class ExtractForm : Form
 		optionsGroupBox.Enabled = false;
 		BackgroundWorker @do = new BackgroundWorker();
 		@do.DoWork += Worker_DoWork;
+		@do.RunWorkerCompleted += Worker_RunWorkerCompleted;
 		@do.RunWorkerAsync();
 		elapsedStatusLabel.Tag = DateTime.Now;
 		Timer @if = new Timer();
 		@if.Tick += Timer_Tick;
 		@if.Interval = 200;
 		@if.Start();
+		FormClosed += delegate
+		{
+			@if.Dispose();
+		};
+	}
+
+	private void Worker_RunWorkerCompleted(object @as, RunWorkerCompletedEventArgs by)
+	{
+		// A failed extraction (input not readable, output not writable) is told, and the dialog
+		// closes with its default result, as when nothing was done.
+		if (by.Error != null)
+		{
+			MessageBox.Show(by.Error.Message);
+			DialogResult = DialogResult.Abort;
+		}
 	}
 
 	private void Worker_DoWork(object @as, DoWorkEventArgs by)

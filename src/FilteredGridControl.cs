@@ -586,9 +586,9 @@ public sealed partial class FilteredGridControl : UserControl
         // The caption is only appended when non-empty, leaving the designer texts otherwise.
         if (GetCaption() != null && GetCaption().Length > 0)
         {
-            tsbDelete.Text = "Select All " + GetCaption();
+            tsbSelectAll.Text = "Select All " + GetCaption();
             tsbSelectNone.Text = "Select None " + GetCaption();
-            tslCount.Text = "Delete Selected " + GetCaption() + " Entries";
+            tsbDelete.Text = "Delete Selected " + GetCaption() + " Entries";
         }
     }
 

@@ -59,7 +59,18 @@ private void textBox1_TextChanged(object sender, System.EventArgs e)
     /// </summary>
 private void ParseFile(string path, bool showText)
     {
-        using System.IO.StreamReader reader = new System.IO.StreamReader(path);
+        System.IO.StreamReader opened;
+        try
+        {
+            opened = new System.IO.StreamReader(path);
+        }
+        catch (System.Exception ex) when (ex is System.IO.IOException || ex is System.UnauthorizedAccessException)
+        {
+            // A folder or a locked or unreadable file is told, and the flows stay as they were.
+            System.Windows.Forms.MessageBox.Show(ex.Message);
+            return;
+        }
+        using System.IO.StreamReader reader = opened;
         // The reader is also closed inside ParseFlows; the using block disposes it a second time
         // after that.
         this.ParseFlows(reader, showText);

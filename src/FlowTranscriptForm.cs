@@ -290,7 +290,7 @@ public sealed partial class FlowTranscriptForm : Form
                                         TcpPacket tcpPacket = null;
                                         if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP)
                                         {
-                                            tcpPacket = record.GetFrame().PacketList.OfType<TcpPacket>().First<TcpPacket>();
+                                            tcpPacket = record.GetFrame().PacketList.OfType<TcpPacket>().FirstOrDefault<TcpPacket>();
                                         }
                                         // Row index inside this packet's dump picks which metadata
                                         // line is shown: 1 direction, 2 hop limit, 3 flags, 4
@@ -314,10 +314,10 @@ public sealed partial class FlowTranscriptForm : Form
                                         {
                                             value = StringTable.Get(-1748556061);
                                             // Without a parsed TCP packet the flags fall back to
-                                            // the raw flag value.
+                                            // the raw flag value, when a transport layer is there.
                                             if (tcpPacket == null)
                                             {
-                                                value += StringTable.Get(-1748556034) + record.GetTransportPacket().FlagsRaw.ToString(StringTable.Get(-1748557442));
+                                                value += StringTable.Get(-1748556034) + record.GetTransportPacket()?.FlagsRaw.ToString(StringTable.Get(-1748557442));
                                             }
                                             else
                                             {
@@ -540,7 +540,7 @@ public sealed partial class FlowTranscriptForm : Form
                         {
                             // The stream direction follows whether this packet comes from the
                             // session's server host and port.
-                            if (networkTcpSession.ServerHost.IPAddress == record.GetSourceEndPoint().Address && networkTcpSession.ServerTcpPort == record.GetSourceEndPoint().Port)
+                            if (networkTcpSession.ServerHost.IPAddress.Equals(record.GetSourceEndPoint().Address) && networkTcpSession.ServerTcpPort == record.GetSourceEndPoint().Port)
                             {
                                 tcpDataStream = new NetworkTcpSession.TcpDataStream(tcpPacket.SequenceNumber, false, networkTcpSession);
                             }

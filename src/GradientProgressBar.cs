@@ -46,7 +46,7 @@ public sealed class GradientProgressBar : ToolStripProgressBar
 				// drawn.
 				rect.Width = 1;
 			}
-			System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, LighterColor(), base.ForeColor, System.Drawing.Drawing2D.LinearGradientMode.Vertical);
+			using System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, LighterColor(), base.ForeColor, System.Drawing.Drawing2D.LinearGradientMode.Vertical);
 			g.FillRectangle(brush, 2, 2, rect.Width, rect.Height);
 			e.Graphics.DrawImage(image, 0, 0);
 		}

@@ -138,9 +138,15 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     /// </summary>
     private void UpdateProgress(object sender, System.EventArgs e) {
         long total = 0, done = 0;
-        foreach (var file in this.streamSessions.Keys) {
-            total += file.GetFile().Length;
-            done += file.GetLength();
+        // Indexing may still be adding files; it holds the lock, but so does the search for its
+        // whole run, so the list is read without it and a tick that meets a change is skipped.
+        try {
+            foreach (var file in this.streamSessions.Keys) {
+                total += file.GetFile().Length;
+                done += file.GetLength();
+            }
+        } catch (System.InvalidOperationException) {
+            return;
         }
 
         if (total == 0) {
@@ -315,7 +321,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                 ranges.Add((long) file.GetDataOffset(), long.MaxValue);
                 System.Threading.Tasks.Parallel.ForEach(
                         file.ReadChunks(ranges, 100),
-                        delegate (System.Collections.Generic.List<CaptureRecord> records) {
+                        delegate (System.Collections.Generic.List<CaptureRecord> records, System.Threading.Tasks.ParallelLoopState loop) {
                             foreach (var record in records) {
                                 if (this.MatchesAnyPattern(
                                             record,
@@ -347,8 +353,10 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                                 }
 
                                 // Cancellation is checked after every record, and again after each
-                                // file, so Stop takes effect within one record per worker.
+                                // file, so Stop takes effect within one record per worker; the
+                                // loop then starts no further chunk.
                                 if (this.searchWorker.CancellationPending) {
+                                    loop.Stop();
                                     break;
                                 }
                             }
@@ -379,15 +387,13 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                     this.DialogResult =
                         System.Windows.Forms.DialogResult.OK;
                     this.Close();
+                    // The worker is still running at this point, so this call reaches CancelAsync
+                    // and resets the controls, on the UI thread.
+                    this.OnStopClicked(this, e);
                 }));
-                // The worker is still running at this point, so this call reaches CancelAsync and
-                // resets the controls.
-                this.OnStopClicked(this, e);
             } catch (System.ObjectDisposedException) {
             }
         }
-
-        this.DialogResult = System.Windows.Forms.DialogResult.OK;
     }
 
 
@@ -549,6 +555,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
 
 
     private void ResetControls() {
+        this.progressTimer.Stop();
         this.stopButton.Enabled = false;
         this.startButton.Enabled = true;
         this.textGroup.Enabled = true;

@@ -33,6 +33,9 @@ public sealed class SplashForm : Form
    {
       if (disposing && this.components != null)
          this.components.Dispose();
+      // A form closed before the interval ends gets no late tick.
+      if (disposing)
+         this.closeTimer.Dispose();
       base.Dispose(disposing);
    }
 

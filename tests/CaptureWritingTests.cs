@@ -111,6 +111,41 @@ public class CaptureWritingTests
         Assert.Equal(1, told);
     }
 
+    /// <summary>
+    /// Extracting to a path that cannot be written (under a file) is told, and the dialog closes
+    /// instead of staying open with its buttons off.
+    /// </summary>
+    [Fact]
+    public void ExtractingToAPathThatCannotBeWrittenSaysSoAndCloses()
+    {
+        string input = new CaptureBuilder().Add(0, A, 40000, B, 80, 0x02, 0).Write();
+        int told = 0;
+        using (ExtractForm form = new ExtractForm())
+        using (Timer answer = new Timer { Interval = 100 })
+        {
+            form.SetInputPath(input);
+            ((TextBox)typeof(ExtractForm).GetField("outputPathTextBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Text = Path.Combine(input, "out.pcap");
+            Button extract = (Button)typeof(ExtractForm).GetField("extractButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            DateTime end = DateTime.Now.AddSeconds(5);
+            answer.Tick += (sender, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                {
+                    told++;
+                    open.Close();
+                }
+                if (extract.Enabled)
+                    extract.PerformClick();
+                else if (DateTime.Now > end)
+                    form.Close();
+            };
+            answer.Start();
+            form.ShowDialog();
+            Assert.True(DateTime.Now < end);
+        }
+        Assert.Equal(1, told);
+    }
+
     private static List<IFlowListener> Analyze(string path) => FlowAnalysisTests.Analyze(FlowAnalysisTests.Analyzer(false, path), -1, out _, out _);
 
     private static string Describe(CaptureRecord record) => record.GetHeader().GetTimestamp().ToString("o") + " " + BitConverter.ToString(record.GetPayload());

@@ -31,6 +31,11 @@ public class TabFilterTests
         using (MainForm form = Open(""))
         {
             FilteredGridControl view = Get<FilteredGridControl>(form, "exportOptionC");
+            // Loaded with a caption (the window gives each tab's one), each button names it.
+            view.SetCaption("Flows");
+            Call<object>(view, "OnLoad", EventArgs.Empty);
+            Assert.Equal(new[] { "Delete Selected Flows Entries", "Select All Flows", "Select None Flows", "Row count:" },
+                new[] { "tsbDelete", "tsbSelectAll", "tsbSelectNone", "tslCount" }.Select(item => Get<ToolStripItem>(view, item).Text));
             Get<ToolStripComboBox>(view, "tscFilterCombo").Text = "tcp";
             Click(view, "tsbFilterSet");
             Assert.Equal(new[] { "40000", "40001" }, ClientPorts(form, false));

@@ -58,6 +58,16 @@ public class TranscriptAndSearchTests
             encodings.SelectedItem = FlowTranscriptForm.TranscriptEncoding.Time_Hex_ASCII_Extra;
             Assert.Equal(new[] { CaptureBuilder.Start.ToString(StringTable.Get(-1748555954)), StringTable.Get(-1748555946), StringTable.Get(-1748556140) + 64,
                 StringTable.Get(-1748556061) + "SYN", StringTable.Get(-1748556089) + 100, StringTable.Get(-1748556078) + 0 }, transcript.Lines.Take(6));
+
+            // A later fragment of a TCP segment (fragment offset 128) has no TCP header, yet its
+            // rows are shown: 30 bytes take the first two, the hop limit is the third.
+            string fragment = new CaptureBuilder().Add(0, Client, 40000, Server, 80, PshAck, 10).Write();
+            byte[] bytes = File.ReadAllBytes(fragment);
+            bytes[61] = 0x10;
+            File.WriteAllBytes(fragment, bytes);
+            Set(form, "Flow", Assert.Single(FlowAnalysisTests.Analyze(FlowAnalysisTests.Analyzer(false, fragment), -1, out _, out _)));
+            Call(form, "RenderTranscript");
+            Assert.Equal(StringTable.Get(-1748556140) + 64, transcript.Lines[2]);
         }
     }
 
@@ -90,15 +100,18 @@ public class TranscriptAndSearchTests
 
         Assert.Equal(new[] { 40000 }, Search(flows, "kiwi"));
         Assert.Equal(new[] { 40001 }, Search(flows, "plum"));
-        Assert.Empty(Search(flows, "ki"));
+        Assert.Null(Search(flows, "ki"));
+        // Stop, pressed before the search reaches the capture, leaves the dialog without a result.
+        Assert.Null(Search(flows, "kiwi", true));
     }
 
     /// <summary>
     /// Searches as the Start button does, in ASCII, Base64, code page 1251 and UTF-8 (with this
     /// build's empty hidden strings, the code page test takes every later encoding for a code page),
-    /// and gives the client ports of the flows found.
+    /// and gives the client ports of the flows found, or null when the dialog has no OK result (as
+    /// its caller takes it). Each search, ended or stopped, leaves the progress timer stopped.
     /// </summary>
-    private static IEnumerable<int> Search(List<IFlowListener> flows, string text)
+    private static IEnumerable<int> Search(List<IFlowListener> flows, string text, bool stop = false)
     {
         using (PayloadEncoderForm form = Behind<PayloadEncoderForm>())
         using (Answer(form, open => { }))
@@ -111,10 +124,18 @@ public class TranscriptAndSearchTests
             foreach (object encoding in Enum.GetValues(typeof(PayloadEncoderForm).GetNestedType("PayloadEncodings", BindingFlags.NonPublic)))
                 encodings.Items.Add(encoding, new[] { "ASCII", "Base64", "CodePage1251", "UTF8" }.Contains(encoding.ToString()));
             Get<TextBox>(form, "searchTextBox").Text = text;
-            Call(form, "OnStartClicked", null, EventArgs.Empty);
+            // The search ends by calling back the dialog, which has a window when shown.
+            Assert.NotEqual(IntPtr.Zero, form.Handle);
+            lock (Get<object>(form, "streamSessions"))
+            {
+                Call(form, "OnStartClicked", null, EventArgs.Empty);
+                if (stop)
+                    Call(form, "OnStopClicked", null, EventArgs.Empty);
+            }
             for (BackgroundWorker worker = Get<BackgroundWorker>(form, "searchWorker"); worker != null && worker.IsBusy;)
                 Application.DoEvents();
-            return form.SnapshotFlows().Keys.Select(tuple => tuple.EndPointSmall.Address.ToString() == Client ? tuple.EndPointSmall.Port : tuple.EndPointBig.Port).ToList();
+            Assert.False(Get<Timer>(form, "progressTimer").Enabled);
+            return form.DialogResult != DialogResult.OK ? null : form.SnapshotFlows().Keys.Select(tuple => tuple.EndPointSmall.Address.ToString() == Client ? tuple.EndPointSmall.Port : tuple.EndPointBig.Port).ToList();
         }
     }
 
