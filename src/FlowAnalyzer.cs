@@ -86,7 +86,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// <summary>
     /// The first frame time of all files; unknown start times are skipped.
     /// </summary>
-    public DateTime GetEarliestEndTime()
+    public DateTime GetEarliestStartTime()
     {
         return flows.Select(file => file.GetStartTime()).Where(time => time > DateTime.MinValue).DefaultIfEmpty(DateTime.MaxValue).Min();
     }
@@ -94,7 +94,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// <summary>
     /// The last frame time of all files; unknown end times are skipped.
     /// </summary>
-    public DateTime GetLatestStartTime()
+    public DateTime GetLatestEndTime()
     {
         return flows.Select(file => file.GetEndTime()).Where(time => time < DateTime.MaxValue).DefaultIfEmpty(DateTime.MinValue).Max();
     }

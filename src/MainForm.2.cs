@@ -322,7 +322,8 @@ public sealed partial class MainForm : Form
         ExportContext context = new ExportContext();
         context.Grid = grid;
         // With nothing selected, no file is created and null is returned. An access failure while
-        // writing also returns null instead of throwing.
+        // writing a temporary file (no path given) also returns null; one at the user's path is
+        // thrown to the caller.
         if (context.Grid.SelectedRows.Count > 0)
         {
             context.RowCount = context.Grid.SelectedRows.Count;
@@ -334,7 +335,7 @@ public sealed partial class MainForm : Form
             {
                 return CaptureFile.OpenFromFlows(flows, path, selectionChanged);
             }
-            catch (UnauthorizedAccessException)
+            catch (UnauthorizedAccessException) when (path == null)
             {
                 return null;
             }
@@ -469,8 +470,7 @@ public sealed partial class MainForm : Form
                 previewBox.Tag = null;
                 LogBox.Clear();
                 previewBox.Image = ImageResources.GetBitmap5();
-                ToolTip toolTip = new ToolTip();
-                toolTip.SetToolTip(previewBox, string.Empty);
+                hintToolTip.SetToolTip(previewBox, string.Empty);
                 previewBox.Update();
                 // The other two grids are cleared, so the details reflect only the grid the user
                 // just used.
@@ -594,7 +594,14 @@ public sealed partial class MainForm : Form
     {
         if (saveDialog.ShowDialog() == DialogResult.OK)
         {
-            CreateCaptureFromSelection(saveDialog.FileName);
+            try
+            {
+                CreateCaptureFromSelection(saveDialog.FileName);
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                MessageBox.Show(ex.Message, ex.GetType().ToString());
+            }
         }
     }
 
@@ -691,7 +698,10 @@ public sealed partial class MainForm : Form
             }
             // A payload that is neither files nor a string breaks into an attached debugger and
             // otherwise does nothing.
-            Debugger.Break();
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
         }
     }
 

@@ -433,12 +433,12 @@ public sealed partial class MainForm : Form {
 	private void OnGoToRowClick(object sender, EventArgs e) {
 		FilteredGridControl view = GetActiveView();
 		if (view.GetGrid() != null) {
-			// The ID in column 0 of the last visible row becomes the upper bound of the dialog's
+			// The highest ID in column 0 of the visible rows becomes the upper bound of the dialog's
 			// range, which starts at 0. Nothing happens when no row is visible.
 			int lastrow = view.GetGrid().Rows.GetLastRow(DataGridViewElementStates.Visible);
 			if (lastrow >= 0) {
 
-				int id = (int)(view.GetGrid().Rows[lastrow].DataBoundItem as DataRowView).Row.ItemArray[0];
+				int id = view.GetGrid().Rows.Cast<DataGridViewRow>().Where(row => row.Visible).Max(row => (int)(row.DataBoundItem as DataRowView).Row.ItemArray[0]);
 
 				NumericInputDialog goToForm = new NumericInputDialog(0, id, "Move to " + view.Name, "Please enter the ID of the " + view.Name + " to move to!");
 				if (goToForm.ShowDialog(this) == DialogResult.OK) {
@@ -583,6 +583,7 @@ public sealed partial class MainForm : Form {
 			} else if (drg == DialogResult.No) {
 				this.Invoke(new Action(ComparerHolder.Instance.OnImportAborted));
 			}
+			form.Dispose();
 		}
 	}
 
@@ -617,11 +618,11 @@ public sealed partial class MainForm : Form {
 		if (this.filterBox.Text == String.Empty || filterBox.Text == "Enter filter") {
 			this.filterBox.BackColor = Color.White;
 			if (SummaryList.Items.Count > 0)
-				new ToolTip().Show("The filter is applied to files loaded from the list", filterBox, filterBox.Width, 0, 3000);
+				hintToolTip.Show("The filter is applied to files loaded from the list", filterBox, filterBox.Width, 0, 3000);
 		} else if(global::FlowFilter.IsValidFilter(this.filterBox.Text)) {
 			this.filterBox.BackColor = Color.LightGreen;
 			if (SummaryList.Items.Count > 0)
-				new ToolTip().Show("The filter is applied to files loaded from the list", filterBox, filterBox.Width, 0, 3000);
+				hintToolTip.Show("The filter is applied to files loaded from the list", filterBox, filterBox.Width, 0, 3000);
 		} else {
 			this.filterBox.BackColor = Color.Pink;
 		}

@@ -281,9 +281,9 @@ public sealed partial class MainForm : Form
 		{
 			Parent.Owner.previewBox.Image = ImageResources.GetBitmap6();
 			Parent.Owner.previewBox.Cursor = Cursors.Default;
+			Parent.Owner.previewBox.MouseDown -= Parent.Owner.OnPreviewRightClick;
 			Parent.Owner.previewBox.MouseDown += Parent.Owner.OnPreviewRightClick;
-			ToolTip toolTip = new ToolTip();
-			toolTip.SetToolTip(Parent.Owner.previewBox, File.GetFile().Name);
+			Parent.Owner.hintToolTip.SetToolTip(Parent.Owner.previewBox, File.GetFile().Name);
 		}
 	}
 
@@ -462,6 +462,7 @@ public sealed partial class MainForm : Form
 				// reuse the same instance.
 				Context.Owner.Invoke(ComparerHolder.SharedAction ?? (ComparerHolder.SharedAction = new Action(ComparerHolder.Instance.CancelImport)));
 			}
+			extractForm.Dispose();
 		}
 	}
 

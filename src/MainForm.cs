@@ -26,6 +26,7 @@ public sealed partial class MainForm : Form
     private HashSet<int> HiddenIds;
     private HashSet<int> PinnedIds;
     private JobState jobState;
+    private readonly ToolTip hintToolTip = new ToolTip();
     private IMembershipSet<FiveTuple> flowFilter;
     private List<FilteredGridControl> Views;
     private AppDataPaths appSettings;
@@ -399,6 +400,26 @@ public sealed partial class MainForm : Form
         }
     }
 
+    /// <summary>
+    /// Ends a run that shows no results, from the worker thread: the menu items disabled at its
+    /// start are enabled again, the progress window (when given) is closed, and the job is Idle,
+    /// so the next load is taken. A window already gone is passed over, as closing it fails.
+    /// </summary>
+    private void EndRun(Form window)
+    {
+        try
+        {
+            this.Invoke((MethodInvoker)delegate
+            {
+                servicesItemR.Enabled = true;
+                servicesItemY.Enabled = true;
+                window?.Close();
+            });
+        }
+        catch (Exception) { }
+        jobState = JobState.Idle;
+    }
+
     // Business logic to open/read pcap file
     private void AnalyzeFiles(ICollection<string> paths, CaptureProgressForm progressForm, IMembershipSet<FiveTuple> filter)
     {
@@ -460,8 +481,9 @@ public sealed partial class MainForm : Form
             // opened.
             if (!this.CheckSizeLimit(fileItem.Context.TotalBytes, fileItem.Context.Exporter))
             {
-                // Returning here skips the summary and analysis steps, and jobState is not reset
-                // to Idle on this path.
+                // Returning here skips the summary and analysis steps; CheckSizeLimit has closed
+                // the progress window.
+                this.EndRun(null);
                 return;
             }
         }
@@ -486,10 +508,10 @@ public sealed partial class MainForm : Form
                 List<IFlowListener> flows = reporter.Context.Exporter.RunCaptureInternal(reporter.Conversations, serviceFilters, captures, ShowAllBox.Checked, appSettings.ShowEmptyFlows, this.GetProtocolPorts(), out IEnumerable<HostStatistics> hostStatistics, appSettings.EnableHostsTab, out ICollection<FlowRoundTripTracker> trackers, appSettings.EnableServicesTab, appSettings.GetTcpTimeout(), appSettings.GetTimeout(), limitInput.Value > 0 ? (long)limitInput.Value : -1);
 
                 // An empty result puts the job back to Idle without showing anything; the progress
-                // window is not closed on this path.
+                // window is closed by RunCaptureInternal, as after a run with results.
                 if (flows == null || flows.Count == 0)
                 {
-                    jobState = JobState.Idle;
+                    this.EndRun(null);
                 }
                 else
                 {
@@ -508,7 +530,7 @@ public sealed partial class MainForm : Form
                         // leaves this run's results unshown.
                         trackersByKey.Add(tracker.GetFlowKey(), tracker);
                     }
-                    this.PopulateTables(flows, reporter.Conversations.GetEarliestEndTime(), reporter.Conversations.GetLatestStartTime(), reporter.Conversations.GetAddressTags(), hostsByAddress, trackersByKey, reporter.Conversations.GetLatencies());
+                    this.PopulateTables(flows, reporter.Conversations.GetEarliestStartTime(), reporter.Conversations.GetLatestEndTime(), reporter.Conversations.GetAddressTags(), hostsByAddress, trackersByKey, reporter.Conversations.GetLatencies());
 
                     // The duplicate-frame report only appears when detection was on and at least
                     // one flow pair was found.
@@ -521,14 +543,17 @@ public sealed partial class MainForm : Form
             catch (ProcessingException pe)
             {
                 MessageBox.Show(pe.Message, StringTable.Get(-1748539677));
+                this.EndRun(context.Exporter);
             }
             catch (FileNotFoundException fe2)
             {
                 MessageBox.Show(fe2.Message, StringTable.Get(-1748539647), MessageBoxButtons.OK);
+                this.EndRun(context.Exporter);
             }
             catch (ErrorCodeException ece)
             {
                 MessageBox.Show(ece.Message, StringTable.Get(-1748539656), MessageBoxButtons.OK);
+                this.EndRun(context.Exporter);
             }
             catch (AggregateException ae)
             {
@@ -545,6 +570,7 @@ public sealed partial class MainForm : Form
                     {
                         MessageBox.Show(StringTable.Get(-1748539684) + inner.GetDetail() + Environment.NewLine + inner.Message, StringTable.Get(-1748539656), MessageBoxButtons.OK);
                     }
+                    this.EndRun(context.Exporter);
                 }
                 else
                 {
@@ -561,6 +587,7 @@ public sealed partial class MainForm : Form
                 this.Invoke(new MethodInvoker(context.Exporter.Close));
             }
             catch (Exception) { }
+            this.EndRun(null);
         }
     }
 

@@ -11,7 +11,7 @@ using Xunit;
 public class CaptureReadingTests
 {
     private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-    private static readonly byte[] TcpFrame = Frame(6, 1234, 80, 5, 0);
+    internal static readonly byte[] TcpFrame = Frame(6, 1234, 80, 5, 0);
     private static readonly byte[] UdpFrame = Frame(17, 5000, 9999, 3, 17); // padded to 60 bytes
     private static readonly FiveTuple TcpTuple = Tuple("10.0.0.1", 1234, "10.0.0.2", 80, IPv4Packet.RFC1700Protocols.TCP);
     private static readonly FiveTuple UdpTuple = Tuple("10.0.0.1", 5000, "10.0.0.2", 9999, IPv4Packet.RFC1700Protocols.UDP);
@@ -119,7 +119,7 @@ public class CaptureReadingTests
     }
 
     /// <summary>One section, one Ethernet interface with if_tsresol 9 (nanoseconds), one EPB per frame.</summary>
-    private static byte[] PcapNg(bool littleEndian, byte[][] frames)
+    internal static byte[] PcapNg(bool littleEndian, byte[][] frames)
     {
         List<byte> b = new List<byte>();
         foreach (long value in new long[] { 0x0A0D0D0A, 28, 0x1A2B3C4D }) b.AddRange(Word(value, littleEndian));
