@@ -217,12 +217,14 @@ internal sealed partial class AttributeContainer : CaptureFile
                     newInterface.SetOwner(this);
                     AttributeGroup group = newInterface;
                     // Equality uses the owner and offset, so a section already recorded is not
-                    // added twice and does not become the working interface again.
+                    // added twice; the recorded one becomes the working interface again.
                     if (!chunks.Contains(group))
                     {
                         chunks.Add(group);
                         workingInterface = group;
                     }
+                    else
+                        workingInterface = chunks[chunks.IndexOf(group)];
 
                     break;
                 }
@@ -250,9 +252,10 @@ internal sealed partial class AttributeContainer : CaptureFile
     protected CaptureRecord ReadBlock(FileStream fs, int iFilenr, ref AttributeGroup workingInterface, out PacketBlock epb)
     {
         var blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
-        // Name-resolution and structural blocks ahead of the next packet block are handled on the
-        // way, so section changes update workingInterface before the packet block is read.
-        while (blockType != 0x00000006)
+        // Name-resolution and structural blocks ahead of the next packet block (enhanced, obsolete
+        // or simple) are handled on the way, so section changes update workingInterface before
+        // the packet block is read.
+        while (blockType != 0x00000006 && blockType != 0x00000002 && blockType != 0x00000003)
         {
             if (blockType == 0x00000004)
             {
@@ -293,7 +296,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
             try
             {
-                // The file number 1 is passed here regardless of this file's own number.
+                // The first packet block is frame number 1.
                 return ReadBlock(fs, 1, ref workingInterface, out _).GetHeader();
             }
             catch (IndexOutOfRangeException)
@@ -523,16 +526,25 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         internal PacketBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
         {
-            interfaceIndex = ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
-            seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, isBigEndian);
-            microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, isBigEndian);
-            capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, isBigEndian);
-            originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, isBigEndian);
+            // An obsolete packet block (2) has a 2-byte interface index before a 2-byte drops
+            // count; a simple packet block (3) holds only the original length before its data, for
+            // interface 0 and without a timestamp.
+            int dataOffset = type == 3 ? 4 : 20;
+            if (type == 3)
+                capturedLength = originalLength = ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
+            else
+            {
+                interfaceIndex = type == 2 ? ByteConverter.ToUInt16(GetBody(), 0, isBigEndian) : ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
+                seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, isBigEndian);
+                microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, isBigEndian);
+                capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, isBigEndian);
+                originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, isBigEndian);
+            }
 
             // The captured length is cut down to the bytes the body actually holds after its
-            // 20-byte fixed part.
-            if (capturedLength > body.Length - 20)
-                capturedLength = (uint)(body.Length - 20);
+            // fixed part.
+            if (capturedLength > body.Length - dataOffset)
+                capturedLength = (uint)(body.Length - dataOffset);
 
             // Packets longer than 100,000 bytes are rejected as corrupt.
             if (capturedLength > 100000u)
@@ -552,7 +564,7 @@ internal sealed partial class AttributeContainer : CaptureFile
             }
 
             packetData = new byte[(int)capturedLength];
-            Array.Copy(GetBody(), 20, packetData, 0, packetData.Length);
+            Array.Copy(GetBody(), dataOffset, packetData, 0, packetData.Length);
 
             byte resolution = group.GetEntries()[(int)interfaceIndex].Code();
             timestamp = ToDateTime(seconds, microseconds, resolution);
@@ -574,17 +586,20 @@ internal sealed partial class AttributeContainer : CaptureFile
         internal byte[] GetPacketData() => packetData;
 
         /// <summary>
-        /// The block's first 28 bytes as they stand in the file: type, length, interface,
-        /// timestamp words and the two lengths.
+        /// The block's 28-byte header as an enhanced packet block in the block's byte order: type,
+        /// length, interface, timestamp words and the two lengths.
         /// </summary>
         internal byte[] GetRawHeader()
         {
             byte[] raw = new byte[28];
             GetTypeMarker(isBigEndian).CopyTo(raw, 0);
-            byte[] lengthBytes = BitConverter.GetBytes(length);
-            if (BitConverter.IsLittleEndian != isBigEndian) Array.Reverse(lengthBytes);
-            lengthBytes.CopyTo(raw, 4);
-            Array.Copy(body, 0, raw, 8, 20);
+            uint[] words = { length, interfaceIndex, seconds, microseconds, capturedLength, originalLength };
+            for (int i = 0; i < words.Length; i++)
+            {
+                byte[] wordBytes = BitConverter.GetBytes(words[i]);
+                if (BitConverter.IsLittleEndian != isBigEndian) Array.Reverse(wordBytes);
+                wordBytes.CopyTo(raw, 4 + 4 * i);
+            }
             return raw;
         }
 

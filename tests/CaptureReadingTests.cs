@@ -67,6 +67,36 @@ public class CaptureReadingTests
         Assert.Equal(new[] { new KeyValuePair<long, long>(secondStart, secondLength) }, file.GetRanges());
     }
 
+    /// <summary>
+    /// Obsolete (2) and simple (3) packet blocks are read beside enhanced ones (6): the obsolete
+    /// block's 2-byte interface index is followed by a drops count of 1, and the simple block has
+    /// no timestamp.
+    /// </summary>
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ReadsObsoleteAndSimplePacketBlocks(bool littleEndian)
+    {
+        List<PacketRecord> records = Read(Write(PcapNg(littleEndian, new[] { TcpFrame, UdpFrame, TcpFrame }, 2, 3, 6), "pcapng"), null);
+
+        Assert.Equal(new[] { TcpTuple, UdpTuple, TcpTuple }, records.Select(r => r.FiveTuple));
+        Assert.Equal(new[] { Time(Micros[0]), Epoch, Time(Micros[2]) }, records.Select(r => r.GetTimestamp()));
+    }
+
+    /// <summary>
+    /// A section ending in an interface statistics block, then a second section in the other byte
+    /// order: the next pass over the same file reads on into the second section, already recorded.
+    /// </summary>
+    [Fact]
+    public void ReadsASecondSectionAgainOnTheNextPass()
+    {
+        byte[] statistics = new long[] { 5, 24, 0, 0, 0, 24 }.SelectMany(value => Word(value, true)).ToArray();
+        CaptureFile file = CaptureFile.OpenFile(Write(PcapNg(true, new[] { TcpFrame }).Concat(statistics).Concat(PcapNg(false, new[] { UdpFrame })).ToArray(), "pcapng"), 0, null);
+
+        Assert.Equal(new[] { TcpTuple, UdpTuple }, Read(null, file).Select(r => r.FiveTuple));
+        Assert.Equal(new[] { TcpTuple, UdpTuple }, Read(null, file).Select(r => r.FiveTuple));
+    }
+
     private static List<PacketRecord> Read(string path, CaptureFile file)
     {
         using (PacketPipeline pipeline = new PacketPipeline(file ?? CaptureFile.OpenFile(path, 0, null), null, false))
@@ -118,8 +148,11 @@ public class CaptureReadingTests
         return b.ToArray();
     }
 
-    /// <summary>One section, one Ethernet interface with if_tsresol 9 (nanoseconds), one EPB per frame.</summary>
-    private static byte[] PcapNg(bool littleEndian, byte[][] frames)
+    /// <summary>
+    /// One section, one Ethernet interface with if_tsresol 9 (nanoseconds), one packet block per
+    /// frame: enhanced unless other block types are given.
+    /// </summary>
+    private static byte[] PcapNg(bool littleEndian, byte[][] frames, params long[] types)
     {
         List<byte> b = new List<byte>();
         foreach (long value in new long[] { 0x0A0D0D0A, 28, 0x1A2B3C4D }) b.AddRange(Word(value, littleEndian));
@@ -131,10 +164,11 @@ public class CaptureReadingTests
         for (int i = 0; i < frames.Length; i++)
         {
             long nanos = Micros[i] * 1000 + 89;
-            foreach (long value in new long[] { 6, 32 + Pad(frames[i].Length), 0, nanos >> 32, nanos & 0xFFFFFFFF, frames[i].Length, frames[i].Length })
+            long type = types.Length > 0 ? types[i] : 6, length = (type == 3 ? 16 : 32) + Pad(frames[i].Length);
+            foreach (long value in type == 3 ? new long[] { 3, length, frames[i].Length } : new long[] { type, length, type == 2 ? (littleEndian ? 1 << 16 : 1) : 0, nanos >> 32, nanos & 0xFFFFFFFF, frames[i].Length, frames[i].Length })
                 b.AddRange(Word(value, littleEndian));
             b.AddRange(frames[i].Concat(new byte[Pad(frames[i].Length) - frames[i].Length]));
-            b.AddRange(Word(32 + Pad(frames[i].Length), littleEndian));
+            b.AddRange(Word(length, littleEndian));
         }
         return b.ToArray();
     }
