@@ -65,14 +65,17 @@ public sealed class EndpointDomainTracker : IDisposable
           }
         }
       }
-      // Dominant URIs go first and the rest follow, but only when a dominant URI exists.
+      // Dominant URIs go first and the rest follow; with no dominant URI the rest alone are
+      // returned.
       if (orphanUris.Count > 0)
       {
         orphanUris.AddRange(result);
       }
+      else
+      {
+        orphanUris = result;
+      }
     }
-    // Only orphanUris is returned, so when no URI dominates the result is empty even if result has
-    // entries.
     return orphanUris;
   }
 

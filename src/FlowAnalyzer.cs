@@ -120,7 +120,8 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     }
 
     /// <summary>
-    /// The pipelines are disposed as they finish, so nothing is left to release.
+    /// The pipelines are disposed as they finish or when the enumeration ends, so nothing is left
+    /// to release.
     /// </summary>
     public void Dispose()
     {
@@ -158,93 +159,107 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
             running.Add(latest);
             Dictionary<IPAddress, long> answerCounts = new Dictionary<IPAddress, long>();
             Dictionary<IPAddress, long> errorCounts = new Dictionary<IPAddress, long>();
-            while (running.Count > 0 && firstSeen < limit)
+            try
             {
-                PacketPipeline current = FindEarliestPeer(running, null).Item2;
-                // If no running pipeline has a packet, the rest are dropped and the next file is
-                // opened; with no files left the enumeration ends.
-                while (current == null)
+                while (running.Count > 0 && firstSeen < limit)
                 {
-                    if (queue.Count > 0)
+                    PacketPipeline current = FindEarliestPeer(running, null).Item2;
+                    // If no running pipeline has a packet, the rest are disposed and dropped and the
+                    // next file is opened; with no files left the loop ends.
+                    while (current == null)
                     {
-                        running.Clear();
+                        if (queue.Count > 0)
+                        {
+                            foreach (PacketPipeline pipeline in running)
+                                pipeline.Dispose();
+                            running.Clear();
+                            latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+                            running.Add(latest);
+                            current = FindEarliestPeer(running, null).Item2;
+                        }
+                        else
+                            break;
+                    }
+                    if (current == null)
+                        break;
+                    // When the newest file leads, the next file may hold earlier packets, so it is
+                    // opened before comparing.
+                    if (ReferenceEquals(current, latest) && queue.Count > 0)
+                    {
                         latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
                         running.Add(latest);
-                        current = FindEarliestPeer(running, null).Item2;
                     }
-                    else
-                        yield break;
-                }
-                // When the newest file leads, the next file may hold earlier packets, so it is
-                // opened before comparing.
-                if (ReferenceEquals(current, latest) && queue.Count > 0)
-                {
-                    latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
-                    running.Add(latest);
-                }
-                var peer = FindEarliestPeer(running, current).Item1;
-                PacketRecord packet = current.Dequeue();
-                long count = 0L;
-                // Packets flow from the current file until one is later than the earliest packet
-                // in another file.
-                while (packet != null && count < limit && (peer == null || packet.GetSession().GetHeader().GetTimestamp() <= peer.GetHeader().GetTimestamp()))
-                {
-                    // Identical packets with equal timestamps in two files mark the files as
-                    // overlapping; the pair is stored in version order so each pair is recorded
-                    // once.
-                    if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
+                    var peer = FindEarliestPeer(running, current).Item1;
+                    PacketRecord packet = current.Dequeue();
+                    long count = 0L;
+                    // Packets flow from the current file until one is later than the earliest packet
+                    // in another file.
+                    while (packet != null && count < limit && (peer == null || packet.GetSession().GetHeader().GetTimestamp() <= peer.GetHeader().GetTimestamp()))
                     {
-                        Tuple<CaptureFile, CaptureFile> pair;
-                        if (peer.GetHeader().GetSource().File.GetVersion() < current.GetSource().GetVersion())
-                            pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetSource().File, current.GetSource());
-                        else
-                            pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetSource().File);
-                        if (!flowPairs.Contains(pair))
-                            flowPairs.Add(pair);
+                        // Identical packets with equal timestamps in two files mark the files as
+                        // overlapping; the pair is stored in version order so each pair is recorded
+                        // once.
+                        if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
+                        {
+                            Tuple<CaptureFile, CaptureFile> pair;
+                            if (peer.GetHeader().GetSource().File.GetVersion() < current.GetSource().GetVersion())
+                                pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetSource().File, current.GetSource());
+                            else
+                                pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetSource().File);
+                            if (!flowPairs.Contains(pair))
+                                flowPairs.Add(pair);
+                        }
+                        yield return packet;
+                        count++;
+                        packet = current.Dequeue();
                     }
-                    yield return packet;
-                    count++;
-                    packet = current.Dequeue();
-                }
-                if (packet != null)
-                {
-                    // The packet that stopped the run is put back, so it is read first when this
-                    // pipeline leads again.
-                    current.Reorder(packet);
-                    if (count < limit)
-                        continue;
-                }
-                // A pipeline reaching here is either empty or hit the limit; its counts are added
-                // and it is disposed.
-                running.Remove(current);
-                firstSeen = firstSeen + current.FrameCount;
-                lastSeen = lastSeen + current.GetCount();
-                // DNS names and answer/error counts are collected only in bidirectional mode.
-                if (isBidirectional)
-                {
-                    foreach (Tuple<IPAddress, string> record in current.GetDnsRecords())
+                    if (packet != null)
                     {
-                        if (GetAddressTags().ContainsKey(record.Item1))
-                            GetAddressTags()[record.Item1].Add(record.Item2);
-                        else
-                            GetAddressTags().Add(record.Item1, new HashSet<string>(new string[] { record.Item2 }));
+                        // The packet that stopped the run is put back, so it is read first when this
+                        // pipeline leads again.
+                        current.Reorder(packet);
+                        if (count < limit)
+                            continue;
                     }
-                    foreach (KeyValuePair<IPAddress, long> entry in current.GetErrorAddresses())
+                    // A pipeline reaching here is either empty or hit the limit; its counts are added
+                    // and it is disposed.
+                    running.Remove(current);
+                    firstSeen = firstSeen + current.FrameCount;
+                    lastSeen = lastSeen + current.GetCount();
+                    // DNS names and answer/error counts are collected only in bidirectional mode.
+                    if (isBidirectional)
                     {
-                        if (errorCounts.ContainsKey(entry.Key))
-                            errorCounts[entry.Key] += entry.Value;
-                        else
-                            errorCounts.Add(entry.Key, entry.Value);
+                        foreach (Tuple<IPAddress, string> record in current.GetDnsRecords())
+                        {
+                            if (GetAddressTags().ContainsKey(record.Item1))
+                                GetAddressTags()[record.Item1].Add(record.Item2);
+                            else
+                                GetAddressTags().Add(record.Item1, new HashSet<string>(new string[] { record.Item2 }));
+                        }
+                        foreach (KeyValuePair<IPAddress, long> entry in current.GetErrorAddresses())
+                        {
+                            if (errorCounts.ContainsKey(entry.Key))
+                                errorCounts[entry.Key] += entry.Value;
+                            else
+                                errorCounts.Add(entry.Key, entry.Value);
+                        }
+                        foreach (KeyValuePair<IPAddress, long> entry in current.GetAnswerAddresses())
+                        {
+                            if (answerCounts.ContainsKey(entry.Key))
+                                answerCounts[entry.Key] += entry.Value;
+                            else
+                                answerCounts.Add(entry.Key, entry.Value);
+                        }
                     }
-                    foreach (KeyValuePair<IPAddress, long> entry in current.GetAnswerAddresses())
-                    {
-                        if (answerCounts.ContainsKey(entry.Key))
-                            answerCounts[entry.Key] += entry.Value;
-                        else
-                            answerCounts.Add(entry.Key, entry.Value);
-                    }
+                    current.Dispose();
                 }
-                current.Dispose();
+            }
+            finally
+            {
+                // Pipelines still running when the limit is reached or the caller stops early
+                // are released here.
+                foreach (PacketPipeline pipeline in running)
+                    pipeline.Dispose();
             }
             // Per address, the error share is errors / (answers + errors); 3 errors and 1 answer
             // give 0.75, and errors with no answers give 1.

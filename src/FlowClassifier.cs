@@ -40,8 +40,8 @@ internal sealed class FlowClassifier : IFrameSink
 
 	public void AddFrame(PacketRecord packet)
 	{
-		// After a result is fixed, or once the limit is reached, further packets are ignored.
-		if (packet.ByteCount > 0 && this.frameCount < this.maxFrames && this.result == null)
+		// After Complete, or once the limit is reached, further packets are ignored.
+		if (packet.ByteCount > 0 && this.frameCount < this.maxFrames && this.profile != null)
 		{
 			Codec.FlowDirection direction;
 			if (this.conversation.InitiatingEndPoint == null)

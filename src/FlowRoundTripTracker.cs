@@ -94,10 +94,10 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		if (!GetUniqueFlows().Contains(a.FiveTuple))
 			GetUniqueFlows().Add(a.FiveTuple);
 
-		// Flows started by the key's endpoint keep their direction. Flows started from the other
-		// side have their server and client counts swapped, so the totals always follow the key's
-		// roles.
-		if (a.InitiatingEndPoint.Equals(flowKey.GetEndPoint()))
+		// Flows started toward the key's endpoint keep their direction. Flows started by the key's
+		// endpoint have their server and client counts swapped, so the totals always follow the
+		// key's roles.
+		if (!a.InitiatingEndPoint.Equals(flowKey.GetEndPoint()))
 		{
 			serverBytes += a.ApplicationLayerDataBytesServer;
 			clientBytes += a.ApplicationLayerDataBytesClient;

@@ -264,8 +264,9 @@ internal sealed class FlowTable
             Pairing(substream);
         }
 
-        // A new list is built rather than cleared. The eviction handler is not re-attached to it.
+        // A new list is built rather than cleared, with the same eviction handler.
         Remainder = new PopularityList<EndPointKey, FlowRoundTripTracker>(10000);
+        Remainder.PopularityLost += new PopularityList<EndPointKey, FlowRoundTripTracker>.PopularityLostEventHandler(Pairing);
 
         // Returns the live dictionary view, so later ProcessPacket calls change what the caller
         // sees.

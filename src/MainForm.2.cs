@@ -141,10 +141,8 @@ public sealed partial class MainForm : Form
             {
                 row[ServiceColumn.Protocol.ToString()] = protocolGuess.Item1;
             }
-            // Client and server byte counts are filled from the opposite getters. Keep this
-            // crossing unless the getters change as well.
-            row[ServiceColumn.Client_Payload_Bytes.ToString()] = conversation.GetServerBytes();
-            row[ServiceColumn.Server_Payload_Bytes.ToString()] = conversation.GetClientBytes();
+            row[ServiceColumn.Client_Payload_Bytes.ToString()] = conversation.GetClientBytes();
+            row[ServiceColumn.Server_Payload_Bytes.ToString()] = conversation.GetServerBytes();
             if (conversation.GetInitialRttAverage() > TimeSpan.Zero)
             {
                 row[ServiceColumn.iRTT_ms.ToString()] = conversation.GetInitialRttAverage().TotalMilliseconds;

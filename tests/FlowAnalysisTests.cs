@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using Xunit;
 
 public class FlowAnalysisTests
@@ -36,9 +39,9 @@ public class FlowAnalysisTests
             hosts.Select(h => $"{h.GetAddress()} {Seconds(h.GetFirstSeen())} {Seconds(h.GetLastSeen())} {h.GetBytesOut()} {h.GetBytesIn()}").OrderBy(s => s));
         Assert.Equal(new ushort[] { 80 }, hosts.Single(h => h.GetAddressText() == B).EnumerateTcpSourcePorts());
         Assert.Empty(hosts.Single(h => h.GetAddressText() == A).EnumerateTcpSourcePorts());
-        // server end point, client, transport and flows of each service
-        Assert.Equal(new[] { $"{B}:443 {C} 6 1", $"{B}:80 {A} 6 1", $"{C}:53 {A} 17 1" },
-            services.Select(s => $"{s.GetFlowKey().GetEndPoint()} {s.GetFlowKey().GetAddress()} {(int)s.GetFlowKey().GetProtocol()} {s.GetPackets().Count}").OrderBy(s => s));
+        // server end point, client, transport, flows, and payload bytes of server and client
+        Assert.Equal(new[] { $"{B}:443 {C} 6 1 7 5", $"{B}:80 {A} 6 1 20 10", $"{C}:53 {A} 17 1 30 12" },
+            services.Select(s => $"{s.GetFlowKey().GetEndPoint()} {s.GetFlowKey().GetAddress()} {(int)s.GetFlowKey().GetProtocol()} {s.GetPackets().Count} {s.GetServerBytes()} {s.GetClientBytes()}").OrderBy(s => s));
 
         // A limit of four packets stops within the first flow.
         Assert.Equal(new[] { $"{A}:40000 {B}:80 4 10 0 0 3" }, Analyze(Analyzer(false, ThreeFlows().Write()), 4, out hosts, out services).Select(Describe));
@@ -84,6 +87,38 @@ public class FlowAnalysisTests
         Assert.Equal(5, flow.GetFrameCount());
         Tuple<CaptureFile, CaptureFile> pair = Assert.Single(analyzer.GetFlowPairs());
         Assert.Equal(new[] { first, second }, new[] { pair.Item1, pair.Item2 }.Select(file => file.GetFile().FullName));
+    }
+
+    /// <summary>
+    /// With a flow filter keeping only UDP, the later file has no packet left; the earlier file's
+    /// DNS error share (one NXDOMAIN answer to A, no other answer) is still given.
+    /// </summary>
+    [Fact]
+    public void ALaterFileFilteredToNothingKeepsTheDnsErrorShare()
+    {
+        string dns = new CaptureBuilder().Add(0, C, 53, A, 50000, null, 0, "\u0000\u0001\u0081\u0083\0\0\0\0\0\0\0\0").Write();
+        string tcp = new CaptureBuilder().Add(1, A, 40000, B, 80, PshAck, 10).Write();
+        FlowAnalyzer analyzer = new FlowAnalyzer(new[] { dns, tcp }.Select((path, i) => CaptureFile.OpenFile(path, i + 1, null)).ToList(), new FlowFilter(FlowFilter.Parse("udp")), true, false);
+
+        Assert.Single(Analyze(analyzer, -1, out _, out _));
+        Assert.Equal(new[] { new KeyValuePair<IPAddress, double>(IPAddress.Parse(A), 1) }, analyzer.GetLatencies());
+    }
+
+    /// <summary>
+    /// A packet limit reached in the first file releases the second, whose reader would otherwise
+    /// keep it open while waiting for room for its many packets.
+    /// </summary>
+    [Fact]
+    public void ALimitReachedInOneFileReleasesTheOthers()
+    {
+        CaptureBuilder many = new CaptureBuilder();
+        for (int i = 0; i < 8000; i++) many.Add(1 + i / 1000.0, A, 40000, B, 80, PshAck, 1);
+        string path = many.Write();
+        Analyze(Analyzer(false, new CaptureBuilder().Add(0, A, 50000, C, 53, null, 12).Write(), path), 1, out _, out _);
+
+        for (DateTime end = DateTime.Now.AddSeconds(3); ; Thread.Sleep(50))
+            try { using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) break; }
+            catch (IOException) when (DateTime.Now < end) { }
     }
 
     /// <summary>Runs the analysis as MainForm.AnalyzeFiles does, with hosts and services on.</summary>
