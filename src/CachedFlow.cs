@@ -253,9 +253,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
     }
 
     /// <summary>
-    /// Merges only into a flow that is already loaded. The exception fires only when the other flow
-    /// has data, so a null cachedFlow with an empty argument still throws NullReferenceException on
-    /// the next line.
+    /// Merges only into a flow that is already loaded; an argument without a flow adds nothing.
     /// </summary>
     public void Subscribe(IFlowListener rebuiltFlow)
     {
@@ -264,6 +262,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
         {
             throw new InvalidOperationException();
         }
-        cachedFlow.MergeFlow(rebuiltFlow.GetFlow());
+        if (rebuiltFlow.GetFlow() != null)
+            cachedFlow.MergeFlow(rebuiltFlow.GetFlow());
     }
 }

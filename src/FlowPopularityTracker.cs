@@ -142,9 +142,10 @@ public sealed partial class FlowPopularityTracker
 	private void OnFlowExpired(FiveTuple fiveTuple, ConversationFlow flow)
 	{
 		flow.GetStartTime();
-		if (flowLostHandler != null)
+		FlowLostHandler handler = flowLostHandler;
+		if (handler != null)
 		{
-			flowLostHandler(flow);
+			handler(flow);
 		}
 	}
 

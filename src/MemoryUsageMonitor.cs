@@ -22,7 +22,7 @@ public sealed class MemoryUsageMonitor {
   
   public static MemoryUsageMonitor Instance() {
     if(instance == null) {
-      instance = new MemoryUsageMonitor();
+      System.Threading.Interlocked.CompareExchange(ref instance, new MemoryUsageMonitor(), null);
     }
     return instance;
   }

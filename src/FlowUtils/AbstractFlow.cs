@@ -253,7 +253,7 @@ namespace FlowUtils
 
             var p = FiveTuple.Protocol;
             var sp = p.ToString();
-            return sourceIpEndpoint.ToString() + " - " + destinationIpEndpoint.ToString() + " (" + sp;
+            return sourceIpEndpoint.ToString() + " - " + destinationIpEndpoint.ToString() + " (" + sp + ")";
         }
 
         public enum FlowState : byte
