@@ -1,9 +1,9 @@
 /// <summary>
 /// NOT node: negates its single child.
 /// </summary>
-internal sealed class qr : FlowSet
+internal sealed class NotFilterNode : FlowSet
 {
-	public qr(FlowSet parent) : base(parent)
+	public NotFilterNode(FlowSet parent) : base(parent)
 	{
 	}
 }
@@ -11,9 +11,9 @@ internal sealed class qr : FlowSet
 /// <summary>
 /// AND node: true when every child is.
 /// </summary>
-internal sealed class df : FlowSet
+internal sealed class AndFilterNode : FlowSet
 {
-	public df(FlowSet parent) : base(parent)
+	public AndFilterNode(FlowSet parent) : base(parent)
 	{
 	}
 }
@@ -21,27 +21,27 @@ internal sealed class df : FlowSet
 /// <summary>
 /// OR node: true when any child is.
 /// </summary>
-internal sealed class he : FlowSet
+internal sealed class OrFilterNode : FlowSet
 {
-	public he(FlowSet parent) : base(parent)
+	public OrFilterNode(FlowSet parent) : base(parent)
 	{
 	}
 }
 
 /// <summary>
 /// Parenthesised group. It is the root of the expression inside it (no parent), so operators
-/// stop climbing there; on ')' its single child is moved to the enclosing node, czr().
+/// stop climbing there; on ')' its single child is moved to the enclosing node, Enclosing().
 /// </summary>
-internal sealed class mb : FlowSet
+internal sealed class GroupFilterNode : FlowSet
 {
 	private FlowSet enclosing;
 
-	public mb(FlowSet enclosing) : base(null)
+	public GroupFilterNode(FlowSet enclosing) : base(null)
 	{
 		this.enclosing = enclosing;
 	}
 
-	public FlowSet czr()
+	public FlowSet Enclosing()
 	{
 		return enclosing;
 	}

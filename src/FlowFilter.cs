@@ -82,24 +82,24 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             {
                 // A negation token directly after another negation cancels it by stepping back
                 // out.
-                if (tree is qr)
+                if (tree is NotFilterNode)
                 {
                     tree = tree.ty();
                 }
                 else
                 {
-                    qr not = new qr(tree);
+                    NotFilterNode not = new NotFilterNode(tree);
                     tree.Add(not);
                     tree = not;
                 }
             }
             else if (freak is qm)
             {
-                // An AND at the top attaches any existing single child below the new df. Otherwise
-                // it climbs to or wraps the nearest df.
+                // An AND at the top attaches any existing single child below the new AndFilterNode. Otherwise
+                // it climbs to or wraps the nearest AndFilterNode.
                 if (tree.ty() == null)
                 {
-                    df and = new df(tree);
+                    AndFilterNode and = new AndFilterNode(tree);
                     if (tree.ejr() == 1)
                     {
                         tree.ty(0).tz(and);
@@ -109,29 +109,29 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 }
                 else
                 {
-                    if (tree is df == false)
+                    if (tree is AndFilterNode == false)
                     {
-                        if (tree.ty() is df)
+                        if (tree.ty() is AndFilterNode)
                         {
                             tree = tree.ty();
                         }
-                        else if (tree.ty() is qr)
+                        else if (tree.ty() is NotFilterNode)
                         {
-                            qr not = tree.ty() as qr;
-                            if (not.ty() is df)
+                            NotFilterNode not = tree.ty() as NotFilterNode;
+                            if (not.ty() is AndFilterNode)
                             {
                                 tree = not.ty();
                             }
                             else
                             {
-                                df and = new df(not.ty());
+                                AndFilterNode and = new AndFilterNode(not.ty());
                                 not.tz(and);
                                 tree = and;
                             }
                         }
                         else
                         {
-                            df and = new df(tree.ty());
+                            AndFilterNode and = new AndFilterNode(tree.ty());
                             tree.tz(and);
                             tree = and;
                         }
@@ -140,11 +140,11 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             }
             else if (freak is dk)
             {
-                // OR looks up to three levels for an existing he so AND binds tighter than OR. A
+                // OR looks up to three levels for an existing OrFilterNode so AND binds tighter than OR. A
                 // deeper tree is rejected.
                 if (tree.ty() == null)
                 {
-                    he or = new he(tree);
+                    OrFilterNode or = new OrFilterNode(tree);
 
                     if (tree.ejr() == 1)
                     {
@@ -155,29 +155,29 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 }
                 else
                 {
-                    if (tree is he == false)
+                    if (tree is OrFilterNode == false)
                     {
-                        if (tree.ty() is he)
+                        if (tree.ty() is OrFilterNode)
                         {
                             tree = tree.ty();
                         }
                         else if (tree.ty().ty() == null)
                         {
-                            he or = new he(tree.ty());
+                            OrFilterNode or = new OrFilterNode(tree.ty());
                             tree.tz(or);
                             tree = or;
                         }
-                        else if (tree.ty().ty() is he)
+                        else if (tree.ty().ty() is OrFilterNode)
                         {
                             tree = tree.ty().ty();
                         }
                         else if (tree.ty().ty().ty() == null)
                         {
-                            he or = new he(tree.ty().ty());
+                            OrFilterNode or = new OrFilterNode(tree.ty().ty());
                             tree.ty().tz(or);
                             tree = or;
                         }
-                        else if (tree.ty().ty().ty() is he)
+                        else if (tree.ty().ty().ty() is OrFilterNode)
                         {
                             tree = tree.ty().ty().ty();
                         }
@@ -190,7 +190,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             }
             else if (freak is n)
             {
-                tree = new mb(tree);
+                tree = new GroupFilterNode(tree);
             }
             else
             {
@@ -198,14 +198,14 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 {
                     // Unwinds to the nearest group node. A group with one child is spliced out and
                     // the child re-parented.
-                    while (tree is mb == false)
+                    while (tree is GroupFilterNode == false)
                     {
                         tree = tree.ty();
                     }
 
-                    if (tree is mb)
+                    if (tree is GroupFilterNode)
                     {
-                        mb into = tree as mb;
+                        GroupFilterNode into = tree as GroupFilterNode;
                         // A group may hold at most one expression. More means the tokens were not
                         // joined by an operator.
                         if (into.ejr() > 1)
@@ -214,7 +214,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                         if (into.ejr() == 1)
                         {
                             tree = into.ty(0);
-                            tree.ty(into.czr());
+                            tree.ty(into.Enclosing());
                             tree.ty().Add(tree);
                         }
 
@@ -288,7 +288,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
     /// </summary>
     private bool Evaluate(FlowUtils.FiveTuple ip, FlowSet exp)
     {
-        if (exp is he)
+        if (exp is OrFilterNode)
         {
             foreach (FlowSet child in exp.GetChildren())
             {
@@ -297,7 +297,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             }
             return false;
         }
-        else if (exp is df)
+        else if (exp is AndFilterNode)
         {
             foreach (FlowSet child in exp.GetChildren())
             {
@@ -306,11 +306,11 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             }
             return true;
         }
-        else if (exp is qr)
+        else if (exp is NotFilterNode)
         {
             return !this.Evaluate(ip, exp.ty(0));
         }
-        else if (exp is mb)
+        else if (exp is GroupFilterNode)
         {
             return this.Evaluate(ip, exp.ty(0));
         }
