@@ -7,28 +7,28 @@ internal sealed class EnumNameCatalog
 {
     private static readonly EnumNameCatalog instance = new EnumNameCatalog();
 
-    internal static EnumNameCatalog vu() => instance;
+    internal static EnumNameCatalog GetInstance() => instance;
 
     /// <summary>
     /// Splits a flow filter into tokens: parentheses, the operators not/!, and/&amp;&amp;, or/||, the
     /// protocol and type names (any case), and values (everything else).
     /// </summary>
-    internal List<BaseNode> ejv(string expression)
+    internal List<BaseNode> Tokenize(string expression)
     {
         List<BaseNode> tokens = new List<BaseNode>();
         foreach (Match match in Regex.Matches(expression, @"&&|\|\||[()!]|[^\s()!&|]+|\S"))
         {
             string word = match.Value.ToLowerInvariant();
             if (word == "(")
-                tokens.Add(new n());
+                tokens.Add(new OpenGroupToken());
             else if (word == ")")
                 tokens.Add(new EmptyNode());
             else if (word == "not" || word == "!")
                 tokens.Add(new EmptyValue());
             else if (word == "and" || word == "&&")
-                tokens.Add(new qm());
+                tokens.Add(new AndOperatorToken());
             else if (word == "or" || word == "||")
-                tokens.Add(new dk());
+                tokens.Add(new OrOperatorToken());
             else if (IsName(word, out ProtocolHolder.QProtocol protocol))
             {
                 ProtocolHolder holder = new ProtocolHolder();
@@ -38,11 +38,11 @@ internal sealed class EnumNameCatalog
             else if (IsName(word, out RecordKinds.QType type))
             {
                 RecordKinds kind = new RecordKinds();
-                kind.auu(type);
+                kind.Type(type);
                 tokens.Add(kind);
             }
             else
-                tokens.Add(new oi(match.Value));
+                tokens.Add(new FilterValueToken(match.Value));
         }
         return tokens;
     }

@@ -1,5 +1,5 @@
 /// <summary>
-/// A token of a flow filter expression, as EnumNameCatalog.ejv returns it.
+/// A token of a flow filter expression, as EnumNameCatalog.Tokenize returns it.
 /// </summary>
 internal abstract class BaseNode
 {
@@ -8,37 +8,37 @@ internal abstract class BaseNode
 /// <summary>
 /// Opening parenthesis.
 /// </summary>
-internal sealed class n : BaseNode
+internal sealed class OpenGroupToken : BaseNode
 {
 }
 
 /// <summary>
 /// The AND operator.
 /// </summary>
-internal sealed class qm : BaseNode
+internal sealed class AndOperatorToken : BaseNode
 {
 }
 
 /// <summary>
 /// The OR operator.
 /// </summary>
-internal sealed class dk : BaseNode
+internal sealed class OrOperatorToken : BaseNode
 {
 }
 
 /// <summary>
 /// A value: an address, network, port or VLAN id.
 /// </summary>
-internal sealed class oi : BaseNode
+internal sealed class FilterValueToken : BaseNode
 {
 	private string text;
 
-	public oi(string text)
+	public FilterValueToken(string text)
 	{
 		this.text = text;
 	}
 
-	public string dlr()
+	public string GetText()
 	{
 		return text;
 	}
@@ -59,12 +59,12 @@ internal sealed class RecordKinds : BaseNode
 
 	private QType type;
 
-	public void auu(QType value)
+	public void Type(QType value)
 	{
 		type = value;
 	}
 
-	public QType auu()
+	public QType Type()
 	{
 		return type;
 	}

@@ -50,11 +50,11 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         FlowSet selector = new FlowSet(null);
         tree = selector;
 
-        List<BaseNode> sussy = EnumNameCatalog.vu().ejv(expression);
+        List<BaseNode> sussy = EnumNameCatalog.GetInstance().Tokenize(expression);
 
         // Opening and closing group tokens must be equal in count; otherwise the unwinding loop
         // below could walk past the root.
-        if (sussy.OfType<n>().Count() != sussy.OfType<EmptyNode>().Count())
+        if (sussy.OfType<OpenGroupToken>().Count() != sussy.OfType<EmptyNode>().Count())
         {
             throw new Exception(StringTable.aun(-1748551001));
         }
@@ -62,7 +62,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         foreach (BaseNode freak in sussy)
         {
             // Adjacent protocol, type and value tokens join into one ParentNode primitive.
-            if (freak is ProtocolHolder || freak is RecordKinds || freak is oi)
+            if (freak is ProtocolHolder || freak is RecordKinds || freak is FilterValueToken)
             {
                 ParentNode op;
                 if (tree is ParentNode == false)
@@ -93,7 +93,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     tree = not;
                 }
             }
-            else if (freak is qm)
+            else if (freak is AndOperatorToken)
             {
                 // An AND at the top attaches any existing single child below the new AndFilterNode. Otherwise
                 // it climbs to or wraps the nearest AndFilterNode.
@@ -138,7 +138,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
                 }
             }
-            else if (freak is dk)
+            else if (freak is OrOperatorToken)
             {
                 // OR looks up to three levels for an existing OrFilterNode so AND binds tighter than OR. A
                 // deeper tree is rejected.
@@ -188,7 +188,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
                 }
             }
-            else if (freak is n)
+            else if (freak is OpenGroupToken)
             {
                 tree = new GroupFilterNode(tree);
             }
@@ -320,7 +320,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
             ProtocolHolder iana = null;
             RecordKinds type = null;
-            oi die = null;
+            FilterValueToken die = null;
             foreach (BaseNode gi in match.GetChildren())
             {
                 if (gi is ProtocolHolder)
@@ -331,9 +331,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 {
                     type = gi as RecordKinds;
                 }
-                else if (gi is oi)
+                else if (gi is FilterValueToken)
                 {
-                    die = gi as oi;
+                    die = gi as FilterValueToken;
                 }
                 else
                 {
@@ -349,11 +349,11 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     iana.Protocol() == ProtocolHolder.QProtocol.Ip ||
                     iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
-                    if ((die != null) && IPAddress.TryParse(die.dlr(), out IPAddress _))
+                    if ((die != null) && IPAddress.TryParse(die.GetText(), out IPAddress _))
                     {
                         RecordKinds nt = new RecordKinds();
 
-                        nt.auu(RecordKinds.QType.host);
+                        nt.Type(RecordKinds.QType.host);
 
                         type = nt;
                     }
@@ -420,7 +420,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             // Host, net and port match when either endpoint matches, so direction does not matter.
             if (type != null)
             {
-                if (type.auu() == RecordKinds.QType.host)
+                if (type.Type() == RecordKinds.QType.host)
                 {
                     if (iana != null)
                     {
@@ -437,7 +437,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
 
                     // Throws if the value is not an address; IsValidFilter relies on this.
-                    IPAddress host = IPAddress.Parse(die.dlr());
+                    IPAddress host = IPAddress.Parse(die.GetText());
 
                     if (ip.EndPointBig.Address.Equals(host))
                         return true;
@@ -446,7 +446,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                     return false;
                 }
-                else if (type.auu() == RecordKinds.QType.net)
+                else if (type.Type() == RecordKinds.QType.net)
                 {
                     IPAddress subnet = null;
                     // 255 stays as the prefix if neither pattern matches, and subnet stays null.
@@ -455,9 +455,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     string c = StringTable.aun(-1748550248);
                     string b = StringTable.aun(-1748550201);
 
-                    if (Regex.IsMatch(die.dlr(), c))
+                    if (Regex.IsMatch(die.GetText(), c))
                     {
-                        foreach (Match item in Regex.Matches(die.dlr(), c))
+                        foreach (Match item in Regex.Matches(die.GetText(), c))
                         {
                             string ra = item.Groups[StringTable.aun(-1748550437)].Value;
                             // Pads a shortened IPv4 network with octets until it has four parts.
@@ -478,12 +478,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                             || (subnet.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 &&
                                 prefix > 128))
                         {
-                            throw new Exception(StringTable.aun(-1748550596) + die.dlr());
+                            throw new Exception(StringTable.aun(-1748550596) + die.GetText());
                         }
                     }
-                    else if (Regex.IsMatch(die.dlr(), b))
+                    else if (Regex.IsMatch(die.GetText(), b))
                     {
-                        foreach (Match item in Regex.Matches(die.dlr(), b))
+                        foreach (Match item in Regex.Matches(die.GetText(), b))
                         {
                             subnet = IPAddress.Parse(item.Groups[StringTable.aun(-1748550437)].Value);
                             prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
@@ -491,7 +491,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                         if (subnet == null || prefix > 128)
                         {
-                            throw new Exception(StringTable.aun(-1748550596) + die.dlr());
+                            throw new Exception(StringTable.aun(-1748550596) + die.GetText());
                         }
                     }
 
@@ -502,7 +502,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                     return false;
                 }
-                else if (type.auu() == RecordKinds.QType.port)
+                else if (type.Type() == RecordKinds.QType.port)
                 {
                     // A port filter combined with a protocol other than tcp, udp or sctp is an
                     // error.
@@ -520,7 +520,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                         }
                     }
 
-                    int prt = int.Parse(die.dlr());
+                    int prt = int.Parse(die.GetText());
                     if (ip.EndPointBig.Port == prt)
                         return true;
                     if (ip.EndPointSmall.Port == prt)
@@ -528,10 +528,10 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                     return false;
                 }
-                else if (type.auu() == RecordKinds.QType.vlan)
+                else if (type.Type() == RecordKinds.QType.vlan)
                 {
                     // Fails with an exception for values outside 0–65535.
-                    ushort vid = ushort.Parse(die.dlr());
+                    ushort vid = ushort.Parse(die.GetText());
 
                     return ip.VLAN == vid;
                 }
