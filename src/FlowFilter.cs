@@ -84,7 +84,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 // out.
                 if (tree is NotFilterNode)
                 {
-                    tree = tree.ty();
+                    tree = tree.Parent();
                 }
                 else
                 {
@@ -97,12 +97,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             {
                 // An AND at the top attaches any existing single child below the new AndFilterNode. Otherwise
                 // it climbs to or wraps the nearest AndFilterNode.
-                if (tree.ty() == null)
+                if (tree.Parent() == null)
                 {
                     AndFilterNode and = new AndFilterNode(tree);
-                    if (tree.ejr() == 1)
+                    if (tree.ChildCount() == 1)
                     {
-                        tree.ty(0).tz(and);
+                        tree.Child(0).WrapIn(and);
                     }
 
                     tree = and;
@@ -111,28 +111,28 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 {
                     if (tree is AndFilterNode == false)
                     {
-                        if (tree.ty() is AndFilterNode)
+                        if (tree.Parent() is AndFilterNode)
                         {
-                            tree = tree.ty();
+                            tree = tree.Parent();
                         }
-                        else if (tree.ty() is NotFilterNode)
+                        else if (tree.Parent() is NotFilterNode)
                         {
-                            NotFilterNode not = tree.ty() as NotFilterNode;
-                            if (not.ty() is AndFilterNode)
+                            NotFilterNode not = tree.Parent() as NotFilterNode;
+                            if (not.Parent() is AndFilterNode)
                             {
-                                tree = not.ty();
+                                tree = not.Parent();
                             }
                             else
                             {
-                                AndFilterNode and = new AndFilterNode(not.ty());
-                                not.tz(and);
+                                AndFilterNode and = new AndFilterNode(not.Parent());
+                                not.WrapIn(and);
                                 tree = and;
                             }
                         }
                         else
                         {
-                            AndFilterNode and = new AndFilterNode(tree.ty());
-                            tree.tz(and);
+                            AndFilterNode and = new AndFilterNode(tree.Parent());
+                            tree.WrapIn(and);
                             tree = and;
                         }
                     }
@@ -142,13 +142,13 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             {
                 // OR looks up to three levels for an existing OrFilterNode so AND binds tighter than OR. A
                 // deeper tree is rejected.
-                if (tree.ty() == null)
+                if (tree.Parent() == null)
                 {
                     OrFilterNode or = new OrFilterNode(tree);
 
-                    if (tree.ejr() == 1)
+                    if (tree.ChildCount() == 1)
                     {
-                        tree.ty(0).tz(or);
+                        tree.Child(0).WrapIn(or);
                     }
 
                     tree = or;
@@ -157,29 +157,29 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 {
                     if (tree is OrFilterNode == false)
                     {
-                        if (tree.ty() is OrFilterNode)
+                        if (tree.Parent() is OrFilterNode)
                         {
-                            tree = tree.ty();
+                            tree = tree.Parent();
                         }
-                        else if (tree.ty().ty() == null)
+                        else if (tree.Parent().Parent() == null)
                         {
-                            OrFilterNode or = new OrFilterNode(tree.ty());
-                            tree.tz(or);
+                            OrFilterNode or = new OrFilterNode(tree.Parent());
+                            tree.WrapIn(or);
                             tree = or;
                         }
-                        else if (tree.ty().ty() is OrFilterNode)
+                        else if (tree.Parent().Parent() is OrFilterNode)
                         {
-                            tree = tree.ty().ty();
+                            tree = tree.Parent().Parent();
                         }
-                        else if (tree.ty().ty().ty() == null)
+                        else if (tree.Parent().Parent().Parent() == null)
                         {
-                            OrFilterNode or = new OrFilterNode(tree.ty().ty());
-                            tree.ty().tz(or);
+                            OrFilterNode or = new OrFilterNode(tree.Parent().Parent());
+                            tree.Parent().WrapIn(or);
                             tree = or;
                         }
-                        else if (tree.ty().ty().ty() is OrFilterNode)
+                        else if (tree.Parent().Parent().Parent() is OrFilterNode)
                         {
-                            tree = tree.ty().ty().ty();
+                            tree = tree.Parent().Parent().Parent();
                         }
                         else
                         {
@@ -200,7 +200,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     // the child re-parented.
                     while (tree is GroupFilterNode == false)
                     {
-                        tree = tree.ty();
+                        tree = tree.Parent();
                     }
 
                     if (tree is GroupFilterNode)
@@ -208,17 +208,17 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                         GroupFilterNode into = tree as GroupFilterNode;
                         // A group may hold at most one expression. More means the tokens were not
                         // joined by an operator.
-                        if (into.ejr() > 1)
+                        if (into.ChildCount() > 1)
                             throw new Exception(StringTable.aun(-1748550914));
 
-                        if (into.ejr() == 1)
+                        if (into.ChildCount() == 1)
                         {
-                            tree = into.ty(0);
-                            tree.ty(into.Enclosing());
-                            tree.ty().Add(tree);
+                            tree = into.Child(0);
+                            tree.Parent(into.Enclosing());
+                            tree.Parent().Add(tree);
                         }
 
-                        tree = tree.ty();
+                        tree = tree.Parent();
                         continue;
                     }
 
@@ -232,7 +232,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
     public bool HasRules()
     {
-        return root.ejr() > 0;
+        return root.ChildCount() > 0;
     }
 
     /// <summary>
@@ -245,7 +245,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
     public int CountRules()
     {
-        return root.ejr();
+        return root.ChildCount();
     }
 
     public bool Matches(IPEndPoint source, IPEndPoint destination, string protocol)
@@ -270,12 +270,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             return false;
 
         // An empty filter matches every flow.
-        if (root.ejr() == 0) 
+        if (root.ChildCount() == 0) 
             return true;
         
-        if (this.root.ejr() > 1) throw new Exception(StringTable.aun(-1748551069));
+        if (this.root.ChildCount() > 1) throw new Exception(StringTable.aun(-1748551069));
 
-        return this.Evaluate(ip, this.root.ty(0));
+        return this.Evaluate(ip, this.root.Child(0));
     }
 
     /// <summary>
@@ -308,11 +308,11 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         }
         else if (exp is NotFilterNode)
         {
-            return !this.Evaluate(ip, exp.ty(0));
+            return !this.Evaluate(ip, exp.Child(0));
         }
         else if (exp is GroupFilterNode)
         {
-            return this.Evaluate(ip, exp.ty(0));
+            return this.Evaluate(ip, exp.Child(0));
         }
         else if (exp is ParentNode)
         {

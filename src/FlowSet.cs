@@ -11,13 +11,13 @@ internal partial class FlowSet
         this.parent = parent;
     }
 
-    public FlowSet ty() => parent;
+    public FlowSet Parent() => parent;
 
-    public void ty(FlowSet parent) => this.parent = parent;
+    public void Parent(FlowSet parent) => this.parent = parent;
 
-    public FlowSet ty(int index) => children[index];
+    public FlowSet Child(int index) => children[index];
 
-    public int ejr() => children.Count;
+    public int ChildCount() => children.Count;
 
     public virtual void Add(FlowSet node) => children.Add(node);
 
@@ -26,7 +26,7 @@ internal partial class FlowSet
     /// <summary>
     /// Puts node in this node's place under the parent and makes this node the child of node.
     /// </summary>
-    public void tz(FlowSet node)
+    public void WrapIn(FlowSet node)
     {
         parent.Replace(this, node);
         node.Add(this);
