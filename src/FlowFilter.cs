@@ -28,9 +28,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
     {
         try
         {
-            FlowFilter eq = new FlowFilter(FlowFilter.Parse(expression));
+            FlowFilter filter = new FlowFilter(FlowFilter.Parse(expression));
             IPEndPoint sourceEndPoint = new IPEndPoint(305419896L, 123);
-            eq.ContainsItem(new FlowUtils.FiveTuple(sourceEndPoint, sourceEndPoint,
+            filter.ContainsItem(new FlowUtils.FiveTuple(sourceEndPoint, sourceEndPoint,
                 IPv4Packet.RFC1700Protocols.TransmissionControlProtocol));
             return true;
         }
@@ -50,35 +50,35 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         FlowSet selector = new FlowSet(null);
         tree = selector;
 
-        List<BaseNode> sussy = EnumNameCatalog.GetInstance().Tokenize(expression);
+        List<BaseNode> tokens = EnumNameCatalog.GetInstance().Tokenize(expression);
 
         // Opening and closing group tokens must be equal in count; otherwise the unwinding loop
         // below could walk past the root.
-        if (sussy.OfType<OpenGroupToken>().Count() != sussy.OfType<EmptyNode>().Count())
+        if (tokens.OfType<OpenGroupToken>().Count() != tokens.OfType<EmptyNode>().Count())
         {
             throw new Exception(StringTable.aun(-1748551001));
         }
 
-        foreach (BaseNode freak in sussy)
+        foreach (BaseNode token in tokens)
         {
             // Adjacent protocol, type and value tokens join into one ParentNode primitive.
-            if (freak is ProtocolHolder || freak is RecordKinds || freak is FilterValueToken)
+            if (token is ProtocolHolder || token is RecordKinds || token is FilterValueToken)
             {
-                ParentNode op;
+                ParentNode primitive;
                 if (tree is ParentNode == false)
                 {
-                    op = new ParentNode(tree);
-                    tree.Add(op);
-                    tree = op;
+                    primitive = new ParentNode(tree);
+                    tree.Add(primitive);
+                    tree = primitive;
                 }
                 else
                 {
-                    op = tree as ParentNode;
+                    primitive = tree as ParentNode;
                 }
 
-                op.GetChildren().Add(freak);
+                primitive.GetChildren().Add(token);
             }
-            else if (freak is EmptyValue)
+            else if (token is EmptyValue)
             {
                 // A negation token directly after another negation cancels it by stepping back
                 // out.
@@ -93,7 +93,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     tree = not;
                 }
             }
-            else if (freak is AndOperatorToken)
+            else if (token is AndOperatorToken)
             {
                 // An AND at the top attaches any existing single child below the new AndFilterNode. Otherwise
                 // it climbs to or wraps the nearest AndFilterNode.
@@ -138,7 +138,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
                 }
             }
-            else if (freak is OrOperatorToken)
+            else if (token is OrOperatorToken)
             {
                 // OR looks up to three levels for an existing OrFilterNode so AND binds tighter than OR. A
                 // deeper tree is rejected.
@@ -188,13 +188,13 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
                 }
             }
-            else if (freak is OpenGroupToken)
+            else if (token is OpenGroupToken)
             {
                 tree = new GroupFilterNode(tree);
             }
             else
             {
-                if (freak is EmptyNode)
+                if (token is EmptyNode)
                 {
                     // Unwinds to the nearest group node. A group with one child is spliced out and
                     // the child re-parented.
@@ -205,16 +205,16 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                     if (tree is GroupFilterNode)
                     {
-                        GroupFilterNode into = tree as GroupFilterNode;
+                        GroupFilterNode group = tree as GroupFilterNode;
                         // A group may hold at most one expression. More means the tokens were not
                         // joined by an operator.
-                        if (into.ChildCount() > 1)
+                        if (group.ChildCount() > 1)
                             throw new Exception(StringTable.aun(-1748550914));
 
-                        if (into.ChildCount() == 1)
+                        if (group.ChildCount() == 1)
                         {
-                            tree = into.Child(0);
-                            tree.Parent(into.Enclosing());
+                            tree = group.Child(0);
+                            tree.Parent(group.Enclosing());
                             tree.Parent().Add(tree);
                         }
 
@@ -320,24 +320,24 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
             ProtocolHolder iana = null;
             RecordKinds type = null;
-            FilterValueToken die = null;
-            foreach (BaseNode gi in match.GetChildren())
+            FilterValueToken value = null;
+            foreach (BaseNode part in match.GetChildren())
             {
-                if (gi is ProtocolHolder)
+                if (part is ProtocolHolder)
                 {
-                    iana = gi as ProtocolHolder;
+                    iana = part as ProtocolHolder;
                 }
-                else if (gi is RecordKinds)
+                else if (part is RecordKinds)
                 {
-                    type = gi as RecordKinds;
+                    type = part as RecordKinds;
                 }
-                else if (gi is FilterValueToken)
+                else if (part is FilterValueToken)
                 {
-                    die = gi as FilterValueToken;
+                    value = part as FilterValueToken;
                 }
                 else
                 {
-                    throw new Exception(StringTable.aun(-1748551082) + gi.GetType());
+                    throw new Exception(StringTable.aun(-1748551082) + part.GetType());
                 }
             }
 
@@ -349,19 +349,19 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     iana.Protocol() == ProtocolHolder.QProtocol.Ip ||
                     iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
-                    if ((die != null) && IPAddress.TryParse(die.GetText(), out IPAddress _))
+                    if ((value != null) && IPAddress.TryParse(value.GetText(), out IPAddress _))
                     {
-                        RecordKinds nt = new RecordKinds();
+                        RecordKinds hostType = new RecordKinds();
 
-                        nt.Type(RecordKinds.QType.host);
+                        hostType.Type(RecordKinds.QType.host);
 
-                        type = nt;
+                        type = hostType;
                     }
                 }
             }
 
             // A primitive with no protocol, type or value is rejected.
-            if (iana == null && type == null && die == null)
+            if (iana == null && type == null && value == null)
             {
                 throw new Exception(StringTable.aun(-1748550213));
             }
@@ -437,7 +437,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
 
                     // Throws if the value is not an address; IsValidFilter relies on this.
-                    IPAddress host = IPAddress.Parse(die.GetText());
+                    IPAddress host = IPAddress.Parse(value.GetText());
 
                     if (ip.EndPointBig.Address.Equals(host))
                         return true;
@@ -455,20 +455,20 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     string c = StringTable.aun(-1748550248);
                     string b = StringTable.aun(-1748550201);
 
-                    if (Regex.IsMatch(die.GetText(), c))
+                    if (Regex.IsMatch(value.GetText(), c))
                     {
-                        foreach (Match item in Regex.Matches(die.GetText(), c))
+                        foreach (Match item in Regex.Matches(value.GetText(), c))
                         {
-                            string ra = item.Groups[StringTable.aun(-1748550437)].Value;
+                            string network = item.Groups[StringTable.aun(-1748550437)].Value;
                             // Pads a shortened IPv4 network with octets until it has four parts.
                             // Example: "10/8" becomes a four-octet address.
-                            while (ra.Contains(StringTable.aun(-1748547650)) == false
-                                   && ra.Count(ch => ch == '.') < 3)
+                            while (network.Contains(StringTable.aun(-1748547650)) == false
+                                   && network.Count(ch => ch == '.') < 3)
                             {
-                                ra = ra + StringTable.aun(-1748550624);
+                                network = network + StringTable.aun(-1748550624);
                             }
 
-                            subnet = IPAddress.Parse(ra);
+                            subnet = IPAddress.Parse(network);
                             prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
                         }
 
@@ -478,12 +478,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                             || (subnet.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 &&
                                 prefix > 128))
                         {
-                            throw new Exception(StringTable.aun(-1748550596) + die.GetText());
+                            throw new Exception(StringTable.aun(-1748550596) + value.GetText());
                         }
                     }
-                    else if (Regex.IsMatch(die.GetText(), b))
+                    else if (Regex.IsMatch(value.GetText(), b))
                     {
-                        foreach (Match item in Regex.Matches(die.GetText(), b))
+                        foreach (Match item in Regex.Matches(value.GetText(), b))
                         {
                             subnet = IPAddress.Parse(item.Groups[StringTable.aun(-1748550437)].Value);
                             prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
@@ -491,7 +491,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                         if (subnet == null || prefix > 128)
                         {
-                            throw new Exception(StringTable.aun(-1748550596) + die.GetText());
+                            throw new Exception(StringTable.aun(-1748550596) + value.GetText());
                         }
                     }
 
@@ -520,7 +520,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                         }
                     }
 
-                    int prt = int.Parse(die.GetText());
+                    int prt = int.Parse(value.GetText());
                     if (ip.EndPointBig.Port == prt)
                         return true;
                     if (ip.EndPointSmall.Port == prt)
@@ -531,7 +531,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 else if (type.Type() == RecordKinds.QType.vlan)
                 {
                     // Fails with an exception for values outside 0–65535.
-                    ushort vid = ushort.Parse(die.GetText());
+                    ushort vid = ushort.Parse(value.GetText());
 
                     return ip.VLAN == vid;
                 }
