@@ -318,14 +318,14 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         {
             ParentNode match = exp as ParentNode;
 
-            ProtocolHolder iana = null;
+            ProtocolHolder protocol = null;
             RecordKinds type = null;
             FilterValueToken value = null;
             foreach (BaseNode part in match.GetChildren())
             {
                 if (part is ProtocolHolder)
                 {
-                    iana = part as ProtocolHolder;
+                    protocol = part as ProtocolHolder;
                 }
                 else if (part is RecordKinds)
                 {
@@ -344,10 +344,10 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             // A bare IP address value with no type keyword is treated as a host match.
             if (type == null)
             {
-                if (iana == null ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.any ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.Ip ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                if (protocol == null ||
+                    protocol.Protocol() == ProtocolHolder.QProtocol.any ||
+                    protocol.Protocol() == ProtocolHolder.QProtocol.Ip ||
+                    protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
                     if ((value != null) && IPAddress.TryParse(value.GetText(), out IPAddress _))
                     {
@@ -361,56 +361,56 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             }
 
             // A primitive with no protocol, type or value is rejected.
-            if (iana == null && type == null && value == null)
+            if (protocol == null && type == null && value == null)
             {
                 throw new Exception(StringTable.aun(-1748550213));
             }
 
             // The protocol check narrows the match first. A primitive with only a protocol returns
             // true at the end.
-            if (iana != null)
+            if (protocol != null)
             {
-                if (iana.Protocol() == ProtocolHolder.QProtocol.tcp)
+                if (protocol.Protocol() == ProtocolHolder.QProtocol.tcp)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.TransmissionControlProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.udp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.udp)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.UserDatagramProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Sctp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Sctp)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.StreamControlTransmissionProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.icmp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.icmp)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetControlMessageProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.icmp6)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.icmp6)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.IPv6FragmentHeader_IPv6ICMP)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.igmp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.igmp)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetGroupManagementProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Gre)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Gre)
                 {
                     if (ip.Protocol != IPv4Packet.RFC1700Protocols.GenericRoutingEncapsulation)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip)
                 {
                     if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
                     if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
                         return false;
@@ -422,14 +422,14 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             {
                 if (type.Type() == RecordKinds.QType.host)
                 {
-                    if (iana != null)
+                    if (protocol != null)
                     {
-                        if (iana.Protocol() == ProtocolHolder.QProtocol.Ip)
+                        if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip)
                         {
                             if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                                 return false;
                         }
-                        else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                        else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                         {
                             if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
                                 return false;
@@ -506,17 +506,17 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                 {
                     // A port filter combined with a protocol other than tcp, udp or sctp is an
                     // error.
-                    if (iana != null)
+                    if (protocol != null)
                     {
-                        if (iana.Protocol() == ProtocolHolder.QProtocol.tcp ||
-                            iana.Protocol() == ProtocolHolder.QProtocol.udp ||
-                            iana.Protocol() == ProtocolHolder.QProtocol.Sctp)
+                        if (protocol.Protocol() == ProtocolHolder.QProtocol.tcp ||
+                            protocol.Protocol() == ProtocolHolder.QProtocol.udp ||
+                            protocol.Protocol() == ProtocolHolder.QProtocol.Sctp)
                         {
                             // ports only exist for these protocols
                         }
                         else
                         {
-                            throw new Exception(StringTable.aun(-1748550639) + iana.ToString());
+                            throw new Exception(StringTable.aun(-1748550639) + protocol.ToString());
                         }
                     }
 
