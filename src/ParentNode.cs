@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class ParentNode : FlowSet
 {
-	public ParentNode(FlowSet env) : base(env)
+	public ParentNode(FlowSet parent) : base(parent)
 	{
 		this.children = new List<BaseNode>();
 	}
