@@ -255,8 +255,8 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         if (Enum.TryParse(protocol, true,
             out IPv4Packet.RFC1700Protocols protoEnum))
         {
-            FlowUtils.FiveTuple ip = new FlowUtils.FiveTuple(source, destination, protoEnum);
-            return ContainsItem(ip);
+            FlowUtils.FiveTuple flow = new FlowUtils.FiveTuple(source, destination, protoEnum);
+            return ContainsItem(flow);
         }
         else
         {
@@ -264,9 +264,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         }
     }
 
-    public bool ContainsItem(FlowUtils.FiveTuple ip)
+    public bool ContainsItem(FlowUtils.FiveTuple flow)
     {
-        if (ip == null)
+        if (flow == null)
             return false;
 
         // An empty filter matches every flow.
@@ -275,24 +275,24 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         
         if (this.root.ChildCount() > 1) throw new Exception(StringTable.aun(-1748551069));
 
-        return this.Evaluate(ip, this.root.Child(0));
+        return this.Evaluate(flow, this.root.Child(0));
     }
 
     /// <summary>
     /// An expression has no use for an equality comparer: same as ContainsItem.
     /// </summary>
-    public bool ContainsItemWith(FlowUtils.FiveTuple ip, IEqualityComparer<FlowUtils.FiveTuple> comparer) => ContainsItem(ip);
+    public bool ContainsItemWith(FlowUtils.FiveTuple flow, IEqualityComparer<FlowUtils.FiveTuple> comparer) => ContainsItem(flow);
 
     /// <summary>
     /// Recursive evaluation. OR and AND short-circuit; NOT and group nodes take their first child.
     /// </summary>
-    private bool Evaluate(FlowUtils.FiveTuple ip, FlowSet exp)
+    private bool Evaluate(FlowUtils.FiveTuple flow, FlowSet exp)
     {
         if (exp is OrFilterNode)
         {
             foreach (FlowSet child in exp.GetChildren())
             {
-                if (this.Evaluate(ip, child))
+                if (this.Evaluate(flow, child))
                     return true;
             }
             return false;
@@ -301,18 +301,18 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         {
             foreach (FlowSet child in exp.GetChildren())
             {
-                if (!this.Evaluate(ip, child))
+                if (!this.Evaluate(flow, child))
                     return false;
             }
             return true;
         }
         else if (exp is NotFilterNode)
         {
-            return !this.Evaluate(ip, exp.Child(0));
+            return !this.Evaluate(flow, exp.Child(0));
         }
         else if (exp is GroupFilterNode)
         {
-            return this.Evaluate(ip, exp.Child(0));
+            return this.Evaluate(flow, exp.Child(0));
         }
         else if (exp is ParentNode)
         {
@@ -372,47 +372,47 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             {
                 if (protocol.Protocol() == ProtocolHolder.QProtocol.tcp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.TransmissionControlProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.TransmissionControlProtocol)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.udp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.UserDatagramProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.UserDatagramProtocol)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.Sctp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.StreamControlTransmissionProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.StreamControlTransmissionProtocol)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.icmp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetControlMessageProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.InternetControlMessageProtocol)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.icmp6)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.IPv6FragmentHeader_IPv6ICMP)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.IPv6FragmentHeader_IPv6ICMP)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.igmp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetGroupManagementProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.InternetGroupManagementProtocol)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.Gre)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.GenericRoutingEncapsulation)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.GenericRoutingEncapsulation)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip)
                 {
-                    if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                    if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                         return false;
                 }
                 else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
-                    if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                    if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
                         return false;
                 }
             }
@@ -426,12 +426,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     {
                         if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip)
                         {
-                            if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                            if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                                 return false;
                         }
                         else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                         {
-                            if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                            if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
                                 return false;
                         }
                     }
@@ -439,9 +439,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     // Throws if the value is not an address; IsValidFilter relies on this.
                     IPAddress host = IPAddress.Parse(value.GetText());
 
-                    if (ip.EndPointBig.Address.Equals(host))
+                    if (flow.EndPointBig.Address.Equals(host))
                         return true;
-                    if (ip.EndPointSmall.Address.Equals(host))
+                    if (flow.EndPointSmall.Address.Equals(host))
                         return true;
 
                     return false;
@@ -495,9 +495,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                         }
                     }
 
-                    if (NetworkHelper.InSameSubnet(ip.EndPointBig.Address, subnet, prefix))
+                    if (NetworkHelper.InSameSubnet(flow.EndPointBig.Address, subnet, prefix))
                         return true;
-                    if (NetworkHelper.InSameSubnet(ip.EndPointSmall.Address, subnet, prefix))
+                    if (NetworkHelper.InSameSubnet(flow.EndPointSmall.Address, subnet, prefix))
                         return true;
 
                     return false;
@@ -521,9 +521,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
 
                     int prt = int.Parse(value.GetText());
-                    if (ip.EndPointBig.Port == prt)
+                    if (flow.EndPointBig.Port == prt)
                         return true;
-                    if (ip.EndPointSmall.Port == prt)
+                    if (flow.EndPointSmall.Port == prt)
                         return true;
 
                     return false;
@@ -533,7 +533,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     // Fails with an exception for values outside 0–65535.
                     ushort vid = ushort.Parse(value.GetText());
 
-                    return ip.VLAN == vid;
+                    return flow.VLAN == vid;
                 }
                 else
                 {
