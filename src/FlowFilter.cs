@@ -316,12 +316,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         }
         else if (exp is ParentNode)
         {
-            ParentNode match = exp as ParentNode;
+            ParentNode primitive = exp as ParentNode;
 
             ProtocolHolder protocol = null;
             RecordKinds type = null;
             FilterValueToken value = null;
-            foreach (BaseNode part in match.GetChildren())
+            foreach (BaseNode part in primitive.GetChildren())
             {
                 if (part is ProtocolHolder)
                 {
