@@ -1,5 +1,5 @@
 /// <summary>
-/// Placeholder node with no state of its own.
+/// Closing parenthesis.
 /// </summary>
 internal sealed class EmptyNode : BaseNode
 {

@@ -1,5 +1,8 @@
 using SharedUtils;
 
+/// <summary>
+/// The NOT operator.
+/// </summary>
 sealed class EmptyValue : BaseNode
 {
 	public EmptyValue()

@@ -1,7 +1,7 @@
 internal sealed class FlowSetCopy : FlowSet
 {
    /// <summary>
-   /// Adds no state; the FlowSet base constructor does all copying.
+   /// Adds no state; the FlowSet base constructor takes source as the parent.
    /// </summary>
    public FlowSetCopy(FlowSet source)
       : base(source)
