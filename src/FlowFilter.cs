@@ -28,9 +28,9 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
     {
         try
         {
-            FlowFilter eq = new FlowFilter(FlowFilter.Parse(expression));
+            FlowFilter filter = new FlowFilter(FlowFilter.Parse(expression));
             IPEndPoint sourceEndPoint = new IPEndPoint(305419896L, 123);
-            eq.ContainsItem(new FlowUtils.FiveTuple(sourceEndPoint, sourceEndPoint,
+            filter.ContainsItem(new FlowUtils.FiveTuple(sourceEndPoint, sourceEndPoint,
                 IPv4Packet.RFC1700Protocols.TransmissionControlProtocol));
             return true;
         }
@@ -50,136 +50,136 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         FlowSet selector = new FlowSet(null);
         tree = selector;
 
-        List<BaseNode> sussy = EnumNameCatalog.vu().ejv(expression);
+        List<BaseNode> tokens = EnumNameCatalog.GetInstance().Tokenize(expression);
 
         // Opening and closing group tokens must be equal in count; otherwise the unwinding loop
         // below could walk past the root.
-        if (sussy.OfType<n>().Count() != sussy.OfType<EmptyNode>().Count())
+        if (tokens.OfType<OpenGroupToken>().Count() != tokens.OfType<EmptyNode>().Count())
         {
             throw new Exception(StringTable.aun(-1748551001));
         }
 
-        foreach (BaseNode freak in sussy)
+        foreach (BaseNode token in tokens)
         {
             // Adjacent protocol, type and value tokens join into one ParentNode primitive.
-            if (freak is ProtocolHolder || freak is RecordKinds || freak is oi)
+            if (token is ProtocolHolder || token is RecordKinds || token is FilterValueToken)
             {
-                ParentNode op;
+                ParentNode primitive;
                 if (tree is ParentNode == false)
                 {
-                    op = new ParentNode(tree);
-                    tree.Add(op);
-                    tree = op;
+                    primitive = new ParentNode(tree);
+                    tree.Add(primitive);
+                    tree = primitive;
                 }
                 else
                 {
-                    op = tree as ParentNode;
+                    primitive = tree as ParentNode;
                 }
 
-                op.GetChildren().Add(freak);
+                primitive.GetChildren().Add(token);
             }
-            else if (freak is EmptyValue)
+            else if (token is EmptyValue)
             {
                 // A negation token directly after another negation cancels it by stepping back
                 // out.
-                if (tree is qr)
+                if (tree is NotFilterNode)
                 {
-                    tree = tree.ty();
+                    tree = tree.Parent();
                 }
                 else
                 {
-                    qr not = new qr(tree);
+                    NotFilterNode not = new NotFilterNode(tree);
                     tree.Add(not);
                     tree = not;
                 }
             }
-            else if (freak is qm)
+            else if (token is AndOperatorToken)
             {
-                // An AND at the top attaches any existing single child below the new df. Otherwise
-                // it climbs to or wraps the nearest df.
-                if (tree.ty() == null)
+                // An AND at the top attaches any existing single child below the new AndFilterNode. Otherwise
+                // it climbs to or wraps the nearest AndFilterNode.
+                if (tree.Parent() == null)
                 {
-                    df and = new df(tree);
-                    if (tree.ejr() == 1)
+                    AndFilterNode and = new AndFilterNode(tree);
+                    if (tree.ChildCount() == 1)
                     {
-                        tree.ty(0).tz(and);
+                        tree.Child(0).WrapIn(and);
                     }
 
                     tree = and;
                 }
                 else
                 {
-                    if (tree is df == false)
+                    if (tree is AndFilterNode == false)
                     {
-                        if (tree.ty() is df)
+                        if (tree.Parent() is AndFilterNode)
                         {
-                            tree = tree.ty();
+                            tree = tree.Parent();
                         }
-                        else if (tree.ty() is qr)
+                        else if (tree.Parent() is NotFilterNode)
                         {
-                            qr not = tree.ty() as qr;
-                            if (not.ty() is df)
+                            NotFilterNode not = tree.Parent() as NotFilterNode;
+                            if (not.Parent() is AndFilterNode)
                             {
-                                tree = not.ty();
+                                tree = not.Parent();
                             }
                             else
                             {
-                                df and = new df(not.ty());
-                                not.tz(and);
+                                AndFilterNode and = new AndFilterNode(not.Parent());
+                                not.WrapIn(and);
                                 tree = and;
                             }
                         }
                         else
                         {
-                            df and = new df(tree.ty());
-                            tree.tz(and);
+                            AndFilterNode and = new AndFilterNode(tree.Parent());
+                            tree.WrapIn(and);
                             tree = and;
                         }
                     }
                 }
             }
-            else if (freak is dk)
+            else if (token is OrOperatorToken)
             {
-                // OR looks up to three levels for an existing he so AND binds tighter than OR. A
+                // OR looks up to three levels for an existing OrFilterNode so AND binds tighter than OR. A
                 // deeper tree is rejected.
-                if (tree.ty() == null)
+                if (tree.Parent() == null)
                 {
-                    he or = new he(tree);
+                    OrFilterNode or = new OrFilterNode(tree);
 
-                    if (tree.ejr() == 1)
+                    if (tree.ChildCount() == 1)
                     {
-                        tree.ty(0).tz(or);
+                        tree.Child(0).WrapIn(or);
                     }
 
                     tree = or;
                 }
                 else
                 {
-                    if (tree is he == false)
+                    if (tree is OrFilterNode == false)
                     {
-                        if (tree.ty() is he)
+                        if (tree.Parent() is OrFilterNode)
                         {
-                            tree = tree.ty();
+                            tree = tree.Parent();
                         }
-                        else if (tree.ty().ty() == null)
+                        else if (tree.Parent().Parent() == null)
                         {
-                            he or = new he(tree.ty());
-                            tree.tz(or);
+                            OrFilterNode or = new OrFilterNode(tree.Parent());
+                            tree.WrapIn(or);
                             tree = or;
                         }
-                        else if (tree.ty().ty() is he)
+                        else if (tree.Parent().Parent() is OrFilterNode)
                         {
-                            tree = tree.ty().ty();
+                            tree = tree.Parent().Parent();
                         }
-                        else if (tree.ty().ty().ty() == null)
+                        else if (tree.Parent().Parent().Parent() == null)
                         {
-                            he or = new he(tree.ty().ty());
-                            tree.ty().tz(or);
+                            OrFilterNode or = new OrFilterNode(tree.Parent().Parent());
+                            tree.Parent().WrapIn(or);
                             tree = or;
                         }
-                        else if (tree.ty().ty().ty() is he)
+                        else if (tree.Parent().Parent().Parent() is OrFilterNode)
                         {
-                            tree = tree.ty().ty().ty();
+                            tree = tree.Parent().Parent().Parent();
                         }
                         else
                         {
@@ -188,37 +188,37 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     }
                 }
             }
-            else if (freak is n)
+            else if (token is OpenGroupToken)
             {
-                tree = new mb(tree);
+                tree = new GroupFilterNode(tree);
             }
             else
             {
-                if (freak is EmptyNode)
+                if (token is EmptyNode)
                 {
                     // Unwinds to the nearest group node. A group with one child is spliced out and
                     // the child re-parented.
-                    while (tree is mb == false)
+                    while (tree is GroupFilterNode == false)
                     {
-                        tree = tree.ty();
+                        tree = tree.Parent();
                     }
 
-                    if (tree is mb)
+                    if (tree is GroupFilterNode)
                     {
-                        mb into = tree as mb;
+                        GroupFilterNode group = tree as GroupFilterNode;
                         // A group may hold at most one expression. More means the tokens were not
                         // joined by an operator.
-                        if (into.ejr() > 1)
+                        if (group.ChildCount() > 1)
                             throw new Exception(StringTable.aun(-1748550914));
 
-                        if (into.ejr() == 1)
+                        if (group.ChildCount() == 1)
                         {
-                            tree = into.ty(0);
-                            tree.ty(into.czr());
-                            tree.ty().Add(tree);
+                            tree = group.Child(0);
+                            tree.Parent(group.Enclosing());
+                            tree.Parent().Add(tree);
                         }
 
-                        tree = tree.ty();
+                        tree = tree.Parent();
                         continue;
                     }
 
@@ -232,7 +232,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
     public bool HasRules()
     {
-        return root.ejr() > 0;
+        return root.ChildCount() > 0;
     }
 
     /// <summary>
@@ -245,7 +245,7 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
     public int CountRules()
     {
-        return root.ejr();
+        return root.ChildCount();
     }
 
     public bool Matches(IPEndPoint source, IPEndPoint destination, string protocol)
@@ -255,8 +255,8 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         if (Enum.TryParse(protocol, true,
             out IPv4Packet.RFC1700Protocols protoEnum))
         {
-            FlowUtils.FiveTuple ip = new FlowUtils.FiveTuple(source, destination, protoEnum);
-            return ContainsItem(ip);
+            FlowUtils.FiveTuple flow = new FlowUtils.FiveTuple(source, destination, protoEnum);
+            return ContainsItem(flow);
         }
         else
         {
@@ -264,155 +264,155 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
         }
     }
 
-    public bool ContainsItem(FlowUtils.FiveTuple ip)
+    public bool ContainsItem(FlowUtils.FiveTuple flow)
     {
-        if (ip == null)
+        if (flow == null)
             return false;
 
         // An empty filter matches every flow.
-        if (root.ejr() == 0) 
+        if (root.ChildCount() == 0) 
             return true;
         
-        if (this.root.ejr() > 1) throw new Exception(StringTable.aun(-1748551069));
+        if (this.root.ChildCount() > 1) throw new Exception(StringTable.aun(-1748551069));
 
-        return this.Evaluate(ip, this.root.ty(0));
+        return this.Evaluate(flow, this.root.Child(0));
     }
 
     /// <summary>
     /// An expression has no use for an equality comparer: same as ContainsItem.
     /// </summary>
-    public bool ContainsItemWith(FlowUtils.FiveTuple ip, IEqualityComparer<FlowUtils.FiveTuple> comparer) => ContainsItem(ip);
+    public bool ContainsItemWith(FlowUtils.FiveTuple flow, IEqualityComparer<FlowUtils.FiveTuple> comparer) => ContainsItem(flow);
 
     /// <summary>
     /// Recursive evaluation. OR and AND short-circuit; NOT and group nodes take their first child.
     /// </summary>
-    private bool Evaluate(FlowUtils.FiveTuple ip, FlowSet exp)
+    private bool Evaluate(FlowUtils.FiveTuple flow, FlowSet exp)
     {
-        if (exp is he)
+        if (exp is OrFilterNode)
         {
             foreach (FlowSet child in exp.GetChildren())
             {
-                if (this.Evaluate(ip, child))
+                if (this.Evaluate(flow, child))
                     return true;
             }
             return false;
         }
-        else if (exp is df)
+        else if (exp is AndFilterNode)
         {
             foreach (FlowSet child in exp.GetChildren())
             {
-                if (!this.Evaluate(ip, child))
+                if (!this.Evaluate(flow, child))
                     return false;
             }
             return true;
         }
-        else if (exp is qr)
+        else if (exp is NotFilterNode)
         {
-            return !this.Evaluate(ip, exp.ty(0));
+            return !this.Evaluate(flow, exp.Child(0));
         }
-        else if (exp is mb)
+        else if (exp is GroupFilterNode)
         {
-            return this.Evaluate(ip, exp.ty(0));
+            return this.Evaluate(flow, exp.Child(0));
         }
         else if (exp is ParentNode)
         {
-            ParentNode match = exp as ParentNode;
+            ParentNode primitive = exp as ParentNode;
 
-            ProtocolHolder iana = null;
+            ProtocolHolder protocol = null;
             RecordKinds type = null;
-            oi die = null;
-            foreach (BaseNode gi in match.GetChildren())
+            FilterValueToken value = null;
+            foreach (BaseNode part in primitive.GetChildren())
             {
-                if (gi is ProtocolHolder)
+                if (part is ProtocolHolder)
                 {
-                    iana = gi as ProtocolHolder;
+                    protocol = part as ProtocolHolder;
                 }
-                else if (gi is RecordKinds)
+                else if (part is RecordKinds)
                 {
-                    type = gi as RecordKinds;
+                    type = part as RecordKinds;
                 }
-                else if (gi is oi)
+                else if (part is FilterValueToken)
                 {
-                    die = gi as oi;
+                    value = part as FilterValueToken;
                 }
                 else
                 {
-                    throw new Exception(StringTable.aun(-1748551082) + gi.GetType());
+                    throw new Exception(StringTable.aun(-1748551082) + part.GetType());
                 }
             }
 
             // A bare IP address value with no type keyword is treated as a host match.
             if (type == null)
             {
-                if (iana == null ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.any ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.Ip ||
-                    iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                if (protocol == null ||
+                    protocol.Protocol() == ProtocolHolder.QProtocol.any ||
+                    protocol.Protocol() == ProtocolHolder.QProtocol.Ip ||
+                    protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
-                    if ((die != null) && IPAddress.TryParse(die.dlr(), out IPAddress _))
+                    if ((value != null) && IPAddress.TryParse(value.GetText(), out IPAddress _))
                     {
-                        RecordKinds nt = new RecordKinds();
+                        RecordKinds hostType = new RecordKinds();
 
-                        nt.auu(RecordKinds.QType.host);
+                        hostType.Type(RecordKinds.QType.host);
 
-                        type = nt;
+                        type = hostType;
                     }
                 }
             }
 
             // A primitive with no protocol, type or value is rejected.
-            if (iana == null && type == null && die == null)
+            if (protocol == null && type == null && value == null)
             {
                 throw new Exception(StringTable.aun(-1748550213));
             }
 
             // The protocol check narrows the match first. A primitive with only a protocol returns
             // true at the end.
-            if (iana != null)
+            if (protocol != null)
             {
-                if (iana.Protocol() == ProtocolHolder.QProtocol.tcp)
+                if (protocol.Protocol() == ProtocolHolder.QProtocol.tcp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.TransmissionControlProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.TransmissionControlProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.udp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.udp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.UserDatagramProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.UserDatagramProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Sctp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Sctp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.StreamControlTransmissionProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.StreamControlTransmissionProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.icmp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.icmp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetControlMessageProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.InternetControlMessageProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.icmp6)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.icmp6)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.IPv6FragmentHeader_IPv6ICMP)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.IPv6FragmentHeader_IPv6ICMP)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.igmp)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.igmp)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.InternetGroupManagementProtocol)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.InternetGroupManagementProtocol)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Gre)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Gre)
                 {
-                    if (ip.Protocol != IPv4Packet.RFC1700Protocols.GenericRoutingEncapsulation)
+                    if (flow.Protocol != IPv4Packet.RFC1700Protocols.GenericRoutingEncapsulation)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip)
                 {
-                    if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                    if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                         return false;
                 }
-                else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                 {
-                    if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                    if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
                         return false;
                 }
             }
@@ -420,33 +420,33 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
             // Host, net and port match when either endpoint matches, so direction does not matter.
             if (type != null)
             {
-                if (type.auu() == RecordKinds.QType.host)
+                if (type.Type() == RecordKinds.QType.host)
                 {
-                    if (iana != null)
+                    if (protocol != null)
                     {
-                        if (iana.Protocol() == ProtocolHolder.QProtocol.Ip)
+                        if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip)
                         {
-                            if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                            if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                                 return false;
                         }
-                        else if (iana.Protocol() == ProtocolHolder.QProtocol.Ip6)
+                        else if (protocol.Protocol() == ProtocolHolder.QProtocol.Ip6)
                         {
-                            if (ip.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                            if (flow.EndPointBig.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
                                 return false;
                         }
                     }
 
                     // Throws if the value is not an address; IsValidFilter relies on this.
-                    IPAddress host = IPAddress.Parse(die.dlr());
+                    IPAddress host = IPAddress.Parse(value.GetText());
 
-                    if (ip.EndPointBig.Address.Equals(host))
+                    if (flow.EndPointBig.Address.Equals(host))
                         return true;
-                    if (ip.EndPointSmall.Address.Equals(host))
+                    if (flow.EndPointSmall.Address.Equals(host))
                         return true;
 
                     return false;
                 }
-                else if (type.auu() == RecordKinds.QType.net)
+                else if (type.Type() == RecordKinds.QType.net)
                 {
                     IPAddress subnet = null;
                     // 255 stays as the prefix if neither pattern matches, and subnet stays null.
@@ -455,20 +455,20 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                     string c = StringTable.aun(-1748550248);
                     string b = StringTable.aun(-1748550201);
 
-                    if (Regex.IsMatch(die.dlr(), c))
+                    if (Regex.IsMatch(value.GetText(), c))
                     {
-                        foreach (Match item in Regex.Matches(die.dlr(), c))
+                        foreach (Match item in Regex.Matches(value.GetText(), c))
                         {
-                            string ra = item.Groups[StringTable.aun(-1748550437)].Value;
+                            string network = item.Groups[StringTable.aun(-1748550437)].Value;
                             // Pads a shortened IPv4 network with octets until it has four parts.
                             // Example: "10/8" becomes a four-octet address.
-                            while (ra.Contains(StringTable.aun(-1748547650)) == false
-                                   && ra.Count(ch => ch == '.') < 3)
+                            while (network.Contains(StringTable.aun(-1748547650)) == false
+                                   && network.Count(ch => ch == '.') < 3)
                             {
-                                ra = ra + StringTable.aun(-1748550624);
+                                network = network + StringTable.aun(-1748550624);
                             }
 
-                            subnet = IPAddress.Parse(ra);
+                            subnet = IPAddress.Parse(network);
                             prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
                         }
 
@@ -478,12 +478,12 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
                             || (subnet.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 &&
                                 prefix > 128))
                         {
-                            throw new Exception(StringTable.aun(-1748550596) + die.dlr());
+                            throw new Exception(StringTable.aun(-1748550596) + value.GetText());
                         }
                     }
-                    else if (Regex.IsMatch(die.dlr(), b))
+                    else if (Regex.IsMatch(value.GetText(), b))
                     {
-                        foreach (Match item in Regex.Matches(die.dlr(), b))
+                        foreach (Match item in Regex.Matches(value.GetText(), b))
                         {
                             subnet = IPAddress.Parse(item.Groups[StringTable.aun(-1748550437)].Value);
                             prefix = byte.Parse(item.Groups[StringTable.aun(-1748550615)].Value);
@@ -491,49 +491,49 @@ internal sealed class FlowFilter : IMembershipSet<FlowUtils.FiveTuple>
 
                         if (subnet == null || prefix > 128)
                         {
-                            throw new Exception(StringTable.aun(-1748550596) + die.dlr());
+                            throw new Exception(StringTable.aun(-1748550596) + value.GetText());
                         }
                     }
 
-                    if (NetworkHelper.InSameSubnet(ip.EndPointBig.Address, subnet, prefix))
+                    if (NetworkHelper.InSameSubnet(flow.EndPointBig.Address, subnet, prefix))
                         return true;
-                    if (NetworkHelper.InSameSubnet(ip.EndPointSmall.Address, subnet, prefix))
+                    if (NetworkHelper.InSameSubnet(flow.EndPointSmall.Address, subnet, prefix))
                         return true;
 
                     return false;
                 }
-                else if (type.auu() == RecordKinds.QType.port)
+                else if (type.Type() == RecordKinds.QType.port)
                 {
                     // A port filter combined with a protocol other than tcp, udp or sctp is an
                     // error.
-                    if (iana != null)
+                    if (protocol != null)
                     {
-                        if (iana.Protocol() == ProtocolHolder.QProtocol.tcp ||
-                            iana.Protocol() == ProtocolHolder.QProtocol.udp ||
-                            iana.Protocol() == ProtocolHolder.QProtocol.Sctp)
+                        if (protocol.Protocol() == ProtocolHolder.QProtocol.tcp ||
+                            protocol.Protocol() == ProtocolHolder.QProtocol.udp ||
+                            protocol.Protocol() == ProtocolHolder.QProtocol.Sctp)
                         {
                             // ports only exist for these protocols
                         }
                         else
                         {
-                            throw new Exception(StringTable.aun(-1748550639) + iana.ToString());
+                            throw new Exception(StringTable.aun(-1748550639) + protocol.ToString());
                         }
                     }
 
-                    int prt = int.Parse(die.dlr());
-                    if (ip.EndPointBig.Port == prt)
+                    int prt = int.Parse(value.GetText());
+                    if (flow.EndPointBig.Port == prt)
                         return true;
-                    if (ip.EndPointSmall.Port == prt)
+                    if (flow.EndPointSmall.Port == prt)
                         return true;
 
                     return false;
                 }
-                else if (type.auu() == RecordKinds.QType.vlan)
+                else if (type.Type() == RecordKinds.QType.vlan)
                 {
                     // Fails with an exception for values outside 0–65535.
-                    ushort vid = ushort.Parse(die.dlr());
+                    ushort vid = ushort.Parse(value.GetText());
 
-                    return ip.VLAN == vid;
+                    return flow.VLAN == vid;
                 }
                 else
                 {
