@@ -30,7 +30,7 @@ public sealed partial class MainForm : Form
 		context.Flows2 = new HashSet<IFlowListener>(GetSelectedFlows());
 		// Counts the grid rows matching the selected flows, then switches to the sessions tab to
 		// show them.
-		exportOptionC.CountMatchingRows(new FlowFilter(context.ContainsFlow), true);
+		SessionView.CountMatchingRows(new FlowFilter(context.ContainsFlow), true);
 		mainTabs.SelectedTab = SessionsTab;
 	}
 
@@ -44,7 +44,7 @@ public sealed partial class MainForm : Form
 		ExportSelectionContext context = new ExportSelectionContext();
 		context.Owner = this;
 		context.Flows3 = new HashSet<IFlowListener>(GetSelectedFlows());
-		exportOptionC.CountMatchingRows(new FlowFilter(context.ContainsFlow), true);
+		SessionView.CountMatchingRows(new FlowFilter(context.ContainsFlow), true);
 		mainTabs.SelectedTab = SessionsTab;
 	}
 
@@ -248,7 +248,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal void bdd(object sender, EventArgs e)
 		{
-			Owner.exportOptionC.CountMatchingRows(new FlowFilter(new SelectionContext { Owner = Owner, Flows2 = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
+			Owner.SessionView.CountMatchingRows(new FlowFilter(new SelectionContext { Owner = Owner, Flows2 = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
 			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
 		}
 	}
@@ -325,7 +325,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal void bdt(object sender, EventArgs e)
 		{
-			Owner.exportOptionC.CountMatchingRows(new FlowFilter(new ExportSelectionContext { Owner = Owner, Flows3 = new HashSet<IFlowListener>(Source.GetFlows()) }.ContainsFlow), true);
+			Owner.SessionView.CountMatchingRows(new FlowFilter(new ExportSelectionContext { Owner = Owner, Flows3 = new HashSet<IFlowListener>(Source.GetFlows()) }.ContainsFlow), true);
 			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
 		}
 	}

@@ -17,17 +17,17 @@ public sealed partial class MainForm : Form
         internal void ApplyLayout()
         {
             Owner.SessionsTab.Text = "Showing " + Owner.SessionTable.Rows.Count + " dissected flows. Use the 'Filter FLOWS table' tab for filtering.";
-            Owner.exportOptionC.Initialize(Owner.SessionTable, Owner.SessionGrid, Mode, "FULL");
+            Owner.SessionView.Initialize(Owner.SessionTable, Owner.SessionGrid, Mode, "FULL");
             Owner.jobState = MainForm.JobState.Done;
 
             Owner.SessionGrid.ClearSelection();
 
             Owner.PeersTab.Text = "Showing " + Owner.PeerTable.Rows.Count + " identified services. Use the 'Filter SERVICES table' tab for filtering.";
-            Owner.hostGrid.ClearSelection();
+            Owner.PeerGrid.ClearSelection();
 
             foreach (DataGridViewColumn @column in Owner.SessionGrid.Columns) { if (!@column.Name.Contains("_IP") && @column.ValueType == typeof (int) || @column.ValueType == typeof (long)) @column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight; }
 
-            foreach (DataGridViewColumn @column in Owner.hostGrid.Columns) { if (!@column.Name.Contains("_IP") && @column.ValueType == typeof (int) || @column.ValueType == typeof (long)) @column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight; }
+            foreach (DataGridViewColumn @column in Owner.PeerGrid.Columns) { if (!@column.Name.Contains("_IP") && @column.ValueType == typeof (int) || @column.ValueType == typeof (long)) @column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight; }
 
             foreach (DataGridViewColumn @column in Owner.HostGrid.Columns) { if (@column.ValueType == typeof (int) || @column.ValueType == typeof (long)) @column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight; }
 
@@ -49,11 +49,11 @@ public sealed partial class MainForm : Form
 
             Owner.SessionGrid.Columns[(MainForm.FlowColumn.iRTT_ms).ToString()].DefaultCellStyle.Format = "##0.00";
 
-            Owner.hostGrid.Columns[(MainForm.ServiceColumn.Flows).ToString()].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
-            Owner.hostGrid.Columns[(MainForm.ServiceColumn.Periodicity).ToString()].DefaultCellStyle.Format = "##0.0 %";
-            Owner.hostGrid.Columns[(MainForm.ServiceColumn.Periodicity).ToString()].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
-            Owner.hostGrid.Columns[(MainForm.ServiceColumn.Period).ToString()].DefaultCellStyle.Format = "hh\\:mm\\:ss\\.ffff";
-            Owner.hostGrid.Columns[(MainForm.ServiceColumn.iRTT_ms).ToString()].DefaultCellStyle.Format = "##0.00";
+            Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Flows).ToString()].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+            Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Periodicity).ToString()].DefaultCellStyle.Format = "##0.0 %";
+            Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Periodicity).ToString()].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+            Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Period).ToString()].DefaultCellStyle.Format = "hh\\:mm\\:ss\\.ffff";
+            Owner.PeerGrid.Columns[(MainForm.ServiceColumn.iRTT_ms).ToString()].DefaultCellStyle.Format = "##0.00";
 
             Owner.HostGrid.Columns[(MainForm.HostColumn.DNS_Fails).ToString()].DefaultCellStyle.Format = "##0.00%";
             Owner.HostGrid.Columns[(MainForm.HostColumn.DNS_Fails).ToString()].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
@@ -79,14 +79,14 @@ public sealed partial class MainForm : Form
                 Owner.SessionGrid.Columns[(MainForm.FlowColumn.Frames).ToString()].Width = 60;
                 Owner.SessionGrid.Columns[(MainForm.FlowColumn.File_ID).ToString()].Width = 50;
 
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.Service_ID).ToString()].Width = 60;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.Server_Port).ToString()].Width = 70;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.Transport).ToString()].Width = 60;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.Flows).ToString()].Width = 60;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.ASN).ToString()].Width = 50;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.Periodicity).ToString()].Width = 60;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.Period).ToString()].Width = 70;
-                Owner.hostGrid.Columns[(MainForm.ServiceColumn.iRTT_ms).ToString()].Width = 60;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Service_ID).ToString()].Width = 60;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Server_Port).ToString()].Width = 70;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Transport).ToString()].Width = 60;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Flows).ToString()].Width = 60;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.ASN).ToString()].Width = 50;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Periodicity).ToString()].Width = 60;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.Period).ToString()].Width = 70;
+                Owner.PeerGrid.Columns[(MainForm.ServiceColumn.iRTT_ms).ToString()].Width = 60;
 
                 Owner.HostGrid.Columns[(MainForm.HostColumn.Host_ID).ToString()].Width = 60;
                 Owner.HostGrid.Columns[(MainForm.HostColumn.Flows).ToString()].Width = 60;
@@ -106,8 +106,8 @@ public sealed partial class MainForm : Form
             if (Owner.appSettings.ShowAsnFor == AppDataPaths.AsnTarget.None) {Owner.SessionGrid.Columns[(MainForm.FlowColumn.ASN).ToString()].Visible = false; Owner.SessionGrid.Columns[(MainForm.FlowColumn.AS_Org).ToString()].Visible = false;}
             else {Owner.SessionGrid.Columns[(MainForm.FlowColumn.ASN).ToString()].Visible = true; Owner.SessionGrid.Columns[(MainForm.FlowColumn.AS_Org).ToString()].Visible = true;}
             
-            if (Owner.appSettings.ShowAsnFor == AppDataPaths.AsnTarget.None) {Owner.hostGrid.Columns[(MainForm.ServiceColumn.ASN).ToString()].Visible = false; Owner.hostGrid.Columns[(MainForm.ServiceColumn.AS_Org).ToString()].Visible = false;}
-            else {Owner.hostGrid.Columns[(MainForm.ServiceColumn.ASN).ToString()].Visible = true; Owner.hostGrid.Columns[(MainForm.ServiceColumn.AS_Org).ToString()].Visible = true;}
+            if (Owner.appSettings.ShowAsnFor == AppDataPaths.AsnTarget.None) {Owner.PeerGrid.Columns[(MainForm.ServiceColumn.ASN).ToString()].Visible = false; Owner.PeerGrid.Columns[(MainForm.ServiceColumn.AS_Org).ToString()].Visible = false;}
+            else {Owner.PeerGrid.Columns[(MainForm.ServiceColumn.ASN).ToString()].Visible = true; Owner.PeerGrid.Columns[(MainForm.ServiceColumn.AS_Org).ToString()].Visible = true;}
 
             if (Owner.appSettings.HostsShowOperatingSystem) Owner.HostGrid.Columns[(MainForm.HostColumn.OS).ToString()].Visible = true; else Owner.HostGrid.Columns[(MainForm.HostColumn.OS).ToString()].Visible = false;
             if (Owner.appSettings.HostsShowCountries) Owner.HostGrid.Columns[(MainForm.HostColumn.Country).ToString()].Visible = true; else Owner.HostGrid.Columns[(MainForm.HostColumn.Country).ToString()].Visible = false;

@@ -119,8 +119,7 @@ public sealed partial class MainForm : Form {
 	/// <summary>
 	/// A left click on a data row (RowIndex &gt;= 0) only resets the state. A click on the header
 	/// row (RowIndex -1) starts a sort. In that case the current selection is saved per grid so
-	/// OnBindingComplete can restore it after the rebind. SessionGrid, HostGrid and hostGrid are
-	/// three different grids that differ only by case.
+	/// OnBindingComplete can restore it after the rebind.
 	/// </summary>
 	private void OnColumnHeaderMouseDown(object sender, DataGridViewCellMouseEventArgs e) {
 		if (e.Button==MouseButtons.Left&&e.RowIndex >= 0) {
@@ -138,7 +137,7 @@ public sealed partial class MainForm : Form {
 				foreach (int i in GetSelectedRowIds((DataGridView)sender)) {
 					PinnedIds.Add(i);
 				}
-			} else if (sender == hostGrid) {
+			} else if (sender == PeerGrid) {
 				HiddenIds.Clear();
 				foreach (int i in GetSelectedRowIds((DataGridView)sender)) {
 					HiddenIds.Add(i);
@@ -158,7 +157,7 @@ public sealed partial class MainForm : Form {
 			if (dg == SessionGrid) {
 				if(MarkedIds.Count>0)
 					this.SelectMatchingRows(new FlowFilter(this.MarkedIds.Contains), dg, false);
-			} else if (dg == hostGrid) {
+			} else if (dg == PeerGrid) {
 				if (HiddenIds.Count > 0)
 					this.SelectMatchingRows(new FlowFilter(this.HiddenIds.Contains), dg, false);
 			} else if (dg == HostGrid) {
@@ -269,32 +268,32 @@ public sealed partial class MainForm : Form {
 				// The entries under "Src -> Dst" pass true as the third argument, and the same
 				// entries under "Dst -> Src" pass false. The small and big endpoints each get an
 				// IP item and a PORT item.
-				srcToDst.DropDownItems.Add("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), false, true, exportOptionC));
-				srcToDst.DropDownItems.Add("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), false, true, exportOptionC));
+				srcToDst.DropDownItems.Add("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), false, true, SessionView));
+				srcToDst.DropDownItems.Add("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), false, true, SessionView));
 
-				srcToDst.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointSmall.Port, false, true, exportOptionC));
-				srcToDst.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointBig.Port, false, true, exportOptionC));
+				srcToDst.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointSmall.Port, false, true, SessionView));
+				srcToDst.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointBig.Port, false, true, SessionView));
 
 				// The ServerName items are offered only when the sessions view already has filter
 				// text.
-				if(exportOptionC.GetFilterText().Length > 0) {
-					srcToDst.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointSmall.Address.ToString(), true, true, exportOptionC));
-					srcToDst.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointBig.Address.ToString(), true, true, exportOptionC));
-					srcToDst.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointSmall.Port, true, true, exportOptionC));
-					srcToDst.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointBig.Port, true, true, exportOptionC));
+				if(SessionView.GetFilterText().Length > 0) {
+					srcToDst.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointSmall.Address.ToString(), true, true, SessionView));
+					srcToDst.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointBig.Address.ToString(), true, true, SessionView));
+					srcToDst.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointSmall.Port, true, true, SessionView));
+					srcToDst.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointBig.Port, true, true, SessionView));
 				}
 
-				dstToSrc.DropDownItems.Add("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), false, false, exportOptionC));
-				dstToSrc.DropDownItems.Add("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), false, false, exportOptionC));
+				dstToSrc.DropDownItems.Add("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointSmall.Address.ToString(), false, false, SessionView));
+				dstToSrc.DropDownItems.Add("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("IP " + flow.FiveTuple.EndPointBig.Address.ToString(), false, false, SessionView));
 
-				dstToSrc.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointSmall.Port, false, false, exportOptionC));
-				dstToSrc.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointBig.Port, false, false, exportOptionC));
+				dstToSrc.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointSmall.Port, false, false, SessionView));
+				dstToSrc.DropDownItems.Add("PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("PORT " + flow.FiveTuple.EndPointBig.Port, false, false, SessionView));
 
-				if (exportOptionC.GetFilterText().Length > 0) {
-					dstToSrc.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointSmall.Address.ToString(), true, false, exportOptionC));
-					dstToSrc.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointBig.Address.ToString(), true, false, exportOptionC));
-					dstToSrc.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointSmall.Port, true, false, exportOptionC));
-					dstToSrc.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointBig.Port, true, false, exportOptionC));
+				if (SessionView.GetFilterText().Length > 0) {
+					dstToSrc.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointSmall.Address.ToString(), true, false, SessionView));
+					dstToSrc.DropDownItems.Add("ServerName " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateFilterHandler("NOTservername HOST " + flow.FiveTuple.EndPointBig.Address.ToString(), true, false, SessionView));
+					dstToSrc.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointSmall.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointSmall.Port, true, false, SessionView));
+					dstToSrc.DropDownItems.Add("ServerName PORT " + flow.FiveTuple.EndPointBig.Port, null, this.CreateFilterHandler("NOTservername PORT " + flow.FiveTuple.EndPointBig.Port, true, false, SessionView));
 				}
 
 				BuildRowFilterMenu(flowGridMenu, row);
@@ -405,7 +404,7 @@ public sealed partial class MainForm : Form {
 
 	private void OnClearSelectionClick(object sender, EventArgs e) {
 		this.SessionGrid.ClearSelection();
-		this.hostGrid.ClearSelection();
+		this.PeerGrid.ClearSelection();
 		this.HostGrid.ClearSelection();
 	}
 
@@ -536,7 +535,7 @@ public sealed partial class MainForm : Form {
 	/// </summary>
 	private FilteredGridControl GetActiveView() {
 		if(mainTabs.SelectedTab== SessionsTab) {
-			return exportOptionC;
+			return SessionView;
 		} else if(mainTabs.SelectedTab == PeersTab) { 
 			return PeerView;
 		} else if(mainTabs.SelectedTab==HostsTab) {
@@ -601,7 +600,7 @@ public sealed partial class MainForm : Form {
 		if (this.mainTabs.SelectedTab == SessionsTab) {
 			this.InvertSelection(SessionGrid);
 		} else if(this.mainTabs.SelectedTab == PeersTab) {
-			this.InvertSelection(hostGrid);
+			this.InvertSelection(PeerGrid);
 		} else if(this.mainTabs.SelectedTab==HostsTab) {
 			this.InvertSelection(HostGrid);
 		}

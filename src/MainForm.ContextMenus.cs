@@ -12,7 +12,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     private void ApplyFontSize(float size)
     {
         SessionGrid.Font = new System.Drawing.Font(SessionGrid.Font.FontFamily, size);
-        hostGrid.Font = new System.Drawing.Font(hostGrid.Font.FontFamily, size);
+        PeerGrid.Font = new System.Drawing.Font(PeerGrid.Font.FontFamily, size);
         HostGrid.Font = new System.Drawing.Font(HostGrid.Font.FontFamily, size);
         // Looking up a column by name on an empty grid would fail, so the TCP flags font and the
         // row resize run only once columns exist.
@@ -25,9 +25,9 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             // cell content.
             SessionGrid.AutoResizeRows(System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells);
         }
-        if (hostGrid.Columns != null && hostGrid.Columns.Count > 0)
+        if (PeerGrid.Columns != null && PeerGrid.Columns.Count > 0)
         {
-            hostGrid.AutoResizeRows(System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells);
+            PeerGrid.AutoResizeRows(System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells);
         }
         if (HostGrid.Columns != null && HostGrid.Columns.Count > 0)
         {
@@ -48,7 +48,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     private void ResizeAllGrids(object sender, System.EventArgs e)
     {
         this.LimitColumnWidths(SessionGrid, 300);
-        this.LimitColumnWidths(hostGrid, 300);
+        this.LimitColumnWidths(PeerGrid, 300);
         this.LimitColumnWidths(HostGrid, 300);
     }
 
@@ -102,7 +102,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// </summary>
     private void ShowHostContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
-        System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = hostGrid.HitTest(e.X, e.Y);
+        System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = PeerGrid.HitTest(e.X, e.Y);
         hostGridMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
@@ -110,7 +110,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             holder.Owner = this;
             // Cell 0 of each row holds an index into hosts, not a display value. Sorting the grid
             // therefore does not break the lookup.
-            System.Windows.Forms.DataGridViewRow dataGridViewRow = hostGrid.Rows[hitTestInfo.RowIndex];
+            System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
             int index = (int)dataGridViewRow.Cells[0].Value;
             holder.Conversation = hosts[index];
             // A conversation with no packets gets no open, filter or copy entries. Only the shared
@@ -120,7 +120,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
                 // With a cell selection the entry acts on the selection. Without one it acts only
                 // on the clicked conversation through the holder.
-                if (hostGrid.SelectedCells.Count > 0)
+                if (PeerGrid.SelectedCells.Count > 0)
                 {
                     System.EventHandler eventHandler = OnAnalyzeClick;
                     this.hostGridMenu.Items.Add(StringTable.aun(-1748534574), null, eventHandler);
@@ -176,7 +176,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnResetClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534666));
                 hostGridMenu.Items.Add(toolStripMenuItem3);
-                AddColumnFilterItems(hostGrid, dataGridViewRow, toolStripMenuItem3);
+                AddColumnFilterItems(PeerGrid, dataGridViewRow, toolStripMenuItem3);
                 hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
                 MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetAddress().ToString())));
                 MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString())));
@@ -194,7 +194,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         }
         // This check does not depend on the hit test, so the common items also appear when the
         // click lands outside a cell while cells are selected.
-        if (this.hostGrid.SelectedCells.Count > 0)
+        if (this.PeerGrid.SelectedCells.Count > 0)
         {
             this.AddCommonMenuItems(hostGridMenu, true);
         }
@@ -208,10 +208,10 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     {
         if (e.Button == System.Windows.Forms.MouseButtons.Left)
         {
-            System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = hostGrid.HitTest(e.X, e.Y);
+            System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = PeerGrid.HitTest(e.X, e.Y);
             if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
             {
-                System.Windows.Forms.DataGridViewRow dataGridViewRow = hostGrid.Rows[hitTestInfo.RowIndex];
+                System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
                 FlowRoundTripTracker tracker = hosts[index];
                 if (tracker.GetPackets().Count > 0)

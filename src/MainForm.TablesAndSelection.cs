@@ -69,7 +69,7 @@ public sealed partial class MainForm : Form
         {
             AddServiceRow(PeerTable, hosts[i], i, hostsByAddress);
         }
-        PeerView.Initialize(PeerTable, hostGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyConversation), StringTable.GetString(-1748539796));
+        PeerView.Initialize(PeerTable, PeerGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyConversation), StringTable.GetString(-1748539796));
 
         evaluator.Options = null;
         if (appSettings.ShowGanttChart)
@@ -368,11 +368,11 @@ public sealed partial class MainForm : Form
             flowCount = flows.Count();
             return CreateCaptureFromGrid(HostGrid, flows, path);
         }
-        if (hostGrid.SelectedRows.Count > 0)
+        if (PeerGrid.SelectedRows.Count > 0)
         {
             IEnumerable<IFlowListener> flows = GetSelectedFlows();
             flowCount = flows.Count();
-            return CreateCaptureFromGrid(hostGrid, flows, path);
+            return CreateCaptureFromGrid(PeerGrid, flows, path);
         }
         flowCount = 0;
         return null;
@@ -392,7 +392,7 @@ public sealed partial class MainForm : Form
         {
             flows.Add(Sessions[id]);
         }
-        foreach (int id in GetSelectedRowIds(hostGrid))
+        foreach (int id in GetSelectedRowIds(PeerGrid))
         {
             flows.AddRange(hosts[id].GetPackets());
         }
@@ -478,10 +478,10 @@ public sealed partial class MainForm : Form
                     LogBox.AppendText(StringTable.GetString(-1748534877));
                     if (loader.Grid == SessionGrid)
                     {
-                        hostGrid.ClearSelection();
+                        PeerGrid.ClearSelection();
                         HostGrid.ClearSelection();
                     }
-                    else if (loader.Grid == hostGrid)
+                    else if (loader.Grid == PeerGrid)
                     {
                         SessionGrid.ClearSelection();
                         HostGrid.ClearSelection();
@@ -489,7 +489,7 @@ public sealed partial class MainForm : Form
                     else if (loader.Grid == HostGrid)
                     {
                         SessionGrid.ClearSelection();
-                        hostGrid.ClearSelection();
+                        PeerGrid.ClearSelection();
                     }
                     loader.Key = GridHelper.GetSelectionKey(loader.Grid.SelectedRows);
                     // Details load on a worker thread, keyed by the selection captured here.
@@ -547,14 +547,14 @@ public sealed partial class MainForm : Form
         SessionGrid.DataSource = CopyTable(SessionTable);
         Entries.Clear();
         HiddenIds.Clear();
-        hostGrid.ClearSelection();
+        PeerGrid.ClearSelection();
         PeerTable.Rows.Clear();
         PinnedIds.Clear();
         HostGrid.ClearSelection();
         HostTable.Rows.Clear();
         SummaryList.Items.Clear();
         SessionGrid.DataSource = null;
-        hostGrid.DataSource = null;
+        PeerGrid.DataSource = null;
         HostGrid.DataSource = null;
         SessionsTab.Text = StringTable.GetString(-1748534905);
         PeersTab.Text = StringTable.GetString(-1748534901);
@@ -747,7 +747,7 @@ public sealed partial class MainForm : Form
             {
                 return GetActiveView().CountMatchingRows(filter, false);
             }
-            return SelectMatchingRows(filter, hostGrid, false);
+            return SelectMatchingRows(filter, PeerGrid, false);
         }
         if (mainTabs.SelectedTab == HostsTab)
         {
@@ -782,7 +782,7 @@ public sealed partial class MainForm : Form
             {
                 return GetActiveView().CountMatchingRows(filter, false);
             }
-            return SelectMatchingRows(filter, hostGrid, scrollToFirst);
+            return SelectMatchingRows(filter, PeerGrid, scrollToFirst);
         }
         if (mainTabs.SelectedTab == HostsTab)
         {

@@ -117,14 +117,14 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem hostItemU;
     private ToolStripMenuItem hostItemV;
     private TabPage PeersTab;
-    private DataGridView hostGrid;
+    private DataGridView PeerGrid;
     private ContextMenuStrip hostGridMenu;
     private NumericUpDown limitInput;
     private Label maxFlowsLabel;
     private ContextMenuStrip flowMenu;
     private FilteredGridControl PeerView;
     private FilteredGridControl HostView;
-    private FilteredGridControl exportOptionC;
+    private FilteredGridControl SessionView;
     private ToolStripMenuItem menuItemF;
     private ComboBox detectionCombo;
     private CheckBox ShowAllBox;
@@ -160,7 +160,7 @@ public sealed partial class MainForm : Form
         Views = new List<FilteredGridControl>();
         // The order of this list follows the order in which the three grid controls are added
         // here.
-        Views.Add(exportOptionC);
+        Views.Add(SessionView);
         Views.Add(PeerView);
         Views.Add(HostView);
 
@@ -170,7 +170,7 @@ public sealed partial class MainForm : Form
         DataGridViewCellStyle dchs = new DataGridViewCellStyle();
         dchs.BackColor = Color.FromArgb(236, 236, 236);
         SessionGrid.AlternatingRowsDefaultCellStyle = dchs;
-        hostGrid.AlternatingRowsDefaultCellStyle = dchs;
+        PeerGrid.AlternatingRowsDefaultCellStyle = dchs;
         HostGrid.AlternatingRowsDefaultCellStyle = dchs;
 
         // Set user interface options based on settings file

@@ -45,7 +45,7 @@ public class MainWindowTests
             Assert.Equal(new[] { $"0 {A} 40000 {B} 80 {tcp} 4", $"1 {A} 50000 {C} 53 {udp} 2" },
                 Rows(form, "SessionGrid", "Flow_ID", "Client_IP", "Client_Port", "Server_IP", "Server_Port", "Transport", "Frames"));
             Assert.Equal(new[] { $"0 {A} {B} 80 {tcp} 1 10 20", $"1 {A} {C} 53 {udp} 1 12 30" },
-                Rows(form, "hostGrid", "Service_ID", "Client_IP", "Server_IP", "Server_Port", "Transport", "Flows", "Client_Payload_Bytes", "Server_Payload_Bytes"));
+                Rows(form, "PeerGrid", "Service_ID", "Client_IP", "Server_IP", "Server_Port", "Transport", "Flows", "Client_Payload_Bytes", "Server_Payload_Bytes"));
             // D, seen only in packets without payload, has no flow to show it by. A's bytes are the
             // payloads of its two flows, each counted once.
             Assert.Equal(new[] { $"0 {A} 2 22 50", $"1 {B} 1 20 10", $"2 {C} 1 30 12" }, Rows(form, "HostGrid", "Host_ID", "IP", "Flows", "Bytes_Sent", "Bytes_Received"));

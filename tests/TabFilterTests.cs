@@ -30,7 +30,7 @@ public class TabFilterTests
     {
         using (MainForm form = Open(""))
         {
-            FilteredGridControl view = Get<FilteredGridControl>(form, "exportOptionC");
+            FilteredGridControl view = Get<FilteredGridControl>(form, "SessionView");
             // Loaded with a caption (the window gives each tab's one), each button names it.
             view.SetCaption("Flows");
             Call<object>(view, "OnLoad", EventArgs.Empty);
@@ -65,7 +65,7 @@ public class TabFilterTests
 
             Get<DataGridView>(form, "SessionGrid").ClearSelection();
             Get<TabControl>(form, "mainTabs").SelectedTab = Get<TabPage>(form, "PeersTab");
-            DataGridView services = Get<DataGridView>(form, "hostGrid");
+            DataGridView services = Get<DataGridView>(form, "PeerGrid");
             services.ClearSelection();
             services.Rows.Cast<DataGridViewRow>().Single(row => row.Cells["Server_Port"].Value.Equals(80)).Selected = true;
             Call<object>(form, "OnAnalyzeClick", null, EventArgs.Empty);
