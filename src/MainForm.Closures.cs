@@ -16,39 +16,39 @@ public sealed partial class MainForm : Form
 		return this.SelectedDetectionMode();
 	}
 
-	private void OnRefreshClick(object sender, EventArgs e)
+	private void OnSelectAllFlowsClick(object sender, EventArgs e)
 	{
 		SelectAllRows();
 	}
 
-	private void OnAnalyzeClick(object sender, EventArgs e)
+	private void OnShowSelectedPeersFlowsClick(object sender, EventArgs e)
 	{
-		SelectionContext context = new SelectionContext();
+		SelectedPeerFlows context = new SelectedPeerFlows();
 		context.Owner = this;
 		// The selected flows are copied into a set, so later selection changes do not alter the
 		// filter, and lookups are by set membership.
-		context.Flows2 = new HashSet<IFlowListener>(GetSelectedFlows());
+		context.Flows = new HashSet<IFlowListener>(GetSelectedFlows());
 		// Counts the grid rows matching the selected flows, then switches to the sessions tab to
 		// show them.
 		SessionView.CountMatchingRows(new FlowFilter(context.ContainsFlow), true);
 		mainTabs.SelectedTab = SessionsTab;
 	}
 
-	private void OnResetClick(object sender, EventArgs e)
+	private void OnSelectAllPeersClick(object sender, EventArgs e)
 	{
 		SelectAllRows();
 	}
 
-	private void OnFilterClick(object sender, EventArgs e)
+	private void OnShowSelectedHostsFlowsClick(object sender, EventArgs e)
 	{
-		ExportSelectionContext context = new ExportSelectionContext();
+		SelectedHostFlows context = new SelectedHostFlows();
 		context.Owner = this;
-		context.Flows3 = new HashSet<IFlowListener>(GetSelectedFlows());
+		context.Flows = new HashSet<IFlowListener>(GetSelectedFlows());
 		SessionView.CountMatchingRows(new FlowFilter(context.ContainsFlow), true);
 		mainTabs.SelectedTab = SessionsTab;
 	}
 
-	private void OnClearClick(object sender, EventArgs e)
+	private void OnSelectAllHostsClick(object sender, EventArgs e)
 	{
 		SelectAllRows();
 	}
@@ -237,18 +237,19 @@ public sealed partial class MainForm : Form
 		}
 	}
 
-	private sealed class ConversationHolder
+	private sealed class PeerMenuState
 	{
 		public FlowRoundTripTracker Conversation;
 
 		public MainForm Owner;
 
 		/// <summary>
-		/// The clicked service alone: as OnAnalyzeClick, with its flows in place of the selection.
+		/// The clicked service alone: as OnShowSelectedPeersFlowsClick, with its flows in place of the
+		/// selection.
 		/// </summary>
-		internal void bdd(object sender, EventArgs e)
+		internal void OnShowPeerFlowsClick(object sender, EventArgs e)
 		{
-			Owner.SessionView.CountMatchingRows(new FlowFilter(new SelectionContext { Owner = Owner, Flows2 = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
+			Owner.SessionView.CountMatchingRows(new FlowFilter(new SelectedPeerFlows { Owner = Owner, Flows = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
 			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
 		}
 	}
@@ -291,7 +292,7 @@ public sealed partial class MainForm : Form
 	{
 		public MainForm Owner;
 
-		public IPv4Packet.RFC1700Protocols Protocol2;
+		public IPv4Packet.RFC1700Protocols Protocol;
 
 		public int Port;
 
@@ -300,7 +301,7 @@ public sealed partial class MainForm : Form
 			HashSet<FiveTuple> hashSet = new HashSet<FiveTuple>();
 			for (int i = 0; i < Owner.Sessions.Count; i++)
 			{
-				if (Owner.Sessions[i].FiveTuple.Protocol == Protocol2)
+				if (Owner.Sessions[i].FiveTuple.Protocol == Protocol)
 				{
 					// A port matches on either endpoint, so the filter finds flows where the port
 					// is the client or the server side.
@@ -314,18 +315,19 @@ public sealed partial class MainForm : Form
 		}
 	}
 
-	private sealed class FlowMenuState
+	private sealed class HostMenuState
 	{
 		public HostStatistics Source;
 
 		public MainForm Owner;
 
 		/// <summary>
-		/// The clicked host alone: as OnFilterClick, with its flows in place of the selection.
+		/// The clicked host alone: as OnShowSelectedHostsFlowsClick, with its flows in place of the
+		/// selection.
 		/// </summary>
-		internal void bdt(object sender, EventArgs e)
+		internal void OnShowHostFlowsClick(object sender, EventArgs e)
 		{
-			Owner.SessionView.CountMatchingRows(new FlowFilter(new ExportSelectionContext { Owner = Owner, Flows3 = new HashSet<IFlowListener>(Source.GetFlows()) }.ContainsFlow), true);
+			Owner.SessionView.CountMatchingRows(new FlowFilter(new SelectedHostFlows { Owner = Owner, Flows = new HashSet<IFlowListener>(Source.GetFlows()) }.ContainsFlow), true);
 			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
 		}
 	}
@@ -398,13 +400,13 @@ public sealed partial class MainForm : Form
 		}
 	}
 
-	private sealed partial class SelectionContext
+	private sealed partial class SelectedPeerFlows
 	{
-		public HashSet<IFlowListener> Flows2;
+		public HashSet<IFlowListener> Flows;
 
 		public MainForm Owner;
 
-		internal bool ContainsFlow(int index) => Flows2.Contains(Owner.Sessions[index]);
+		internal bool ContainsFlow(int index) => Flows.Contains(Owner.Sessions[index]);
 	}
 
 	private sealed class FileItem
@@ -538,13 +540,13 @@ public sealed partial class MainForm : Form
 		}
 	}
 
-	private sealed partial class ExportSelectionContext
+	private sealed partial class SelectedHostFlows
 	{
-		public HashSet<IFlowListener> Flows3;
+		public HashSet<IFlowListener> Flows;
 
 		public MainForm Owner;
 
-		internal bool ContainsFlow(int index) => Flows3.Contains(Owner.Sessions[index]);
+		internal bool ContainsFlow(int index) => Flows.Contains(Owner.Sessions[index]);
 	}
 
 	private sealed class FileListEntry
@@ -613,7 +615,7 @@ public sealed partial class MainForm : Form
 		/// Puts the entry's filter in the view's box, joined to the text there when FirstFlag is
 		/// set, and applies it when SecondFlag is set.
 		/// </summary>
-		internal void bfn(object sender, EventArgs e) => Tracker.TryApplyFilter(Text, FirstFlag, SecondFlag);
+		internal void OnFilterItemClick(object sender, EventArgs e) => Tracker.TryApplyFilter(Text, FirstFlag, SecondFlag);
 	}
 
 	private sealed partial class FilterEvaluator

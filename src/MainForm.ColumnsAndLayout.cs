@@ -126,7 +126,7 @@ public sealed partial class MainForm : Form
         }
     }
 
-    private sealed class PortClickContext
+    private sealed class CellValueSelector
 
     {
         public object filterValue;
@@ -139,7 +139,7 @@ public sealed partial class MainForm : Form
 
         public MainForm owner;
 
-        internal void ApplyFilter(object @_, EventArgs @__)
+        internal void OnSelectByValueClick(object @_, EventArgs @__)
 
         {
             Object cellVal;

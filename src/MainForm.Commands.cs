@@ -298,7 +298,7 @@ public sealed partial class MainForm : Form {
 
 				BuildRowFilterMenu(flowGridMenu, row);
 				flowGridMenu.Items.Add(new ToolStripSeparator());
-				flowGridMenu.Items.Add(new ToolStripMenuItem("Select all", null, this.OnRefreshClick, (Keys.Control | Keys.A)));
+				flowGridMenu.Items.Add(new ToolStripMenuItem("Select all", null, this.OnSelectAllFlowsClick, (Keys.Control | Keys.A)));
 				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.EndPointSmall.Address.ToString(), null, this.CreateAddressFilterHandler(flow.FiveTuple.EndPointSmall.Address));
 
 				flowGridMenu.Items.Add("Filter speicfic " + flow.FiveTuple.EndPointBig.Address.ToString(), null, this.CreateAddressFilterHandler(flow.FiveTuple.EndPointBig.Address));
@@ -502,7 +502,7 @@ public sealed partial class MainForm : Form {
 		StartAnalysis(files);
 	}
 
-	private void OnActiveTabCopyClick(object sender, EventArgs e) {
+	private void OnHideSelectedRowsClick(object sender, EventArgs e) {
 		GetActiveView().ExcludeSelectedRows(sender, e);
 	}
 
@@ -558,7 +558,7 @@ public sealed partial class MainForm : Form {
 		}
 	}
 
-	private void OnActiveTabPasteClick(object sender, EventArgs e) {
+	private void OnHideSelectedRowsMenuClick(object sender, EventArgs e) {
 		GetActiveView().ExcludeSelectedRows(sender, e);
 	}
 
@@ -596,7 +596,7 @@ public sealed partial class MainForm : Form {
 		}
 	}
 
-	private void OnTabSelectionChanged(object sender, EventArgs e) {
+	private void OnInvertSelectionClick(object sender, EventArgs e) {
 		if (this.mainTabs.SelectedTab == SessionsTab) {
 			this.InvertSelection(SessionGrid);
 		} else if(this.mainTabs.SelectedTab == PeersTab) {
@@ -627,11 +627,11 @@ public sealed partial class MainForm : Form {
 		}
 	}
 
-	private void OnActiveTabSelectClick(object sender, EventArgs e) {
+	private void OnUnhideAllRowsClick(object sender, EventArgs e) {
 		GetActiveView().ClearExclusions(sender, e);
 	}
 
-	private void OnActiveTabRefreshClick(object sender, EventArgs e) {
+	private void OnInvertHiddenRowsClick(object sender, EventArgs e) {
 		GetActiveView().InvertExclusions(sender, e);
 	}
 

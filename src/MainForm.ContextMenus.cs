@@ -97,16 +97,16 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// Builds the host grid's context menu from scratch on every click. The menu is cleared first,
+    /// Builds the Services grid's context menu from scratch on every click. The menu is cleared first,
     /// so entries from an earlier row never remain.
     /// </summary>
-    private void ShowHostContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void ShowPeerContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = PeerGrid.HitTest(e.X, e.Y);
         hostGridMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
-            MainForm.ConversationHolder holder = new MainForm.ConversationHolder();
+            MainForm.PeerMenuState holder = new MainForm.PeerMenuState();
             holder.Owner = this;
             // Cell 0 of each row holds an index into hosts, not a display value. Sorting the grid
             // therefore does not break the lookup.
@@ -122,12 +122,12 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 // on the clicked conversation through the holder.
                 if (PeerGrid.SelectedCells.Count > 0)
                 {
-                    System.EventHandler eventHandler = OnAnalyzeClick;
+                    System.EventHandler eventHandler = OnShowSelectedPeersFlowsClick;
                     this.hostGridMenu.Items.Add(StringTable.aun(-1748534574), null, eventHandler);
                 }
                 else
                 {
-                    System.EventHandler eventHandler2 = holder.bdd;
+                    System.EventHandler eventHandler2 = holder.OnShowPeerFlowsClick;
                     this.hostGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
                 }
                 hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
@@ -173,7 +173,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 // filters. The menu keeps that order from top to bottom.
                 BuildRowFilterMenu(hostGridMenu, dataGridViewRow);
                 hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnResetClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
+                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnSelectAllPeersClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534666));
                 hostGridMenu.Items.Add(toolStripMenuItem3);
                 AddColumnFilterItems(PeerGrid, dataGridViewRow, toolStripMenuItem3);
@@ -204,7 +204,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// A left click on a cell opens the conversation at its first packet. Clicks outside cells, and
     /// conversations with no packets, are ignored.
     /// </summary>
-    private void InvokeHostCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void InvokePeerCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         if (e.Button == System.Windows.Forms.MouseButtons.Left)
         {
@@ -244,23 +244,22 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// Builds the context menu for the second host grid. It is cleared on every open, like the host
-    /// menu.
+    /// Builds the Hosts grid's context menu. It is cleared on every open, like the Services menu.
     /// </summary>
-    private void ShowFlowContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void ShowHostContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = HostGrid.HitTest(e.X, e.Y);
         flowMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
-            MainForm.FlowMenuState state = new MainForm.FlowMenuState();
+            MainForm.HostMenuState state = new MainForm.HostMenuState();
             state.Owner = this;
             System.Windows.Forms.DataGridViewRow dataGridViewRow = this.HostGrid.Rows[hitTestInfo.RowIndex];
             int index = (int)dataGridViewRow.Cells[0].Value;
             state.Source = Hosts[index];
             if (state.Source.GetFlows().Count > 0)
             {
-                // Starts from the first flow and keeps the one with the lowest ComputeStatus. On a
+                // Starts from the first flow and keeps the one with the earliest start time. On a
                 // tie the earlier flow is kept.
                 IFlowListener selectedFlow = System.Linq.Enumerable.First(state.Source.GetFlows());
                 foreach (IFlowListener flow in state.Source.GetFlows())
@@ -273,12 +272,12 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 flowMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(selectedFlow));
                 if (HostGrid.SelectedCells.Count > 0)
                 {
-                    System.EventHandler eventHandler = OnFilterClick;
+                    System.EventHandler eventHandler = OnShowSelectedHostsFlowsClick;
                     this.flowMenu.Items.Add(StringTable.aun(-1748534698), null, eventHandler);
                 }
                 else
                 {
-                    System.EventHandler eventHandler2 = state.bdt;
+                    System.EventHandler eventHandler2 = state.OnShowHostFlowsClick;
                     this.flowMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
                 }
                 this.flowMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
@@ -319,7 +318,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 }
                 BuildRowFilterMenu(flowMenu, dataGridViewRow);
                 flowMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                flowMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533822), null, OnClearClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
+                flowMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533822), null, OnSelectAllHostsClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533795));
                 flowMenu.Items.Add(toolStripMenuItem3);
                 AddColumnFilterItems(HostGrid, dataGridViewRow, toolStripMenuItem3);
@@ -346,7 +345,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// A non-empty output path takes precedence and is analysed as a file. The picker's engine is
     /// used only when no path was given.
     /// </summary>
-    private void OpenCaptureFile(object sender, System.EventArgs e)
+    private void OnOpenRemoteFlowsClick(object sender, System.EventArgs e)
     {
         AddressPickerForm picker = new AddressPickerForm();
 
@@ -395,7 +394,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         }
     }
 
-    private void CopyCaptureFile(object sender, System.EventArgs e)
+    private void OnSaveCaptureCopyClick(object sender, System.EventArgs e)
     {
         CaptureFile file;
         // Uses the capture file from the clicked menu item if it has one, and otherwise the one in
@@ -421,10 +420,10 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// A left click opens the flow with the lowest ComputeStatus, chosen the same way as in the
+    /// A left click opens the flow with the earliest start time, chosen the same way as in the
     /// context menu. The flow menu is cleared here as well.
     /// </summary>
-    private void InvokeFlowCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void InvokeHostCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         if (e.Button == System.Windows.Forms.MouseButtons.Left)
         {
@@ -618,7 +617,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             Text = text,
             FirstFlag = firstFlag,
             SecondFlag = secondFlag
-        }.bfn;
+        }.OnFilterItemClick;
     }
 
     protected override void Dispose(bool disposing)

@@ -224,12 +224,12 @@ public sealed partial class MainForm : Form
         clearMenuItem.ShortcutKeys = Keys.Delete;
         clearMenuItem.Size = new Size(201, 22);
         clearMenuItem.Text = StringTable.aun(-1748533607);
-        clearMenuItem.Click += OnActiveTabCopyClick;
+        clearMenuItem.Click += OnHideSelectedRowsClick;
         servicesItemC.Name = StringTable.aun(-1748533506);
         servicesItemC.ShortcutKeys = Keys.I | Keys.Control;
         servicesItemC.Size = new Size(228, 22);
         servicesItemC.Text = StringTable.aun(-1748533543);
-        servicesItemC.Click += OnTabSelectionChanged;
+        servicesItemC.Click += OnInvertSelectionClick;
         saveDialog.Title = StringTable.aun(-1748533712);
         mainMenu.ImageScalingSize = new Size(20, 20);
         mainMenu.Items.AddRange(new ToolStripItem[]
@@ -286,7 +286,7 @@ public sealed partial class MainForm : Form
         menuItemF.Name = StringTable.aun(-1748537161);
         menuItemF.Size = new Size(218, 22);
         menuItemF.Text = StringTable.aun(-1748537186);
-        menuItemF.Click += OpenCaptureFile;
+        menuItemF.Click += OnOpenRemoteFlowsClick;
         servicesItemU.Name = StringTable.aun(-1748537101);
         servicesItemU.Size = new Size(218, 22);
         servicesItemU.Text = StringTable.aun(-1748537312);
@@ -360,16 +360,16 @@ public sealed partial class MainForm : Form
         servicesItemS.ShortcutKeys = (Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control);
         servicesItemS.Size = new Size(228, 22);
         servicesItemS.Text = StringTable.aun(-1748535852);
-        servicesItemS.Click += OnActiveTabPasteClick;
+        servicesItemS.Click += OnHideSelectedRowsMenuClick;
         hostItemF.Name = StringTable.aun(-1748536022);
         hostItemF.ShortcutKeys = (Keys.LButton | Keys.Back | Keys.Control);
         hostItemF.Size = new Size(228, 22);
         hostItemF.Text = StringTable.aun(-1748536042);
-        hostItemF.Click += OnActiveTabRefreshClick;
+        hostItemF.Click += OnInvertHiddenRowsClick;
         hostItemE.Name = StringTable.aun(-1748535966);
         hostItemE.Size = new Size(228, 22);
         hostItemE.Text = StringTable.aun(-1748535999);
-        hostItemE.Click += OnActiveTabSelectClick;
+        hostItemE.Click += OnUnhideAllRowsClick;
         menuItemN.Name = StringTable.aun(-1748535974);
         menuItemN.ShortcutKeys = Keys.G | Keys.Control;
         menuItemN.Size = new Size(228, 22);
@@ -467,7 +467,7 @@ public sealed partial class MainForm : Form
         copyMenuItem.ShortcutKeys = Keys.I | Keys.Control;
         copyMenuItem.Size = new Size(228, 22);
         copyMenuItem.Text = StringTable.aun(-1748547258);
-        copyMenuItem.Click += OnTabSelectionChanged;
+        copyMenuItem.Click += OnInvertSelectionClick;
         SummaryList.Columns.AddRange(new[]
         {
             protocolHeader, flowIdHeader, clientHeader, serverHeader, durationHeader, sizeHeader,
@@ -767,8 +767,8 @@ public sealed partial class MainForm : Form
         PeerGrid.CellMouseDown += OnColumnHeaderMouseDown;
         PeerGrid.DataBindingComplete += OnBindingComplete;
         PeerGrid.SelectionChanged += OnGridSelectionChanged;
-        PeerGrid.MouseDoubleClick += InvokeHostCellAction;
-        PeerGrid.MouseDown += ShowHostContextMenu;
+        PeerGrid.MouseDoubleClick += InvokePeerCellAction;
+        PeerGrid.MouseDown += ShowPeerContextMenu;
         hostGridMenu.ImageScalingSize = new Size(24, 24);
         hostGridMenu.Name = StringTable.aun(-1748546498);
         hostGridMenu.Size = new Size(61, 4);
@@ -833,8 +833,8 @@ public sealed partial class MainForm : Form
         HostGrid.CellMouseDown += OnColumnHeaderMouseDown;
         HostGrid.DataBindingComplete += OnBindingComplete;
         HostGrid.SelectionChanged += OnGridSelectionChanged;
-        HostGrid.MouseDoubleClick += InvokeFlowCellAction;
-        HostGrid.MouseDown += ShowFlowContextMenu;
+        HostGrid.MouseDoubleClick += InvokeHostCellAction;
+        HostGrid.MouseDown += ShowHostContextMenu;
         flowMenu.ImageScalingSize = new Size(24, 24);
         flowMenu.Name = StringTable.aun(-1748545629);
         flowMenu.Size = new Size(61, 4);
@@ -875,7 +875,7 @@ public sealed partial class MainForm : Form
         menuItemI.Name = StringTable.aun(-1748545868);
         menuItemI.Size = new Size(131, 22);
         menuItemI.Text = StringTable.aun(-1748545898);
-        menuItemI.Click += CopyCaptureFile;
+        menuItemI.Click += OnSaveCaptureCopyClick;
         importDialog.DefaultExt = StringTable.aun(-1748545817);
         importDialog.FileName = StringTable.aun(-1748545811);
         importDialog.Filter = StringTable.aun(-1748545852);

@@ -843,7 +843,7 @@ public sealed partial class MainForm : Form
 
     private EventHandler CreateCellFilterHandler(DataGridView grid, int columnIndex, object value, ColumnCompareMode mode)
     {
-        return new EventHandler(new PortClickContext() { filterValue = value, grid = grid, columnIndex = columnIndex, filterMode = mode, owner = this }.ApplyFilter);
+        return new EventHandler(new CellValueSelector() { filterValue = value, grid = grid, columnIndex = columnIndex, filterMode = mode, owner = this }.OnSelectByValueClick);
     }
 
     private void SelectRows(IList<DataGridViewRow> rows)
@@ -891,7 +891,7 @@ public sealed partial class MainForm : Form
 
     private EventHandler CreatePortFilterHandler(int port, IPv4Packet.RFC1700Protocols protocol)
     {
-        return new EventHandler(new PortFilter() { Owner = this, Protocol2 = protocol, Port = port }.OnPortFilterClick);
+        return new EventHandler(new PortFilter() { Owner = this, Protocol = protocol, Port = port }.OnPortFilterClick);
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ public class RemoteFlowsTests
 {
     /// <summary>
     /// The picker connects to the replacement peer on this machine and lists the flows of the
-    /// peer's capture; wrapped as OpenCaptureFile wraps them, each flow fetches its own packets,
+    /// peer's capture; wrapped as OnOpenRemoteFlowsClick wraps them, each flow fetches its own packets,
     /// one request after another over the same connection.
     /// </summary>
     [Fact]

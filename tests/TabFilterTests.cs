@@ -68,7 +68,7 @@ public class TabFilterTests
             DataGridView services = Get<DataGridView>(form, "PeerGrid");
             services.ClearSelection();
             services.Rows.Cast<DataGridViewRow>().Single(row => row.Cells["Server_Port"].Value.Equals(80)).Selected = true;
-            Call<object>(form, "OnAnalyzeClick", null, EventArgs.Empty);
+            Call<object>(form, "OnShowSelectedPeersFlowsClick", null, EventArgs.Empty);
             Assert.Same(Get<TabPage>(form, "SessionsTab"), Get<TabControl>(form, "mainTabs").SelectedTab);
             Assert.Equal(new[] { "40000", "40001" }, ClientPorts(form, false));
         }
