@@ -365,7 +365,7 @@ public sealed partial class MainForm : Form
 
 		internal bool IsConversationSelected(int index)
 		{
-			foreach (IFlowListener item in Owner.hosts[index].GetPackets())
+			foreach (IFlowListener item in Owner.Peers[index].GetPackets())
 			{
 				if (Selected.Contains(item.FiveTuple))
 				{
@@ -498,7 +498,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal bool IsConversationMatched(int index)
 		{
-			foreach (IFlowListener item in Owner.hosts[index].GetPackets())
+			foreach (IFlowListener item in Owner.Peers[index].GetPackets())
 			{
 				if (Timestamps.ContainsKey(item.FiveTuple))
 				{
@@ -663,7 +663,7 @@ public sealed partial class MainForm : Form
 
 		internal bool MatchesAnyConversation(global::FlowFilter filter, DataTable table, int index)
 		{
-			FlowRoundTripTracker tracker = Owner.hosts[index];
+			FlowRoundTripTracker tracker = Owner.Peers[index];
 			foreach (IFlowListener flow in tracker.GetPackets())
 			{
 				// As with hosts, a null filter matches only a conversation with at least one flow.

@@ -103,38 +103,38 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     private void ShowPeerContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = PeerGrid.HitTest(e.X, e.Y);
-        hostGridMenu.Items.Clear();
+        peerGridMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
             MainForm.PeerMenuState holder = new MainForm.PeerMenuState();
             holder.Owner = this;
-            // Cell 0 of each row holds an index into hosts, not a display value. Sorting the grid
+            // Cell 0 of each row holds an index into Peers, not a display value. Sorting the grid
             // therefore does not break the lookup.
             System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
             int index = (int)dataGridViewRow.Cells[0].Value;
-            holder.Conversation = hosts[index];
+            holder.Conversation = Peers[index];
             // A conversation with no packets gets no open, filter or copy entries. Only the shared
             // items below can still appear.
             if (holder.Conversation.GetPackets().Count > 0)
             {
-                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
+                peerGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
                 // With a cell selection the entry acts on the selection. Without one it acts only
                 // on the clicked conversation through the holder.
                 if (PeerGrid.SelectedCells.Count > 0)
                 {
                     System.EventHandler eventHandler = OnShowSelectedPeersFlowsClick;
-                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534574), null, eventHandler);
+                    this.peerGridMenu.Items.Add(StringTable.aun(-1748534574), null, eventHandler);
                 }
                 else
                 {
                     System.EventHandler eventHandler2 = holder.OnShowPeerFlowsClick;
-                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
+                    this.peerGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
                 }
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535050));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535096));
-                hostGridMenu.Items.Add(toolStripMenuItem);
-                hostGridMenu.Items.Add(toolStripMenuItem2);
+                peerGridMenu.Items.Add(toolStripMenuItem);
+                peerGridMenu.Items.Add(toolStripMenuItem2);
                 // The first submenu passes true as its last flag and the second passes false.
                 // Apart from that, the two submenus build the same entries.
                 toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), false, true, PeerView)));
@@ -171,15 +171,15 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 }
                 // The row-based filters, reset and column filters come after the address and port
                 // filters. The menu keeps that order from top to bottom.
-                BuildRowFilterMenu(hostGridMenu, dataGridViewRow);
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnSelectAllPeersClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
+                BuildRowFilterMenu(peerGridMenu, dataGridViewRow);
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnSelectAllPeersClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534666));
-                hostGridMenu.Items.Add(toolStripMenuItem3);
+                peerGridMenu.Items.Add(toolStripMenuItem3);
                 AddColumnFilterItems(PeerGrid, dataGridViewRow, toolStripMenuItem3);
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetAddress().ToString())));
-                MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString())));
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                MenuHelper.DisableItem(peerGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetAddress().ToString())));
+                MenuHelper.DisableItem(peerGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString())));
                 // The hostname cell may hold several names separated by commas. Each name gets its
                 // own entry, with surrounding spaces trimmed.
                 string hostnames = dataGridViewRow.Cells[MainForm.ServiceColumn.Hostname.ToString()].Value as string;
@@ -187,7 +187,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     foreach (string hostname in hostnames.Split(new char[] { ',' }))
                     {
-                        MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
+                        MenuHelper.DisableItem(peerGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
                     }
                 }
             }
@@ -196,7 +196,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         // click lands outside a cell while cells are selected.
         if (this.PeerGrid.SelectedCells.Count > 0)
         {
-            this.AddCommonMenuItems(hostGridMenu, true);
+            this.AddCommonMenuItems(peerGridMenu, true);
         }
     }
 
@@ -213,7 +213,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             {
                 System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
-                FlowRoundTripTracker tracker = hosts[index];
+                FlowRoundTripTracker tracker = Peers[index];
                 if (tracker.GetPackets().Count > 0)
                 {
                     CreateDetailHandler(tracker.GetPackets()[0]).Invoke(sender, e);
@@ -249,7 +249,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     private void ShowHostContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = HostGrid.HitTest(e.X, e.Y);
-        flowMenu.Items.Clear();
+        hostGridMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
             MainForm.HostMenuState state = new MainForm.HostMenuState();
@@ -269,22 +269,22 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                         selectedFlow = flow;
                     }
                 }
-                flowMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(selectedFlow));
+                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(selectedFlow));
                 if (HostGrid.SelectedCells.Count > 0)
                 {
                     System.EventHandler eventHandler = OnShowSelectedHostsFlowsClick;
-                    this.flowMenu.Items.Add(StringTable.aun(-1748534698), null, eventHandler);
+                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534698), null, eventHandler);
                 }
                 else
                 {
                     System.EventHandler eventHandler2 = state.OnShowHostFlowsClick;
-                    this.flowMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
+                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
                 }
-                this.flowMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                this.hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535050));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535096));
-                this.flowMenu.Items.Add(toolStripMenuItem);
-                this.flowMenu.Items.Add(toolStripMenuItem2);
+                this.hostGridMenu.Items.Add(toolStripMenuItem);
+                this.hostGridMenu.Items.Add(toolStripMenuItem2);
                 // Each TCP and UDP port is appended with its own prefix. Removing the first four
                 // characters assumes each prefix is four characters long, so the joined text then
                 // starts with the first port. With no ports the text stays empty, and the port
@@ -316,28 +316,28 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533780) + stringBuilder.ToString(), null, CreateFilterHandler(StringTable.aun(-1748533761) + stringBuilder.ToString(), true, false, HostView)));
                 }
-                BuildRowFilterMenu(flowMenu, dataGridViewRow);
-                flowMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                flowMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533822), null, OnSelectAllHostsClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
+                BuildRowFilterMenu(hostGridMenu, dataGridViewRow);
+                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533822), null, OnSelectAllHostsClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533795));
-                flowMenu.Items.Add(toolStripMenuItem3);
+                hostGridMenu.Items.Add(toolStripMenuItem3);
                 AddColumnFilterItems(HostGrid, dataGridViewRow, toolStripMenuItem3);
             }
             // The address and hostname entries sit outside the flow check, so they appear even
             // when the host has no flows.
-            MenuHelper.DisableItem(flowMenu.Items.Add(StringTable.aun(-1748534409) + state.Source.GetAddress().ToString()));
+            MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + state.Source.GetAddress().ToString()));
             string hostnames = dataGridViewRow.Cells[MainForm.HostColumn.Hostname.ToString()].Value as string;
             if (hostnames != null && hostnames.Length > 0)
             {
                 foreach (string hostname in hostnames.Split(new char[] { ',' }))
                 {
-                    MenuHelper.DisableItem(flowMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
+                    MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
                 }
             }
         }
         if (this.HostGrid.SelectedCells.Count > 0)
         {
-            this.AddCommonMenuItems(flowMenu, true);
+            this.AddCommonMenuItems(hostGridMenu, true);
         }
     }
 
@@ -421,7 +421,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
 
     /// <summary>
     /// A left click opens the flow with the earliest start time, chosen the same way as in the
-    /// context menu. The flow menu is cleared here as well.
+    /// context menu. The Hosts grid menu is cleared here as well.
     /// </summary>
     private void InvokeHostCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
     {
@@ -433,7 +433,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 System.Windows.Forms.DataGridViewRow dataGridViewRow = HostGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
                 HostStatistics host = Hosts[index];
-                flowMenu.Items.Clear();
+                hostGridMenu.Items.Clear();
                 if (host.GetFlows().Count > 0)
                 {
                     IFlowListener selectedFlow = System.Linq.Enumerable.First(host.GetFlows());

@@ -109,11 +109,11 @@ public sealed partial class MainForm : Form
         SessionView = new FilteredGridControl();
         PeersTab = new TabPage();
         PeerGrid = new DataGridView();
-        hostGridMenu = new ContextMenuStrip(components);
+        peerGridMenu = new ContextMenuStrip(components);
         PeerView = new FilteredGridControl();
         HostsTab = new TabPage();
         HostGrid = new DataGridView();
-        flowMenu = new ContextMenuStrip(components);
+        hostGridMenu = new ContextMenuStrip(components);
         HostView = new FilteredGridControl();
         FolderDialog = new FolderBrowserDialog();
         GridMenu = new ContextMenuStrip(components);
@@ -737,7 +737,7 @@ public sealed partial class MainForm : Form
         gridViewCellStyle4.WrapMode = DataGridViewTriState.True;
         PeerGrid.ColumnHeadersDefaultCellStyle = gridViewCellStyle4;
         PeerGrid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-        PeerGrid.ContextMenuStrip = hostGridMenu;
+        PeerGrid.ContextMenuStrip = peerGridMenu;
         gridViewCellStyle5.Alignment = DataGridViewContentAlignment.MiddleLeft;
         gridViewCellStyle5.BackColor = SystemColors.Window;
         gridViewCellStyle5.Font = new Font(StringTable.aun(-1748533347), 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
@@ -769,9 +769,9 @@ public sealed partial class MainForm : Form
         PeerGrid.SelectionChanged += OnGridSelectionChanged;
         PeerGrid.MouseDoubleClick += InvokePeerCellAction;
         PeerGrid.MouseDown += ShowPeerContextMenu;
-        hostGridMenu.ImageScalingSize = new Size(24, 24);
-        hostGridMenu.Name = StringTable.aun(-1748546498);
-        hostGridMenu.Size = new Size(61, 4);
+        peerGridMenu.ImageScalingSize = new Size(24, 24);
+        peerGridMenu.Name = StringTable.aun(-1748546498);
+        peerGridMenu.Size = new Size(61, 4);
         PeerView.AutoSize = true;
         PeerView.Dock = DockStyle.Top;
         PeerView.Location = new Point(0, 0);
@@ -802,7 +802,7 @@ public sealed partial class MainForm : Form
         gridViewCellStyle7.WrapMode = DataGridViewTriState.True;
         HostGrid.ColumnHeadersDefaultCellStyle = gridViewCellStyle7;
         HostGrid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-        HostGrid.ContextMenuStrip = flowMenu;
+        HostGrid.ContextMenuStrip = hostGridMenu;
         gridViewCellStyle8.Alignment = DataGridViewContentAlignment.MiddleLeft;
         gridViewCellStyle8.BackColor = SystemColors.Window;
         gridViewCellStyle8.Font = new Font(StringTable.aun(-1748533347), 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
@@ -835,9 +835,9 @@ public sealed partial class MainForm : Form
         HostGrid.SelectionChanged += OnGridSelectionChanged;
         HostGrid.MouseDoubleClick += InvokeHostCellAction;
         HostGrid.MouseDown += ShowHostContextMenu;
-        flowMenu.ImageScalingSize = new Size(24, 24);
-        flowMenu.Name = StringTable.aun(-1748545629);
-        flowMenu.Size = new Size(61, 4);
+        hostGridMenu.ImageScalingSize = new Size(24, 24);
+        hostGridMenu.Name = StringTable.aun(-1748545629);
+        hostGridMenu.Size = new Size(61, 4);
         HostView.AutoSize = true;
         HostView.Dock = DockStyle.Top;
         HostView.Location = new Point(0, 0);

@@ -29,7 +29,7 @@ public sealed partial class MainForm : Form
         // Host and conversation lists are copied from sorted dictionaries, so their indexes follow
         // address or key order. Those indexes become the row ids.
         Hosts = new List<HostStatistics>(hostsByAddress.Values);
-        hosts = new List<FlowRoundTripTracker>(conversationsByKey.Values);
+        Peers = new List<FlowRoundTripTracker>(conversationsByKey.Values);
         // Tags and confidence values are applied only when at least one tag exists. With an empty
         // tag map, confidence values are skipped too.
         if (tagsByAddress.Count > 0)
@@ -45,7 +45,7 @@ public sealed partial class MainForm : Form
                     host.SetConfidence(confidenceByAddress[host.GetAddress()]);
                 }
             }
-            foreach (FlowRoundTripTracker conversation in hosts)
+            foreach (FlowRoundTripTracker conversation in Peers)
             {
                 // A conversation takes the tags of its server address, not its client address.
                 IPAddress serverAddress = conversation.GetFlowKey().GetEndPoint().Address;
@@ -65,9 +65,9 @@ public sealed partial class MainForm : Form
         HostView.Initialize(HostTable, HostGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyFlow), StringTable.GetString(-1748539879));
 
         PeerTable.Rows.Clear();
-        for (int i = 0; i < hosts.Count; i++)
+        for (int i = 0; i < Peers.Count; i++)
         {
-            AddServiceRow(PeerTable, hosts[i], i, hostsByAddress);
+            AddServiceRow(PeerTable, Peers[i], i, hostsByAddress);
         }
         PeerView.Initialize(PeerTable, PeerGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyConversation), StringTable.GetString(-1748539796));
 
@@ -394,7 +394,7 @@ public sealed partial class MainForm : Form
         }
         foreach (int id in GetSelectedRowIds(PeerGrid))
         {
-            flows.AddRange(hosts[id].GetPackets());
+            flows.AddRange(Peers[id].GetPackets());
         }
         foreach (int id in GetSelectedRowIds(HostGrid))
         {

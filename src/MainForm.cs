@@ -15,7 +15,7 @@ public sealed partial class MainForm : Form
     private List<IIndexSource> captures;
     private Dictionary<ProtocolDetectionMode, Dictionary<string, int>> protocolPorts;
     private List<IFlowListener> Sessions;
-    private List<FlowRoundTripTracker> hosts;
+    private List<FlowRoundTripTracker> Peers;
     private List<HostStatistics> Hosts;
     private DataTable SessionTable;
     private DataTable PeerTable;
@@ -118,10 +118,10 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem hostItemV;
     private TabPage PeersTab;
     private DataGridView PeerGrid;
-    private ContextMenuStrip hostGridMenu;
+    private ContextMenuStrip peerGridMenu;
     private NumericUpDown limitInput;
     private Label maxFlowsLabel;
-    private ContextMenuStrip flowMenu;
+    private ContextMenuStrip hostGridMenu;
     private FilteredGridControl PeerView;
     private FilteredGridControl HostView;
     private FilteredGridControl SessionView;
