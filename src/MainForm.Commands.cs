@@ -356,10 +356,10 @@ public sealed partial class MainForm : Form {
 	private void AddCommonMenuItems(ContextMenuStrip menu, bool splitter ) {
 		if(splitter)
 			menu.Items.Add(new ToolStripSeparator());
-		menu.Items.Add(filterMenuItem);
-		menu.Items.Add(copyMenuItem);
-		menu.Items.Add(openMenuItem);
-		menu.Items.Add(clearMenuItem);
+		menu.Items.Add(copyRowsMenuItem);
+		menu.Items.Add(invertSelectionMenuItem);
+		menu.Items.Add(clearSelectionMenuItem);
+		menu.Items.Add(hideRowsMenuItem);
 	}
 
 	/// <summary>

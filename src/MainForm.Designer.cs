@@ -23,9 +23,9 @@ public sealed partial class MainForm : Form
         OpenDialog = new OpenFileDialog();
         SessionGrid = new DataGridView();
         flowGridMenu = new ContextMenuStrip(components);
-        filterMenuItem = new ToolStripMenuItem();
-        openMenuItem = new ToolStripMenuItem();
-        clearMenuItem = new ToolStripMenuItem();
+        copyRowsMenuItem = new ToolStripMenuItem();
+        clearSelectionMenuItem = new ToolStripMenuItem();
+        hideRowsMenuItem = new ToolStripMenuItem();
         servicesItemC = new ToolStripMenuItem();
         saveDialog = new SaveFileDialog();
         mainMenu = new MenuStrip();
@@ -45,7 +45,7 @@ public sealed partial class MainForm : Form
         exportFlowsItem = new ToolStripMenuItem();
         separatorD = new ToolStripSeparator();
         detailsItemThree = new ToolStripMenuItem();
-        exportHostsItem = new ToolStripMenuItem();
+        editMenu = new ToolStripMenuItem();
         servicesItemY = new ToolStripMenuItem();
         servicesItemZ = new ToolStripMenuItem();
         servicesItemA = new ToolStripMenuItem();
@@ -57,7 +57,7 @@ public sealed partial class MainForm : Form
         hostItemF = new ToolStripMenuItem();
         hostItemE = new ToolStripMenuItem();
         menuItemN = new ToolStripMenuItem();
-        hostItemL = new ToolStripMenuItem();
+        viewMenu = new ToolStripMenuItem();
         hostItemM = new ToolStripMenuItem();
         hostItemN = new ToolStripMenuItem();
         hostItemO = new ToolStripMenuItem();
@@ -67,14 +67,14 @@ public sealed partial class MainForm : Form
         servicesItemW = new ToolStripMenuItem();
         servicesItemX = new ToolStripMenuItem();
         hostItemS = new ToolStripMenuItem();
-        exportServicesItem = new ToolStripMenuItem();
+        helpMenu = new ToolStripMenuItem();
         toolItemC = new ToolStripMenuItem();
         detailsItemTwo = new ToolStripMenuItem();
         separatorE = new ToolStripSeparator();
         menuItemL = new ToolStripMenuItem();
         separatorM = new ToolStripSeparator();
         toolItemE = new ToolStripMenuItem();
-        copyMenuItem = new ToolStripMenuItem();
+        invertSelectionMenuItem = new ToolStripMenuItem();
         SummaryList = new ListView();
         protocolHeader = new ColumnHeader();
         flowIdHeader = new ColumnHeader();
@@ -206,25 +206,25 @@ public sealed partial class MainForm : Form
         flowGridMenu.ImageScalingSize = new Size(20, 20);
         flowGridMenu.Items.AddRange(new ToolStripItem[]
         {
-            filterMenuItem, openMenuItem,
-            clearMenuItem
+            copyRowsMenuItem, clearSelectionMenuItem,
+            hideRowsMenuItem
         });
         flowGridMenu.Name = StringTable.aun(-1748533301);
         flowGridMenu.Size = new Size(202, 70);
-        filterMenuItem.Name = StringTable.aun(-1748533469);
-        filterMenuItem.Size = new Size(201, 22);
-        filterMenuItem.Text = StringTable.aun(-1748533486);
-        filterMenuItem.Click += OnCopyRowsClick;
-        openMenuItem.Name = StringTable.aun(-1748533397);
-        openMenuItem.ShortcutKeys = Keys.U | Keys.Control;
-        openMenuItem.Size = new Size(201, 22);
-        openMenuItem.Text = StringTable.aun(-1748533412);
-        openMenuItem.Click += OnClearSelectionClick;
-        clearMenuItem.Name = StringTable.aun(-1748533578);
-        clearMenuItem.ShortcutKeys = Keys.Delete;
-        clearMenuItem.Size = new Size(201, 22);
-        clearMenuItem.Text = StringTable.aun(-1748533607);
-        clearMenuItem.Click += OnHideSelectedRowsClick;
+        copyRowsMenuItem.Name = StringTable.aun(-1748533469);
+        copyRowsMenuItem.Size = new Size(201, 22);
+        copyRowsMenuItem.Text = StringTable.aun(-1748533486);
+        copyRowsMenuItem.Click += OnCopyRowsClick;
+        clearSelectionMenuItem.Name = StringTable.aun(-1748533397);
+        clearSelectionMenuItem.ShortcutKeys = Keys.U | Keys.Control;
+        clearSelectionMenuItem.Size = new Size(201, 22);
+        clearSelectionMenuItem.Text = StringTable.aun(-1748533412);
+        clearSelectionMenuItem.Click += OnClearSelectionClick;
+        hideRowsMenuItem.Name = StringTable.aun(-1748533578);
+        hideRowsMenuItem.ShortcutKeys = Keys.Delete;
+        hideRowsMenuItem.Size = new Size(201, 22);
+        hideRowsMenuItem.Text = StringTable.aun(-1748533607);
+        hideRowsMenuItem.Click += OnHideSelectedRowsClick;
         servicesItemC.Name = StringTable.aun(-1748533506);
         servicesItemC.ShortcutKeys = Keys.I | Keys.Control;
         servicesItemC.Size = new Size(228, 22);
@@ -234,8 +234,8 @@ public sealed partial class MainForm : Form
         mainMenu.ImageScalingSize = new Size(20, 20);
         mainMenu.Items.AddRange(new ToolStripItem[]
         {
-            fileMenu, exportHostsItem,
-            hostItemL, servicesItemW, exportServicesItem
+            fileMenu, editMenu,
+            viewMenu, servicesItemW, helpMenu
         });
         mainMenu.Location = new Point(0, 0);
         mainMenu.Name = StringTable.aun(-1748533758);
@@ -319,14 +319,14 @@ public sealed partial class MainForm : Form
         detailsItemThree.Size = new Size(218, 22);
         detailsItemThree.Text = StringTable.aun(-1748536463);
         detailsItemThree.Click += OnCloseClick;
-        exportHostsItem.DropDownItems.AddRange(new ToolStripItem[]
+        editMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             servicesItemY,
             servicesItemR, separatorG, servicesItemC, zoomOutItem, separatorH, servicesItemS, hostItemF, hostItemE, menuItemN
         });
-        exportHostsItem.Name = StringTable.aun(-1748536508);
-        exportHostsItem.Size = new Size(39, 20);
-        exportHostsItem.Text = StringTable.aun(-1748536488);
+        editMenu.Name = StringTable.aun(-1748536508);
+        editMenu.Size = new Size(39, 20);
+        editMenu.Text = StringTable.aun(-1748536488);
         servicesItemY.DropDownItems.AddRange(new ToolStripItem[]
         {
             servicesItemZ, servicesItemA
@@ -375,14 +375,14 @@ public sealed partial class MainForm : Form
         menuItemN.Size = new Size(228, 22);
         menuItemN.Text = StringTable.aun(-1748536131);
         menuItemN.Click += OnGoToRowClick;
-        hostItemL.DropDownItems.AddRange(new ToolStripItem[]
+        viewMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             hostItemM,
             hostItemN, hostItemO, hostItemP, hostItemQ, hostItemR
         });
-        hostItemL.Name = StringTable.aun(-1748536183);
-        hostItemL.Size = new Size(44, 20);
-        hostItemL.Text = StringTable.aun(-1748536083);
+        viewMenu.Name = StringTable.aun(-1748536183);
+        viewMenu.Size = new Size(44, 20);
+        viewMenu.Text = StringTable.aun(-1748536083);
         hostItemM.Name = StringTable.aun(-1748536079);
         hostItemM.ShortcutKeyDisplayString = StringTable.aun(-1748536109);
         hostItemM.ShortcutKeys = (Keys.LButton | Keys.RButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 |
@@ -434,14 +434,14 @@ public sealed partial class MainForm : Form
         hostItemS.Size = new Size(199, 22);
         hostItemS.Text = StringTable.aun(-1748535557);
         hostItemS.Click += OnShowNoticeClick;
-        exportServicesItem.DropDownItems.AddRange(new ToolStripItem[]
+        helpMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             toolItemC,
             detailsItemTwo, separatorE, menuItemL, separatorM, toolItemE
         });
-        exportServicesItem.Name = StringTable.aun(-1748535605);
-        exportServicesItem.Size = new Size(44, 20);
-        exportServicesItem.Text = StringTable.aun(-1748535761);
+        helpMenu.Name = StringTable.aun(-1748535605);
+        helpMenu.Size = new Size(44, 20);
+        helpMenu.Text = StringTable.aun(-1748535761);
         toolItemC.Name = StringTable.aun(-1748535757);
         toolItemC.Size = new Size(186, 22);
         toolItemC.Text = StringTable.aun(-1748535779);
@@ -463,11 +463,11 @@ public sealed partial class MainForm : Form
         toolItemE.Size = new Size(186, 22);
         toolItemE.Text = StringTable.aun(-1748547270);
         toolItemE.Click += OnOpenNewWindowClick;
-        copyMenuItem.Name = StringTable.aun(-1748547308);
-        copyMenuItem.ShortcutKeys = Keys.I | Keys.Control;
-        copyMenuItem.Size = new Size(228, 22);
-        copyMenuItem.Text = StringTable.aun(-1748547258);
-        copyMenuItem.Click += OnInvertSelectionClick;
+        invertSelectionMenuItem.Name = StringTable.aun(-1748547308);
+        invertSelectionMenuItem.ShortcutKeys = Keys.I | Keys.Control;
+        invertSelectionMenuItem.Size = new Size(228, 22);
+        invertSelectionMenuItem.Text = StringTable.aun(-1748547258);
+        invertSelectionMenuItem.Click += OnInvertSelectionClick;
         SummaryList.Columns.AddRange(new[]
         {
             protocolHeader, flowIdHeader, clientHeader, serverHeader, durationHeader, sizeHeader,

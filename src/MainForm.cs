@@ -35,15 +35,15 @@ public sealed partial class MainForm : Form
     private OpenFileDialog OpenDialog;
     private DataGridView SessionGrid;
     private ContextMenuStrip flowGridMenu;
-    private ToolStripMenuItem filterMenuItem;
+    private ToolStripMenuItem copyRowsMenuItem;
     private SaveFileDialog saveDialog;
     private MenuStrip mainMenu;
     private ToolStripMenuItem fileMenu;
     private ToolStripMenuItem openItem;
     private ToolStripMenuItem exportMenu;
     private ToolStripMenuItem exportFlowsItem;
-    private ToolStripMenuItem exportHostsItem;
-    private ToolStripMenuItem exportServicesItem;
+    private ToolStripMenuItem editMenu;
+    private ToolStripMenuItem helpMenu;
     private ToolStripSeparator separatorA;
     private ToolStripMenuItem quitItem;
     private ToolStripSeparator separatorB;
@@ -74,7 +74,7 @@ public sealed partial class MainForm : Form
     private ToolStripSeparator separatorE;
     private ToolStripMenuItem toolItemE;
     private PictureBox previewBox;
-    private ToolStripMenuItem openMenuItem;
+    private ToolStripMenuItem clearSelectionMenuItem;
     private ToolStripMenuItem zoomOutItem;
     private ToolStripMenuItem resetZoomItem;
     private ToolStripTextBox addressBox;
@@ -84,7 +84,7 @@ public sealed partial class MainForm : Form
     private DataGridView HostGrid;
     private ToolStripMenuItem servicesMenuItem;
     private ToolStripSeparator separatorF;
-    private ToolStripMenuItem clearMenuItem;
+    private ToolStripMenuItem hideRowsMenuItem;
     private ToolStripMenuItem servicesItemR;
     private ToolStripMenuItem servicesItemS;
     private CheckBox SelectedOnlyBox;
@@ -95,7 +95,7 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem servicesItemY;
     private ToolStripMenuItem servicesItemZ;
     private ToolStripMenuItem servicesItemA;
-    private ToolStripMenuItem copyMenuItem;
+    private ToolStripMenuItem invertSelectionMenuItem;
     private ToolStripMenuItem servicesItemC;
     private TextBox filterBox;
     private ToolStripMenuItem hostItemE;
@@ -105,7 +105,7 @@ public sealed partial class MainForm : Form
     private CheckBox aggregateCheck;
     private ColumnHeader countHeader;
     private Panel hostPanel;
-    private ToolStripMenuItem hostItemL;
+    private ToolStripMenuItem viewMenu;
     private ToolStripMenuItem hostItemM;
     private ToolStripMenuItem hostItemN;
     private ToolStripMenuItem hostItemO;
