@@ -29,7 +29,7 @@ public sealed partial class MainForm : Form
         // Host and conversation lists are copied from sorted dictionaries, so their indexes follow
         // address or key order. Those indexes become the row ids.
         Hosts = new List<HostStatistics>(hostsByAddress.Values);
-        hosts = new List<FlowRoundTripTracker>(conversationsByKey.Values);
+        Peers = new List<FlowRoundTripTracker>(conversationsByKey.Values);
         // Tags and confidence values are applied only when at least one tag exists. With an empty
         // tag map, confidence values are skipped too.
         if (tagsByAddress.Count > 0)
@@ -45,7 +45,7 @@ public sealed partial class MainForm : Form
                     host.SetConfidence(confidenceByAddress[host.GetAddress()]);
                 }
             }
-            foreach (FlowRoundTripTracker conversation in hosts)
+            foreach (FlowRoundTripTracker conversation in Peers)
             {
                 // A conversation takes the tags of its server address, not its client address.
                 IPAddress serverAddress = conversation.GetFlowKey().GetEndPoint().Address;
@@ -65,11 +65,11 @@ public sealed partial class MainForm : Form
         HostView.Initialize(HostTable, HostGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyFlow), StringTable.GetString(-1748539879));
 
         PeerTable.Rows.Clear();
-        for (int i = 0; i < hosts.Count; i++)
+        for (int i = 0; i < Peers.Count; i++)
         {
-            AddServiceRow(PeerTable, hosts[i], i, hostsByAddress);
+            AddServiceRow(PeerTable, Peers[i], i, hostsByAddress);
         }
-        PeerView.Initialize(PeerTable, hostGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyConversation), StringTable.GetString(-1748539796));
+        PeerView.Initialize(PeerTable, PeerGrid, new FilteredGridControl.RowMatcher(evaluator.MatchesAnyConversation), StringTable.GetString(-1748539796));
 
         evaluator.Options = null;
         if (appSettings.ShowGanttChart)
@@ -368,11 +368,11 @@ public sealed partial class MainForm : Form
             flowCount = flows.Count();
             return CreateCaptureFromGrid(HostGrid, flows, path);
         }
-        if (hostGrid.SelectedRows.Count > 0)
+        if (PeerGrid.SelectedRows.Count > 0)
         {
             IEnumerable<IFlowListener> flows = GetSelectedFlows();
             flowCount = flows.Count();
-            return CreateCaptureFromGrid(hostGrid, flows, path);
+            return CreateCaptureFromGrid(PeerGrid, flows, path);
         }
         flowCount = 0;
         return null;
@@ -392,9 +392,9 @@ public sealed partial class MainForm : Form
         {
             flows.Add(Sessions[id]);
         }
-        foreach (int id in GetSelectedRowIds(hostGrid))
+        foreach (int id in GetSelectedRowIds(PeerGrid))
         {
-            flows.AddRange(hosts[id].GetPackets());
+            flows.AddRange(Peers[id].GetPackets());
         }
         foreach (int id in GetSelectedRowIds(HostGrid))
         {
@@ -478,10 +478,10 @@ public sealed partial class MainForm : Form
                     LogBox.AppendText(StringTable.GetString(-1748534877));
                     if (loader.Grid == SessionGrid)
                     {
-                        hostGrid.ClearSelection();
+                        PeerGrid.ClearSelection();
                         HostGrid.ClearSelection();
                     }
-                    else if (loader.Grid == hostGrid)
+                    else if (loader.Grid == PeerGrid)
                     {
                         SessionGrid.ClearSelection();
                         HostGrid.ClearSelection();
@@ -489,7 +489,7 @@ public sealed partial class MainForm : Form
                     else if (loader.Grid == HostGrid)
                     {
                         SessionGrid.ClearSelection();
-                        hostGrid.ClearSelection();
+                        PeerGrid.ClearSelection();
                     }
                     loader.Key = GridHelper.GetSelectionKey(loader.Grid.SelectedRows);
                     // Details load on a worker thread, keyed by the selection captured here.
@@ -547,14 +547,14 @@ public sealed partial class MainForm : Form
         SessionGrid.DataSource = CopyTable(SessionTable);
         Entries.Clear();
         HiddenIds.Clear();
-        hostGrid.ClearSelection();
+        PeerGrid.ClearSelection();
         PeerTable.Rows.Clear();
         PinnedIds.Clear();
         HostGrid.ClearSelection();
         HostTable.Rows.Clear();
         SummaryList.Items.Clear();
         SessionGrid.DataSource = null;
-        hostGrid.DataSource = null;
+        PeerGrid.DataSource = null;
         HostGrid.DataSource = null;
         SessionsTab.Text = StringTable.GetString(-1748534905);
         PeersTab.Text = StringTable.GetString(-1748534901);
@@ -747,7 +747,7 @@ public sealed partial class MainForm : Form
             {
                 return GetActiveView().CountMatchingRows(filter, false);
             }
-            return SelectMatchingRows(filter, hostGrid, false);
+            return SelectMatchingRows(filter, PeerGrid, false);
         }
         if (mainTabs.SelectedTab == HostsTab)
         {
@@ -782,7 +782,7 @@ public sealed partial class MainForm : Form
             {
                 return GetActiveView().CountMatchingRows(filter, false);
             }
-            return SelectMatchingRows(filter, hostGrid, scrollToFirst);
+            return SelectMatchingRows(filter, PeerGrid, scrollToFirst);
         }
         if (mainTabs.SelectedTab == HostsTab)
         {
@@ -843,7 +843,7 @@ public sealed partial class MainForm : Form
 
     private EventHandler CreateCellFilterHandler(DataGridView grid, int columnIndex, object value, ColumnCompareMode mode)
     {
-        return new EventHandler(new PortClickContext() { filterValue = value, grid = grid, columnIndex = columnIndex, filterMode = mode, owner = this }.ApplyFilter);
+        return new EventHandler(new CellValueSelector() { filterValue = value, grid = grid, columnIndex = columnIndex, filterMode = mode, owner = this }.OnSelectByValueClick);
     }
 
     private void SelectRows(IList<DataGridViewRow> rows)
@@ -891,7 +891,7 @@ public sealed partial class MainForm : Form
 
     private EventHandler CreatePortFilterHandler(int port, IPv4Packet.RFC1700Protocols protocol)
     {
-        return new EventHandler(new PortFilter() { Owner = this, Protocol2 = protocol, Port = port }.OnPortFilterClick);
+        return new EventHandler(new PortFilter() { Owner = this, Protocol = protocol, Port = port }.OnPortFilterClick);
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     private void ApplyFontSize(float size)
     {
         SessionGrid.Font = new System.Drawing.Font(SessionGrid.Font.FontFamily, size);
-        hostGrid.Font = new System.Drawing.Font(hostGrid.Font.FontFamily, size);
+        PeerGrid.Font = new System.Drawing.Font(PeerGrid.Font.FontFamily, size);
         HostGrid.Font = new System.Drawing.Font(HostGrid.Font.FontFamily, size);
         // Looking up a column by name on an empty grid would fail, so the TCP flags font and the
         // row resize run only once columns exist.
@@ -25,9 +25,9 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             // cell content.
             SessionGrid.AutoResizeRows(System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells);
         }
-        if (hostGrid.Columns != null && hostGrid.Columns.Count > 0)
+        if (PeerGrid.Columns != null && PeerGrid.Columns.Count > 0)
         {
-            hostGrid.AutoResizeRows(System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells);
+            PeerGrid.AutoResizeRows(System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells);
         }
         if (HostGrid.Columns != null && HostGrid.Columns.Count > 0)
         {
@@ -48,7 +48,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     private void ResizeAllGrids(object sender, System.EventArgs e)
     {
         this.LimitColumnWidths(SessionGrid, 300);
-        this.LimitColumnWidths(hostGrid, 300);
+        this.LimitColumnWidths(PeerGrid, 300);
         this.LimitColumnWidths(HostGrid, 300);
     }
 
@@ -97,44 +97,44 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// Builds the host grid's context menu from scratch on every click. The menu is cleared first,
+    /// Builds the Services grid's context menu from scratch on every click. The menu is cleared first,
     /// so entries from an earlier row never remain.
     /// </summary>
-    private void ShowHostContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void ShowPeerContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
-        System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = hostGrid.HitTest(e.X, e.Y);
-        hostGridMenu.Items.Clear();
+        System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = PeerGrid.HitTest(e.X, e.Y);
+        peerGridMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
-            MainForm.ConversationHolder holder = new MainForm.ConversationHolder();
+            MainForm.PeerMenuState holder = new MainForm.PeerMenuState();
             holder.Owner = this;
-            // Cell 0 of each row holds an index into hosts, not a display value. Sorting the grid
+            // Cell 0 of each row holds an index into Peers, not a display value. Sorting the grid
             // therefore does not break the lookup.
-            System.Windows.Forms.DataGridViewRow dataGridViewRow = hostGrid.Rows[hitTestInfo.RowIndex];
+            System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
             int index = (int)dataGridViewRow.Cells[0].Value;
-            holder.Conversation = hosts[index];
+            holder.Conversation = Peers[index];
             // A conversation with no packets gets no open, filter or copy entries. Only the shared
             // items below can still appear.
             if (holder.Conversation.GetPackets().Count > 0)
             {
-                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
+                peerGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
                 // With a cell selection the entry acts on the selection. Without one it acts only
                 // on the clicked conversation through the holder.
-                if (hostGrid.SelectedCells.Count > 0)
+                if (PeerGrid.SelectedCells.Count > 0)
                 {
-                    System.EventHandler eventHandler = OnAnalyzeClick;
-                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534574), null, eventHandler);
+                    System.EventHandler eventHandler = OnShowSelectedPeersFlowsClick;
+                    this.peerGridMenu.Items.Add(StringTable.aun(-1748534574), null, eventHandler);
                 }
                 else
                 {
-                    System.EventHandler eventHandler2 = holder.bdd;
-                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
+                    System.EventHandler eventHandler2 = holder.OnShowPeerFlowsClick;
+                    this.peerGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
                 }
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535050));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535096));
-                hostGridMenu.Items.Add(toolStripMenuItem);
-                hostGridMenu.Items.Add(toolStripMenuItem2);
+                peerGridMenu.Items.Add(toolStripMenuItem);
+                peerGridMenu.Items.Add(toolStripMenuItem2);
                 // The first submenu passes true as its last flag and the second passes false.
                 // Apart from that, the two submenus build the same entries.
                 toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), null, CreateFilterHandler(StringTable.aun(-1748535256) + holder.Conversation.GetFlowKey().GetAddress().ToString(), false, true, PeerView)));
@@ -171,15 +171,15 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 }
                 // The row-based filters, reset and column filters come after the address and port
                 // filters. The menu keeps that order from top to bottom.
-                BuildRowFilterMenu(hostGridMenu, dataGridViewRow);
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnResetClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
+                BuildRowFilterMenu(peerGridMenu, dataGridViewRow);
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534768), null, OnSelectAllPeersClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748534666));
-                hostGridMenu.Items.Add(toolStripMenuItem3);
-                AddColumnFilterItems(hostGrid, dataGridViewRow, toolStripMenuItem3);
-                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetAddress().ToString())));
-                MenuHelper.DisableItem(hostGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString())));
+                peerGridMenu.Items.Add(toolStripMenuItem3);
+                AddColumnFilterItems(PeerGrid, dataGridViewRow, toolStripMenuItem3);
+                peerGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                MenuHelper.DisableItem(peerGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetAddress().ToString())));
+                MenuHelper.DisableItem(peerGridMenu.Items.Add(string.Concat(StringTable.aun(-1748534409), holder.Conversation.GetFlowKey().GetEndPoint().Address.ToString())));
                 // The hostname cell may hold several names separated by commas. Each name gets its
                 // own entry, with surrounding spaces trimmed.
                 string hostnames = dataGridViewRow.Cells[MainForm.ServiceColumn.Hostname.ToString()].Value as string;
@@ -187,16 +187,16 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     foreach (string hostname in hostnames.Split(new char[] { ',' }))
                     {
-                        MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
+                        MenuHelper.DisableItem(peerGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
                     }
                 }
             }
         }
         // This check does not depend on the hit test, so the common items also appear when the
         // click lands outside a cell while cells are selected.
-        if (this.hostGrid.SelectedCells.Count > 0)
+        if (this.PeerGrid.SelectedCells.Count > 0)
         {
-            this.AddCommonMenuItems(hostGridMenu, true);
+            this.AddCommonMenuItems(peerGridMenu, true);
         }
     }
 
@@ -204,16 +204,16 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// A left click on a cell opens the conversation at its first packet. Clicks outside cells, and
     /// conversations with no packets, are ignored.
     /// </summary>
-    private void InvokeHostCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void InvokePeerCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         if (e.Button == System.Windows.Forms.MouseButtons.Left)
         {
-            System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = hostGrid.HitTest(e.X, e.Y);
+            System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = PeerGrid.HitTest(e.X, e.Y);
             if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
             {
-                System.Windows.Forms.DataGridViewRow dataGridViewRow = hostGrid.Rows[hitTestInfo.RowIndex];
+                System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
-                FlowRoundTripTracker tracker = hosts[index];
+                FlowRoundTripTracker tracker = Peers[index];
                 if (tracker.GetPackets().Count > 0)
                 {
                     CreateDetailHandler(tracker.GetPackets()[0]).Invoke(sender, e);
@@ -244,23 +244,22 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// Builds the context menu for the second host grid. It is cleared on every open, like the host
-    /// menu.
+    /// Builds the Hosts grid's context menu. It is cleared on every open, like the Services menu.
     /// </summary>
-    private void ShowFlowContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void ShowHostContextMenu(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = HostGrid.HitTest(e.X, e.Y);
-        flowMenu.Items.Clear();
+        hostGridMenu.Items.Clear();
         if (hitTestInfo.Type == System.Windows.Forms.DataGridViewHitTestType.Cell)
         {
-            MainForm.FlowMenuState state = new MainForm.FlowMenuState();
+            MainForm.HostMenuState state = new MainForm.HostMenuState();
             state.Owner = this;
             System.Windows.Forms.DataGridViewRow dataGridViewRow = this.HostGrid.Rows[hitTestInfo.RowIndex];
             int index = (int)dataGridViewRow.Cells[0].Value;
             state.Source = Hosts[index];
             if (state.Source.GetFlows().Count > 0)
             {
-                // Starts from the first flow and keeps the one with the lowest ComputeStatus. On a
+                // Starts from the first flow and keeps the one with the earliest start time. On a
                 // tie the earlier flow is kept.
                 IFlowListener selectedFlow = System.Linq.Enumerable.First(state.Source.GetFlows());
                 foreach (IFlowListener flow in state.Source.GetFlows())
@@ -270,22 +269,22 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                         selectedFlow = flow;
                     }
                 }
-                flowMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(selectedFlow));
+                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(selectedFlow));
                 if (HostGrid.SelectedCells.Count > 0)
                 {
-                    System.EventHandler eventHandler = OnFilterClick;
-                    this.flowMenu.Items.Add(StringTable.aun(-1748534698), null, eventHandler);
+                    System.EventHandler eventHandler = OnShowSelectedHostsFlowsClick;
+                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534698), null, eventHandler);
                 }
                 else
                 {
-                    System.EventHandler eventHandler2 = state.bdt;
-                    this.flowMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
+                    System.EventHandler eventHandler2 = state.OnShowHostFlowsClick;
+                    this.hostGridMenu.Items.Add(StringTable.aun(-1748534728), null, eventHandler2);
                 }
-                this.flowMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                this.hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535050));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748535096));
-                this.flowMenu.Items.Add(toolStripMenuItem);
-                this.flowMenu.Items.Add(toolStripMenuItem2);
+                this.hostGridMenu.Items.Add(toolStripMenuItem);
+                this.hostGridMenu.Items.Add(toolStripMenuItem2);
                 // Each TCP and UDP port is appended with its own prefix. Removing the first four
                 // characters assumes each prefix is four characters long, so the joined text then
                 // starts with the first port. With no ports the text stays empty, and the port
@@ -317,28 +316,28 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533780) + stringBuilder.ToString(), null, CreateFilterHandler(StringTable.aun(-1748533761) + stringBuilder.ToString(), true, false, HostView)));
                 }
-                BuildRowFilterMenu(flowMenu, dataGridViewRow);
-                flowMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-                flowMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533822), null, OnClearClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
+                BuildRowFilterMenu(hostGridMenu, dataGridViewRow);
+                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                hostGridMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533822), null, OnSelectAllHostsClick, System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control));
                 System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533795));
-                flowMenu.Items.Add(toolStripMenuItem3);
+                hostGridMenu.Items.Add(toolStripMenuItem3);
                 AddColumnFilterItems(HostGrid, dataGridViewRow, toolStripMenuItem3);
             }
             // The address and hostname entries sit outside the flow check, so they appear even
             // when the host has no flows.
-            MenuHelper.DisableItem(flowMenu.Items.Add(StringTable.aun(-1748534409) + state.Source.GetAddress().ToString()));
+            MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + state.Source.GetAddress().ToString()));
             string hostnames = dataGridViewRow.Cells[MainForm.HostColumn.Hostname.ToString()].Value as string;
             if (hostnames != null && hostnames.Length > 0)
             {
                 foreach (string hostname in hostnames.Split(new char[] { ',' }))
                 {
-                    MenuHelper.DisableItem(flowMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
+                    MenuHelper.DisableItem(hostGridMenu.Items.Add(StringTable.aun(-1748534409) + hostname.Trim()));
                 }
             }
         }
         if (this.HostGrid.SelectedCells.Count > 0)
         {
-            this.AddCommonMenuItems(flowMenu, true);
+            this.AddCommonMenuItems(hostGridMenu, true);
         }
     }
 
@@ -346,7 +345,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// A non-empty output path takes precedence and is analysed as a file. The picker's engine is
     /// used only when no path was given.
     /// </summary>
-    private void OpenCaptureFile(object sender, System.EventArgs e)
+    private void OnOpenRemoteFlowsClick(object sender, System.EventArgs e)
     {
         AddressPickerForm picker = new AddressPickerForm();
 
@@ -395,7 +394,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         }
     }
 
-    private void CopyCaptureFile(object sender, System.EventArgs e)
+    private void OnSaveCaptureCopyClick(object sender, System.EventArgs e)
     {
         CaptureFile file;
         // Uses the capture file from the clicked menu item if it has one, and otherwise the one in
@@ -421,10 +420,10 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// A left click opens the flow with the lowest ComputeStatus, chosen the same way as in the
-    /// context menu. The flow menu is cleared here as well.
+    /// A left click opens the flow with the earliest start time, chosen the same way as in the
+    /// context menu. The Hosts grid menu is cleared here as well.
     /// </summary>
-    private void InvokeFlowCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void InvokeHostCellAction(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         if (e.Button == System.Windows.Forms.MouseButtons.Left)
         {
@@ -434,7 +433,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 System.Windows.Forms.DataGridViewRow dataGridViewRow = HostGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
                 HostStatistics host = Hosts[index];
-                flowMenu.Items.Clear();
+                hostGridMenu.Items.Clear();
                 if (host.GetFlows().Count > 0)
                 {
                     IFlowListener selectedFlow = System.Linq.Enumerable.First(host.GetFlows());
@@ -618,7 +617,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             Text = text,
             FirstFlag = firstFlag,
             SecondFlag = secondFlag
-        }.bfn;
+        }.OnFilterItemClick;
     }
 
     protected override void Dispose(bool disposing)

@@ -23,9 +23,9 @@ public sealed partial class MainForm : Form
         OpenDialog = new OpenFileDialog();
         SessionGrid = new DataGridView();
         flowGridMenu = new ContextMenuStrip(components);
-        filterMenuItem = new ToolStripMenuItem();
-        openMenuItem = new ToolStripMenuItem();
-        clearMenuItem = new ToolStripMenuItem();
+        copyRowsMenuItem = new ToolStripMenuItem();
+        clearSelectionMenuItem = new ToolStripMenuItem();
+        hideRowsMenuItem = new ToolStripMenuItem();
         servicesItemC = new ToolStripMenuItem();
         saveDialog = new SaveFileDialog();
         mainMenu = new MenuStrip();
@@ -45,7 +45,7 @@ public sealed partial class MainForm : Form
         exportFlowsItem = new ToolStripMenuItem();
         separatorD = new ToolStripSeparator();
         detailsItemThree = new ToolStripMenuItem();
-        exportHostsItem = new ToolStripMenuItem();
+        editMenu = new ToolStripMenuItem();
         servicesItemY = new ToolStripMenuItem();
         servicesItemZ = new ToolStripMenuItem();
         servicesItemA = new ToolStripMenuItem();
@@ -57,7 +57,7 @@ public sealed partial class MainForm : Form
         hostItemF = new ToolStripMenuItem();
         hostItemE = new ToolStripMenuItem();
         menuItemN = new ToolStripMenuItem();
-        hostItemL = new ToolStripMenuItem();
+        viewMenu = new ToolStripMenuItem();
         hostItemM = new ToolStripMenuItem();
         hostItemN = new ToolStripMenuItem();
         hostItemO = new ToolStripMenuItem();
@@ -67,14 +67,14 @@ public sealed partial class MainForm : Form
         servicesItemW = new ToolStripMenuItem();
         servicesItemX = new ToolStripMenuItem();
         hostItemS = new ToolStripMenuItem();
-        exportServicesItem = new ToolStripMenuItem();
+        helpMenu = new ToolStripMenuItem();
         toolItemC = new ToolStripMenuItem();
         detailsItemTwo = new ToolStripMenuItem();
         separatorE = new ToolStripSeparator();
         menuItemL = new ToolStripMenuItem();
         separatorM = new ToolStripSeparator();
         toolItemE = new ToolStripMenuItem();
-        copyMenuItem = new ToolStripMenuItem();
+        invertSelectionMenuItem = new ToolStripMenuItem();
         SummaryList = new ListView();
         protocolHeader = new ColumnHeader();
         flowIdHeader = new ColumnHeader();
@@ -106,14 +106,14 @@ public sealed partial class MainForm : Form
         SelectedOnlyBox = new CheckBox();
         mainTabs = new TabControl();
         SessionsTab = new TabPage();
-        exportOptionC = new FilteredGridControl();
+        SessionView = new FilteredGridControl();
         PeersTab = new TabPage();
-        hostGrid = new DataGridView();
-        hostGridMenu = new ContextMenuStrip(components);
+        PeerGrid = new DataGridView();
+        peerGridMenu = new ContextMenuStrip(components);
         PeerView = new FilteredGridControl();
         HostsTab = new TabPage();
         HostGrid = new DataGridView();
-        flowMenu = new ContextMenuStrip(components);
+        hostGridMenu = new ContextMenuStrip(components);
         HostView = new FilteredGridControl();
         FolderDialog = new FolderBrowserDialog();
         GridMenu = new ContextMenuStrip(components);
@@ -149,7 +149,7 @@ public sealed partial class MainForm : Form
         mainTabs.SuspendLayout();
         SessionsTab.SuspendLayout();
         PeersTab.SuspendLayout();
-        ((ISupportInitialize)hostGrid).BeginInit();
+        ((ISupportInitialize)PeerGrid).BeginInit();
         HostsTab.SuspendLayout();
         ((ISupportInitialize)HostGrid).BeginInit();
         GridMenu.SuspendLayout();
@@ -206,36 +206,36 @@ public sealed partial class MainForm : Form
         flowGridMenu.ImageScalingSize = new Size(20, 20);
         flowGridMenu.Items.AddRange(new ToolStripItem[]
         {
-            filterMenuItem, openMenuItem,
-            clearMenuItem
+            copyRowsMenuItem, clearSelectionMenuItem,
+            hideRowsMenuItem
         });
         flowGridMenu.Name = StringTable.aun(-1748533301);
         flowGridMenu.Size = new Size(202, 70);
-        filterMenuItem.Name = StringTable.aun(-1748533469);
-        filterMenuItem.Size = new Size(201, 22);
-        filterMenuItem.Text = StringTable.aun(-1748533486);
-        filterMenuItem.Click += OnCopyRowsClick;
-        openMenuItem.Name = StringTable.aun(-1748533397);
-        openMenuItem.ShortcutKeys = Keys.U | Keys.Control;
-        openMenuItem.Size = new Size(201, 22);
-        openMenuItem.Text = StringTable.aun(-1748533412);
-        openMenuItem.Click += OnClearSelectionClick;
-        clearMenuItem.Name = StringTable.aun(-1748533578);
-        clearMenuItem.ShortcutKeys = Keys.Delete;
-        clearMenuItem.Size = new Size(201, 22);
-        clearMenuItem.Text = StringTable.aun(-1748533607);
-        clearMenuItem.Click += OnActiveTabCopyClick;
+        copyRowsMenuItem.Name = StringTable.aun(-1748533469);
+        copyRowsMenuItem.Size = new Size(201, 22);
+        copyRowsMenuItem.Text = StringTable.aun(-1748533486);
+        copyRowsMenuItem.Click += OnCopyRowsClick;
+        clearSelectionMenuItem.Name = StringTable.aun(-1748533397);
+        clearSelectionMenuItem.ShortcutKeys = Keys.U | Keys.Control;
+        clearSelectionMenuItem.Size = new Size(201, 22);
+        clearSelectionMenuItem.Text = StringTable.aun(-1748533412);
+        clearSelectionMenuItem.Click += OnClearSelectionClick;
+        hideRowsMenuItem.Name = StringTable.aun(-1748533578);
+        hideRowsMenuItem.ShortcutKeys = Keys.Delete;
+        hideRowsMenuItem.Size = new Size(201, 22);
+        hideRowsMenuItem.Text = StringTable.aun(-1748533607);
+        hideRowsMenuItem.Click += OnHideSelectedRowsClick;
         servicesItemC.Name = StringTable.aun(-1748533506);
         servicesItemC.ShortcutKeys = Keys.I | Keys.Control;
         servicesItemC.Size = new Size(228, 22);
         servicesItemC.Text = StringTable.aun(-1748533543);
-        servicesItemC.Click += OnTabSelectionChanged;
+        servicesItemC.Click += OnInvertSelectionClick;
         saveDialog.Title = StringTable.aun(-1748533712);
         mainMenu.ImageScalingSize = new Size(20, 20);
         mainMenu.Items.AddRange(new ToolStripItem[]
         {
-            fileMenu, exportHostsItem,
-            hostItemL, servicesItemW, exportServicesItem
+            fileMenu, editMenu,
+            viewMenu, servicesItemW, helpMenu
         });
         mainMenu.Location = new Point(0, 0);
         mainMenu.Name = StringTable.aun(-1748533758);
@@ -286,7 +286,7 @@ public sealed partial class MainForm : Form
         menuItemF.Name = StringTable.aun(-1748537161);
         menuItemF.Size = new Size(218, 22);
         menuItemF.Text = StringTable.aun(-1748537186);
-        menuItemF.Click += OpenCaptureFile;
+        menuItemF.Click += OnOpenRemoteFlowsClick;
         servicesItemU.Name = StringTable.aun(-1748537101);
         servicesItemU.Size = new Size(218, 22);
         servicesItemU.Text = StringTable.aun(-1748537312);
@@ -319,14 +319,14 @@ public sealed partial class MainForm : Form
         detailsItemThree.Size = new Size(218, 22);
         detailsItemThree.Text = StringTable.aun(-1748536463);
         detailsItemThree.Click += OnCloseClick;
-        exportHostsItem.DropDownItems.AddRange(new ToolStripItem[]
+        editMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             servicesItemY,
             servicesItemR, separatorG, servicesItemC, zoomOutItem, separatorH, servicesItemS, hostItemF, hostItemE, menuItemN
         });
-        exportHostsItem.Name = StringTable.aun(-1748536508);
-        exportHostsItem.Size = new Size(39, 20);
-        exportHostsItem.Text = StringTable.aun(-1748536488);
+        editMenu.Name = StringTable.aun(-1748536508);
+        editMenu.Size = new Size(39, 20);
+        editMenu.Text = StringTable.aun(-1748536488);
         servicesItemY.DropDownItems.AddRange(new ToolStripItem[]
         {
             servicesItemZ, servicesItemA
@@ -360,29 +360,29 @@ public sealed partial class MainForm : Form
         servicesItemS.ShortcutKeys = (Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control);
         servicesItemS.Size = new Size(228, 22);
         servicesItemS.Text = StringTable.aun(-1748535852);
-        servicesItemS.Click += OnActiveTabPasteClick;
+        servicesItemS.Click += OnHideSelectedRowsMenuClick;
         hostItemF.Name = StringTable.aun(-1748536022);
         hostItemF.ShortcutKeys = (Keys.LButton | Keys.Back | Keys.Control);
         hostItemF.Size = new Size(228, 22);
         hostItemF.Text = StringTable.aun(-1748536042);
-        hostItemF.Click += OnActiveTabRefreshClick;
+        hostItemF.Click += OnInvertHiddenRowsClick;
         hostItemE.Name = StringTable.aun(-1748535966);
         hostItemE.Size = new Size(228, 22);
         hostItemE.Text = StringTable.aun(-1748535999);
-        hostItemE.Click += OnActiveTabSelectClick;
+        hostItemE.Click += OnUnhideAllRowsClick;
         menuItemN.Name = StringTable.aun(-1748535974);
         menuItemN.ShortcutKeys = Keys.G | Keys.Control;
         menuItemN.Size = new Size(228, 22);
         menuItemN.Text = StringTable.aun(-1748536131);
         menuItemN.Click += OnGoToRowClick;
-        hostItemL.DropDownItems.AddRange(new ToolStripItem[]
+        viewMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             hostItemM,
             hostItemN, hostItemO, hostItemP, hostItemQ, hostItemR
         });
-        hostItemL.Name = StringTable.aun(-1748536183);
-        hostItemL.Size = new Size(44, 20);
-        hostItemL.Text = StringTable.aun(-1748536083);
+        viewMenu.Name = StringTable.aun(-1748536183);
+        viewMenu.Size = new Size(44, 20);
+        viewMenu.Text = StringTable.aun(-1748536083);
         hostItemM.Name = StringTable.aun(-1748536079);
         hostItemM.ShortcutKeyDisplayString = StringTable.aun(-1748536109);
         hostItemM.ShortcutKeys = (Keys.LButton | Keys.RButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 |
@@ -434,14 +434,14 @@ public sealed partial class MainForm : Form
         hostItemS.Size = new Size(199, 22);
         hostItemS.Text = StringTable.aun(-1748535557);
         hostItemS.Click += OnShowNoticeClick;
-        exportServicesItem.DropDownItems.AddRange(new ToolStripItem[]
+        helpMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             toolItemC,
             detailsItemTwo, separatorE, menuItemL, separatorM, toolItemE
         });
-        exportServicesItem.Name = StringTable.aun(-1748535605);
-        exportServicesItem.Size = new Size(44, 20);
-        exportServicesItem.Text = StringTable.aun(-1748535761);
+        helpMenu.Name = StringTable.aun(-1748535605);
+        helpMenu.Size = new Size(44, 20);
+        helpMenu.Text = StringTable.aun(-1748535761);
         toolItemC.Name = StringTable.aun(-1748535757);
         toolItemC.Size = new Size(186, 22);
         toolItemC.Text = StringTable.aun(-1748535779);
@@ -463,11 +463,11 @@ public sealed partial class MainForm : Form
         toolItemE.Size = new Size(186, 22);
         toolItemE.Text = StringTable.aun(-1748547270);
         toolItemE.Click += OnOpenNewWindowClick;
-        copyMenuItem.Name = StringTable.aun(-1748547308);
-        copyMenuItem.ShortcutKeys = Keys.I | Keys.Control;
-        copyMenuItem.Size = new Size(228, 22);
-        copyMenuItem.Text = StringTable.aun(-1748547258);
-        copyMenuItem.Click += OnTabSelectionChanged;
+        invertSelectionMenuItem.Name = StringTable.aun(-1748547308);
+        invertSelectionMenuItem.ShortcutKeys = Keys.I | Keys.Control;
+        invertSelectionMenuItem.Size = new Size(228, 22);
+        invertSelectionMenuItem.Text = StringTable.aun(-1748547258);
+        invertSelectionMenuItem.Click += OnInvertSelectionClick;
         SummaryList.Columns.AddRange(new[]
         {
             protocolHeader, flowIdHeader, clientHeader, serverHeader, durationHeader, sizeHeader,
@@ -698,7 +698,7 @@ public sealed partial class MainForm : Form
         mainTabs.TabIndex = 11;
         mainTabs.SelectedIndexChanged += OnFocusGridClick;
         SessionsTab.Controls.Add(SessionGrid);
-        SessionsTab.Controls.Add(exportOptionC);
+        SessionsTab.Controls.Add(SessionView);
         SessionsTab.Location = new Point(4, 24);
         SessionsTab.Margin = new Padding(0);
         SessionsTab.Name = StringTable.aun(-1748546376);
@@ -706,16 +706,16 @@ public sealed partial class MainForm : Form
         SessionsTab.TabIndex = 0;
         SessionsTab.Text = StringTable.aun(-1748534905);
         SessionsTab.UseVisualStyleBackColor = true;
-        exportOptionC.AccessibleDescription = StringTable.aun(-1748546409);
-        exportOptionC.AccessibleName = StringTable.aun(-1748546409);
-        exportOptionC.AutoSize = true;
-        exportOptionC.Dock = DockStyle.Top;
-        exportOptionC.Location = new Point(0, 0);
-        exportOptionC.Name = StringTable.aun(-1748546336);
-        exportOptionC.SetCaption(StringTable.aun(-1748534905));
-        exportOptionC.Size = new Size(751, 75);
-        exportOptionC.TabIndex = 11;
-        PeersTab.Controls.Add(hostGrid);
+        SessionView.AccessibleDescription = StringTable.aun(-1748546409);
+        SessionView.AccessibleName = StringTable.aun(-1748546409);
+        SessionView.AutoSize = true;
+        SessionView.Dock = DockStyle.Top;
+        SessionView.Location = new Point(0, 0);
+        SessionView.Name = StringTable.aun(-1748546336);
+        SessionView.SetCaption(StringTable.aun(-1748534905));
+        SessionView.Size = new Size(751, 75);
+        SessionView.TabIndex = 11;
+        PeersTab.Controls.Add(PeerGrid);
         PeersTab.Controls.Add(PeerView);
         PeersTab.Location = new Point(4, 24);
         PeersTab.Name = StringTable.aun(-1748546354);
@@ -723,11 +723,11 @@ public sealed partial class MainForm : Form
         PeersTab.TabIndex = 2;
         PeersTab.Text = StringTable.aun(-1748534901);
         PeersTab.UseVisualStyleBackColor = true;
-        hostGrid.AllowUserToAddRows = false;
-        hostGrid.AllowUserToDeleteRows = false;
-        hostGrid.AllowUserToOrderColumns = true;
-        hostGrid.AllowUserToResizeRows = false;
-        hostGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
+        PeerGrid.AllowUserToAddRows = false;
+        PeerGrid.AllowUserToDeleteRows = false;
+        PeerGrid.AllowUserToOrderColumns = true;
+        PeerGrid.AllowUserToResizeRows = false;
+        PeerGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
         gridViewCellStyle4.Alignment = DataGridViewContentAlignment.MiddleLeft;
         gridViewCellStyle4.BackColor = SystemColors.Control;
         gridViewCellStyle4.Font = new Font(StringTable.aun(-1748533347), 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
@@ -735,9 +735,9 @@ public sealed partial class MainForm : Form
         gridViewCellStyle4.SelectionBackColor = SystemColors.Highlight;
         gridViewCellStyle4.SelectionForeColor = SystemColors.HighlightText;
         gridViewCellStyle4.WrapMode = DataGridViewTriState.True;
-        hostGrid.ColumnHeadersDefaultCellStyle = gridViewCellStyle4;
-        hostGrid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-        hostGrid.ContextMenuStrip = hostGridMenu;
+        PeerGrid.ColumnHeadersDefaultCellStyle = gridViewCellStyle4;
+        PeerGrid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+        PeerGrid.ContextMenuStrip = peerGridMenu;
         gridViewCellStyle5.Alignment = DataGridViewContentAlignment.MiddleLeft;
         gridViewCellStyle5.BackColor = SystemColors.Window;
         gridViewCellStyle5.Font = new Font(StringTable.aun(-1748533347), 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
@@ -745,11 +745,11 @@ public sealed partial class MainForm : Form
         gridViewCellStyle5.SelectionBackColor = SystemColors.Highlight;
         gridViewCellStyle5.SelectionForeColor = SystemColors.HighlightText;
         gridViewCellStyle5.WrapMode = DataGridViewTriState.False;
-        hostGrid.DefaultCellStyle = gridViewCellStyle5;
-        hostGrid.Dock = DockStyle.Fill;
-        hostGrid.Location = new Point(0, 75);
-        hostGrid.Name = StringTable.aun(-1748546344);
-        hostGrid.ReadOnly = true;
+        PeerGrid.DefaultCellStyle = gridViewCellStyle5;
+        PeerGrid.Dock = DockStyle.Fill;
+        PeerGrid.Location = new Point(0, 75);
+        PeerGrid.Name = StringTable.aun(-1748546344);
+        PeerGrid.ReadOnly = true;
         gridViewCellStyle6.Alignment = DataGridViewContentAlignment.MiddleLeft;
         gridViewCellStyle6.BackColor = SystemColors.Control;
         gridViewCellStyle6.Font = new Font(StringTable.aun(-1748533347), 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
@@ -757,21 +757,21 @@ public sealed partial class MainForm : Form
         gridViewCellStyle6.SelectionBackColor = SystemColors.Highlight;
         gridViewCellStyle6.SelectionForeColor = SystemColors.HighlightText;
         gridViewCellStyle6.WrapMode = DataGridViewTriState.True;
-        hostGrid.RowHeadersDefaultCellStyle = gridViewCellStyle6;
-        hostGrid.RowHeadersVisible = false;
-        hostGrid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-        hostGrid.ShowCellToolTips = false;
-        hostGrid.ShowEditingIcon = false;
-        hostGrid.Size = new Size(751, 273);
-        hostGrid.TabIndex = 0;
-        hostGrid.CellMouseDown += OnColumnHeaderMouseDown;
-        hostGrid.DataBindingComplete += OnBindingComplete;
-        hostGrid.SelectionChanged += OnGridSelectionChanged;
-        hostGrid.MouseDoubleClick += InvokeHostCellAction;
-        hostGrid.MouseDown += ShowHostContextMenu;
-        hostGridMenu.ImageScalingSize = new Size(24, 24);
-        hostGridMenu.Name = StringTable.aun(-1748546498);
-        hostGridMenu.Size = new Size(61, 4);
+        PeerGrid.RowHeadersDefaultCellStyle = gridViewCellStyle6;
+        PeerGrid.RowHeadersVisible = false;
+        PeerGrid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+        PeerGrid.ShowCellToolTips = false;
+        PeerGrid.ShowEditingIcon = false;
+        PeerGrid.Size = new Size(751, 273);
+        PeerGrid.TabIndex = 0;
+        PeerGrid.CellMouseDown += OnColumnHeaderMouseDown;
+        PeerGrid.DataBindingComplete += OnBindingComplete;
+        PeerGrid.SelectionChanged += OnGridSelectionChanged;
+        PeerGrid.MouseDoubleClick += InvokePeerCellAction;
+        PeerGrid.MouseDown += ShowPeerContextMenu;
+        peerGridMenu.ImageScalingSize = new Size(24, 24);
+        peerGridMenu.Name = StringTable.aun(-1748546498);
+        peerGridMenu.Size = new Size(61, 4);
         PeerView.AutoSize = true;
         PeerView.Dock = DockStyle.Top;
         PeerView.Location = new Point(0, 0);
@@ -802,7 +802,7 @@ public sealed partial class MainForm : Form
         gridViewCellStyle7.WrapMode = DataGridViewTriState.True;
         HostGrid.ColumnHeadersDefaultCellStyle = gridViewCellStyle7;
         HostGrid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-        HostGrid.ContextMenuStrip = flowMenu;
+        HostGrid.ContextMenuStrip = hostGridMenu;
         gridViewCellStyle8.Alignment = DataGridViewContentAlignment.MiddleLeft;
         gridViewCellStyle8.BackColor = SystemColors.Window;
         gridViewCellStyle8.Font = new Font(StringTable.aun(-1748533347), 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
@@ -833,11 +833,11 @@ public sealed partial class MainForm : Form
         HostGrid.CellMouseDown += OnColumnHeaderMouseDown;
         HostGrid.DataBindingComplete += OnBindingComplete;
         HostGrid.SelectionChanged += OnGridSelectionChanged;
-        HostGrid.MouseDoubleClick += InvokeFlowCellAction;
-        HostGrid.MouseDown += ShowFlowContextMenu;
-        flowMenu.ImageScalingSize = new Size(24, 24);
-        flowMenu.Name = StringTable.aun(-1748545629);
-        flowMenu.Size = new Size(61, 4);
+        HostGrid.MouseDoubleClick += InvokeHostCellAction;
+        HostGrid.MouseDown += ShowHostContextMenu;
+        hostGridMenu.ImageScalingSize = new Size(24, 24);
+        hostGridMenu.Name = StringTable.aun(-1748545629);
+        hostGridMenu.Size = new Size(61, 4);
         HostView.AutoSize = true;
         HostView.Dock = DockStyle.Top;
         HostView.Location = new Point(0, 0);
@@ -875,7 +875,7 @@ public sealed partial class MainForm : Form
         menuItemI.Name = StringTable.aun(-1748545868);
         menuItemI.Size = new Size(131, 22);
         menuItemI.Text = StringTable.aun(-1748545898);
-        menuItemI.Click += CopyCaptureFile;
+        menuItemI.Click += OnSaveCaptureCopyClick;
         importDialog.DefaultExt = StringTable.aun(-1748545817);
         importDialog.FileName = StringTable.aun(-1748545811);
         importDialog.Filter = StringTable.aun(-1748545852);
@@ -932,7 +932,7 @@ public sealed partial class MainForm : Form
         SessionsTab.PerformLayout();
         PeersTab.ResumeLayout(false);
         PeersTab.PerformLayout();
-        ((ISupportInitialize)hostGrid).EndInit();
+        ((ISupportInitialize)PeerGrid).EndInit();
         HostsTab.ResumeLayout(false);
         HostsTab.PerformLayout();
         ((ISupportInitialize)HostGrid).EndInit();
