@@ -27,25 +27,25 @@ public sealed partial class FlowTranscriptForm : Form
 
     private IContainer Components = null;
 
-    private Label SourceCaption;
+    private Label ClientCaption;
 
-    private Label ProtocolCaption;
+    private Label ServerCaption;
 
-    private Label PortCaption;
+    private Label StartTimeCaption;
+
+    private Label TotalBytesCaption;
 
     private Label DurationCaption;
-
-    private Label AddressCaption;
 
     private Label LocalAddressLabel;
 
     private Label RemoteAddressLabel;
 
-    private Label LocalPortLabel;
+    private Label StartTimeLabel;
 
-    private Label RemotePortLabel;
+    private Label DurationLabel;
 
-    private Label DurationValueLabel;
+    private Label TotalBytesLabel;
 
     private ComboBox EncodingBox;
 
@@ -55,7 +55,7 @@ public sealed partial class FlowTranscriptForm : Form
 
     private Label LimitCaption;
 
-    private Label BytesCaption;
+    private Label IdentificationCaption;
 
     private Label IdentificationLabel;
 
@@ -63,9 +63,9 @@ public sealed partial class FlowTranscriptForm : Form
 
     private RichTextBox TranscriptBox;
 
-    private Label BytesValueCaption;
+    private Label EndTimeCaption;
 
-    private Label ByteCountLabel;
+    private Label EndTimeLabel;
 
     private NumericUpDown FontSizeBox;
 
@@ -132,10 +132,10 @@ public sealed partial class FlowTranscriptForm : Form
             StringTable.Get(-1748540279),
             this.RemoteEndPoint.Port.ToString()
         });
-        this.LocalPortLabel.Text = NetworkExtensions.ToDualTimeString(((IFlow)this.Flow).GetStartTime());
-        this.ByteCountLabel.Text = NetworkExtensions.ToDualTimeString(this.Flow.GetEndTime());
-        this.RemotePortLabel.Text = this.Flow.Duration.ToString();
-        this.DurationValueLabel.Text = this.Flow.GetTotalBytes().ToString();
+        this.StartTimeLabel.Text = NetworkExtensions.ToDualTimeString(((IFlow)this.Flow).GetStartTime());
+        this.EndTimeLabel.Text = NetworkExtensions.ToDualTimeString(this.Flow.GetEndTime());
+        this.DurationLabel.Text = this.Flow.Duration.ToString();
+        this.TotalBytesLabel.Text = this.Flow.GetTotalBytes().ToString();
         Tuple<string, double> tuple = this.Flow.GetFrameSink().GetBestMatch();
         if (tuple != null && tuple.Item1 != null) {
             this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
@@ -588,25 +588,25 @@ public sealed partial class FlowTranscriptForm : Form
     private void InitializeComponent()
     {
         ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(FlowTranscriptForm));
-        this.SourceCaption = new Label();
-        this.ProtocolCaption = new Label();
-        this.PortCaption = new Label();
+        this.ClientCaption = new Label();
+        this.ServerCaption = new Label();
+        this.StartTimeCaption = new Label();
+        this.TotalBytesCaption = new Label();
         this.DurationCaption = new Label();
-        this.AddressCaption = new Label();
         this.LocalAddressLabel = new Label();
         this.RemoteAddressLabel = new Label();
-        this.LocalPortLabel = new Label();
-        this.RemotePortLabel = new Label();
-        this.DurationValueLabel = new Label();
+        this.StartTimeLabel = new Label();
+        this.DurationLabel = new Label();
+        this.TotalBytesLabel = new Label();
         this.EncodingBox = new ComboBox();
         this.EncodingCaption = new Label();
         this.LimitBox = new NumericUpDown();
         this.LimitCaption = new Label();
-        this.BytesCaption = new Label();
+        this.IdentificationCaption = new Label();
         this.IdentificationLabel = new Label();
         this.DragImage = new PictureBox();
-        this.BytesValueCaption = new Label();
-        this.ByteCountLabel = new Label();
+        this.EndTimeCaption = new Label();
+        this.EndTimeLabel = new Label();
         this.FontSizeBox = new NumericUpDown();
         this.FontSizeCaption = new Label();
         this.TranscriptBox = new RichTextBox();
@@ -619,36 +619,36 @@ public sealed partial class FlowTranscriptForm : Form
         ((ISupportInitialize)this.FontSizeBox).BeginInit();
         this.HeaderPanel.SuspendLayout();
         base.SuspendLayout();
-        this.SourceCaption.AutoSize = true;
-        this.SourceCaption.Location = new Point(3, 5);
-        this.SourceCaption.Name = StringTable.Get(-1748547068);
-        this.SourceCaption.Size = new Size(39, 13);
-        this.SourceCaption.TabIndex = 1;
-        this.SourceCaption.Text = StringTable.Get(-1748556268);
-        this.ProtocolCaption.AutoSize = true;
-        this.ProtocolCaption.Location = new Point(3, 18);
-        this.ProtocolCaption.Name = StringTable.Get(-1748548965);
-        this.ProtocolCaption.Size = new Size(44, 13);
-        this.ProtocolCaption.TabIndex = 2;
-        this.ProtocolCaption.Text = StringTable.Get(-1748556185);
-        this.PortCaption.AutoSize = true;
-        this.PortCaption.Location = new Point(3, 31);
-        this.PortCaption.Name = StringTable.Get(-1748556170);
-        this.PortCaption.Size = new Size(61, 13);
-        this.PortCaption.TabIndex = 3;
-        this.PortCaption.Text = StringTable.Get(-1748556165);
+        this.ClientCaption.AutoSize = true;
+        this.ClientCaption.Location = new Point(3, 5);
+        this.ClientCaption.Name = StringTable.Get(-1748547068);
+        this.ClientCaption.Size = new Size(39, 13);
+        this.ClientCaption.TabIndex = 1;
+        this.ClientCaption.Text = StringTable.Get(-1748556268);
+        this.ServerCaption.AutoSize = true;
+        this.ServerCaption.Location = new Point(3, 18);
+        this.ServerCaption.Name = StringTable.Get(-1748548965);
+        this.ServerCaption.Size = new Size(44, 13);
+        this.ServerCaption.TabIndex = 2;
+        this.ServerCaption.Text = StringTable.Get(-1748556185);
+        this.StartTimeCaption.AutoSize = true;
+        this.StartTimeCaption.Location = new Point(3, 31);
+        this.StartTimeCaption.Name = StringTable.Get(-1748556170);
+        this.StartTimeCaption.Size = new Size(61, 13);
+        this.StartTimeCaption.TabIndex = 3;
+        this.StartTimeCaption.Text = StringTable.Get(-1748556165);
+        this.TotalBytesCaption.AutoSize = true;
+        this.TotalBytesCaption.Location = new Point(3, 70);
+        this.TotalBytesCaption.Name = StringTable.Get(-1748556202);
+        this.TotalBytesCaption.Size = new Size(47, 13);
+        this.TotalBytesCaption.TabIndex = 4;
+        this.TotalBytesCaption.Text = StringTable.Get(-1748556197);
         this.DurationCaption.AutoSize = true;
-        this.DurationCaption.Location = new Point(3, 70);
-        this.DurationCaption.Name = StringTable.Get(-1748556202);
-        this.DurationCaption.Size = new Size(47, 13);
-        this.DurationCaption.TabIndex = 4;
-        this.DurationCaption.Text = StringTable.Get(-1748556197);
-        this.AddressCaption.AutoSize = true;
-        this.AddressCaption.Location = new Point(3, 57);
-        this.AddressCaption.Name = StringTable.Get(-1748551254);
-        this.AddressCaption.Size = new Size(53, 13);
-        this.AddressCaption.TabIndex = 5;
-        this.AddressCaption.Text = StringTable.Get(-1748551233);
+        this.DurationCaption.Location = new Point(3, 57);
+        this.DurationCaption.Name = StringTable.Get(-1748551254);
+        this.DurationCaption.Size = new Size(53, 13);
+        this.DurationCaption.TabIndex = 5;
+        this.DurationCaption.Text = StringTable.Get(-1748551233);
         this.LocalAddressLabel.AutoSize = true;
         this.LocalAddressLabel.Location = new Point(70, 4);
         this.LocalAddressLabel.Name = StringTable.Get(-1748551284);
@@ -661,24 +661,24 @@ public sealed partial class FlowTranscriptForm : Form
         this.RemoteAddressLabel.Size = new Size(35, 13);
         this.RemoteAddressLabel.TabIndex = 7;
         this.RemoteAddressLabel.Text = StringTable.Get(-1748551270);
-        this.LocalPortLabel.AutoSize = true;
-        this.LocalPortLabel.Location = new Point(70, 30);
-        this.LocalPortLabel.Name = StringTable.Get(-1748551171);
-        this.LocalPortLabel.Size = new Size(35, 13);
-        this.LocalPortLabel.TabIndex = 8;
-        this.LocalPortLabel.Text = StringTable.Get(-1748551270);
-        this.RemotePortLabel.AutoSize = true;
-        this.RemotePortLabel.Location = new Point(70, 56);
-        this.RemotePortLabel.Name = StringTable.Get(-1748551222);
-        this.RemotePortLabel.Size = new Size(35, 13);
-        this.RemotePortLabel.TabIndex = 9;
-        this.RemotePortLabel.Text = StringTable.Get(-1748551270);
-        this.DurationValueLabel.AutoSize = true;
-        this.DurationValueLabel.Location = new Point(70, 69);
-        this.DurationValueLabel.Name = StringTable.Get(-1748551386);
-        this.DurationValueLabel.Size = new Size(35, 13);
-        this.DurationValueLabel.TabIndex = 10;
-        this.DurationValueLabel.Text = StringTable.Get(-1748551270);
+        this.StartTimeLabel.AutoSize = true;
+        this.StartTimeLabel.Location = new Point(70, 30);
+        this.StartTimeLabel.Name = StringTable.Get(-1748551171);
+        this.StartTimeLabel.Size = new Size(35, 13);
+        this.StartTimeLabel.TabIndex = 8;
+        this.StartTimeLabel.Text = StringTable.Get(-1748551270);
+        this.DurationLabel.AutoSize = true;
+        this.DurationLabel.Location = new Point(70, 56);
+        this.DurationLabel.Name = StringTable.Get(-1748551222);
+        this.DurationLabel.Size = new Size(35, 13);
+        this.DurationLabel.TabIndex = 9;
+        this.DurationLabel.Text = StringTable.Get(-1748551270);
+        this.TotalBytesLabel.AutoSize = true;
+        this.TotalBytesLabel.Location = new Point(70, 69);
+        this.TotalBytesLabel.Name = StringTable.Get(-1748551386);
+        this.TotalBytesLabel.Size = new Size(35, 13);
+        this.TotalBytesLabel.TabIndex = 10;
+        this.TotalBytesLabel.Text = StringTable.Get(-1748551270);
         this.EncodingBox.DropDownStyle = ComboBoxStyle.DropDownList;
         this.EncodingBox.FormattingEnabled = true;
         this.EncodingBox.Location = new Point(252, 99);
@@ -716,12 +716,12 @@ public sealed partial class FlowTranscriptForm : Form
         this.LimitCaption.Size = new Size(78, 13);
         this.LimitCaption.TabIndex = 14;
         this.LimitCaption.Text = StringTable.Get(-1748551356);
-        this.BytesCaption.AutoSize = true;
-        this.BytesCaption.Location = new Point(3, 83);
-        this.BytesCaption.Name = StringTable.Get(-1748551343);
-        this.BytesCaption.Size = new Size(52, 13);
-        this.BytesCaption.TabIndex = 15;
-        this.BytesCaption.Text = StringTable.Get(-1748551518);
+        this.IdentificationCaption.AutoSize = true;
+        this.IdentificationCaption.Location = new Point(3, 83);
+        this.IdentificationCaption.Name = StringTable.Get(-1748551343);
+        this.IdentificationCaption.Size = new Size(52, 13);
+        this.IdentificationCaption.TabIndex = 15;
+        this.IdentificationCaption.Text = StringTable.Get(-1748551518);
         this.IdentificationLabel.AutoSize = true;
         this.IdentificationLabel.Location = new Point(70, 82);
         this.IdentificationLabel.Name = StringTable.Get(-1748551501);
@@ -741,18 +741,18 @@ public sealed partial class FlowTranscriptForm : Form
         this.DragImage.MouseDown += this.OnImageMouseDown;
         this.DragImage.MouseEnter += this.OnImageMouseEnter;
         this.DragImage.MouseLeave += this.OnImageMouseLeave;
-        this.BytesValueCaption.AutoSize = true;
-        this.BytesValueCaption.Location = new Point(3, 44);
-        this.BytesValueCaption.Name = StringTable.Get(-1748551536);
-        this.BytesValueCaption.Size = new Size(58, 13);
-        this.BytesValueCaption.TabIndex = 20;
-        this.BytesValueCaption.Text = StringTable.Get(-1748551454);
-        this.ByteCountLabel.AutoSize = true;
-        this.ByteCountLabel.Location = new Point(70, 43);
-        this.ByteCountLabel.Name = StringTable.Get(-1748551437);
-        this.ByteCountLabel.Size = new Size(35, 13);
-        this.ByteCountLabel.TabIndex = 21;
-        this.ByteCountLabel.Text = StringTable.Get(-1748551270);
+        this.EndTimeCaption.AutoSize = true;
+        this.EndTimeCaption.Location = new Point(3, 44);
+        this.EndTimeCaption.Name = StringTable.Get(-1748551536);
+        this.EndTimeCaption.Size = new Size(58, 13);
+        this.EndTimeCaption.TabIndex = 20;
+        this.EndTimeCaption.Text = StringTable.Get(-1748551454);
+        this.EndTimeLabel.AutoSize = true;
+        this.EndTimeLabel.Location = new Point(70, 43);
+        this.EndTimeLabel.Name = StringTable.Get(-1748551437);
+        this.EndTimeLabel.Size = new Size(35, 13);
+        this.EndTimeLabel.TabIndex = 21;
+        this.EndTimeLabel.Text = StringTable.Get(-1748551270);
         this.FontSizeBox.Location = new Point(452, 100);
         this.FontSizeBox.Maximum = new decimal(new int[] {
             18,
@@ -794,26 +794,26 @@ public sealed partial class FlowTranscriptForm : Form
         this.HeaderPanel.Controls.Add(this.ServerExportButton);
         this.HeaderPanel.Controls.Add(this.ClientExportButton);
         this.HeaderPanel.Controls.Add(this.FontSizeBox);
-        this.HeaderPanel.Controls.Add(this.BytesValueCaption);
+        this.HeaderPanel.Controls.Add(this.EndTimeCaption);
         this.HeaderPanel.Controls.Add(this.FontSizeCaption);
-        this.HeaderPanel.Controls.Add(this.SourceCaption);
+        this.HeaderPanel.Controls.Add(this.ClientCaption);
         this.HeaderPanel.Controls.Add(this.LimitCaption);
         this.HeaderPanel.Controls.Add(this.LimitBox);
         this.HeaderPanel.Controls.Add(this.DragImage);
         this.HeaderPanel.Controls.Add(this.EncodingCaption);
-        this.HeaderPanel.Controls.Add(this.ByteCountLabel);
+        this.HeaderPanel.Controls.Add(this.EndTimeLabel);
         this.HeaderPanel.Controls.Add(this.EncodingBox);
-        this.HeaderPanel.Controls.Add(this.RemotePortLabel);
-        this.HeaderPanel.Controls.Add(this.DurationValueLabel);
-        this.HeaderPanel.Controls.Add(this.LocalPortLabel);
-        this.HeaderPanel.Controls.Add(this.ProtocolCaption);
+        this.HeaderPanel.Controls.Add(this.DurationLabel);
+        this.HeaderPanel.Controls.Add(this.TotalBytesLabel);
+        this.HeaderPanel.Controls.Add(this.StartTimeLabel);
+        this.HeaderPanel.Controls.Add(this.ServerCaption);
         this.HeaderPanel.Controls.Add(this.RemoteAddressLabel);
         this.HeaderPanel.Controls.Add(this.LocalAddressLabel);
-        this.HeaderPanel.Controls.Add(this.AddressCaption);
-        this.HeaderPanel.Controls.Add(this.IdentificationLabel);
         this.HeaderPanel.Controls.Add(this.DurationCaption);
-        this.HeaderPanel.Controls.Add(this.PortCaption);
-        this.HeaderPanel.Controls.Add(this.BytesCaption);
+        this.HeaderPanel.Controls.Add(this.IdentificationLabel);
+        this.HeaderPanel.Controls.Add(this.TotalBytesCaption);
+        this.HeaderPanel.Controls.Add(this.StartTimeCaption);
+        this.HeaderPanel.Controls.Add(this.IdentificationCaption);
         this.HeaderPanel.Dock = DockStyle.Top;
         this.HeaderPanel.Location = new Point(0, 0);
         this.HeaderPanel.Margin = new Padding(2);
