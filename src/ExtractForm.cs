@@ -63,23 +63,23 @@ public sealed class ExtractForm : Form
 		return outputPathTextBox.Text;
 	}
 
-	internal void SetInputPath(string @as)
+	internal void SetInputPath(string path)
 	{
-		if (@as != null && @as.Length > 0)
+		if (path != null && path.Length > 0)
 		{
-			FileInfo by = new FileInfo(@as);
-			if (by.Exists)
+			FileInfo file = new FileInfo(path);
+			if (file.Exists)
 			{
-				inputPathTextBox.Text = by.FullName;
+				inputPathTextBox.Text = file.FullName;
 				if (outputPathTextBox.Text == null || outputPathTextBox.Text.Length == 0)
 				{
-					outputPathTextBox.Text = Path.GetTempPath() + by.Name + StringTable.aun(-1748549165);
+					outputPathTextBox.Text = Path.GetTempPath() + file.Name + StringTable.aun(-1748549165);
 				}
 			}
 		}
 	}
 
-	private void BrowseInputButton_Click(object @as, EventArgs by)
+	private void BrowseInputButton_Click(object sender, EventArgs e)
 	{
 		if (openFileDialog.ShowDialog() == DialogResult.OK)
 		{
@@ -87,43 +87,43 @@ public sealed class ExtractForm : Form
 		}
 	}
 
-	private void ExtractButton_Click(object @as, EventArgs by)
+	private void ExtractButton_Click(object sender, EventArgs e)
 	{
 		browseInputButton.Enabled = false;
 		browseOutputButton.Enabled = false;
 		extractButton.Enabled = false;
 		optionsGroupBox.Enabled = false;
-		BackgroundWorker @do = new BackgroundWorker();
-		@do.DoWork += Worker_DoWork;
-		@do.RunWorkerCompleted += Worker_RunWorkerCompleted;
-		@do.RunWorkerAsync();
+		BackgroundWorker worker = new BackgroundWorker();
+		worker.DoWork += Worker_DoWork;
+		worker.RunWorkerCompleted += Worker_RunWorkerCompleted;
+		worker.RunWorkerAsync();
 		elapsedStatusLabel.Tag = DateTime.Now;
-		Timer @if = new Timer();
-		@if.Tick += Timer_Tick;
-		@if.Interval = 200;
-		@if.Start();
+		Timer timer = new Timer();
+		timer.Tick += Timer_Tick;
+		timer.Interval = 200;
+		timer.Start();
 		FormClosed += delegate
 		{
-			@if.Dispose();
+			timer.Dispose();
 		};
 	}
 
-	private void Worker_RunWorkerCompleted(object @as, RunWorkerCompletedEventArgs by)
+	private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 	{
 		// A failed extraction (input not readable, output not writable) is told, and the dialog
 		// closes with its default result, as when nothing was done.
-		if (by.Error != null)
+		if (e.Error != null)
 		{
-			MessageBox.Show(by.Error.Message);
+			MessageBox.Show(e.Error.Message);
 			DialogResult = DialogResult.Abort;
 		}
 	}
 
-	private void Worker_DoWork(object @as, DoWorkEventArgs by)
+	private void Worker_DoWork(object sender, DoWorkEventArgs e)
 	{
 		exporter = new PcapExporter();
-		FileInfo @do = new FileInfo(exporter.WritePcap(inputPathTextBox.Text, outputPathTextBox.Text, !firstTypeOptionCheckBox.Checked, firstTypeCheckBox.Checked, secondTypeCheckBox.Checked, extraOptionCheckBox.Checked, secondTypeOptionCheckBox.Checked));
-		if (@do.Exists && @do.Length > 88)
+		FileInfo output = new FileInfo(exporter.WritePcap(inputPathTextBox.Text, outputPathTextBox.Text, !firstTypeOptionCheckBox.Checked, firstTypeCheckBox.Checked, secondTypeCheckBox.Checked, extraOptionCheckBox.Checked, secondTypeOptionCheckBox.Checked));
+		if (output.Exists && output.Length > 88)
 		{
 			if (openAfterCheckBox.Checked)
 			{
@@ -140,21 +140,21 @@ public sealed class ExtractForm : Form
 		}
 	}
 
-	private void Timer_Tick(object @as, EventArgs by)
+	private void Timer_Tick(object sender, EventArgs e)
 	{
 		if (exporter == null)
 		{
 			return;
 		}
 		framesStatusLabel.Text = StringTable.aun(-1748549339) + exporter.writtenFrames;
-		DateTime @do = (DateTime)elapsedStatusLabel.Tag;
-		DateTime @if = DateTime.Now;
-		TimeSpan @in = @if.Subtract(@do);
-		elapsedStatusLabel.Text = StringTable.aun(-1748549316) + @in.ToString(StringTable.aun(-1748539905));
-		if (exporter.byteOffset > 0 && @in.TotalSeconds > 3.0)
+		DateTime started = (DateTime)elapsedStatusLabel.Tag;
+		DateTime now = DateTime.Now;
+		TimeSpan elapsed = now.Subtract(started);
+		elapsedStatusLabel.Text = StringTable.aun(-1748549316) + elapsed.ToString(StringTable.aun(-1748539905));
+		if (exporter.byteOffset > 0 && elapsed.TotalSeconds > 3.0)
 		{
-			double ip = (double)exporter.byteOffset / @in.TotalSeconds / 1024.0 / 1024.0;
-			speedStatusLabel.Text = StringTable.aun(-1748549356) + ip.ToString(StringTable.aun(-1748549275)) + StringTable.aun(-1748549267);
+			double speed = exporter.byteOffset / elapsed.TotalSeconds / 1024.0 / 1024.0;
+			speedStatusLabel.Text = StringTable.aun(-1748549356) + speed.ToString(StringTable.aun(-1748549275)) + StringTable.aun(-1748549267);
 		}
 		if (progressBar.Value >= exporter.totalFrames)
 		{
@@ -180,13 +180,13 @@ public sealed class ExtractForm : Form
 		}
 	}
 
-	private void BrowseOutputButton_Click(object @as, EventArgs by)
+	private void BrowseOutputButton_Click(object sender, EventArgs e)
 	{
 		if (!string.IsNullOrEmpty(outputPathTextBox.Text))
 		{
-			FileInfo @do = new FileInfo(outputPathTextBox.Text);
-			saveFileDialog.InitialDirectory = @do.DirectoryName;
-			saveFileDialog.FileName = @do.Name;
+			FileInfo output = new FileInfo(outputPathTextBox.Text);
+			saveFileDialog.InitialDirectory = output.DirectoryName;
+			saveFileDialog.FileName = output.Name;
 		}
 		if (saveFileDialog.ShowDialog() == DialogResult.OK)
 		{
@@ -194,30 +194,30 @@ public sealed class ExtractForm : Form
 		}
 	}
 
-	private void SecondTypeCheckBox_CheckedChanged(object @as, EventArgs by)
+	private void SecondTypeCheckBox_CheckedChanged(object sender, EventArgs e)
 	{
 		secondTypeOptionCheckBox.Enabled = secondTypeCheckBox.Checked;
 		extractButton.Enabled = firstTypeCheckBox.Checked || secondTypeCheckBox.Checked;
 	}
 
-	private void FirstTypeCheckBox_CheckedChanged(object @as, EventArgs by)
+	private void FirstTypeCheckBox_CheckedChanged(object sender, EventArgs e)
 	{
 		firstTypeOptionCheckBox.Enabled = firstTypeCheckBox.Checked;
 		extractButton.Enabled = firstTypeCheckBox.Checked || secondTypeCheckBox.Checked;
 	}
 
-	protected override void Dispose(bool @as)
+	protected override void Dispose(bool disposing)
 	{
-		if (@as && components != null)
+		if (disposing && components != null)
 		{
 			components.Dispose();
 		}
-		base.Dispose(@as);
+		base.Dispose(disposing);
 	}
 
 	private void InitializeComponent()
 	{
-		System.ComponentModel.ComponentResourceManager @as = new System.ComponentModel.ComponentResourceManager(typeof(ExtractForm));
+		System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ExtractForm));
 		openFileDialog = new System.Windows.Forms.OpenFileDialog();
 		saveFileDialog = new System.Windows.Forms.SaveFileDialog();
 		browseInputButton = new System.Windows.Forms.Button();
@@ -400,7 +400,7 @@ public sealed class ExtractForm : Form
 		base.Controls.Add(inputLabel);
 		base.Controls.Add(inputPathTextBox);
 		base.Controls.Add(browseInputButton);
-		base.Icon = (System.Drawing.Icon)@as.GetObject(StringTable.aun(-1748549210));
+		base.Icon = (System.Drawing.Icon)resources.GetObject(StringTable.aun(-1748549210));
 		base.MaximizeBox = false;
 		base.MaximumSize = new System.Drawing.Size(2000, 404);
 		base.MinimizeBox = false;
