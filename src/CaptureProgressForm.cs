@@ -58,7 +58,7 @@ public sealed partial class CaptureProgressForm : Form
     context.Source.StartDispatchTasks(isLive, this._options.GetTcpTimeout(), this._options.GetTimeout(), this._options.IdentifyProtocols, connections, sources, overlapDict, 10000);
     // Progress reported by the dispatcher takes precedence over the reader once this is set.
     this.ProgressProvider = new Func<int>(context.Source.GetProgressPercent);
-    context.Source.AddCompletedHandler(new EventHandler(context.ctv));
+    context.Source.AddCompletedHandler(new EventHandler(context.OnDispatcherCompleted));
     return context.Source.Transform((IEnumerable<PacketRecord>)null);
   }
 
@@ -242,7 +242,7 @@ public sealed partial class CaptureProgressForm : Form
       {
         if (this.progressBar1.InvokeRequired)
         {
-          this.progressBar1.Invoke(new Action(update.cty));
+          this.progressBar1.Invoke(new Action(update.Apply));
         }
         else
         {
@@ -379,7 +379,7 @@ public sealed partial class CaptureProgressForm : Form
     /// <summary>
     /// When the dispatcher is done, the run's time, bytes and files are reported.
     /// </summary>
-    public void ctv(object sender, EventArgs e)
+    public void OnDispatcherCompleted(object sender, EventArgs e)
     {
       this.Timer.Stop();
       this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFlows());
@@ -391,7 +391,7 @@ public sealed partial class CaptureProgressForm : Form
     public CaptureProgressForm Owner;
     public int Value;
 
-    public void cty()
+    public void Apply()
     {
       this.Owner.UpdateProgressBar(this.Value);
     }
