@@ -579,7 +579,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     }
 
 
-    private void OnMatchAnyChecked(
+    private void OnMatchAllChecked(
         object sender,
         System.EventArgs e) {
         // This clears one radio when both end up checked, leaving a single match mode.
@@ -589,7 +589,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     }
 
 
-    private void OnMatchAllChecked(
+    private void OnMatchAnyChecked(
         object sender,
         System.EventArgs e) {
         if (this.matchAnyRadio.Checked && this.matchAllRadio.Checked) {
@@ -846,7 +846,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         this.matchAnyRadio.TabIndex = 12;
         this.matchAnyRadio.Text = StringTable.aun((-1748541500));
         this.matchAnyRadio.UseVisualStyleBackColor = true;
-        this.matchAnyRadio.CheckedChanged += new System.EventHandler(this.OnMatchAllChecked);
+        this.matchAnyRadio.CheckedChanged += new System.EventHandler(this.OnMatchAnyChecked);
 
         // matchAllRadio
         this.matchAllRadio.AutoSize = true;
@@ -858,7 +858,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         this.matchAllRadio.TabStop = true;
         this.matchAllRadio.Text = StringTable.aun((-1748541694));
         this.matchAllRadio.UseVisualStyleBackColor = true;
-        this.matchAllRadio.CheckedChanged += new System.EventHandler(this.OnMatchAnyChecked);
+        this.matchAllRadio.CheckedChanged += new System.EventHandler(this.OnMatchAllChecked);
 
         // matchGroup
         this.matchGroup.Controls.Add(this.matchAnyRadio);
