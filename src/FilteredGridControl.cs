@@ -432,8 +432,8 @@ public sealed partial class FilteredGridControl : UserControl
 
     public void ApplyFilter(bool rebuild)
     {
-        int num1;
-        int num2;
+        int row;
+        int lastRow;
         FilterJob job;
         // A fresh context per call ties PrepareView and ShowResult to this pass; Rebuild records
         // whether the caller asked for a rebuild of the view.
@@ -468,31 +468,28 @@ public sealed partial class FilteredGridControl : UserControl
                 // Clone copies only the schema, so the result starts empty and ImportRow fills it
                 // with copies of the chosen rows.
                 job.ResultTable = m_Data.Clone();
-                num2 = m_Data.Rows.Count - 1;
+                lastRow = m_Data.Rows.Count - 1;
                 // Hidden rows are looked up by row position here, while ExcludeSelectedRows and
                 // CountMatchingRows store the value of column 0, so the two agree only when column
                 // 0 holds each row's position.
-                for (num1 = 0; num1 <= num2; num1++)
+                for (row = 0; row <= lastRow; row++)
                 {
-                    if (!m_HiddenRows.Contains(num1))
+                    if (!m_HiddenRows.Contains(row))
                     {
-                        int num3 = job.Examined;
-                        job.Examined = num3 + 1;
+                        job.Examined++;
                         // Counters: Examined counts rows not hidden, Matched those passing the
                         // flow filter, Imported those also passing the highlight filter; so
                         // Imported <= Matched <= Examined.
-                        if (m_FilterDetail(m_Filter, m_Data, num1))
+                        if (m_FilterDetail(m_Filter, m_Data, row))
                         {
-                            num3 = job.Matched;
-                            job.Matched = num3 + 1;
+                            job.Matched++;
                             try
                             {
                                 // A null highlight filter lets every matched row through.
-                                if (m_AutoHiliteFilter == null || m_AutoHiliteFilter.Matches(m_Data.Rows[num1]))
+                                if (m_AutoHiliteFilter == null || m_AutoHiliteFilter.Matches(m_Data.Rows[row]))
                                 {
-                                    num3 = job.Imported;
-                                    job.Imported = num3 + 1;
-                                    job.ResultTable.ImportRow(m_Data.Rows[num1]);
+                                    job.Imported++;
+                                    job.ResultTable.ImportRow(m_Data.Rows[row]);
                                 }
                             }
                             catch (Exception)
@@ -529,8 +526,8 @@ public sealed partial class FilteredGridControl : UserControl
         {
             // The value in column 0 of the bound row is what gets hidden, so it must be an int;
             // any other type makes this cast throw.
-            int num = (int)((DataRowView)((DataGridViewRow)item).DataBoundItem).Row.ItemArray[0];
-            m_HiddenRows.Add(num);
+            int id = (int)((DataRowView)((DataGridViewRow)item).DataBoundItem).Row.ItemArray[0];
+            m_HiddenRows.Add(id);
         }
         // Every change to the hidden set re-runs the filter so the grid never shows a stale view.
         ApplyFilter(true);
@@ -542,20 +539,20 @@ public sealed partial class FilteredGridControl : UserControl
     /// </summary>
     internal void InvertExclusions(object sender, EventArgs e)
     {
-        int num2;
+        int row;
         if (m_Viewer != null)
         {
             m_Viewer.ClearSelection();
             HashSet<int> hashset = new HashSet<int>();
-            int num1 = m_Data.Rows.Count - 1;
-            num2 = 0;
-            while (num2 <= num1)
+            int lastRow = m_Data.Rows.Count - 1;
+            row = 0;
+            while (row <= lastRow)
             {
-                if (!m_HiddenRows.Contains(num2))
+                if (!m_HiddenRows.Contains(row))
                 {
-                    hashset.Add(num2);
+                    hashset.Add(row);
                 }
-                num2 = num2 + 1;
+                row = row + 1;
             }
             m_HiddenRows = hashset;
             // All three progress bars flip layout together so they keep a shared visual state
@@ -597,7 +594,7 @@ public sealed partial class FilteredGridControl : UserControl
         if (e.KeyCode == Keys.Delete)
         {
             // Delete on the grid acts like the exclude button.
-            ExcludeSelectedRows(sender, (EventArgs)e);
+            ExcludeSelectedRows(sender, e);
         }
     }
 
@@ -625,14 +622,14 @@ public sealed partial class FilteredGridControl : UserControl
     {
         if (e.KeyCode == Keys.Return)
         {
-            filterSetAction(sender, (EventArgs)e);
+            filterSetAction(sender, e);
             // SuppressKeyPress stops the Return key from reaching the combo box after the filter
             // is applied.
             e.SuppressKeyPress = true;
         }
         else if (e.KeyCode == Keys.Escape)
         {
-            filterClearAction(sender, (EventArgs)e);
+            filterClearAction(sender, e);
         }
     }
 
@@ -822,28 +819,28 @@ public sealed partial class FilteredGridControl : UserControl
     /// </summary>
     internal int CountMatchingRows(MainForm.FlowFilter rowFilter, bool reset)
     {
-        int num2;
+        int matching;
         if (reset)
         {
             m_HiddenRows.Clear();
             filterClearCoreAction();
             hiliteClearCoreAction();
         }
-        num2 = 0;
+        matching = 0;
         foreach (DataRow row in m_Data.Rows)
         {
-            int num1 = (int)row.ItemArray[0];
-            if (rowFilter(num1))
+            int id = (int)row.ItemArray[0];
+            if (rowFilter(id))
             {
-                num2 = num2 + 1;
+                matching = matching + 1;
             }
-            else if (!m_HiddenRows.Contains(num1))
+            else if (!m_HiddenRows.Contains(id))
             {
-                m_HiddenRows.Add(num1);
+                m_HiddenRows.Add(id);
             }
         }
         ApplyFilter(true);
-        return num2;
+        return matching;
     }
 
     private void FilterCombo_DropDown(object sender, EventArgs e)
@@ -904,35 +901,35 @@ public sealed partial class FilteredGridControl : UserControl
         ToolStrip toolStrip = cbar.GetCurrentParent();
         // The strip width is capped by the parent's width minus the strip's margins, so the box
         // does not grow past the visible area.
-        int num = Math.Min(toolStrip.Width, toolStrip.Parent.Width - toolStrip.Margin.Horizontal) + cbar.Width - reservedWidth;
+        int width = Math.Min(toolStrip.Width, toolStrip.Parent.Width - toolStrip.Margin.Horizontal) + cbar.Width - reservedWidth;
         foreach (ToolStripItem current in toolStrip.Items)
         {
-            num = num - current.Width;
-            num = num - current.Margin.Horizontal;
+            width = width - current.Width;
+            width = width - current.Margin.Horizontal;
         }
-        if (num < minItemWidth)
+        if (width < minItemWidth)
         {
-            num = minItemWidth;
+            width = minItemWidth;
         }
         if (!string.IsNullOrEmpty(cbar.Text))
         {
             Graphics graphics = CreateGraphics();
             try
             {
-                float num2 = graphics.MeasureString(cbar.Text, cbar.Font).Width;
-                if ((float)num < num2)
+                float textWidth = graphics.MeasureString(cbar.Text, cbar.Font).Width;
+                if (width < textWidth)
                 {
-                    num = (int)Math.Ceiling(num2);
+                    width = (int)Math.Ceiling(textWidth);
                 }
             }
             finally
             {
-                ((IDisposable)graphics)?.Dispose();
+                graphics.Dispose();
             }
         }
-        if (cbar.Width != num)
+        if (cbar.Width != width)
         {
-            cbar.Size = new Size(num, cbar.Height);
+            cbar.Size = new Size(width, cbar.Height);
         }
     }
 
