@@ -14,12 +14,12 @@ internal sealed class InputDialog : Form
     private TextBox valueBox;
     public Button ActionButton;
 
-    public InputDialog(IndexToText @ff, String @winTitle, String @initVal, Boolean @getOnly)
+    public InputDialog(IndexToText @provider, String @winTitle, String @initVal, Boolean @getOnly)
     {
         InitializeComponent();
         this.Text = @winTitle;
         ActionButton.Text = "Apply changes to " + @winTitle + " Filter";
-        textProvider = @ff;
+        textProvider = @provider;
         valueBox.Text = @initVal;
         HandleIndexChanged(indexInput, new EventArgs());
         valueLabel.Visible = @getOnly;
@@ -39,7 +39,7 @@ internal sealed class InputDialog : Form
 
     private void HandleKeyPress(object @sender, KeyPressEventArgs @e) => ResourceLoader.OpenStore().InvokeAction(ResourceLoader.GetResourceStream(), "&.oOV'JU@>", new object[] { this, @sender, @e });
         
-    public Action BuildAction(Func<String, String> @ff) => (Action)ResourceLoader.OpenStore().InvokeFunction(ResourceLoader.GetResourceStream(),"T<d=!Zw1B{8e\"0Bp*86\u0060Bs y;\u0062({",new Object[]{this,@ff});
+    public Action BuildAction(Func<String, String> @handler) => (Action)ResourceLoader.OpenStore().InvokeFunction(ResourceLoader.GetResourceStream(),"T<d=!Zw1B{8e\"0Bp*86\u0060Bs y;\u0062({",new Object[]{this,@handler});
 
     protected override void Dispose(Boolean @disposing) => ResourceLoader.OpenStore().InvokeAction(ResourceLoader.GetResourceStream(), "&.oO9'K$XB", new object[] { this, @disposing });
 
