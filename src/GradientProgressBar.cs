@@ -22,7 +22,7 @@ public sealed class GradientProgressBar : ToolStripProgressBar
 	{
 		// Each channel is scaled by 1.5 and capped at 255; for example, 122 becomes 183 and 200
 		// becomes 255.
-		return Color.FromArgb((int)System.Math.Min(255.0, (double)(int)base.ProgressBar.ForeColor.R * 1.5), (int)System.Math.Min(255.0, (double)(int)base.ProgressBar.ForeColor.G * 1.5), (int)System.Math.Min(255.0, (double)(int)base.ProgressBar.ForeColor.B * 1.5));
+		return Color.FromArgb((int)System.Math.Min(255.0, base.ProgressBar.ForeColor.R * 1.5), (int)System.Math.Min(255.0, base.ProgressBar.ForeColor.G * 1.5), (int)System.Math.Min(255.0, base.ProgressBar.ForeColor.B * 1.5));
 	}
 
 	private void OnProgressBarPaint(object sender, PaintEventArgs e)
@@ -39,7 +39,7 @@ public sealed class GradientProgressBar : ToolStripProgressBar
 			rect.Inflate(new Size(-2, -2));
 			// The fill width is in proportion to Value over Maximum; 50 of 100 on a 96-pixel inner
 			// width gives 48.
-			rect.Width = (int)((double)rect.Width * ((double)Value / (double)Maximum));
+			rect.Width = (int)(rect.Width * ((double)Value / Maximum));
 			if (rect.Width == 0)
 			{
 				// A width of zero would make the gradient brush throw, so at least one pixel is

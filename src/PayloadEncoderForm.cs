@@ -318,7 +318,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                 var ranges = new System.Collections.Generic.SortedList<long, long>();
                 // Each file is read as one range, from the start value the file returns to the end
                 // of the file.
-                ranges.Add((long) file.GetDataOffset(), long.MaxValue);
+                ranges.Add(file.GetDataOffset(), long.MaxValue);
                 System.Threading.Tasks.Parallel.ForEach(
                         file.ReadChunks(ranges, 100),
                         delegate (System.Collections.Generic.List<CaptureRecord> records, System.Threading.Tasks.ParallelLoopState loop) {
