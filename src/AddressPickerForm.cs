@@ -13,7 +13,7 @@ internal sealed class AddressPickerForm : Form
 {
     private TextBox addressBox = new TextBox { Dock = DockStyle.Top };
 
-    private string outputPath;
+    private string capturePath;
 
     private IdleStreamGuard engine;
 
@@ -45,13 +45,13 @@ internal sealed class AddressPickerForm : Form
     }
 
     /// <summary>
-    /// An existing file becomes the output path; anything else is taken as host:port.
+    /// An existing file becomes the capture path; anything else is taken as host:port.
     /// </summary>
     internal void Open(string address)
     {
         if (System.IO.File.Exists(address))
         {
-            outputPath = address;
+            capturePath = address;
             return;
         }
         int colon = address.LastIndexOf(':');
@@ -60,9 +60,9 @@ internal sealed class AddressPickerForm : Form
         engine.WithReadStream(s => flows = (List<FlowUtils.BasicFlow>)new XmlSerializer(typeof(List<FlowUtils.BasicFlow>)).Deserialize(s));
     }
 
-    public string GetOutputPath()
+    public string GetCapturePath()
     {
-        return outputPath;
+        return capturePath;
     }
 
     public IdleStreamGuard GetEngine()

@@ -354,11 +354,11 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         {
             if (picker.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                if (picker.GetOutputPath() != null && picker.GetOutputPath().Length > 0)
+                if (picker.GetCapturePath() != null && picker.GetCapturePath().Length > 0)
                 {
                     StartAnalysis(new string[]
                     {
-                        picker.GetOutputPath()
+                        picker.GetCapturePath()
                     });
                 }
                 else if (picker.GetEngine() != null)
