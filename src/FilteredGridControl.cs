@@ -665,23 +665,23 @@ public sealed partial class FilteredGridControl : UserControl
     /// </summary>
     internal bool TryApplyFilter(string filter, bool combine, bool apply)
     {
-        string flaggedText;
+        string filterText;
         if (combine)
         {
             // With combine, "a" joined with "b" gives "(a) and (b)".
-            flaggedText = "(" + tscFilterCombo.Text + ") and (" + filter + ")";
+            filterText = "(" + tscFilterCombo.Text + ") and (" + filter + ")";
         }
         else
         {
-            flaggedText = filter;
+            filterText = filter;
         }
-        if (FlowFilter.IsValidFilter(flaggedText))
+        if (FlowFilter.IsValidFilter(filterText))
         {
             // Events are paused while the text is set so the combo's change handlers do not apply
             // the filter a second time; the flag is set back only when IsValidFilter succeeds and
             // no call throws.
             m_filterEvents = false;
-            tscFilterCombo.Text = flaggedText;
+            tscFilterCombo.Text = filterText;
             if (apply)
             {
                 parseFilterText();
@@ -760,16 +760,16 @@ public sealed partial class FilteredGridControl : UserControl
         }
         else
         {
-            string itemsAsString;
+            string normalized;
             if (tscAutoKind.SelectedItem.Equals("Regex"))
             {
                 // After normalising, a changed text is written back and parsed again, so the
                 // history only stores normalised patterns; the recursion ends once Normalize
                 // returns the text unchanged.
-                itemsAsString = ColumnFilter.Normalize(columnFilter.Text);
-                if (tscAutoHilite.Text != itemsAsString)
+                normalized = ColumnFilter.Normalize(columnFilter.Text);
+                if (tscAutoHilite.Text != normalized)
                 {
-                    tscAutoHilite.Text = itemsAsString;
+                    tscAutoHilite.Text = normalized;
                     parseHiliteText();
                     return;
                 }
