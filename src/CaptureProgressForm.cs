@@ -66,7 +66,7 @@ public sealed partial class CaptureProgressForm : Form
   {
     this._cfThread = cfThread;
 
-    DateTime st = DateTime.Now;
+    DateTime started = DateTime.Now;
     AppendLog(StringTable.aun(-1748543896));
     // Access to the analyzer's file list is locked because other threads may use it while the load
     // runs.
@@ -156,7 +156,7 @@ public sealed partial class CaptureProgressForm : Form
       long bytesParsed = this._cfThread.GetTotalLength();
       // Elapsed time is measured from the start of the method, so the file listing is included in
       // the throughput figures.
-      this.ConclusionWork(DateTime.Now.Subtract(st), bytesParsed, this._cfThread.GetFlows());
+      this.ConclusionWork(DateTime.Now.Subtract(started), bytesParsed, this._cfThread.GetFlows());
     }
     return ret;
   }
@@ -185,13 +185,13 @@ public sealed partial class CaptureProgressForm : Form
       // A zero elapsed time gives infinity here, not an exception.
       AppendLog(StringTable.aun(-1748555351) + bytesParsed.ToString() + StringTable.aun(-1748543901) + (bytesParsed / packetProcessingTime.TotalSeconds / 1024d / 1024d).ToString(StringTable.aun(-1748555336)) + StringTable.aun(-1748555392) + (bytesParsed * 8L / packetProcessingTime.TotalSeconds / 1024d / 1024d).ToString(StringTable.aun(-1748555336)) + StringTable.aun(-1748555374));
 
-      foreach (CaptureFile cpcapFile in captureFiles)
+      foreach (CaptureFile captureFile in captureFiles)
       {
-        foreach (KeyValuePair<long, long> overlap in cpcapFile.GetRanges())
+        foreach (KeyValuePair<long, long> range in captureFile.GetRanges())
         {
           // Each range is shown as its start and length, followed by its end, which is start plus
           // length.
-          AppendLog(StringTable.aun(-1748555291) + cpcapFile.GetFile().Name + StringTable.aun(-1748539589) + overlap.Key.ToString() + StringTable.aun(-1748555270) + overlap.Value.ToString() + StringTable.aun(-1748535132) + (overlap.Key + overlap.Value).ToString() + StringTable.aun(-1748540101));
+          AppendLog(StringTable.aun(-1748555291) + captureFile.GetFile().Name + StringTable.aun(-1748539589) + range.Key.ToString() + StringTable.aun(-1748555270) + range.Value.ToString() + StringTable.aun(-1748535132) + (range.Key + range.Value).ToString() + StringTable.aun(-1748540101));
         }
       }
     }
