@@ -340,24 +340,24 @@ public sealed partial class FlowTranscriptForm : Form
                                 {
                                     // The label column is padded to the width of the timestamp
                                     // plus two spaces, so rows with and without a timestamp align.
-                                    StringBuilder stringBuilder2 = new StringBuilder(value.PadRight(timeString.Length + 2, ' '));
+                                    StringBuilder rowBuilder = new StringBuilder(value.PadRight(timeString.Length + 2, ' '));
                                     // A row holds at most 16 bytes and never reads past the buffer
                                     // end or the clamped payload end.
                                     int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetPayload().Length - j), record.GetSequence() + payloadLength - j);
                                     for (int k = 0; k < rowLength; k++)
                                     {
-                                        stringBuilder2.Append(record.GetSession().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
+                                        rowBuilder.Append(record.GetSession().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
                                         if (k % 2 == 1)
                                         {
-                                            stringBuilder2.Append(' ');
+                                            rowBuilder.Append(' ');
                                         }
                                     }
                                     // Pads the hex column to a fixed width so the text column
                                     // lines up on a short last row. With 16 bytes: 32 hex digits +
                                     // 8 spaces + label width + 3.
-                                    stringBuilder2 = new StringBuilder(stringBuilder2.ToString().PadRight(bytesPerRow * 2 + bytesPerRow / 2 + timeString.Length + 3, ' '));
-                                    stringBuilder2.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), j, rowLength, false));
-                                    stringBuilder.AppendLine(stringBuilder2.ToString());
+                                    rowBuilder = new StringBuilder(rowBuilder.ToString().PadRight(bytesPerRow * 2 + bytesPerRow / 2 + timeString.Length + 3, ' '));
+                                    rowBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), j, rowLength, false));
+                                    stringBuilder.AppendLine(rowBuilder.ToString());
                                 }
                                 else
                                 {
