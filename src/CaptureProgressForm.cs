@@ -6,7 +6,7 @@ using FlowUtils;
 
 public sealed partial class CaptureProgressForm : Form
 {
-  private FlowAnalyzer _cfThread;
+  private FlowAnalyzer _analyzer;
   private bool _closing;
   private DateTime _lastUpdatedControls;
   /// <summary>
@@ -27,7 +27,7 @@ public sealed partial class CaptureProgressForm : Form
   {
     this._options = options;
 
-    this._cfThread = null;
+    this._analyzer = null;
     this.InitializeComponent();
 
     // The static flag keeps the checkbox choice from one form instance to the next.
@@ -44,7 +44,7 @@ public sealed partial class CaptureProgressForm : Form
 
   private void LoadCheckingTimerTick(object sender, EventArgs e)
   {
-    this.LoadCheckingTimerTick(this._cfThread);
+    this.LoadCheckingTimerTick(this._analyzer);
   }
 
   internal IEnumerable<IFlowListener> RunCapture(FlowDispatcher dispatcher, bool isLive, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, IDictionary<string, int> overlapDict)
@@ -62,17 +62,17 @@ public sealed partial class CaptureProgressForm : Form
     return context.Source.Transform((IEnumerable<PacketRecord>)null);
   }
 
-  internal List<IFlowListener> RunCaptureInternal(FlowAnalyzer cfThread, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool performIdentification, bool includeEmptyFlows, IDictionary<string, int> overlapDict, out IEnumerable<HostStatistics> hostStatistics, bool garbageCollect, out ICollection<FlowRoundTripTracker> roundTrips, bool trackRoundTrips, TimeSpan tcpTimeout, TimeSpan timeout, long startOffset)
+  internal List<IFlowListener> RunCaptureInternal(FlowAnalyzer analyzer, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool performIdentification, bool includeEmptyFlows, IDictionary<string, int> overlapDict, out IEnumerable<HostStatistics> hostStatistics, bool garbageCollect, out ICollection<FlowRoundTripTracker> roundTrips, bool trackRoundTrips, TimeSpan tcpTimeout, TimeSpan timeout, long startOffset)
   {
-    this._cfThread = cfThread;
+    this._analyzer = analyzer;
 
     DateTime started = DateTime.Now;
     AppendLog(StringTable.aun(-1748543896));
     // Access to the analyzer's file list is locked because other threads may use it while the load
     // runs.
-    lock (this._cfThread)
+    lock (this._analyzer)
     {
-      foreach (CaptureFile f in this._cfThread.GetFlows())
+      foreach (CaptureFile f in this._analyzer.GetFlows())
       {
         AppendLog(f.GetFile().Name + StringTable.aun(-1748543901) + f.GetFile().Length.ToString() + StringTable.aun(-1748543933));
       }
@@ -86,12 +86,12 @@ public sealed partial class CaptureProgressForm : Form
       IEnumerable<PacketRecord> packets;
       if (startOffset > 0L)
       {
-        packets = this._cfThread.EnumeratePacketsFrom(startOffset);
+        packets = this._analyzer.EnumeratePacketsFrom(startOffset);
       }
       else
       {
         // When the start offset is zero or negative, packets are read from the start.
-        packets = this._cfThread.EnumeratePacketsFrom(long.MaxValue);
+        packets = this._analyzer.EnumeratePacketsFrom(long.MaxValue);
       }
 
       foreach (IFlowListener flow in this._transformer.Transform(packets))
@@ -151,12 +151,12 @@ public sealed partial class CaptureProgressForm : Form
       }
     }
 
-    lock (this._cfThread)
+    lock (this._analyzer)
     {
-      long bytesParsed = this._cfThread.GetTotalLength();
+      long bytesParsed = this._analyzer.GetTotalLength();
       // Elapsed time is measured from the start of the method, so the file listing is included in
       // the throughput figures.
-      this.ConclusionWork(DateTime.Now.Subtract(started), bytesParsed, this._cfThread.GetFlows());
+      this.ConclusionWork(DateTime.Now.Subtract(started), bytesParsed, this._analyzer.GetFlows());
     }
     return ret;
   }
