@@ -476,7 +476,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     }
 
 
-    private void OnSearchBoxKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
+    private void OnCustomKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
         if (e.KeyCode == System.Windows.Forms.Keys.Return) {
             this.OnStartClicked(sender, e);
             e.Handled = true;
@@ -912,7 +912,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         this.customTextBox.Size = new System.Drawing.Size(380, 20);
         this.customTextBox.TabIndex = 10;
         this.customTextBox.KeyDown +=
-            new System.Windows.Forms.KeyEventHandler(this.OnSearchBoxKeyDown);
+            new System.Windows.Forms.KeyEventHandler(this.OnCustomKeyDown);
 
         // helpLink
         this.helpLink.AutoSize = true;
