@@ -223,7 +223,7 @@ public sealed partial class FilteredGridControl : UserControl
         tscFilterCombo.Name = "tscFilterCombo";
         tscFilterCombo.Size = new System.Drawing.Size(412, 25);
         tscFilterCombo.DropDown += FilterCombo_DropDown;
-        tscFilterCombo.SelectedIndexChanged += TextChangedAction;
+        tscFilterCombo.SelectedIndexChanged += FilterCombo_SelectedIndexChanged;
         tscFilterCombo.KeyDown += FilterCombo_KeyDown;
         tscFilterCombo.TextChanged += FilterCombo_TextChanged;
         // 
@@ -334,7 +334,7 @@ public sealed partial class FilteredGridControl : UserControl
         tscAutoKind.Font = new System.Drawing.Font("Segoe UI", 9F);
         tscAutoKind.Name = "tscAutoKind";
         tscAutoKind.Size = new System.Drawing.Size(125, 25);
-        tscAutoKind.SelectedIndexChanged += DoOnTextChange;
+        tscAutoKind.SelectedIndexChanged += HiliteKind_SelectedIndexChanged;
         // 
         // tssHiliteSet
         // 
@@ -708,7 +708,7 @@ public sealed partial class FilteredGridControl : UserControl
         }
     }
 
-    private void TextChangedAction(object sender, EventArgs e)
+    private void FilterCombo_SelectedIndexChanged(object sender, EventArgs e)
     {
         if (m_filterEvents)
         {
@@ -880,7 +880,7 @@ public sealed partial class FilteredGridControl : UserControl
     /// Changing the highlight kind re-checks the current text, because validity depends on whether
     /// the kind is Regex.
     /// </summary>
-    private void DoOnTextChange(object sender, EventArgs e)
+    private void HiliteKind_SelectedIndexChanged(object sender, EventArgs e)
     {
         HiliteCombo_TextChanged(sender, e);
     }
