@@ -6,7 +6,7 @@ using FlowUtils;
 
 public sealed partial class CaptureProgressForm : Form
 {
-  private FlowAnalyzer _cfThread;
+  private FlowAnalyzer _analyzer;
   private bool _closing;
   private DateTime _lastUpdatedControls;
   /// <summary>
@@ -27,7 +27,7 @@ public sealed partial class CaptureProgressForm : Form
   {
     this._options = options;
 
-    this._cfThread = null;
+    this._analyzer = null;
     this.InitializeComponent();
 
     // The static flag keeps the checkbox choice from one form instance to the next.
@@ -44,7 +44,7 @@ public sealed partial class CaptureProgressForm : Form
 
   private void LoadCheckingTimerTick(object sender, EventArgs e)
   {
-    this.LoadCheckingTimerTick(this._cfThread);
+    this.LoadCheckingTimerTick(this._analyzer);
   }
 
   internal IEnumerable<IFlowListener> RunCapture(FlowDispatcher dispatcher, bool isLive, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, IDictionary<string, int> overlapDict)
@@ -58,21 +58,21 @@ public sealed partial class CaptureProgressForm : Form
     context.Source.StartDispatchTasks(isLive, this._options.GetTcpTimeout(), this._options.GetTimeout(), this._options.IdentifyProtocols, connections, sources, overlapDict, 10000);
     // Progress reported by the dispatcher takes precedence over the reader once this is set.
     this.ProgressProvider = new Func<int>(context.Source.GetProgressPercent);
-    context.Source.AddCompletedHandler(new EventHandler(context.ctv));
+    context.Source.AddCompletedHandler(new EventHandler(context.OnDispatcherCompleted));
     return context.Source.Transform((IEnumerable<PacketRecord>)null);
   }
 
-  internal List<IFlowListener> RunCaptureInternal(FlowAnalyzer cfThread, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool performIdentification, bool includeEmptyFlows, IDictionary<string, int> overlapDict, out IEnumerable<HostStatistics> hostStatistics, bool garbageCollect, out ICollection<FlowRoundTripTracker> roundTrips, bool trackRoundTrips, TimeSpan tcpTimeout, TimeSpan timeout, long startOffset)
+  internal List<IFlowListener> RunCaptureInternal(FlowAnalyzer analyzer, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool performIdentification, bool includeEmptyFlows, IDictionary<string, int> overlapDict, out IEnumerable<HostStatistics> hostStatistics, bool garbageCollect, out ICollection<FlowRoundTripTracker> roundTrips, bool trackRoundTrips, TimeSpan tcpTimeout, TimeSpan timeout, long startOffset)
   {
-    this._cfThread = cfThread;
+    this._analyzer = analyzer;
 
-    DateTime st = DateTime.Now;
+    DateTime started = DateTime.Now;
     AppendLog(StringTable.aun(-1748543896));
     // Access to the analyzer's file list is locked because other threads may use it while the load
     // runs.
-    lock (this._cfThread)
+    lock (this._analyzer)
     {
-      foreach (CaptureFile f in this._cfThread.GetFlows())
+      foreach (CaptureFile f in this._analyzer.GetFlows())
       {
         AppendLog(f.GetFile().Name + StringTable.aun(-1748543901) + f.GetFile().Length.ToString() + StringTable.aun(-1748543933));
       }
@@ -86,12 +86,12 @@ public sealed partial class CaptureProgressForm : Form
       IEnumerable<PacketRecord> packets;
       if (startOffset > 0L)
       {
-        packets = this._cfThread.EnumeratePacketsFrom(startOffset);
+        packets = this._analyzer.EnumeratePacketsFrom(startOffset);
       }
       else
       {
         // When the start offset is zero or negative, packets are read from the start.
-        packets = this._cfThread.EnumeratePacketsFrom(long.MaxValue);
+        packets = this._analyzer.EnumeratePacketsFrom(long.MaxValue);
       }
 
       foreach (IFlowListener flow in this._transformer.Transform(packets))
@@ -151,12 +151,12 @@ public sealed partial class CaptureProgressForm : Form
       }
     }
 
-    lock (this._cfThread)
+    lock (this._analyzer)
     {
-      long bytesParsed = this._cfThread.GetTotalLength();
+      long bytesParsed = this._analyzer.GetTotalLength();
       // Elapsed time is measured from the start of the method, so the file listing is included in
       // the throughput figures.
-      this.ConclusionWork(DateTime.Now.Subtract(st), bytesParsed, this._cfThread.GetFlows());
+      this.ConclusionWork(DateTime.Now.Subtract(started), bytesParsed, this._analyzer.GetFlows());
     }
     return ret;
   }
@@ -185,13 +185,13 @@ public sealed partial class CaptureProgressForm : Form
       // A zero elapsed time gives infinity here, not an exception.
       AppendLog(StringTable.aun(-1748555351) + bytesParsed.ToString() + StringTable.aun(-1748543901) + (bytesParsed / packetProcessingTime.TotalSeconds / 1024d / 1024d).ToString(StringTable.aun(-1748555336)) + StringTable.aun(-1748555392) + (bytesParsed * 8L / packetProcessingTime.TotalSeconds / 1024d / 1024d).ToString(StringTable.aun(-1748555336)) + StringTable.aun(-1748555374));
 
-      foreach (CaptureFile cpcapFile in captureFiles)
+      foreach (CaptureFile captureFile in captureFiles)
       {
-        foreach (KeyValuePair<long, long> overlap in cpcapFile.GetRanges())
+        foreach (KeyValuePair<long, long> range in captureFile.GetRanges())
         {
           // Each range is shown as its start and length, followed by its end, which is start plus
           // length.
-          AppendLog(StringTable.aun(-1748555291) + cpcapFile.GetFile().Name + StringTable.aun(-1748539589) + overlap.Key.ToString() + StringTable.aun(-1748555270) + overlap.Value.ToString() + StringTable.aun(-1748535132) + (overlap.Key + overlap.Value).ToString() + StringTable.aun(-1748540101));
+          AppendLog(StringTable.aun(-1748555291) + captureFile.GetFile().Name + StringTable.aun(-1748539589) + range.Key.ToString() + StringTable.aun(-1748555270) + range.Value.ToString() + StringTable.aun(-1748535132) + (range.Key + range.Value).ToString() + StringTable.aun(-1748540101));
         }
       }
     }
@@ -242,7 +242,7 @@ public sealed partial class CaptureProgressForm : Form
       {
         if (this.progressBar1.InvokeRequired)
         {
-          this.progressBar1.Invoke(new Action(update.cty));
+          this.progressBar1.Invoke(new Action(update.Apply));
         }
         else
         {
@@ -379,7 +379,7 @@ public sealed partial class CaptureProgressForm : Form
     /// <summary>
     /// When the dispatcher is done, the run's time, bytes and files are reported.
     /// </summary>
-    public void ctv(object sender, EventArgs e)
+    public void OnDispatcherCompleted(object sender, EventArgs e)
     {
       this.Timer.Stop();
       this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFlows());
@@ -391,7 +391,7 @@ public sealed partial class CaptureProgressForm : Form
     public CaptureProgressForm Owner;
     public int Value;
 
-    public void cty()
+    public void Apply()
     {
       this.Owner.UpdateProgressBar(this.Value);
     }

@@ -318,7 +318,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
                 var ranges = new System.Collections.Generic.SortedList<long, long>();
                 // Each file is read as one range, from the start value the file returns to the end
                 // of the file.
-                ranges.Add((long) file.GetDataOffset(), long.MaxValue);
+                ranges.Add(file.GetDataOffset(), long.MaxValue);
                 System.Threading.Tasks.Parallel.ForEach(
                         file.ReadChunks(ranges, 100),
                         delegate (System.Collections.Generic.List<CaptureRecord> records, System.Threading.Tasks.ParallelLoopState loop) {
@@ -476,7 +476,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     }
 
 
-    private void OnSearchBoxKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
+    private void OnCustomKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
         if (e.KeyCode == System.Windows.Forms.Keys.Return) {
             this.OnStartClicked(sender, e);
             e.Handled = true;
@@ -579,7 +579,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     }
 
 
-    private void OnMatchAnyChecked(
+    private void OnMatchAllChecked(
         object sender,
         System.EventArgs e) {
         // This clears one radio when both end up checked, leaving a single match mode.
@@ -589,7 +589,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
     }
 
 
-    private void OnMatchAllChecked(
+    private void OnMatchAnyChecked(
         object sender,
         System.EventArgs e) {
         if (this.matchAnyRadio.Checked && this.matchAllRadio.Checked) {
@@ -846,7 +846,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         this.matchAnyRadio.TabIndex = 12;
         this.matchAnyRadio.Text = StringTable.aun((-1748541500));
         this.matchAnyRadio.UseVisualStyleBackColor = true;
-        this.matchAnyRadio.CheckedChanged += new System.EventHandler(this.OnMatchAllChecked);
+        this.matchAnyRadio.CheckedChanged += new System.EventHandler(this.OnMatchAnyChecked);
 
         // matchAllRadio
         this.matchAllRadio.AutoSize = true;
@@ -858,7 +858,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         this.matchAllRadio.TabStop = true;
         this.matchAllRadio.Text = StringTable.aun((-1748541694));
         this.matchAllRadio.UseVisualStyleBackColor = true;
-        this.matchAllRadio.CheckedChanged += new System.EventHandler(this.OnMatchAnyChecked);
+        this.matchAllRadio.CheckedChanged += new System.EventHandler(this.OnMatchAllChecked);
 
         // matchGroup
         this.matchGroup.Controls.Add(this.matchAnyRadio);
@@ -912,7 +912,7 @@ public sealed partial class PayloadEncoderForm : System.Windows.Forms.Form {
         this.customTextBox.Size = new System.Drawing.Size(380, 20);
         this.customTextBox.TabIndex = 10;
         this.customTextBox.KeyDown +=
-            new System.Windows.Forms.KeyEventHandler(this.OnSearchBoxKeyDown);
+            new System.Windows.Forms.KeyEventHandler(this.OnCustomKeyDown);
 
         // helpLink
         this.helpLink.AutoSize = true;
