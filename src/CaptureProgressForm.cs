@@ -54,7 +54,7 @@ public sealed partial class CaptureProgressForm : Form
     context.Source = dispatcher;
     context.Timer = new Stopwatch();
     context.Timer.Start();
-    context.Source.StartWorkers(isLive, this._options.ParseDns);
+    context.Source.StartReading(isLive, this._options.ParseDns);
     context.Source.StartDispatchTasks(isLive, this._options.GetTcpTimeout(), this._options.GetTimeout(), this._options.IdentifyProtocols, connections, sources, overlapDict, 10000);
     // Progress reported by the dispatcher takes precedence over the reader once this is set.
     this.ProgressProvider = new Func<int>(context.Source.GetProgressPercent);

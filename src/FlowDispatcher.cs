@@ -165,21 +165,21 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         return totalBytes;
     }
 
-    internal void StartWorkers(bool anonymize, bool partitionByDateTime)
+    internal void StartReading(bool anonymize, bool parseDns)
     {
         FlowTaskContext context = new FlowTaskContext();
         context.owner = this;
-        context.isOutbound = anonymize;
-        context.isTerminal = partitionByDateTime;
+        context.anonymize = anonymize;
+        context.parseDns = parseDns;
         context.position = 0;
-        Task.Run(new Action(context.xw));
+        Task.Run(new Action(context.ReadAllFiles));
     }
 
-    void DispatchPacket(CaptureRecord packetArrivalData, bool partitionByDateTime)
+    void DispatchPacket(CaptureRecord packetArrivalData, bool parseDns)
     {
         Frame frame = new Frame(packetArrivalData.GetHeader().GetTimestamp(), packetArrivalData.GetPayload(), PacketFactory.GetPacketType(packetArrivalData.GetHeader().GetSource().GetDataLinkType()), (long)packetArrivalData.GetHeader().GetFrameNumber(), false, true);
-        // DNS mappings are only collected when partitioning by date and time is requested.
-        if (partitionByDateTime)
+        // DNS mappings are only collected when DNS parsing is requested.
+        if (parseDns)
         {
             ExtractDnsMappings(frame);
         }
@@ -227,7 +227,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
             WorkerContext worker = new WorkerContext();
             worker.context = context;
             worker.queue = packetQueues[i];
-            workers[i] = Task.Factory.StartNew(new Action(worker.yl), TaskCreationOptions.LongRunning);
+            workers[i] = Task.Factory.StartNew(new Action(worker.ProcessQueue), TaskCreationOptions.LongRunning);
         }
     }
 
@@ -417,16 +417,16 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     private sealed partial class FlowTaskContext
     {
         public FlowDispatcher owner;
-        public bool isOutbound;
+        public bool anonymize;
         public long position;
-        public bool isTerminal;
+        public bool parseDns;
         public Action<CaptureRecord> emit;
 
         /// <summary>
         /// Reads every file and hands its packets to the workers; the empty dispatch at the end
         /// completes their queues.
         /// </summary>
-        public void xw()
+        public void ReadAllFiles()
         {
             try
             {
@@ -434,7 +434,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
                 {
                     foreach (CaptureRecord record in file.ReadAllFrames())
                     {
-                        owner.DispatchPacket(record, isTerminal);
+                        owner.DispatchPacket(record, parseDns);
                     }
                 }
             }
@@ -468,7 +468,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         /// Builds the flows, and the hosts when they are asked for, from this worker's packets. Lost
         /// and expired flows are handed on at once, the others when the queue is done.
         /// </summary>
-        public void yl()
+        public void ProcessQueue()
         {
             FlowPopularityTracker tracker = new FlowPopularityTracker(context.maxCount, context.filters, context.processors, context.enabled, context.counts, context.timeout, context.interval, context.statistics);
             tracker.AddFlowLostHandler(context.owner.EnqueueFlow);
