@@ -15,13 +15,13 @@ internal sealed class CachedFlow : IFlowListener, IFlow
     IdleStreamGuard cacheGuard;
     System.Collections.Generic.ICollection<ConnectionInfo> setFilter;
     System.Collections.Generic.List<IIndexSource> protocolIdentifiers;
-    bool processingStatistics;
-    System.Collections.Generic.IDictionary<string, int> atomicCounterVariables;
+    bool identifyProtocols;
+    System.Collections.Generic.IDictionary<string, int> protocolPorts;
     EndpointDomainTracker domainTracker;
 
     FlowPopularityTracker.StateChangeHandler stateChanged;
 
-    internal CachedFlow(IFlow flow, IdleStreamGuard cachingProvider, System.Collections.Generic.ICollection<ConnectionInfo> setFilter, System.Collections.Generic.List<IIndexSource> protocolIdentifiers, bool processingStatistics, System.Collections.Generic.IDictionary<string, int> atomicCounterVariables)
+    internal CachedFlow(IFlow flow, IdleStreamGuard cachingProvider, System.Collections.Generic.ICollection<ConnectionInfo> setFilter, System.Collections.Generic.List<IIndexSource> protocolIdentifiers, bool identifyProtocols, System.Collections.Generic.IDictionary<string, int> protocolPorts)
     {
         cachedFlow = null;
 
@@ -29,8 +29,8 @@ internal sealed class CachedFlow : IFlowListener, IFlow
         cacheGuard = cachingProvider;
         this.setFilter = setFilter;
         this.protocolIdentifiers = protocolIdentifiers;
-        this.processingStatistics = processingStatistics;
-        this.atomicCounterVariables = atomicCounterVariables;
+        this.identifyProtocols = identifyProtocols;
+        this.protocolPorts = protocolPorts;
         domainTracker = new EndpointDomainTracker();
     }
 
@@ -95,7 +95,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                 // A missing file and a closed guard mean the data cannot be recovered.
                 throw new IdleStreamGuard.StreamTimeoutException();
             }
-            cachedFlow = new ConversationFlow(flow.FiveTuple, setFilter, protocolIdentifiers, processingStatistics, atomicCounterVariables, domainTracker, false);
+            cachedFlow = new ConversationFlow(flow.FiveTuple, setFilter, protocolIdentifiers, identifyProtocols, protocolPorts, domainTracker, false);
 
             if (fileName != null &&
                 System.IO.File.Exists(fileName))

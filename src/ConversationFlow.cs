@@ -11,7 +11,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 
 	private bool inspectPayload;
 
-	private IDictionary<string, int> labelCounts;
+	private IDictionary<string, int> protocolPorts;
 
 	private ConversationFlow.AckBuffer ackBuffer;
 
@@ -30,7 +30,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		packetRanges = new SortedList<CaptureFile, PacketRangeTracker>();
 		domainTracker = ip;
 		frameSink = CachedSource.GetInstance(@do, by);
-		labelCounts = @in;
+		protocolPorts = @in;
 		if (@is)
 		{
 			ackBuffer = new ConversationFlow.AckBuffer(this, 4096);

@@ -193,33 +193,33 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         }
     }
 
-    internal void StartDispatch(System.TimeSpan flowExpirationTime, System.TimeSpan packetExpirationTime, int lruCapacity)
+    internal void StartDispatch(System.TimeSpan tcpTimeout, System.TimeSpan otherTimeout, int lruCapacity)
     {
-        StartDispatchTasks(false, flowExpirationTime, packetExpirationTime, false, null, null, null, lruCapacity);
+        StartDispatchTasks(false, tcpTimeout, otherTimeout, false, null, null, null, lruCapacity);
     }
 
     internal void StartDispatchTasks(
        bool anonymize,
-       System.TimeSpan flowExpirationTime,
-       System.TimeSpan packetExpirationTime,
-       bool discardMinorPackets,
+       System.TimeSpan tcpTimeout,
+       System.TimeSpan otherTimeout,
+       bool identifyProtocols,
        System.Collections.Generic.ICollection<ConnectionInfo> setFilter,
        System.Collections.Generic.List<IIndexSource> protocolIdentifiers,
-       System.Collections.Generic.IDictionary<string, int> processingStatistics,
+       System.Collections.Generic.IDictionary<string, int> protocolPorts,
        int lruCapacity)
     {
         DispatchContext context = new DispatchContext();
         context.maxCount = lruCapacity;
         context.filters = setFilter;
         context.processors = protocolIdentifiers;
-        context.enabled = discardMinorPackets;
-        context.counts = processingStatistics;
-        context.timeout = flowExpirationTime;
-        context.interval = packetExpirationTime;
+        context.identifyProtocols = identifyProtocols;
+        context.protocolPorts = protocolPorts;
+        context.tcpTimeout = tcpTimeout;
+        context.otherTimeout = otherTimeout;
         context.owner = this;
-        context.strict = anonymize;
-        context.statistics = new EndpointDomainTracker();
-        // All workers share one context, so filters, statistics and the tracker are shared across
+        context.anonymize = anonymize;
+        context.domainTracker = new EndpointDomainTracker();
+        // All workers share one context, so filters, protocol ports and the domain tracker are shared across
         // threads. Each worker waits on its queue, so it gets its own thread rather than holding one
         // of the pool's.
         for (int i = 0; i < workers.Length; i++)
@@ -450,13 +450,13 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         public int maxCount;
         public System.Collections.Generic.ICollection<ConnectionInfo> filters;
         public System.Collections.Generic.List<IIndexSource> processors;
-        public bool enabled;
-        public System.Collections.Generic.IDictionary<string, int> counts;
-        public System.TimeSpan timeout;
-        public System.TimeSpan interval;
-        public EndpointDomainTracker statistics;
+        public bool identifyProtocols;
+        public System.Collections.Generic.IDictionary<string, int> protocolPorts;
+        public System.TimeSpan tcpTimeout;
+        public System.TimeSpan otherTimeout;
+        public EndpointDomainTracker domainTracker;
         public FlowDispatcher owner;
-        public bool strict;
+        public bool anonymize;
     }
 
     private sealed partial class WorkerContext
@@ -470,7 +470,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         /// </summary>
         public void ProcessQueue()
         {
-            FlowPopularityTracker tracker = new FlowPopularityTracker(context.maxCount, context.filters, context.processors, context.enabled, context.counts, context.timeout, context.interval, context.statistics);
+            FlowPopularityTracker tracker = new FlowPopularityTracker(context.maxCount, context.filters, context.processors, context.identifyProtocols, context.protocolPorts, context.tcpTimeout, context.otherTimeout, context.domainTracker);
             tracker.AddFlowLostHandler(context.owner.EnqueueFlow);
             Dictionary<IPAddress, HostStatistics> hosts = new Dictionary<IPAddress, HostStatistics>();
             if (context.owner.reconstructors != null)

@@ -17,25 +17,25 @@ public sealed partial class FlowPopularityTracker
 
 	public delegate void FlowLostHandler(ConversationFlow flow);
 
-	public readonly TimeSpan IdleTimeout;
+	public readonly TimeSpan TcpTimeout;
 
-	public readonly TimeSpan ActiveTimeout;
+	public readonly TimeSpan OtherTimeout;
 
 	private FlowLostHandler flowLostHandler;
 
 	private IPopularityList<FiveTuple, ConversationFlow>[,] flowTables;
 
-	private ICollection<ConnectionInfo> sources;
+	private ICollection<ConnectionInfo> setFilter;
 
-	private List<IIndexSource> filters;
+	private List<IIndexSource> protocolIdentifiers;
 
 	private StateChangeHandler stateHandler;
 
-	private bool trackExpiry;
+	private bool identifyProtocols;
 
-	private IDictionary<string, int> counters;
+	private IDictionary<string, int> protocolPorts;
 
-	private EndpointDomainTracker logger;
+	private EndpointDomainTracker domainTracker;
 
 	private static readonly TimeSpan defaultTimeout = TimeSpan.FromMinutes(2.0);
 
@@ -43,24 +43,24 @@ public sealed partial class FlowPopularityTracker
 
 	private static readonly TimeSpan closingTimeout = TimeSpan.FromSeconds(10.0);
 
-	public FlowPopularityTracker(int maxFlows, ICollection<ConnectionInfo> sources, List<IIndexSource> filters, bool trackExpiry, IDictionary<string, int> counters, TimeSpan idleTimeout, TimeSpan activeTimeout, EndpointDomainTracker logger)
+	public FlowPopularityTracker(int maxFlows, ICollection<ConnectionInfo> setFilter, List<IIndexSource> protocolIdentifiers, bool identifyProtocols, IDictionary<string, int> protocolPorts, TimeSpan tcpTimeout, TimeSpan otherTimeout, EndpointDomainTracker domainTracker)
 	{
 		// The flow tables start at 1000 entries, so smaller limits are refused.
 		if (maxFlows < 1000)
 		{
 			throw new Exception("Flow table size too small (min value = " + 1000 + ")");
 		}
-		this.sources = sources;
-		this.filters = filters;
-		this.trackExpiry = trackExpiry;
-		IdleTimeout = idleTimeout;
-		ActiveTimeout = activeTimeout;
-		this.logger = logger;
+		this.setFilter = setFilter;
+		this.protocolIdentifiers = protocolIdentifiers;
+		this.identifyProtocols = identifyProtocols;
+		TcpTimeout = tcpTimeout;
+		OtherTimeout = otherTimeout;
+		this.domainTracker = domainTracker;
 		int length = Enum.GetValues(typeof(FlowState)).Length;
 		// Tables are indexed by IP protocol number and flow state; cells left null mean flows of
 		// that kind are not kept.
 		flowTables = new IPopularityList<FiveTuple, ConversationFlow>[256, length];
-		this.counters = counters;
+		this.protocolPorts = protocolPorts;
 		PopularityList<FiveTuple, ConversationFlow>.ListCanExpand expander = CallbackCache.expandCheck ?? (CallbackCache.expandCheck = new PopularityList<FiveTuple, ConversationFlow>.ListCanExpand(CallbackCache.Shared.CanExpand));
 		PopularityList<FiveTuple, ConversationFlow>.PopularityLostEventHandler lostHandler = OnFlowExpired;
 		// Every protocol gets a table for state 0.
@@ -204,7 +204,7 @@ public sealed partial class FlowPopularityTracker
 			ConversationFlow candidate = item[fiveTuple];
 			// An expired flow found in a table is taken out and reported as lost, and the search
 			// goes on.
-			if (IsExpired(candidate, now, IdleTimeout, ActiveTimeout))
+			if (IsExpired(candidate, now, TcpTimeout, OtherTimeout))
 			{
 				item.Remove(candidate.FiveTuple, false);
 				OnFlowExpired(candidate.FiveTuple, candidate);
@@ -217,7 +217,7 @@ public sealed partial class FlowPopularityTracker
 		{
 			// When no live flow is found a new one is created and subscribed, but it is not added
 			// to a table until its first state change.
-			flow = new ConversationFlow(fiveTuple, sources, filters, trackExpiry, counters, logger, false);
+			flow = new ConversationFlow(fiveTuple, setFilter, protocolIdentifiers, identifyProtocols, protocolPorts, domainTracker, false);
 			flow.Subscribe(stateHandler);
 		}
 		// This is always true by this point, since a flow was found or created.
@@ -250,7 +250,7 @@ public sealed partial class FlowPopularityTracker
 
 	private bool IsExpiredPair(ConversationFlow first, ConversationFlow second)
 	{
-		return IsExpired(first, second.GetStartTime(), IdleTimeout, ActiveTimeout);
+		return IsExpired(first, second.GetStartTime(), TcpTimeout, OtherTimeout);
 	}
 
 	[Serializable]

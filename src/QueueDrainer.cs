@@ -14,11 +14,11 @@ internal sealed class QueueDrainer : IFrameTransformer
     private volatile bool drained;
     private readonly Lazy<IEnumerable<HostStatistics>> hosts;
 
-    internal QueueDrainer(int processingRoutines, int lruCapacity, int maxFifoPerConsumer, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool identify, IDictionary<string, int> overlapDict, bool buildHosts, TimeSpan tcpTimeout, TimeSpan timeout, bool anonymize)
+    internal QueueDrainer(int processingRoutines, int lruCapacity, int maxFifoPerConsumer, ICollection<ConnectionInfo> connections, List<IIndexSource> sources, bool identifyProtocols, IDictionary<string, int> protocolPorts, bool buildHosts, TimeSpan tcpTimeout, TimeSpan timeout, bool anonymize)
     {
         // Every flow is handed on, empty ones too; the caller decides which of them to list.
         dispatcher = new FlowDispatcher(new List<CaptureFile>(), processingRoutines, buildHosts, true, maxFifoPerConsumer);
-        dispatcher.StartDispatchTasks(anonymize, tcpTimeout, timeout, identify, connections, sources, overlapDict, lruCapacity);
+        dispatcher.StartDispatchTasks(anonymize, tcpTimeout, timeout, identifyProtocols, connections, sources, protocolPorts, lruCapacity);
         hosts = new Lazy<IEnumerable<HostStatistics>>(dispatcher.GetMergedResults);
     }
 
