@@ -23,15 +23,15 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 
 	private ushort? port;
 
-	public ConversationFlow(FlowUtils.FiveTuple @as, ICollection<ConnectionInfo> by, List<IIndexSource> @do, bool @if, IDictionary<string, int> @in, EndpointDomainTracker ip, bool @is = false)
-		: base(@as)
+	public ConversationFlow(FlowUtils.FiveTuple fiveTuple, ICollection<ConnectionInfo> setFilter, List<IIndexSource> protocolIdentifiers, bool identifyProtocols, IDictionary<string, int> protocolPorts, EndpointDomainTracker domainTracker, bool countPackets = false)
+		: base(fiveTuple)
 	{
-		inspectPayload = @if;
+		inspectPayload = identifyProtocols;
 		packetRanges = new SortedList<CaptureFile, PacketRangeTracker>();
-		domainTracker = ip;
-		frameSink = CachedSource.GetInstance(@do, by);
-		protocolPorts = @in;
-		if (@is)
+		this.domainTracker = domainTracker;
+		frameSink = CachedSource.GetInstance(protocolIdentifiers, setFilter);
+		this.protocolPorts = protocolPorts;
+		if (countPackets)
 		{
 			ackBuffer = new ConversationFlow.AckBuffer(this, 4096);
 		}
@@ -41,30 +41,30 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		}
 	}
 
-	public void Subscribe(FlowPopularityTracker.StateChangeHandler @as)
+	public void Subscribe(FlowPopularityTracker.StateChangeHandler handler)
 	{
-		FlowPopularityTracker.StateChangeHandler by = stateChanged;
-		FlowPopularityTracker.StateChangeHandler @do;
+		FlowPopularityTracker.StateChangeHandler current = stateChanged;
+		FlowPopularityTracker.StateChangeHandler previous;
 		do
 		{
-			@do = by;
-			FlowPopularityTracker.StateChangeHandler @if = (FlowPopularityTracker.StateChangeHandler)Delegate.Combine(@do, @as);
-			by = Interlocked.CompareExchange(ref stateChanged, @if, @do);
+			previous = current;
+			FlowPopularityTracker.StateChangeHandler combined = (FlowPopularityTracker.StateChangeHandler)Delegate.Combine(previous, handler);
+			current = Interlocked.CompareExchange(ref stateChanged, combined, previous);
 		}
-		while ((object)by != @do);
+		while ((object)current != previous);
 	}
 
-	public void Unsubscribe(FlowPopularityTracker.StateChangeHandler @as)
+	public void Unsubscribe(FlowPopularityTracker.StateChangeHandler handler)
 	{
-		FlowPopularityTracker.StateChangeHandler by = stateChanged;
-		FlowPopularityTracker.StateChangeHandler @do;
+		FlowPopularityTracker.StateChangeHandler current = stateChanged;
+		FlowPopularityTracker.StateChangeHandler previous;
 		do
 		{
-			@do = by;
-			FlowPopularityTracker.StateChangeHandler @if = (FlowPopularityTracker.StateChangeHandler)Delegate.Remove(@do, @as);
-			by = Interlocked.CompareExchange(ref stateChanged, @if, @do);
+			previous = current;
+			FlowPopularityTracker.StateChangeHandler remaining = (FlowPopularityTracker.StateChangeHandler)Delegate.Remove(previous, handler);
+			current = Interlocked.CompareExchange(ref stateChanged, remaining, previous);
 		}
-		while ((object)by != @do);
+		while ((object)current != previous);
 	}
 
 	public ConversationFlow GetFlow()
@@ -77,9 +77,9 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		return port;
 	}
 
-	private void SetPort(ushort? @as)
+	private void SetPort(ushort? value)
 	{
-		port = @as;
+		port = value;
 	}
 
 	public SortedList<CaptureFile, PacketRangeTracker> GetFileRanges()
@@ -152,13 +152,13 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		return ackBuffer;
 	}
 
-	public void ProcessPacket(PacketRecord @as)
+	public void ProcessPacket(PacketRecord packet)
 	{
-		UpdateFromPacket(@as);
-		ushort? nullable = @as.GetPort();
+		UpdateFromPacket(packet);
+		ushort? nullable = packet.GetPort();
 		if (nullable.HasValue)
 		{
-			nullable = @as.GetPort();
+			nullable = packet.GetPort();
 			int? num;
 			int? num2;
 			if (!nullable.HasValue)
@@ -186,40 +186,40 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 			num4 = num3;
 			if (!(num2.GetValueOrDefault() == num4.GetValueOrDefault() && num2.HasValue == num4.HasValue))
 			{
-				SetPort(@as.GetPort());
+				SetPort(packet.GetPort());
 			}
 		}
-		if (!packetRanges.ContainsKey(@as.GetSession().GetHeader().GetSource().File))
+		if (!packetRanges.ContainsKey(packet.GetSession().GetHeader().GetSource().File))
 		{
-			packetRanges.Add(@as.GetSession().GetHeader().GetSource().File, new PacketRangeTracker(@as.GetSession().GetHeader().GetSource().File));
+			packetRanges.Add(packet.GetSession().GetHeader().GetSource().File, new PacketRangeTracker(packet.GetSession().GetHeader().GetSource().File));
 		}
-		packetRanges[@as.GetSession().GetHeader().GetSource().File].Add2(@as.GetSession().GetHeader());
-		if (@as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
+		packetRanges[packet.GetSession().GetHeader().GetSource().File].Add2(packet.GetSession().GetHeader());
+		if (packet.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || packet.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || packet.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
 		{
-			if (inspectPayload && frameSink is CachedSource && @as.ByteCount > 0)
+			if (inspectPayload && frameSink is CachedSource && packet.ByteCount > 0)
 			{
 				frameSink = new FlowClassifier(this, 20, frameSink.GetIndexSources(), frameSink.GetKnownProfiles());
 			}
-			if ((object)@as.GetTransportPacket() == null || @as.GetTransportPacket().Checksum == 0 || @as.GetTransportPacket().Checksum != lastChecksum)
+			if ((object)packet.GetTransportPacket() == null || packet.GetTransportPacket().Checksum == 0 || packet.GetTransportPacket().Checksum != lastChecksum)
 			{
-				if ((object)@as.GetTransportPacket() != null)
+				if ((object)packet.GetTransportPacket() != null)
 				{
-					lastChecksum = @as.GetTransportPacket().Checksum;
+					lastChecksum = packet.GetTransportPacket().Checksum;
 				}
-				frameSink.AddFrame(@as);
+				frameSink.AddFrame(packet);
 				if (ackBuffer != null)
 				{
-					ackBuffer.Register(@as.GetTransportPacket());
+					ackBuffer.Register(packet.GetTransportPacket());
 				}
 			}
 		}
 	}
 
-	protected override void OnStateChanged(FlowUtils.AbstractFlow.FlowState @as)
+	protected override void OnStateChanged(FlowUtils.AbstractFlow.FlowState previousState)
 	{
 		if (stateChanged != null)
 		{
-			stateChanged(this, @as);
+			stateChanged(this, previousState);
 		}
 	}
 
@@ -236,31 +236,31 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		return string.Join(StringTable.aun(-1748540279), list);
 	}
 
-	public void MergeFlow(ConversationFlow @as)
+	public void MergeFlow(ConversationFlow other)
 	{
-		lock (@as)
+		lock (other)
 		{
-			foreach (CaptureFile item in @as.packetRanges.Keys)
+			foreach (CaptureFile item in other.packetRanges.Keys)
 			{
 				if (!packetRanges.ContainsKey(item))
 				{
-					packetRanges.Add(item, @as.packetRanges[item]);
+					packetRanges.Add(item, other.packetRanges[item]);
 				}
 				else
 				{
-					packetRanges[item].Merge(@as.packetRanges[item]);
+					packetRanges[item].Merge(other.packetRanges[item]);
 				}
 			}
-			ApplicationLayerDataBytesClient += @as.ApplicationLayerDataBytesClient;
-			ApplicationLayerDataBytesServer += @as.ApplicationLayerDataBytesServer;
+			ApplicationLayerDataBytesClient += other.ApplicationLayerDataBytesClient;
+			ApplicationLayerDataBytesServer += other.ApplicationLayerDataBytesServer;
 		}
 	}
 
-	public void Subscribe(IFlowListener @as)
+	public void Subscribe(IFlowListener listener)
 	{
-		if (@as.GetFlow() != null)
+		if (listener.GetFlow() != null)
 		{
-			MergeFlow(@as.GetFlow());
+			MergeFlow(listener.GetFlow());
 		}
 	}
 
@@ -280,10 +280,10 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 
 		internal readonly int MaxValue = 65535;
 
-		internal AckBuffer(ConversationFlow @as, int by)
+		internal AckBuffer(ConversationFlow owner, int length)
 		{
-			owner = @as;
-			values = new ushort[by];
+			this.owner = owner;
+			values = new ushort[length];
 			interval = new TimeSpan(0, 0, 1);
 		}
 
@@ -291,7 +291,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		/// Counts the packet in its interval since the flow's start; counts stop at MaxValue and
 		/// packets past the last interval are not counted.
 		/// </summary>
-		internal void Register(PacketParser.Packets.ITransportLayerPacket @as)
+		internal void Register(PacketParser.Packets.ITransportLayerPacket packet)
 		{
 			long num = (owner.GetEndTime() - owner.GetStartTime()).Ticks / interval.Ticks;
 			if (num < values.Length && values[num] < MaxValue)
@@ -303,15 +303,15 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		/// <summary>
 		/// Folds the counted intervals into the given number of columns.
 		/// </summary>
-		internal int[] GetHistogram(int by, out int @do)
+		internal int[] GetHistogram(int columns, out int max)
 		{
-			int[] array = new int[by];
+			int[] array = new int[columns];
 			long num = Math.Min(values.Length, (owner.GetEndTime() - owner.GetStartTime()).Ticks / interval.Ticks + 1);
 			for (long i = 0L; i < num; i++)
 			{
-				array[i * by / num] += values[i];
+				array[i * columns / num] += values[i];
 			}
-			@do = array.Length > 0 ? System.Linq.Enumerable.Max(array) : 0;
+			max = array.Length > 0 ? System.Linq.Enumerable.Max(array) : 0;
 			return array;
 		}
 	}
