@@ -255,7 +255,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
     /// <summary>
     /// Merges only into a flow that is already loaded; an argument without a flow adds nothing.
     /// </summary>
-    public void Subscribe(IFlowListener rebuiltFlow)
+    public void Merge(IFlowListener rebuiltFlow)
     {
         if (cachedFlow == null &&
             rebuiltFlow.GetFlow() != null)

@@ -120,7 +120,7 @@ public sealed partial class CaptureProgressForm : Form
             }
             else
             {
-              existing.Subscribe(flow);
+              existing.Merge(flow);
             }
           }
         }

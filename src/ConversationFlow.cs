@@ -256,7 +256,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		}
 	}
 
-	public void Subscribe(IFlowListener listener)
+	public void Merge(IFlowListener listener)
 	{
 		if (listener.GetFlow() != null)
 		{

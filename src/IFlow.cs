@@ -56,7 +56,8 @@ public interface IFlow
 }
 
 /// <summary>
-/// A flow that can also pass its state changes on to handlers and to other listeners.
+/// A flow that can also pass its state changes on to handlers and merge in another flow of the
+/// same five-tuple.
 /// </summary>
 public interface IFlowListener : IFlow
 {
@@ -64,7 +65,7 @@ public interface IFlowListener : IFlow
 
     void Unsubscribe(FlowPopularityTracker.StateChangeHandler handler);
 
-    void Subscribe(IFlowListener listener);
+    void Merge(IFlowListener listener);
 
     ConversationFlow GetFlow();
 
