@@ -247,9 +247,9 @@ internal sealed class CachedFlow : IFlowListener, IFlow
         return flow.GetEndTime();
     }
 
-    public EndPointKey ComputeStatus(bool strict = false)
+    public EndPointKey GetServiceKey(bool reverse = false)
     {
-        return flow.ComputeStatus(strict);
+        return flow.GetServiceKey(reverse);
     }
 
     /// <summary>

@@ -108,8 +108,8 @@ internal sealed class FlowTable
         {
             // ft and ftr are keys for the two orientations of the flow, so either direction finds
             // an existing pair.
-            EndPointKey ft = ((IFlow)substreams).ComputeStatus(false);
-            EndPointKey ftr = ((IFlow)substreams).ComputeStatus(true);
+            EndPointKey ft = substreams.GetServiceKey(false);
+            EndPointKey ftr = substreams.GetServiceKey(true);
 
             // Lookup order matters. Existing pairs win, then a pending Remainder entry is
             // promoted, and only then is a new tracker created.
@@ -187,8 +187,8 @@ internal sealed class FlowTable
         int pairings = 0;
         foreach (IFlowListener conv in ds.GetPackets())
         {
-            EndPointKey ft = ((IFlow)conv).ComputeStatus(false);
-            EndPointKey ftr = ((IFlow)conv).ComputeStatus(true);
+            EndPointKey ft = conv.GetServiceKey(false);
+            EndPointKey ftr = conv.GetServiceKey(true);
 
             if (Paired.ContainsKey(ft))
             {

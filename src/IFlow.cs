@@ -52,7 +52,7 @@ public interface IFlow
     /// <summary>
     /// The reverse flag selects which side's view the returned key is computed for.
     /// </summary>
-    EndPointKey ComputeStatus(bool reverse);
+    EndPointKey GetServiceKey(bool reverse);
 }
 
 /// <summary>

@@ -260,7 +260,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             state.Source = Hosts[index];
             if (state.Source.GetFlows().Count > 0)
             {
-                // Starts from the first flow and keeps the one with the lowest ComputeStatus. On a
+                // Starts from the first flow and keeps the one with the earliest start. On a
                 // tie the earlier flow is kept.
                 IFlowListener selectedFlow = System.Linq.Enumerable.First(state.Source.GetFlows());
                 foreach (IFlowListener flow in state.Source.GetFlows())
@@ -421,7 +421,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     }
 
     /// <summary>
-    /// A left click opens the flow with the lowest ComputeStatus, chosen the same way as in the
+    /// A left click opens the flow with the earliest start, chosen the same way as in the
     /// context menu. The flow menu is cleared here as well.
     /// </summary>
     private void InvokeFlowCellAction(object sender, System.Windows.Forms.MouseEventArgs e)

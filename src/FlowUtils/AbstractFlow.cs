@@ -229,7 +229,7 @@ namespace FlowUtils
         /// The key holds the endpoint of the non-initiating side (the server) with the initiator's
         /// address; reverse swaps the roles.
         /// </summary>
-        public EndPointKey ComputeStatus(bool reverse = false)
+        public EndPointKey GetServiceKey(bool reverse = false)
         {
             if (InitiatingEndPoint.Equals(FiveTuple.EndPointBig) ^ reverse)
             {
