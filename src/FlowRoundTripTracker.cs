@@ -81,7 +81,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		return TimeSpan.FromTicks(GetPackets().Sum(a => a.Duration.Ticks));
 	}
 
-	internal Tuple<string, double> GetRttSummary()
+	internal Tuple<string, double> GetProtocolGuess()
 	{
 		return new Tuple<string, double>(SRDP.NAT_NA, 0);
 	}
@@ -133,7 +133,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	/// Returns 0 when there are fewer than 3 distinct start times or they span less than MinGap.
 	/// Otherwise the period search runs over start times, with the span capped at MaxGap.
 	/// </summary>
-	public double EstimateRtt(bool computeKeepalive, out TimeSpan minKeepaliveInterval)
+	public double EstimatePeriodicity(bool computeKeepalive, out TimeSpan minKeepaliveInterval)
 	{
 		minKeepaliveInterval = default(TimeSpan);
 		if (packets.Count < 3)
@@ -205,10 +205,10 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		minPositive = new TimeSpan((long)(minPositive.Ticks * clockPositionFactorCoarse));
 		maxPossibleTimeout = new TimeSpan(Math.Min(maxPossibleTimeout.Ticks, minPositive.Ticks * 5000));
 
-		return FindBestRtt(CreateShiftedTimes(timestamps, MinGap), minPositive, maxPossibleTimeout, myList, clockPositionFactorCoarse, out minKeepaliveInterval);
+		return FindBestPeriod(CreateShiftedTimes(timestamps, MinGap), minPositive, maxPossibleTimeout, myList, clockPositionFactorCoarse, out minKeepaliveInterval);
 	}
 
-	private double ComputeWeightedRtt(Tuple<long, List<TimeSpan>> searchResult, TimeSpan windowSize, DateTime[] timestamps, int harmonics)
+	private double ScorePeriod(Tuple<long, List<TimeSpan>> searchResult, TimeSpan windowSize, DateTime[] timestamps, int harmonics)
 	{
 		if (searchResult.Item2.Count > 0)
 		{
@@ -219,8 +219,8 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 				{
 					int multiple = 2 + i;
 					TimeSpan harmonicWindow = new TimeSpan(windowSize.Ticks * multiple);
-					Tuple<long, List<TimeSpan>> harmonicResult = BuildRttIntervals(timestamps, harmonicWindow, true);
-					likelihood += ComputeWeightedRtt(harmonicResult, harmonicWindow, null, 0) / multiple;
+					Tuple<long, List<TimeSpan>> harmonicResult = MeasurePeriodMisses(timestamps, harmonicWindow, true);
+					likelihood += ScorePeriod(harmonicResult, harmonicWindow, null, 0) / multiple;
 				}
 			}
 			// More hits and a smaller mean miss give a higher score. The 0.001 × window term keeps
@@ -252,7 +252,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	/// <summary>
 	/// The highest likelihood combined with the best keepalive interval. Both depend on both, but we have to choose one.
 	/// </summary>
-	private Tuple<double, TimeSpan> SearchRttCandidates(DateTime[] initiationTimestamps, int windowDelayFactor, TimeSpan earliestPossibleBestTimeout, TimeSpan maximumWindow, List<TimeSpan> myList, double v)
+	private Tuple<double, TimeSpan> SearchPeriodCandidates(DateTime[] initiationTimestamps, int windowDelayFactor, TimeSpan earliestPossibleBestTimeout, TimeSpan maximumWindow, List<TimeSpan> myList, double v)
 	{
 		DateTime[] arr = initiationTimestamps.Skip(windowDelayFactor).ToArray();
 
@@ -264,13 +264,13 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		for (long l = maximumWindow.Ticks; l >= earliestPossibleBestTimeout.Ticks; l = (long)((l) * v))
 		{
 			TimeSpan windowSize = new TimeSpan(l);
-			Tuple<long, List<TimeSpan>> bestLikelihoodAndPointsMissed = BuildRttIntervals(arr, windowSize, true);
+			Tuple<long, List<TimeSpan>> bestLikelihoodAndPointsMissed = MeasurePeriodMisses(arr, windowSize, true);
 
 			// Only the middle three missed-point intervals are kept as candidates. When there are
 			// fewer than 2, Skip receives a negative count and starts at the beginning.
 			foreach (var flowInterval in bestLikelihoodAndPointsMissed.Item2.Skip(bestLikelihoodAndPointsMissed.Item2.Count / 2 - 1).Take(3))
 			{
-				double recall = ComputeWeightedRtt(bestLikelihoodAndPointsMissed, windowSize, arr, 2);
+				double recall = ScorePeriod(bestLikelihoodAndPointsMissed, windowSize, arr, 2);
 				if (r.ContainsKey(flowInterval))
 				{
 					if (r[flowInterval] < recall)
@@ -300,8 +300,8 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 			// range.
 			for (int iterations = 3; iterations-- > 0; )
 			{
-				Tuple<long, List<TimeSpan>> patternSearchResult = BuildRttIntervals(arr, windowSize, true);
-				double likelihood = ComputeWeightedRtt(patternSearchResult, windowSize, arr, 2);
+				Tuple<long, List<TimeSpan>> patternSearchResult = MeasurePeriodMisses(arr, windowSize, true);
+				double likelihood = ScorePeriod(patternSearchResult, windowSize, arr, 2);
 				if (likelihood > bestIntervalAndLikelihood.Item1)
 					bestIntervalAndLikelihood = new Tuple<double, TimeSpan>(likelihood, windowSize);
 
@@ -324,13 +324,13 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 			return bestIntervalAndLikelihood;
 		}
 
-		var infiniteWindowLVA = SearchRttCandidates(initiationTimestamps, windowDelayFactor * 2 + 1, earliestPossibleBestTimeout, maximumWindow, new List<TimeSpan>(), v);
+		var infiniteWindowLVA = SearchPeriodCandidates(initiationTimestamps, windowDelayFactor * 2 + 1, earliestPossibleBestTimeout, maximumWindow, new List<TimeSpan>(), v);
 		if (infiniteWindowLVA.Item1 > bestIntervalAndLikelihood.Item1)
 			return infiniteWindowLVA;
 		return bestIntervalAndLikelihood;
 	}
 
-	private double FindBestRtt(IEnumerable<DateTime> initiationTimestamps, TimeSpan minTimeout, TimeSpan maxTimeout, List<TimeSpan> myList, double v, out TimeSpan minKeepalive)
+	private double FindBestPeriod(IEnumerable<DateTime> initiationTimestamps, TimeSpan minTimeout, TimeSpan maxTimeout, List<TimeSpan> myList, double v, out TimeSpan minKeepalive)
 	{
 		// Only the first 100 timestamps are searched, which keeps the nested window scans bounded.
 		DateTime[] initTs = initiationTimestamps.Take(100).ToArray();
@@ -339,7 +339,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 			minKeepalive = default(TimeSpan);
 			return 0;
 		}
-		var intervalAndLikelihood = SearchRttCandidates(initTs, 0, minTimeout, maxTimeout, myList, v);
+		var intervalAndLikelihood = SearchPeriodCandidates(initTs, 0, minTimeout, maxTimeout, myList, v);
 		minKeepalive = intervalAndLikelihood.Item2;
 		// The returned value is a bin-entropy score at the chosen interval and is not a time.
 		return ComputeEntropy(initiationTimestamps, intervalAndLikelihood.Item2.Ticks);
@@ -496,7 +496,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		return new Tuple<int, TimeSpan>(r, distanceClosest);
 	}
 
-	private Tuple<long, List<TimeSpan>> BuildRttIntervals(DateTime[] timestamps, TimeSpan minPositive, bool computeInconsistency)
+	private Tuple<long, List<TimeSpan>> MeasurePeriodMisses(DateTime[] timestamps, TimeSpan minPositive, bool computeInconsistency)
 	{
 		minPositive = minPositive.Duration();
 		List<TimeSpan> missedPoints = new List<TimeSpan>();

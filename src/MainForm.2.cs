@@ -111,7 +111,7 @@ public sealed partial class MainForm : Form
             if (appSettings.CalculateRegularity)
             {
                 TimeSpan period;
-                double periodicity = conversation.EstimateRtt(true, out period);
+                double periodicity = conversation.EstimatePeriodicity(true, out period);
                 row[ServiceColumn.Periodicity.ToString()] = periodicity;
                 // The period is shown only when a positive periodicity was estimated. Otherwise
                 // the Period cell stays DBNull.
@@ -134,7 +134,7 @@ public sealed partial class MainForm : Form
                 row[ServiceColumn.Hostname.ToString()] = string.Empty;
                 row[ServiceColumn.Alexa_Domain.ToString()] = string.Empty;
             }
-            Tuple<string, double> protocolGuess = conversation.GetRttSummary();
+            Tuple<string, double> protocolGuess = conversation.GetProtocolGuess();
             // Guesses scoring 9.9 or more count as too uncertain, and the Protocol cell stays
             // empty.
             if (protocolGuess != null && protocolGuess.Item2 < 9.9)
