@@ -98,7 +98,7 @@ public sealed partial class CaptureProgressForm : Form
       {
         if (trackRoundTrips)
         {
-          flowTable.ProcessPacket(flow);
+          flowTable.AddFlow(flow);
         }
         // Flows with no application-layer bytes are kept only when empty flows are requested.
         if (flow.ApplicationLayerDataBytes > 0L || includeEmptyFlows)

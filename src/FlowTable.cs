@@ -70,7 +70,7 @@ internal sealed class FlowTable
         PortList.Add(5353);
     }
 
-    internal void ProcessPacket(IFlowListener substreams)
+    internal void AddFlow(IFlowListener substreams)
     {
         // Only flows with payload in both directions count as evidence of which endpoint is the
         // server.
@@ -268,7 +268,7 @@ internal sealed class FlowTable
         Remainder = new PopularityList<EndPointKey, FlowRoundTripTracker>(10000);
         Remainder.PopularityLost += new PopularityList<EndPointKey, FlowRoundTripTracker>.PopularityLostEventHandler(Pairing);
 
-        // Returns the live dictionary view, so later ProcessPacket calls change what the caller
+        // Returns the live dictionary view, so later AddFlow calls change what the caller
         // sees.
         return Paired.Values;
     }

@@ -687,7 +687,7 @@ public sealed partial class MainForm : Form
 
         foreach (IFlowListener flow in flows)
         {
-            flowTable.ProcessPacket(flow);
+            flowTable.AddFlow(flow);
         }
 
         SortedDictionary<EndPointKey, FlowRoundTripTracker> trackersByKey = new SortedDictionary<EndPointKey, FlowRoundTripTracker>();
