@@ -140,9 +140,9 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         };
     }
 
-    public IEnumerable<ushort> EnumerateUdpPorts()
+    public IEnumerable<ushort> EnumerateUdpServerPorts()
     {
-        return new AltSetKeyEnumerator(-2)
+        return new UdpServerPortEnumerator(-2)
         {
             owner = this
         };
@@ -151,7 +151,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     /// <summary>
     /// Returns 0 when no flow has been recorded.
     /// </summary>
-    public long GetTotalApplicationBytes()
+    public long GetFrameCount()
     {
         var num = 0L;
         foreach (var item in flows ?? Enumerable.Empty<IFlowListener>())
@@ -713,7 +713,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 		}
 	}
 
-	private sealed partial class AltSetKeyEnumerator : IteratorBase<ushort>, IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
+	private sealed partial class UdpServerPortEnumerator : IteratorBase<ushort>, IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
 	{
 		internal HostStatistics owner;
 		private HashSet<ushort>.Enumerator portEnumerator;
@@ -733,7 +733,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 		}
 
 		[DebuggerHidden]
-		public AltSetKeyEnumerator(
+		public UdpServerPortEnumerator(
 			int state)
 		{
 			this.state = state;

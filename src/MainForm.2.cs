@@ -161,7 +161,7 @@ public sealed partial class MainForm : Form
             row[HostColumn.Host_ID.ToString()] = id;
             row[HostColumn.IP.ToString()] = host.GetAddress();
             row[HostColumn.Flows.ToString()] = host.GetFlows().Count;
-            row[HostColumn.Frames.ToString()] = host.GetTotalApplicationBytes();
+            row[HostColumn.Frames.ToString()] = host.GetFrameCount();
             row[HostColumn.Open_TCP_Ports.ToString()] = host.FormatPortList(IPv4Packet.RFC1700Protocols.TCP, showAll);
             row[HostColumn.Open_UDP_Ports.ToString()] = host.FormatPortList(IPv4Packet.RFC1700Protocols.UDP, showAll);
             row[HostColumn.AS_Org.ToString()] = StringTable.GetString(-1748539778);

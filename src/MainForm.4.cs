@@ -295,7 +295,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     stringBuilder.Append(StringTable.aun(-1748533839) + num.ToString());
                 }
-                foreach (ushort num2 in state.Source.EnumerateUdpPorts())
+                foreach (ushort num2 in state.Source.EnumerateUdpServerPorts())
                 {
                     stringBuilder.Append(StringTable.aun(-1748533875) + num2.ToString());
                 }
