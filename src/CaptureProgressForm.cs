@@ -72,7 +72,7 @@ public sealed partial class CaptureProgressForm : Form
     // runs.
     lock (this._cfThread)
     {
-      foreach (CaptureFile f in this._cfThread.GetFlows())
+      foreach (CaptureFile f in this._cfThread.GetFiles())
       {
         AppendLog(f.GetFile().Name + StringTable.aun(-1748543901) + f.GetFile().Length.ToString() + StringTable.aun(-1748543933));
       }
@@ -156,7 +156,7 @@ public sealed partial class CaptureProgressForm : Form
       long bytesParsed = this._cfThread.GetTotalLength();
       // Elapsed time is measured from the start of the method, so the file listing is included in
       // the throughput figures.
-      this.ConclusionWork(DateTime.Now.Subtract(st), bytesParsed, this._cfThread.GetFlows());
+      this.ConclusionWork(DateTime.Now.Subtract(st), bytesParsed, this._cfThread.GetFiles());
     }
     return ret;
   }
@@ -382,7 +382,7 @@ public sealed partial class CaptureProgressForm : Form
     public void ctv(object sender, EventArgs e)
     {
       this.Timer.Stop();
-      this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFlows());
+      this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFiles());
     }
   }
 

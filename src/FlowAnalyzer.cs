@@ -5,18 +5,18 @@ using System.Net;
 
 public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
 {
-    private readonly List<CaptureFile> flows;
-    private readonly IMembershipSet<FlowUtils.FiveTuple> fiveTuples;
-    private readonly bool isBidirectional;
-    private readonly bool skipPrivate;
+    private readonly List<CaptureFile> files;
+    private readonly IMembershipSet<FlowUtils.FiveTuple> filter;
+    private readonly bool parseDns;
+    private readonly bool detectDuplicates;
     /// <summary>
     /// Frames and bytes of the pipelines finished so far.
     /// </summary>
-    private long firstSeen;
-    private long lastSeen;
-    private readonly List<Tuple<CaptureFile, CaptureFile>> flowPairs = new List<Tuple<CaptureFile, CaptureFile>>();
+    private long frameCount;
+    private long byteCount;
+    private readonly List<Tuple<CaptureFile, CaptureFile>> duplicateFiles = new List<Tuple<CaptureFile, CaptureFile>>();
     private readonly Dictionary<IPAddress, HashSet<string>> addressTags = new Dictionary<IPAddress, HashSet<string>>();
-    private readonly Dictionary<IPAddress, double> latencies = new Dictionary<IPAddress, double>();
+    private readonly Dictionary<IPAddress, double> dnsErrorShares = new Dictionary<IPAddress, double>();
 
     /// <summary>
     /// parseDns collects DNS names and answer/error counts; detectDuplicates looks for files that
@@ -24,15 +24,15 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// </summary>
     public FlowAnalyzer(List<CaptureFile> files, IMembershipSet<FlowUtils.FiveTuple> filter, bool parseDns, bool detectDuplicates)
     {
-        flows = files;
-        fiveTuples = filter;
-        isBidirectional = parseDns;
-        skipPrivate = detectDuplicates;
+        this.files = files;
+        this.filter = filter;
+        this.parseDns = parseDns;
+        this.detectDuplicates = detectDuplicates;
     }
 
-    public List<CaptureFile> GetFlows()
+    public List<CaptureFile> GetFiles()
     {
-        return flows;
+        return files;
     }
 
     /// <summary>
@@ -46,17 +46,17 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// <summary>
     /// Per DNS client address, the share of its DNS responses that were errors.
     /// </summary>
-    public Dictionary<IPAddress, double> GetLatencies()
+    public Dictionary<IPAddress, double> GetDnsErrorShares()
     {
-        return latencies;
+        return dnsErrorShares;
     }
 
     /// <summary>
     /// Pairs of files found to hold the same frames, the lower version first.
     /// </summary>
-    public List<Tuple<CaptureFile, CaptureFile>> GetFlowPairs()
+    public List<Tuple<CaptureFile, CaptureFile>> GetDuplicateFiles()
     {
-        return flowPairs;
+        return duplicateFiles;
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// </summary>
     public long GetCount()
     {
-        return firstSeen;
+        return frameCount;
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// </summary>
     public long GetTotalLength()
     {
-        return lastSeen;
+        return byteCount;
     }
 
     /// <summary>
@@ -80,7 +80,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// </summary>
     public int GetProgressPercent()
     {
-        return (int)(100L * flows.Sum(file => file.GetLength()) / flows.Sum(file => file.GetFile().Length));
+        return (int)(100L * files.Sum(file => file.GetLength()) / files.Sum(file => file.GetFile().Length));
     }
 
     /// <summary>
@@ -88,7 +88,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// </summary>
     public DateTime GetEarliestStartTime()
     {
-        return flows.Select(file => file.GetStartTime()).Where(time => time > DateTime.MinValue).DefaultIfEmpty(DateTime.MaxValue).Min();
+        return files.Select(file => file.GetStartTime()).Where(time => time > DateTime.MinValue).DefaultIfEmpty(DateTime.MaxValue).Min();
     }
 
     /// <summary>
@@ -96,7 +96,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     /// </summary>
     public DateTime GetLatestEndTime()
     {
-        return flows.Select(file => file.GetEndTime()).Where(time => time < DateTime.MaxValue).DefaultIfEmpty(DateTime.MinValue).Max();
+        return files.Select(file => file.GetEndTime()).Where(time => time < DateTime.MaxValue).DefaultIfEmpty(DateTime.MinValue).Max();
     }
 
     /// <summary>
@@ -134,7 +134,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
     public IEnumerable<PacketRecord> EnumeratePacketsFrom(long limit)
     {
         SortedList<DateTime, CaptureFile> filesByTime = new SortedList<DateTime, CaptureFile>();
-        foreach (CaptureFile file in flows)
+        foreach (CaptureFile file in files)
         {
             RecordHeader header = file.ReadFirstHeader();
             if (header != null)
@@ -155,13 +155,13 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
         if (queue.Count > 0)
         {
             SortedSet<PacketPipeline> running = new SortedSet<PacketPipeline>();
-            PacketPipeline latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+            PacketPipeline latest = new PacketPipeline(queue.Dequeue(), filter, parseDns);
             running.Add(latest);
             Dictionary<IPAddress, long> answerCounts = new Dictionary<IPAddress, long>();
             Dictionary<IPAddress, long> errorCounts = new Dictionary<IPAddress, long>();
             try
             {
-                while (running.Count > 0 && firstSeen < limit)
+                while (running.Count > 0 && frameCount < limit)
                 {
                     PacketPipeline current = FindEarliestPeer(running, null).Item2;
                     // If no running pipeline has a packet, the rest are disposed and dropped and the
@@ -173,7 +173,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                             foreach (PacketPipeline pipeline in running)
                                 pipeline.Dispose();
                             running.Clear();
-                            latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+                            latest = new PacketPipeline(queue.Dequeue(), filter, parseDns);
                             running.Add(latest);
                             current = FindEarliestPeer(running, null).Item2;
                         }
@@ -186,7 +186,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                     // opened before comparing.
                     if (ReferenceEquals(current, latest) && queue.Count > 0)
                     {
-                        latest = new PacketPipeline(queue.Dequeue(), fiveTuples, isBidirectional);
+                        latest = new PacketPipeline(queue.Dequeue(), filter, parseDns);
                         running.Add(latest);
                     }
                     var peer = FindEarliestPeer(running, current).Item1;
@@ -199,15 +199,15 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                         // Identical packets with equal timestamps in two files mark the files as
                         // overlapping; the pair is stored in version order so each pair is recorded
                         // once.
-                        if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
+                        if (detectDuplicates && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
                         {
                             Tuple<CaptureFile, CaptureFile> pair;
                             if (peer.GetHeader().GetSource().File.GetVersion() < current.GetSource().GetVersion())
                                 pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetSource().File, current.GetSource());
                             else
                                 pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetSource().File);
-                            if (!flowPairs.Contains(pair))
-                                flowPairs.Add(pair);
+                            if (!duplicateFiles.Contains(pair))
+                                duplicateFiles.Add(pair);
                         }
                         yield return packet;
                         count++;
@@ -224,10 +224,10 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                     // A pipeline reaching here is either empty or hit the limit; its counts are added
                     // and it is disposed.
                     running.Remove(current);
-                    firstSeen = firstSeen + current.FrameCount;
-                    lastSeen = lastSeen + current.GetCount();
-                    // DNS names and answer/error counts are collected only in bidirectional mode.
-                    if (isBidirectional)
+                    frameCount = frameCount + current.FrameCount;
+                    byteCount = byteCount + current.GetCount();
+                    // DNS names and answer/error counts are collected only when DNS parsing is on.
+                    if (parseDns)
                     {
                         foreach (Tuple<IPAddress, string> record in current.GetDnsRecords())
                         {
@@ -266,12 +266,12 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
             foreach (KeyValuePair<IPAddress, long> entry in errorCounts)
             {
                 if (answerCounts.ContainsKey(entry.Key))
-                    GetLatencies().Add(entry.Key, (double)entry.Value / (double)(answerCounts[entry.Key] + entry.Value));
+                    GetDnsErrorShares().Add(entry.Key, (double)entry.Value / (double)(answerCounts[entry.Key] + entry.Value));
                 else
-                    GetLatencies().Add(entry.Key, 1d);
+                    GetDnsErrorShares().Add(entry.Key, 1d);
             }
             // Names resolved inside attribute-carrying files are added to the same address tags.
-            foreach (CaptureFile file in flows.Where(f => f is AttributeContainer))
+            foreach (CaptureFile file in files.Where(f => f is AttributeContainer))
             {
                 foreach (KeyValuePair<IPAddress, string> address in ((AttributeContainer)file).GetResolvedAddresses())
                 {

@@ -45,7 +45,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         bool parseAllPackets,
         int maxFifoPerConsumer = 3000)
     {
-        // The collection is kept by reference, so later changes to it show up in GetFlows and the
+        // The collection is kept by reference, so later changes to it show up in GetFiles and the
         // time range.
         files = infiles;
         this.parseAllPackets = parseAllPackets;
@@ -114,7 +114,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     /// <value>
     ///     The input files.
     /// </value>
-    public ICollection<CaptureFile> GetFlows()
+    public ICollection<CaptureFile> GetFiles()
     {
         return files;
     }
@@ -135,7 +135,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         // Start times of DateTime.MinValue are treated as unknown and skipped. With no usable file
         // the result stays DateTime.MaxValue.
         DateTime earliestDateTime = DateTime.MaxValue;
-        foreach (CaptureFile file in GetFlows())
+        foreach (CaptureFile file in GetFiles())
         {
             if (file.GetStartTime() < earliestDateTime && file.GetStartTime() > DateTime.MinValue)
             {
@@ -150,7 +150,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         // End times of DateTime.MaxValue are treated as unknown. With no usable file the result
         // stays DateTime.MinValue.
         DateTime latestDateTime = DateTime.MinValue;
-        foreach (CaptureFile file in GetFlows())
+        foreach (CaptureFile file in GetFiles())
         {
             if (file.GetEndTime() > latestDateTime && file.GetEndTime() < DateTime.MaxValue)
             {
@@ -235,7 +235,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     {
         // The 100L factor forces the multiplication into long arithmetic before dividing. For
         // example, 5 of 20 bytes read gives 25. Zero total bytes throws DivideByZeroException.
-        return (int)((100L * GetFlows().Sum(file => file.GetLength())) / totalBytes);
+        return (int)((100L * GetFiles().Sum(file => file.GetLength())) / totalBytes);
     }
 
     /// <summary>
@@ -430,7 +430,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         {
             try
             {
-                foreach (CaptureFile file in owner.GetFlows())
+                foreach (CaptureFile file in owner.GetFiles())
                 {
                     foreach (CaptureRecord record in file.ReadAllFrames())
                     {

@@ -340,7 +340,7 @@ public sealed partial class MainForm : Form
 		{
 			StringBuilder report = new StringBuilder(StringTable.Get(-1748540732));
 			report.AppendLine();
-			foreach (Tuple<CaptureFile, CaptureFile> pair in Conversations.GetFlowPairs())
+			foreach (Tuple<CaptureFile, CaptureFile> pair in Conversations.GetDuplicateFiles())
 			{
 				report.AppendLine(pair.Item1.GetVersion().ToString() + StringTable.Get(-1748540870) + pair.Item1.GetFile().Name + StringTable.Get(-1748540925) + pair.Item2.GetVersion().ToString() + StringTable.Get(-1748540870) + pair.Item2.GetFile().Name);
 			}

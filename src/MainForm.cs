@@ -530,11 +530,11 @@ public sealed partial class MainForm : Form
                         // leaves this run's results unshown.
                         trackersByKey.Add(tracker.GetFlowKey(), tracker);
                     }
-                    this.PopulateTables(flows, reporter.Conversations.GetEarliestStartTime(), reporter.Conversations.GetLatestEndTime(), reporter.Conversations.GetAddressTags(), hostsByAddress, trackersByKey, reporter.Conversations.GetLatencies());
+                    this.PopulateTables(flows, reporter.Conversations.GetEarliestStartTime(), reporter.Conversations.GetLatestEndTime(), reporter.Conversations.GetAddressTags(), hostsByAddress, trackersByKey, reporter.Conversations.GetDnsErrorShares());
 
                     // The duplicate-frame report only appears when detection was on and at least
                     // one flow pair was found.
-                    if (appSettings.DetectDuplicateFrames && reporter.Conversations.GetFlowPairs().Count > 0)
+                    if (appSettings.DetectDuplicateFrames && reporter.Conversations.GetDuplicateFiles().Count > 0)
                     {
                         this.Invoke(new Action(reporter.ShowReport));
                     }

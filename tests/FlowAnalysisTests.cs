@@ -94,7 +94,7 @@ public class FlowAnalysisTests
         IFlowListener flow = Assert.Single(Analyze(analyzer, -1, out _, out _));
         Assert.Equal(TimeSpan.FromSeconds(2), flow.InitialRoundTripTime);
         Assert.Equal(5, flow.GetFrameCount());
-        Tuple<CaptureFile, CaptureFile> pair = Assert.Single(analyzer.GetFlowPairs());
+        Tuple<CaptureFile, CaptureFile> pair = Assert.Single(analyzer.GetDuplicateFiles());
         Assert.Equal(new[] { first, second }, new[] { pair.Item1, pair.Item2 }.Select(file => file.GetFile().FullName));
     }
 
@@ -110,7 +110,7 @@ public class FlowAnalysisTests
         FlowAnalyzer analyzer = new FlowAnalyzer(new[] { dns, tcp }.Select((path, i) => CaptureFile.OpenFile(path, i + 1, null)).ToList(), new FlowFilter(FlowFilter.Parse("udp")), true, false);
 
         Assert.Single(Analyze(analyzer, -1, out _, out _));
-        Assert.Equal(new[] { new KeyValuePair<IPAddress, double>(IPAddress.Parse(A), 1) }, analyzer.GetLatencies());
+        Assert.Equal(new[] { new KeyValuePair<IPAddress, double>(IPAddress.Parse(A), 1) }, analyzer.GetDnsErrorShares());
     }
 
     /// <summary>
