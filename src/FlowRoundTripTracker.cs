@@ -83,7 +83,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 
 	internal Tuple<string, double> GetProtocolGuess()
 	{
-		return new Tuple<string, double>(SRDP.NAT_NA, 0);
+		return new Tuple<string, double>(ServiceTableLabels.NotAvailable, 0);
 	}
 
 	internal void AddPacket(IFlowListener a)

@@ -1,10 +1,10 @@
 /// <summary>
 /// Labels for the services table.
 /// </summary>
-internal static class SRDP
+internal static class ServiceTableLabels
 {
     /// <summary>
     /// Shown where no protocol is known for a service.
     /// </summary>
-    internal const string NAT_NA = "N/A";
+    internal const string NotAvailable = "N/A";
 }
