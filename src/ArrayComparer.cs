@@ -1,6 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
-[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 internal static class ArrayComparer
 {
    /// <summary>
