@@ -32,8 +32,8 @@ internal static class NetworkExtensions
         byte[] ybs = y.GetAddressBytes();
         for (int i = 0; i < xbs.Length; ++i)
         {
-            if ((int) xbs[i] != (int) ybs[i])
-                return (int) xbs[i] - (int) ybs[i];
+            if (xbs[i] != ybs[i])
+                return xbs[i] - ybs[i];
         }
 
         return 0;
