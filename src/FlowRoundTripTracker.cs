@@ -20,7 +20,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	/// </summary>
 	readonly TimeSpan MinGap = TimeSpan.FromSeconds(9);
 
-	List<IFlowListener> packets;
+	List<IFlowListener> flows;
 	EndPointKey flowKey;
 	HashSet<string> tags;
 	long serverBytes;
@@ -33,7 +33,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	/// </summary>
 	internal FlowRoundTripTracker(IFlowListener a, EndPointKey flowKey = null)
 	{
-		packets = new List<IFlowListener>();
+		flows = new List<IFlowListener>();
 		if (flowKey != null)
 			this.flowKey = flowKey;
 		else
@@ -41,14 +41,14 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 			this.flowKey = new EndPointKey(a.FiveTuple.EndPointSmall, a.InitiatingEndPoint.Address, a.FiveTuple.Protocol);
 		else
 			this.flowKey = new EndPointKey(a.FiveTuple.EndPointBig, a.InitiatingEndPoint.Address, a.FiveTuple.Protocol);
-		// This must run after flowKey is set, because AddPacket uses the key to decide which byte
+		// This must run after flowKey is set, because AddFlow uses the key to decide which byte
 		// count goes to which side.
-		AddPacket(a);
+		AddFlow(a);
 	}
 
 	internal EndPointKey GetFlowKey() { return flowKey; }
 
-	internal IList<IFlowListener> GetPackets() { return packets; }
+	internal IList<IFlowListener> GetFlows() { return flows; }
 
 	internal HashSet<FiveTuple> GetUniqueFlows() { return uniqueFlows; }
 
@@ -78,7 +78,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	{
 		// This adds the end minus start of every flow and treats the sum as ticks, so overlapping
 		// flows are counted more than once.
-		return TimeSpan.FromTicks(GetPackets().Sum(a => a.Duration.Ticks));
+		return TimeSpan.FromTicks(GetFlows().Sum(a => a.Duration.Ticks));
 	}
 
 	internal Tuple<string, double> GetProtocolGuess()
@@ -86,9 +86,9 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		return new Tuple<string, double>(ServiceTableLabels.NotAvailable, 0);
 	}
 
-	internal void AddPacket(IFlowListener a)
+	internal void AddFlow(IFlowListener a)
 	{
-		packets.Add(a);
+		flows.Add(a);
 
 		// The HashSet ignores duplicates by itself, so the check only saves one lookup.
 		if (!GetUniqueFlows().Contains(a.FiveTuple))
@@ -136,12 +136,12 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	public double EstimatePeriodicity(bool computeKeepalive, out TimeSpan minKeepaliveInterval)
 	{
 		minKeepaliveInterval = default(TimeSpan);
-		if (packets.Count < 3)
+		if (flows.Count < 3)
 			return 0D;
 
 		int i;
 		SortedSet<DateTime> timestamps = new SortedSet<DateTime>();
-		foreach (var a in packets)
+		foreach (var a in flows)
 			timestamps.Add(((IFlow)a).GetStartTime());
 		if (timestamps.Count < 3)
 			return 0D;
@@ -546,7 +546,7 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 	internal TimeSpan GetInitialRttAverage()
 	{
 		List<TimeSpan> r = new List<TimeSpan>();
-		foreach (IFlowListener p in packets)
+		foreach (IFlowListener p in flows)
 			r.Add(p.InitialRoundTripTime);
 		// Averages the per-flow initial round-trip times within 70% of their median.
 		return SortedRecordEnumerables.GetTrimmedAverage(r, 0.7);

@@ -115,12 +115,12 @@ internal sealed class FlowTable
             // promoted, and only then is a new tracker created.
             if (Paired.ContainsKey(ft))
             {
-                Paired[ft].AddPacket(substreams);
+                Paired[ft].AddFlow(substreams);
                 return;
             }
             else if (Paired.ContainsKey(ftr))
             {
-                Paired[ftr].AddPacket(substreams);
+                Paired[ftr].AddFlow(substreams);
                 return;
             }
             else if (Remainder.ContainsKey(ft))
@@ -129,7 +129,7 @@ internal sealed class FlowTable
                 // not fired for it.
                 Paired.Add(ft, Remainder[ft]);
                 Remainder.Remove(ft, false);
-                Paired[ft].AddPacket(substreams);
+                Paired[ft].AddFlow(substreams);
                 return;
             }
 
@@ -185,19 +185,19 @@ internal sealed class FlowTable
     private int Pairing(FlowRoundTripTracker ds)
     {
         int pairings = 0;
-        foreach (IFlowListener conv in ds.GetPackets())
+        foreach (IFlowListener conv in ds.GetFlows())
         {
             EndPointKey ft = conv.GetServiceKey(false);
             EndPointKey ftr = conv.GetServiceKey(true);
 
             if (Paired.ContainsKey(ft))
             {
-                Paired[ft].AddPacket(conv);
+                Paired[ft].AddFlow(conv);
                 pairings++;
             }
             else if (Paired.ContainsKey(ftr))
             {
-                Paired[ftr].AddPacket(conv);
+                Paired[ftr].AddFlow(conv);
                 pairings++;
             }
             else if (Signatures.ContainsKey(ft.GetEndPoint()))

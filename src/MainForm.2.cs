@@ -106,7 +106,7 @@ public sealed partial class MainForm : Form
             row[ServiceColumn.Server_IP.ToString()] = conversation.GetFlowKey().GetEndPoint().Address;
             row[ServiceColumn.Server_Port.ToString()] = conversation.GetFlowKey().GetEndPoint().Port;
             row[ServiceColumn.Transport.ToString()] = conversation.GetFlowKey().GetProtocol();
-            row[ServiceColumn.Flows.ToString()] = conversation.GetPackets().Count;
+            row[ServiceColumn.Flows.ToString()] = conversation.GetFlows().Count;
             row[ServiceColumn.Total_Duration.ToString()] = conversation.GetDuration();
             if (appSettings.CalculateRegularity)
             {
@@ -394,7 +394,7 @@ public sealed partial class MainForm : Form
         }
         foreach (int id in GetSelectedRowIds(hostGrid))
         {
-            flows.AddRange(hosts[id].GetPackets());
+            flows.AddRange(hosts[id].GetFlows());
         }
         foreach (int id in GetSelectedRowIds(HostGrid))
         {

@@ -115,9 +115,9 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             holder.Conversation = hosts[index];
             // A conversation with no packets gets no open, filter or copy entries. Only the shared
             // items below can still appear.
-            if (holder.Conversation.GetPackets().Count > 0)
+            if (holder.Conversation.GetFlows().Count > 0)
             {
-                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
+                hostGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetFlows()[0]));
                 // With a cell selection the entry acts on the selection. Without one it acts only
                 // on the clicked conversation through the holder.
                 if (hostGrid.SelectedCells.Count > 0)
@@ -214,9 +214,9 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 System.Windows.Forms.DataGridViewRow dataGridViewRow = hostGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
                 FlowRoundTripTracker tracker = hosts[index];
-                if (tracker.GetPackets().Count > 0)
+                if (tracker.GetFlows().Count > 0)
                 {
-                    CreateDetailHandler(tracker.GetPackets()[0]).Invoke(sender, e);
+                    CreateDetailHandler(tracker.GetFlows()[0]).Invoke(sender, e);
                 }
             }
         }

@@ -248,7 +248,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal void bdd(object sender, EventArgs e)
 		{
-			Owner.exportOptionC.CountMatchingRows(new FlowFilter(new SelectionContext { Owner = Owner, Flows2 = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
+			Owner.exportOptionC.CountMatchingRows(new FlowFilter(new SelectionContext { Owner = Owner, Flows2 = new HashSet<IFlowListener>(Conversation.GetFlows()) }.ContainsFlow), true);
 			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
 		}
 	}
@@ -363,7 +363,7 @@ public sealed partial class MainForm : Form
 
 		internal bool IsConversationSelected(int index)
 		{
-			foreach (IFlowListener item in Owner.hosts[index].GetPackets())
+			foreach (IFlowListener item in Owner.hosts[index].GetFlows())
 			{
 				if (Selected.Contains(item.FiveTuple))
 				{
@@ -496,7 +496,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal bool IsConversationMatched(int index)
 		{
-			foreach (IFlowListener item in Owner.hosts[index].GetPackets())
+			foreach (IFlowListener item in Owner.hosts[index].GetFlows())
 			{
 				if (Timestamps.ContainsKey(item.FiveTuple))
 				{
@@ -662,7 +662,7 @@ public sealed partial class MainForm : Form
 		internal bool MatchesAnyConversation(global::FlowFilter filter, DataTable table, int index)
 		{
 			FlowRoundTripTracker tracker = Owner.hosts[index];
-			foreach (IFlowListener flow in tracker.GetPackets())
+			foreach (IFlowListener flow in tracker.GetFlows())
 			{
 				// As with hosts, a null filter matches only a conversation with at least one flow.
 				if (filter == null)

@@ -41,7 +41,7 @@ public class FlowAnalysisTests
         Assert.Empty(hosts.Single(h => h.GetAddressText() == A).EnumerateTcpSourcePorts());
         // server end point, client, transport, flows, and payload bytes of server and client
         Assert.Equal(new[] { $"{B}:443 {C} 6 1 7 5", $"{B}:80 {A} 6 1 20 10", $"{C}:53 {A} 17 1 30 12" },
-            services.Select(s => $"{s.GetFlowKey().GetEndPoint()} {s.GetFlowKey().GetAddress()} {(int)s.GetFlowKey().GetProtocol()} {s.GetPackets().Count} {s.GetServerBytes()} {s.GetClientBytes()}").OrderBy(s => s));
+            services.Select(s => $"{s.GetFlowKey().GetEndPoint()} {s.GetFlowKey().GetAddress()} {(int)s.GetFlowKey().GetProtocol()} {s.GetFlows().Count} {s.GetServerBytes()} {s.GetClientBytes()}").OrderBy(s => s));
 
         // A limit of four packets stops within the first flow.
         Assert.Equal(new[] { $"{A}:40000 {B}:80 4 10 0 0 3" }, Analyze(Analyzer(false, ThreeFlows().Write()), 4, out hosts, out services).Select(Describe));
