@@ -67,9 +67,9 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                         // then the guard's output is copied into the file.
                         using (var metadata = cacheGuard.OpenWriteStream())
                         {
-                            using (var metarwer = new FlowIndexWriter<FlowUtils.FiveTuple>(metadata, true))
+                            using (var indexWriter = new FlowIndexWriter<FlowUtils.FiveTuple>(metadata, true))
                             {
-                                metarwer.dam(this.FiveTuple);
+                                indexWriter.dam(this.FiveTuple);
                             }
                         }
 
