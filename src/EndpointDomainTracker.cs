@@ -5,11 +5,11 @@ using System.Net;
 
 public sealed class EndpointDomainTracker : IDisposable
 {
-  private ConcurrentDictionary<IPEndPoint, ConcurrentDictionary<string, int>> _dataReceived;
+  private ConcurrentDictionary<IPEndPoint, ConcurrentDictionary<string, int>> hitsByEndPoint;
 
   internal EndpointDomainTracker()
   {
-    _dataReceived = new ConcurrentDictionary<IPEndPoint, ConcurrentDictionary<string, int>>();
+    hitsByEndPoint = new ConcurrentDictionary<IPEndPoint, ConcurrentDictionary<string, int>>();
   }
 
   internal void Record(IPEndPoint e)
@@ -20,7 +20,7 @@ public sealed class EndpointDomainTracker : IDisposable
 
   internal void Record(IPEndPoint e, string uri)
   {
-    ConcurrentDictionary<string, int> urls = _dataReceived.GetOrAdd(e, a => new ConcurrentDictionary<string, int>());
+    ConcurrentDictionary<string, int> urls = hitsByEndPoint.GetOrAdd(e, a => new ConcurrentDictionary<string, int>());
     // A new URI starts at 1 and every later hit adds one; both dictionaries tolerate concurrent
     // callers.
     urls.AddOrUpdate(uri, 1, (key, value) => value + 1);
@@ -30,11 +30,11 @@ public sealed class EndpointDomainTracker : IDisposable
   {
     var result = new List<string>();
 
-    var orphanUris = new List<string>();
+    var dominantUris = new List<string>();
 
-    if (_dataReceived.ContainsKey(s))
+    if (hitsByEndPoint.ContainsKey(s))
     {
-      ConcurrentDictionary<string, int> urls = _dataReceived[s];
+      ConcurrentDictionary<string, int> urls = hitsByEndPoint[s];
       int requests = 0;
       foreach (int count in urls.Values)
       {
@@ -50,7 +50,7 @@ public sealed class EndpointDomainTracker : IDisposable
           {
             if (!string.IsNullOrEmpty(x))
             {
-              orphanUris.Add(x);
+              dominantUris.Add(x);
             }
           }
         }
@@ -67,20 +67,20 @@ public sealed class EndpointDomainTracker : IDisposable
       }
       // Dominant URIs go first and the rest follow; with no dominant URI the rest alone are
       // returned.
-      if (orphanUris.Count > 0)
+      if (dominantUris.Count > 0)
       {
-        orphanUris.AddRange(result);
+        dominantUris.AddRange(result);
       }
       else
       {
-        orphanUris = result;
+        dominantUris = result;
       }
     }
-    return orphanUris;
+    return dominantUris;
   }
 
   public void Dispose()
   {
-    _dataReceived.Clear();
+    hitsByEndPoint.Clear();
   }
 }
