@@ -280,9 +280,9 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     public void Dispose()
     {
         flowQueue.Dispose();
-        foreach (BlockingCollection<PacketRecord> worker in packetQueues)
+        foreach (BlockingCollection<PacketRecord> queue in packetQueues)
         {
-            worker.Dispose();
+            queue.Dispose();
         }
     }
 
@@ -311,27 +311,27 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         {
             return new HostStatistics[] { };
         }
-        System.Collections.Generic.Dictionary<string, HostStatistics> flowCache = new System.Collections.Generic.Dictionary<string, HostStatistics>();
+        System.Collections.Generic.Dictionary<string, HostStatistics> hostsByAddress = new System.Collections.Generic.Dictionary<string, HostStatistics>();
         // Merges per-host results by address text. The first entry for an address absorbs the
         // later ones.
         lock (reconstructors)
         {
             foreach (System.Func<System.Collections.Generic.List<HostStatistics>> reconstructor in reconstructors)
             {
-                foreach (HostStatistics flow in reconstructor.Invoke())
+                foreach (HostStatistics host in reconstructor.Invoke())
                 {
-                    if (flowCache.ContainsKey(flow.GetAddressText()))
+                    if (hostsByAddress.ContainsKey(host.GetAddressText()))
                     {
-                        flowCache[flow.GetAddressText()].MergeFrom(flow);
+                        hostsByAddress[host.GetAddressText()].MergeFrom(host);
                     }
                     else
                     {
-                        flowCache.Add(flow.GetAddressText(), flow);
+                        hostsByAddress.Add(host.GetAddressText(), host);
                     }
                 }
             }
         }
-        return flowCache.Values;
+        return hostsByAddress.Values;
     }
 
     void ExtractDnsMappings(PacketParser.Frame frame)
