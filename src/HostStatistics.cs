@@ -415,10 +415,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
                 }
                 else
                 {
-                    var dictionary4 = dictionary3;
-                    var key = item2;
-                    var value = dictionary4[key];
-                    dictionary4[key] = value + 1;
+                    dictionary3[item2]++;
                 }
             }
             foreach (var keyValuePair in dictionary2)
