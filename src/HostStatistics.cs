@@ -24,7 +24,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     private string hostLabel;
     private IpRangeRegistry.IpRangeEntry serviceInfo;
     private HashSet<string> applicationTags;
-    private double confidence;
+    private double dnsErrorShare;
 
     public HostStatistics(IPAddress ipAddress)
     {
@@ -84,14 +84,14 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         return lastSeen;
     }
 
-    public double GetConfidence()
+    public double GetDnsErrorShare()
     {
-        return confidence;
+        return dnsErrorShare;
     }
 
-    public void SetConfidence(double value)
+    public void SetDnsErrorShare(double value)
     {
-        confidence = value;
+        dnsErrorShare = value;
     }
 
     public string GetLabel()
@@ -126,7 +126,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
         return GetApplicationTags().Count > 0 ? StringTable.aun(-1748539778) : string.Empty;
     }
 
-    public string GetServiceName()
+    public string GetSubnetNotation()
     {
         // Without a range entry, the address is passed to MaskAddress with -1.
         return serviceInfo != null ? serviceInfo.Subnet.FormatNotation() : IpNetworkHelper.MaskAddress(address, -1);
@@ -134,7 +134,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 
     public IEnumerable<ushort> EnumerateTcpSourcePorts()
     {
-        return new PortEnumerator(-2)
+        return new TcpSourcePortEnumerator(-2)
         {
             owner = this
         };
@@ -634,7 +634,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 
 public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEqualityComparer<HostStatistics>, IComparable<HostStatistics>
 {
-	private sealed partial class PortEnumerator : IteratorBase<ushort>, IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
+	private sealed partial class TcpSourcePortEnumerator : IteratorBase<ushort>, IEnumerable<ushort>, IEnumerable, IEnumerator<ushort>, IDisposable, IEnumerator
 	{
 		internal HostStatistics owner;
 		private HashSet<ushort>.Enumerator portEnumerator;
@@ -654,7 +654,7 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
 		}
 
 		[DebuggerHidden]
-		public PortEnumerator(
+		public TcpSourcePortEnumerator(
 			int state)
 		{
 			this.state = state;

@@ -42,7 +42,7 @@ public sealed partial class MainForm : Form
                 }
                 if (confidenceByAddress.ContainsKey(host.GetAddress()))
                 {
-                    host.SetConfidence(confidenceByAddress[host.GetAddress()]);
+                    host.SetDnsErrorShare(confidenceByAddress[host.GetAddress()]);
                 }
             }
             foreach (FlowRoundTripTracker conversation in hosts)
@@ -176,7 +176,7 @@ public sealed partial class MainForm : Form
             row[HostColumn.Hostname.ToString()] = string.Join(StringTable.GetString(-1748537597), host.GetApplicationTags().ToArray());
             row[HostColumn.Alexa_Domain.ToString()] = host.GetApplicationTagSummary();
             row[HostColumn.Umbrella_Domain.ToString()] = host.GetApplicationTagLabel();
-            row[HostColumn.DNS_Fails.ToString()] = host.GetConfidence();
+            row[HostColumn.DNS_Fails.ToString()] = host.GetDnsErrorShare();
         }
         table.Rows.Add(row);
         return row;

@@ -303,7 +303,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     stringBuilder.Remove(0, 4);
                 }
-                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetServiceName(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetServiceName(), false, true, this.HostView)));
+                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), false, true, this.HostView)));
                 toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(stringBuilder.ToString(), null, CreateFilterHandler(stringBuilder.ToString(), false, true, this.HostView)));
                 // The entries that pass true as the first flag, and use different prefixes, are
                 // offered only when the host view already has filter text.
@@ -311,7 +311,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533780) + stringBuilder.ToString(), null, CreateFilterHandler(StringTable.aun(-1748533761) + stringBuilder.ToString(), true, true, HostView)));
                 }
-                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetServiceName(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetServiceName(), false, false, HostView)));
+                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), false, false, HostView)));
                 toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(stringBuilder.ToString(), null, CreateFilterHandler(stringBuilder.ToString(), false, false, HostView)));
                 if (HostView.GetFilterText().Length > 0)
                 {

@@ -53,7 +53,7 @@ public class FlowAnalysisTests
     [Fact]
     public void HostWithoutARangeEntryIsShownByItsNetwork()
     {
-        Assert.Equal("2001:db8:0:1::/64", new HostStatistics(System.Net.IPAddress.Parse("2001:db8:0:1:a:b:c:d")).GetServiceName());
+        Assert.Equal("2001:db8:0:1::/64", new HostStatistics(System.Net.IPAddress.Parse("2001:db8:0:1:a:b:c:d")).GetSubnetNotation());
     }
 
     /// <summary>
