@@ -17,7 +17,7 @@ public interface IFlow
 
     long ApplicationLayerDataBytesServer { get; }
 
-    global::System.TimeSpan InitialRoundTripTime { get; }
+    TimeSpan InitialRoundTripTime { get; }
 
     double ProducerConsumerRatio { get; }
 
