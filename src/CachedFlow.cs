@@ -15,13 +15,13 @@ internal sealed class CachedFlow : IFlowListener, IFlow
     IdleStreamGuard cacheGuard;
     System.Collections.Generic.ICollection<ConnectionInfo> setFilter;
     System.Collections.Generic.List<IIndexSource> protocolIdentifiers;
-    bool processingStatistics;
-    System.Collections.Generic.IDictionary<string, int> atomicCounterVariables;
+    bool identifyProtocols;
+    System.Collections.Generic.IDictionary<string, int> protocolPorts;
     EndpointDomainTracker domainTracker;
 
     FlowPopularityTracker.StateChangeHandler stateChanged;
 
-    internal CachedFlow(IFlow flow, IdleStreamGuard cachingProvider, System.Collections.Generic.ICollection<ConnectionInfo> setFilter, System.Collections.Generic.List<IIndexSource> protocolIdentifiers, bool processingStatistics, System.Collections.Generic.IDictionary<string, int> atomicCounterVariables)
+    internal CachedFlow(IFlow flow, IdleStreamGuard cachingProvider, System.Collections.Generic.ICollection<ConnectionInfo> setFilter, System.Collections.Generic.List<IIndexSource> protocolIdentifiers, bool identifyProtocols, System.Collections.Generic.IDictionary<string, int> protocolPorts)
     {
         cachedFlow = null;
 
@@ -29,8 +29,8 @@ internal sealed class CachedFlow : IFlowListener, IFlow
         cacheGuard = cachingProvider;
         this.setFilter = setFilter;
         this.protocolIdentifiers = protocolIdentifiers;
-        this.processingStatistics = processingStatistics;
-        this.atomicCounterVariables = atomicCounterVariables;
+        this.identifyProtocols = identifyProtocols;
+        this.protocolPorts = protocolPorts;
         domainTracker = new EndpointDomainTracker();
     }
 
@@ -67,9 +67,9 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                         // then the guard's output is copied into the file.
                         using (var metadata = cacheGuard.OpenWriteStream())
                         {
-                            using (var metarwer = new FlowIndexWriter<FlowUtils.FiveTuple>(metadata, true))
+                            using (var indexWriter = new FlowIndexWriter<FlowUtils.FiveTuple>(metadata, true))
                             {
-                                metarwer.dam(this.FiveTuple);
+                                indexWriter.dam(this.FiveTuple);
                             }
                         }
 
@@ -95,7 +95,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                 // A missing file and a closed guard mean the data cannot be recovered.
                 throw new IdleStreamGuard.StreamTimeoutException();
             }
-            cachedFlow = new ConversationFlow(flow.FiveTuple, setFilter, protocolIdentifiers, processingStatistics, atomicCounterVariables, domainTracker, false);
+            cachedFlow = new ConversationFlow(flow.FiveTuple, setFilter, protocolIdentifiers, identifyProtocols, protocolPorts, domainTracker, false);
 
             if (fileName != null &&
                 System.IO.File.Exists(fileName))
@@ -247,15 +247,15 @@ internal sealed class CachedFlow : IFlowListener, IFlow
         return flow.GetEndTime();
     }
 
-    public EndPointKey ComputeStatus(bool strict = false)
+    public EndPointKey GetServiceKey(bool reverse = false)
     {
-        return flow.ComputeStatus(strict);
+        return flow.GetServiceKey(reverse);
     }
 
     /// <summary>
     /// Merges only into a flow that is already loaded; an argument without a flow adds nothing.
     /// </summary>
-    public void Subscribe(IFlowListener rebuiltFlow)
+    public void Merge(IFlowListener rebuiltFlow)
     {
         if (cachedFlow == null &&
             rebuiltFlow.GetFlow() != null)

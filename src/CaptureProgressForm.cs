@@ -54,7 +54,7 @@ public sealed partial class CaptureProgressForm : Form
     context.Source = dispatcher;
     context.Timer = new Stopwatch();
     context.Timer.Start();
-    context.Source.StartWorkers(isLive, this._options.ParseDns);
+    context.Source.StartReading(isLive, this._options.ParseDns);
     context.Source.StartDispatchTasks(isLive, this._options.GetTcpTimeout(), this._options.GetTimeout(), this._options.IdentifyProtocols, connections, sources, overlapDict, 10000);
     // Progress reported by the dispatcher takes precedence over the reader once this is set.
     this.ProgressProvider = new Func<int>(context.Source.GetProgressPercent);
@@ -72,7 +72,7 @@ public sealed partial class CaptureProgressForm : Form
     // runs.
     lock (this._analyzer)
     {
-      foreach (CaptureFile f in this._analyzer.GetFlows())
+      foreach (CaptureFile f in this._analyzer.GetFiles())
       {
         AppendLog(f.GetFile().Name + StringTable.aun(-1748543901) + f.GetFile().Length.ToString() + StringTable.aun(-1748543933));
       }
@@ -98,7 +98,7 @@ public sealed partial class CaptureProgressForm : Form
       {
         if (trackRoundTrips)
         {
-          flowTable.ProcessPacket(flow);
+          flowTable.AddFlow(flow);
         }
         // Flows with no application-layer bytes are kept only when empty flows are requested.
         if (flow.ApplicationLayerDataBytes > 0L || includeEmptyFlows)
@@ -120,7 +120,7 @@ public sealed partial class CaptureProgressForm : Form
             }
             else
             {
-              existing.Subscribe(flow);
+              existing.Merge(flow);
             }
           }
         }
@@ -156,7 +156,7 @@ public sealed partial class CaptureProgressForm : Form
       long bytesParsed = this._analyzer.GetTotalLength();
       // Elapsed time is measured from the start of the method, so the file listing is included in
       // the throughput figures.
-      this.ConclusionWork(DateTime.Now.Subtract(started), bytesParsed, this._analyzer.GetFlows());
+      this.ConclusionWork(DateTime.Now.Subtract(started), bytesParsed, this._analyzer.GetFiles());
     }
     return ret;
   }
@@ -382,7 +382,7 @@ public sealed partial class CaptureProgressForm : Form
     public void OnDispatcherCompleted(object sender, EventArgs e)
     {
       this.Timer.Stop();
-      this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFlows());
+      this.Owner.ConclusionWork(this.Timer.Elapsed, this.Source.GetTotalBytes(), this.Source.GetFiles());
     }
   }
 

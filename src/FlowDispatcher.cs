@@ -45,7 +45,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         bool parseAllPackets,
         int maxFifoPerConsumer = 3000)
     {
-        // The collection is kept by reference, so later changes to it show up in GetFlows and the
+        // The collection is kept by reference, so later changes to it show up in GetFiles and the
         // time range.
         files = infiles;
         this.parseAllPackets = parseAllPackets;
@@ -114,7 +114,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     /// <value>
     ///     The input files.
     /// </value>
-    public ICollection<CaptureFile> GetFlows()
+    public ICollection<CaptureFile> GetFiles()
     {
         return files;
     }
@@ -135,7 +135,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         // Start times of DateTime.MinValue are treated as unknown and skipped. With no usable file
         // the result stays DateTime.MaxValue.
         DateTime earliestDateTime = DateTime.MaxValue;
-        foreach (CaptureFile file in GetFlows())
+        foreach (CaptureFile file in GetFiles())
         {
             if (file.GetStartTime() < earliestDateTime && file.GetStartTime() > DateTime.MinValue)
             {
@@ -150,7 +150,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         // End times of DateTime.MaxValue are treated as unknown. With no usable file the result
         // stays DateTime.MinValue.
         DateTime latestDateTime = DateTime.MinValue;
-        foreach (CaptureFile file in GetFlows())
+        foreach (CaptureFile file in GetFiles())
         {
             if (file.GetEndTime() > latestDateTime && file.GetEndTime() < DateTime.MaxValue)
             {
@@ -165,21 +165,21 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         return totalBytes;
     }
 
-    internal void StartWorkers(bool anonymize, bool partitionByDateTime)
+    internal void StartReading(bool anonymize, bool parseDns)
     {
         FlowTaskContext context = new FlowTaskContext();
         context.owner = this;
-        context.isOutbound = anonymize;
-        context.isTerminal = partitionByDateTime;
+        context.anonymize = anonymize;
+        context.parseDns = parseDns;
         context.position = 0;
-        Task.Run(new Action(context.xw));
+        Task.Run(new Action(context.ReadAllFiles));
     }
 
-    void DispatchPacket(CaptureRecord packetArrivalData, bool partitionByDateTime)
+    void DispatchPacket(CaptureRecord packetArrivalData, bool parseDns)
     {
         Frame frame = new Frame(packetArrivalData.GetHeader().GetTimestamp(), packetArrivalData.GetPayload(), PacketFactory.GetPacketType(packetArrivalData.GetHeader().GetSource().GetDataLinkType()), (long)packetArrivalData.GetHeader().GetFrameNumber(), false, true);
-        // DNS mappings are only collected when partitioning by date and time is requested.
-        if (partitionByDateTime)
+        // DNS mappings are only collected when DNS parsing is requested.
+        if (parseDns)
         {
             ExtractDnsMappings(frame);
         }
@@ -193,33 +193,33 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         }
     }
 
-    internal void StartDispatch(System.TimeSpan flowExpirationTime, System.TimeSpan packetExpirationTime, int lruCapacity)
+    internal void StartDispatch(System.TimeSpan tcpTimeout, System.TimeSpan otherTimeout, int lruCapacity)
     {
-        StartDispatchTasks(false, flowExpirationTime, packetExpirationTime, false, null, null, null, lruCapacity);
+        StartDispatchTasks(false, tcpTimeout, otherTimeout, false, null, null, null, lruCapacity);
     }
 
     internal void StartDispatchTasks(
        bool anonymize,
-       System.TimeSpan flowExpirationTime,
-       System.TimeSpan packetExpirationTime,
-       bool discardMinorPackets,
+       System.TimeSpan tcpTimeout,
+       System.TimeSpan otherTimeout,
+       bool identifyProtocols,
        System.Collections.Generic.ICollection<ConnectionInfo> setFilter,
        System.Collections.Generic.List<IIndexSource> protocolIdentifiers,
-       System.Collections.Generic.IDictionary<string, int> processingStatistics,
+       System.Collections.Generic.IDictionary<string, int> protocolPorts,
        int lruCapacity)
     {
         DispatchContext context = new DispatchContext();
         context.maxCount = lruCapacity;
         context.filters = setFilter;
         context.processors = protocolIdentifiers;
-        context.enabled = discardMinorPackets;
-        context.counts = processingStatistics;
-        context.timeout = flowExpirationTime;
-        context.interval = packetExpirationTime;
+        context.identifyProtocols = identifyProtocols;
+        context.protocolPorts = protocolPorts;
+        context.tcpTimeout = tcpTimeout;
+        context.otherTimeout = otherTimeout;
         context.owner = this;
-        context.strict = anonymize;
-        context.statistics = new EndpointDomainTracker();
-        // All workers share one context, so filters, statistics and the tracker are shared across
+        context.anonymize = anonymize;
+        context.domainTracker = new EndpointDomainTracker();
+        // All workers share one context, so filters, protocol ports and the domain tracker are shared across
         // threads. Each worker waits on its queue, so it gets its own thread rather than holding one
         // of the pool's.
         for (int i = 0; i < workers.Length; i++)
@@ -227,7 +227,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
             WorkerContext worker = new WorkerContext();
             worker.context = context;
             worker.queue = packetQueues[i];
-            workers[i] = Task.Factory.StartNew(new Action(worker.yl), TaskCreationOptions.LongRunning);
+            workers[i] = Task.Factory.StartNew(new Action(worker.ProcessQueue), TaskCreationOptions.LongRunning);
         }
     }
 
@@ -235,7 +235,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     {
         // The 100L factor forces the multiplication into long arithmetic before dividing. For
         // example, 5 of 20 bytes read gives 25. Zero total bytes throws DivideByZeroException.
-        return (int)((100L * GetFlows().Sum(file => file.GetLength())) / totalBytes);
+        return (int)((100L * GetFiles().Sum(file => file.GetLength())) / totalBytes);
     }
 
     /// <summary>
@@ -280,9 +280,9 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     public void Dispose()
     {
         flowQueue.Dispose();
-        foreach (BlockingCollection<PacketRecord> worker in packetQueues)
+        foreach (BlockingCollection<PacketRecord> queue in packetQueues)
         {
-            worker.Dispose();
+            queue.Dispose();
         }
     }
 
@@ -311,27 +311,27 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         {
             return new HostStatistics[] { };
         }
-        System.Collections.Generic.Dictionary<string, HostStatistics> flowCache = new System.Collections.Generic.Dictionary<string, HostStatistics>();
+        System.Collections.Generic.Dictionary<string, HostStatistics> hostsByAddress = new System.Collections.Generic.Dictionary<string, HostStatistics>();
         // Merges per-host results by address text. The first entry for an address absorbs the
         // later ones.
         lock (reconstructors)
         {
             foreach (System.Func<System.Collections.Generic.List<HostStatistics>> reconstructor in reconstructors)
             {
-                foreach (HostStatistics flow in reconstructor.Invoke())
+                foreach (HostStatistics host in reconstructor.Invoke())
                 {
-                    if (flowCache.ContainsKey(flow.GetAddressText()))
+                    if (hostsByAddress.ContainsKey(host.GetAddressText()))
                     {
-                        flowCache[flow.GetAddressText()].MergeFrom(flow);
+                        hostsByAddress[host.GetAddressText()].MergeFrom(host);
                     }
                     else
                     {
-                        flowCache.Add(flow.GetAddressText(), flow);
+                        hostsByAddress.Add(host.GetAddressText(), host);
                     }
                 }
             }
         }
-        return flowCache.Values;
+        return hostsByAddress.Values;
     }
 
     void ExtractDnsMappings(PacketParser.Frame frame)
@@ -417,24 +417,24 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
     private sealed partial class FlowTaskContext
     {
         public FlowDispatcher owner;
-        public bool isOutbound;
+        public bool anonymize;
         public long position;
-        public bool isTerminal;
+        public bool parseDns;
         public Action<CaptureRecord> emit;
 
         /// <summary>
         /// Reads every file and hands its packets to the workers; the empty dispatch at the end
         /// completes their queues.
         /// </summary>
-        public void xw()
+        public void ReadAllFiles()
         {
             try
             {
-                foreach (CaptureFile file in owner.GetFlows())
+                foreach (CaptureFile file in owner.GetFiles())
                 {
                     foreach (CaptureRecord record in file.ReadAllFrames())
                     {
-                        owner.DispatchPacket(record, isTerminal);
+                        owner.DispatchPacket(record, parseDns);
                     }
                 }
             }
@@ -450,13 +450,13 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         public int maxCount;
         public System.Collections.Generic.ICollection<ConnectionInfo> filters;
         public System.Collections.Generic.List<IIndexSource> processors;
-        public bool enabled;
-        public System.Collections.Generic.IDictionary<string, int> counts;
-        public System.TimeSpan timeout;
-        public System.TimeSpan interval;
-        public EndpointDomainTracker statistics;
+        public bool identifyProtocols;
+        public System.Collections.Generic.IDictionary<string, int> protocolPorts;
+        public System.TimeSpan tcpTimeout;
+        public System.TimeSpan otherTimeout;
+        public EndpointDomainTracker domainTracker;
         public FlowDispatcher owner;
-        public bool strict;
+        public bool anonymize;
     }
 
     private sealed partial class WorkerContext
@@ -468,9 +468,9 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
         /// Builds the flows, and the hosts when they are asked for, from this worker's packets. Lost
         /// and expired flows are handed on at once, the others when the queue is done.
         /// </summary>
-        public void yl()
+        public void ProcessQueue()
         {
-            FlowPopularityTracker tracker = new FlowPopularityTracker(context.maxCount, context.filters, context.processors, context.enabled, context.counts, context.timeout, context.interval, context.statistics);
+            FlowPopularityTracker tracker = new FlowPopularityTracker(context.maxCount, context.filters, context.processors, context.identifyProtocols, context.protocolPorts, context.tcpTimeout, context.otherTimeout, context.domainTracker);
             tracker.AddFlowLostHandler(context.owner.EnqueueFlow);
             Dictionary<IPAddress, HostStatistics> hosts = new Dictionary<IPAddress, HostStatistics>();
             if (context.owner.reconstructors != null)

@@ -70,7 +70,7 @@ internal sealed class FlowTable
         PortList.Add(5353);
     }
 
-    internal void ProcessPacket(IFlowListener substreams)
+    internal void AddFlow(IFlowListener substreams)
     {
         // Only flows with payload in both directions count as evidence of which endpoint is the
         // server.
@@ -108,19 +108,19 @@ internal sealed class FlowTable
         {
             // ft and ftr are keys for the two orientations of the flow, so either direction finds
             // an existing pair.
-            EndPointKey ft = ((IFlow)substreams).ComputeStatus(false);
-            EndPointKey ftr = ((IFlow)substreams).ComputeStatus(true);
+            EndPointKey ft = substreams.GetServiceKey(false);
+            EndPointKey ftr = substreams.GetServiceKey(true);
 
             // Lookup order matters. Existing pairs win, then a pending Remainder entry is
             // promoted, and only then is a new tracker created.
             if (Paired.ContainsKey(ft))
             {
-                Paired[ft].AddPacket(substreams);
+                Paired[ft].AddFlow(substreams);
                 return;
             }
             else if (Paired.ContainsKey(ftr))
             {
-                Paired[ftr].AddPacket(substreams);
+                Paired[ftr].AddFlow(substreams);
                 return;
             }
             else if (Remainder.ContainsKey(ft))
@@ -129,7 +129,7 @@ internal sealed class FlowTable
                 // not fired for it.
                 Paired.Add(ft, Remainder[ft]);
                 Remainder.Remove(ft, false);
-                Paired[ft].AddPacket(substreams);
+                Paired[ft].AddFlow(substreams);
                 return;
             }
 
@@ -185,19 +185,19 @@ internal sealed class FlowTable
     private int Pairing(FlowRoundTripTracker ds)
     {
         int pairings = 0;
-        foreach (IFlowListener conv in ds.GetPackets())
+        foreach (IFlowListener conv in ds.GetFlows())
         {
-            EndPointKey ft = ((IFlow)conv).ComputeStatus(false);
-            EndPointKey ftr = ((IFlow)conv).ComputeStatus(true);
+            EndPointKey ft = conv.GetServiceKey(false);
+            EndPointKey ftr = conv.GetServiceKey(true);
 
             if (Paired.ContainsKey(ft))
             {
-                Paired[ft].AddPacket(conv);
+                Paired[ft].AddFlow(conv);
                 pairings++;
             }
             else if (Paired.ContainsKey(ftr))
             {
-                Paired[ftr].AddPacket(conv);
+                Paired[ftr].AddFlow(conv);
                 pairings++;
             }
             else if (Signatures.ContainsKey(ft.GetEndPoint()))
@@ -268,7 +268,7 @@ internal sealed class FlowTable
         Remainder = new PopularityList<EndPointKey, FlowRoundTripTracker>(10000);
         Remainder.PopularityLost += new PopularityList<EndPointKey, FlowRoundTripTracker>.PopularityLostEventHandler(Pairing);
 
-        // Returns the live dictionary view, so later ProcessPacket calls change what the caller
+        // Returns the live dictionary view, so later AddFlow calls change what the caller
         // sees.
         return Paired.Values;
     }

@@ -17,7 +17,7 @@ public interface IFlow
 
     long ApplicationLayerDataBytesServer { get; }
 
-    global::System.TimeSpan InitialRoundTripTime { get; }
+    TimeSpan InitialRoundTripTime { get; }
 
     double ProducerConsumerRatio { get; }
 
@@ -52,11 +52,12 @@ public interface IFlow
     /// <summary>
     /// The reverse flag selects which side's view the returned key is computed for.
     /// </summary>
-    EndPointKey ComputeStatus(bool reverse);
+    EndPointKey GetServiceKey(bool reverse);
 }
 
 /// <summary>
-/// A flow that can also pass its state changes on to handlers and to other listeners.
+/// A flow that can also pass its state changes on to handlers and merge in another flow of the
+/// same five-tuple.
 /// </summary>
 public interface IFlowListener : IFlow
 {
@@ -64,7 +65,7 @@ public interface IFlowListener : IFlow
 
     void Unsubscribe(FlowPopularityTracker.StateChangeHandler handler);
 
-    void Subscribe(IFlowListener listener);
+    void Merge(IFlowListener listener);
 
     ConversationFlow GetFlow();
 

@@ -249,7 +249,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal void OnShowPeerFlowsClick(object sender, EventArgs e)
 		{
-			Owner.SessionView.CountMatchingRows(new FlowFilter(new SelectedPeerFlows { Owner = Owner, Flows = new HashSet<IFlowListener>(Conversation.GetPackets()) }.ContainsFlow), true);
+			Owner.SessionView.CountMatchingRows(new FlowFilter(new SelectedPeerFlows { Owner = Owner, Flows = new HashSet<IFlowListener>(Conversation.GetFlows()) }.ContainsFlow), true);
 			Owner.mainTabs.SelectedTab = Owner.SessionsTab;
 		}
 	}
@@ -342,7 +342,7 @@ public sealed partial class MainForm : Form
 		{
 			StringBuilder report = new StringBuilder(StringTable.Get(-1748540732));
 			report.AppendLine();
-			foreach (Tuple<CaptureFile, CaptureFile> pair in Conversations.GetFlowPairs())
+			foreach (Tuple<CaptureFile, CaptureFile> pair in Conversations.GetDuplicateFiles())
 			{
 				report.AppendLine(pair.Item1.GetVersion().ToString() + StringTable.Get(-1748540870) + pair.Item1.GetFile().Name + StringTable.Get(-1748540925) + pair.Item2.GetVersion().ToString() + StringTable.Get(-1748540870) + pair.Item2.GetFile().Name);
 			}
@@ -365,7 +365,7 @@ public sealed partial class MainForm : Form
 
 		internal bool IsConversationSelected(int index)
 		{
-			foreach (IFlowListener item in Owner.Peers[index].GetPackets())
+			foreach (IFlowListener item in Owner.Peers[index].GetFlows())
 			{
 				if (Selected.Contains(item.FiveTuple))
 				{
@@ -498,7 +498,7 @@ public sealed partial class MainForm : Form
 		/// </summary>
 		internal bool IsConversationMatched(int index)
 		{
-			foreach (IFlowListener item in Owner.Peers[index].GetPackets())
+			foreach (IFlowListener item in Owner.Peers[index].GetFlows())
 			{
 				if (Timestamps.ContainsKey(item.FiveTuple))
 				{
@@ -664,7 +664,7 @@ public sealed partial class MainForm : Form
 		internal bool MatchesAnyConversation(global::FlowFilter filter, DataTable table, int index)
 		{
 			FlowRoundTripTracker tracker = Owner.Peers[index];
-			foreach (IFlowListener flow in tracker.GetPackets())
+			foreach (IFlowListener flow in tracker.GetFlows())
 			{
 				// As with hosts, a null filter matches only a conversation with at least one flow.
 				if (filter == null)

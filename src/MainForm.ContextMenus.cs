@@ -115,9 +115,9 @@ public sealed partial class MainForm : System.Windows.Forms.Form
             holder.Conversation = Peers[index];
             // A conversation with no packets gets no open, filter or copy entries. Only the shared
             // items below can still appear.
-            if (holder.Conversation.GetPackets().Count > 0)
+            if (holder.Conversation.GetFlows().Count > 0)
             {
-                peerGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetPackets()[0]));
+                peerGridMenu.Items.Add(StringTable.aun(-1748534541), null, CreateDetailHandler(holder.Conversation.GetFlows()[0]));
                 // With a cell selection the entry acts on the selection. Without one it acts only
                 // on the clicked conversation through the holder.
                 if (PeerGrid.SelectedCells.Count > 0)
@@ -214,9 +214,9 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 System.Windows.Forms.DataGridViewRow dataGridViewRow = PeerGrid.Rows[hitTestInfo.RowIndex];
                 int index = (int)dataGridViewRow.Cells[0].Value;
                 FlowRoundTripTracker tracker = Peers[index];
-                if (tracker.GetPackets().Count > 0)
+                if (tracker.GetFlows().Count > 0)
                 {
-                    CreateDetailHandler(tracker.GetPackets()[0]).Invoke(sender, e);
+                    CreateDetailHandler(tracker.GetFlows()[0]).Invoke(sender, e);
                 }
             }
         }
@@ -294,7 +294,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     stringBuilder.Append(StringTable.aun(-1748533839) + num.ToString());
                 }
-                foreach (ushort num2 in state.Source.EnumerateUdpPorts())
+                foreach (ushort num2 in state.Source.EnumerateUdpServerPorts())
                 {
                     stringBuilder.Append(StringTable.aun(-1748533875) + num2.ToString());
                 }
@@ -302,7 +302,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     stringBuilder.Remove(0, 4);
                 }
-                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetServiceName(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetServiceName(), false, true, this.HostView)));
+                toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), false, true, this.HostView)));
                 toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(stringBuilder.ToString(), null, CreateFilterHandler(stringBuilder.ToString(), false, true, this.HostView)));
                 // The entries that pass true as the first flag, and use different prefixes, are
                 // offered only when the host view already has filter text.
@@ -310,7 +310,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
                 {
                     toolStripMenuItem.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533780) + stringBuilder.ToString(), null, CreateFilterHandler(StringTable.aun(-1748533761) + stringBuilder.ToString(), true, true, HostView)));
                 }
-                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetServiceName(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetServiceName(), false, false, HostView)));
+                toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), null, CreateFilterHandler(StringTable.aun(-1748533863) + state.Source.GetSubnetNotation(), false, false, HostView)));
                 toolStripMenuItem2.DropDownItems.Add(new System.Windows.Forms.ToolStripMenuItem(stringBuilder.ToString(), null, CreateFilterHandler(stringBuilder.ToString(), false, false, HostView)));
                 if (HostView.GetFilterText().Length > 0)
                 {

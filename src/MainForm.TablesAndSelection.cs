@@ -42,7 +42,7 @@ public sealed partial class MainForm : Form
                 }
                 if (confidenceByAddress.ContainsKey(host.GetAddress()))
                 {
-                    host.SetConfidence(confidenceByAddress[host.GetAddress()]);
+                    host.SetDnsErrorShare(confidenceByAddress[host.GetAddress()]);
                 }
             }
             foreach (FlowRoundTripTracker conversation in Peers)
@@ -106,12 +106,12 @@ public sealed partial class MainForm : Form
             row[ServiceColumn.Server_IP.ToString()] = conversation.GetFlowKey().GetEndPoint().Address;
             row[ServiceColumn.Server_Port.ToString()] = conversation.GetFlowKey().GetEndPoint().Port;
             row[ServiceColumn.Transport.ToString()] = conversation.GetFlowKey().GetProtocol();
-            row[ServiceColumn.Flows.ToString()] = conversation.GetPackets().Count;
+            row[ServiceColumn.Flows.ToString()] = conversation.GetFlows().Count;
             row[ServiceColumn.Total_Duration.ToString()] = conversation.GetDuration();
             if (appSettings.CalculateRegularity)
             {
                 TimeSpan period;
-                double periodicity = conversation.EstimateRtt(true, out period);
+                double periodicity = conversation.EstimatePeriodicity(true, out period);
                 row[ServiceColumn.Periodicity.ToString()] = periodicity;
                 // The period is shown only when a positive periodicity was estimated. Otherwise
                 // the Period cell stays DBNull.
@@ -134,7 +134,7 @@ public sealed partial class MainForm : Form
                 row[ServiceColumn.Hostname.ToString()] = string.Empty;
                 row[ServiceColumn.Alexa_Domain.ToString()] = string.Empty;
             }
-            Tuple<string, double> protocolGuess = conversation.GetRttSummary();
+            Tuple<string, double> protocolGuess = conversation.GetProtocolGuess();
             // Guesses scoring 9.9 or more count as too uncertain, and the Protocol cell stays
             // empty.
             if (protocolGuess != null && protocolGuess.Item2 < 9.9)
@@ -161,7 +161,7 @@ public sealed partial class MainForm : Form
             row[HostColumn.Host_ID.ToString()] = id;
             row[HostColumn.IP.ToString()] = host.GetAddress();
             row[HostColumn.Flows.ToString()] = host.GetFlows().Count;
-            row[HostColumn.Frames.ToString()] = host.GetTotalApplicationBytes();
+            row[HostColumn.Frames.ToString()] = host.GetFrameCount();
             row[HostColumn.Open_TCP_Ports.ToString()] = host.FormatPortList(IPv4Packet.RFC1700Protocols.TCP, showAll);
             row[HostColumn.Open_UDP_Ports.ToString()] = host.FormatPortList(IPv4Packet.RFC1700Protocols.UDP, showAll);
             row[HostColumn.AS_Org.ToString()] = StringTable.GetString(-1748539778);
@@ -176,7 +176,7 @@ public sealed partial class MainForm : Form
             row[HostColumn.Hostname.ToString()] = string.Join(StringTable.GetString(-1748537597), host.GetApplicationTags().ToArray());
             row[HostColumn.Alexa_Domain.ToString()] = host.GetApplicationTagSummary();
             row[HostColumn.Umbrella_Domain.ToString()] = host.GetApplicationTagLabel();
-            row[HostColumn.DNS_Fails.ToString()] = host.GetConfidence();
+            row[HostColumn.DNS_Fails.ToString()] = host.GetDnsErrorShare();
         }
         table.Rows.Add(row);
         return row;
@@ -394,7 +394,7 @@ public sealed partial class MainForm : Form
         }
         foreach (int id in GetSelectedRowIds(PeerGrid))
         {
-            flows.AddRange(Peers[id].GetPackets());
+            flows.AddRange(Peers[id].GetFlows());
         }
         foreach (int id in GetSelectedRowIds(HostGrid))
         {

@@ -41,7 +41,7 @@ public class FlowAnalysisTests
         Assert.Empty(hosts.Single(h => h.GetAddressText() == A).EnumerateTcpSourcePorts());
         // server end point, client, transport, flows, and payload bytes of server and client
         Assert.Equal(new[] { $"{B}:443 {C} 6 1 7 5", $"{B}:80 {A} 6 1 20 10", $"{C}:53 {A} 17 1 30 12" },
-            services.Select(s => $"{s.GetFlowKey().GetEndPoint()} {s.GetFlowKey().GetAddress()} {(int)s.GetFlowKey().GetProtocol()} {s.GetPackets().Count} {s.GetServerBytes()} {s.GetClientBytes()}").OrderBy(s => s));
+            services.Select(s => $"{s.GetFlowKey().GetEndPoint()} {s.GetFlowKey().GetAddress()} {(int)s.GetFlowKey().GetProtocol()} {s.GetFlows().Count} {s.GetServerBytes()} {s.GetClientBytes()}").OrderBy(s => s));
 
         // A limit of four packets stops within the first flow.
         Assert.Equal(new[] { $"{A}:40000 {B}:80 4 10 0 0 3" }, Analyze(Analyzer(false, ThreeFlows().Write()), 4, out hosts, out services).Select(Describe));
@@ -53,7 +53,7 @@ public class FlowAnalysisTests
     [Fact]
     public void HostWithoutARangeEntryIsShownByItsNetwork()
     {
-        Assert.Equal("2001:db8:0:1::/64", new HostStatistics(System.Net.IPAddress.Parse("2001:db8:0:1:a:b:c:d")).GetServiceName());
+        Assert.Equal("2001:db8:0:1::/64", new HostStatistics(System.Net.IPAddress.Parse("2001:db8:0:1:a:b:c:d")).GetSubnetNotation());
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ public class FlowAnalysisTests
         IFlowListener flow = Assert.Single(Analyze(analyzer, -1, out _, out _));
         Assert.Equal(TimeSpan.FromSeconds(2), flow.InitialRoundTripTime);
         Assert.Equal(5, flow.GetFrameCount());
-        Tuple<CaptureFile, CaptureFile> pair = Assert.Single(analyzer.GetFlowPairs());
+        Tuple<CaptureFile, CaptureFile> pair = Assert.Single(analyzer.GetDuplicateFiles());
         Assert.Equal(new[] { first, second }, new[] { pair.Item1, pair.Item2 }.Select(file => file.GetFile().FullName));
     }
 
@@ -110,7 +110,7 @@ public class FlowAnalysisTests
         FlowAnalyzer analyzer = new FlowAnalyzer(new[] { dns, tcp }.Select((path, i) => CaptureFile.OpenFile(path, i + 1, null)).ToList(), new FlowFilter(FlowFilter.Parse("udp")), true, false);
 
         Assert.Single(Analyze(analyzer, -1, out _, out _));
-        Assert.Equal(new[] { new KeyValuePair<IPAddress, double>(IPAddress.Parse(A), 1) }, analyzer.GetLatencies());
+        Assert.Equal(new[] { new KeyValuePair<IPAddress, double>(IPAddress.Parse(A), 1) }, analyzer.GetDnsErrorShares());
     }
 
     /// <summary>
