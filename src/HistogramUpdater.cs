@@ -14,7 +14,7 @@ sealed class HistogramUpdater : IIndexSource
 		table = new int[16, columnCount];
 	}
 
-	public string Key { get { return DNA.TINY_3_HASH; } }
+	public string Key { get { return IndexSourceNames.TINY_3_HASH; } }
 
 	public string GetName() { return Key; }
 

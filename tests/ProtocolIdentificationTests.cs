@@ -10,7 +10,7 @@ public class ProtocolIdentificationTests
     static List<IIndexSource> IndexSources() => new List<IIndexSource> {
         new BigEndianReader(), new BitCountHistogram(), new BitIndexSource(), new BitLengthCodec(4), new BitMaskSource(), new BitmaskCodec(),
         new BlockIndexer(), new BoundedScanStrategy(), new BucketWalker(), new ByteDecoder(), new ByteHistogramSequence(), new ByteLogSlicer(),
-        new CandidateMatcher(), new ChannelSequence(), new ChecksumFilter(), new ChunkIndexSource2(), new ChunkedDecoder(), new DelayedScanGenerator(),
+        new CandidateMatcher(), new ChannelSequence(), new ChecksumFilter(), new ChunkIndexSource(), new ChunkedDecoder(), new DelayedScanGenerator(),
         new DirectionalHasher(), new DirectionalOffsets(), new EmptySequenceSource(), new FlowReader(), new FrequencyCounter(), new HashIndexer(),
         new HashWindowSource(), new HistogramUpdater(), new IndexedTable(), new KeyedBytesIndexer(), new LinearTimeSlicer(), new MaskSequence(),
         new NullDecoder(), new PairIndexer(), new PortPairSegmenter(), new SequenceIndexer(), new ServerClientIndexer(), new TableIndexSource(1),

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using FlowUtils;
 
-sealed class ChunkIndexSource2 : IIndexSource
+sealed class ChunkIndexSource : IIndexSource
 {
 
-	public ChunkIndexSource2() : base()
+	public ChunkIndexSource() : base()
 	{
 	}
 
-	public string Key { get { return DNA.PROTOFLOW_IS_CONNECTION_BASED; } }
+	public string Key { get { return IndexSourceNames.PROTOFLOW_IS_CONNECTION_BASED; } }
 
 	public string GetName() { return Key; }
 
