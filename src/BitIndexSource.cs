@@ -11,10 +11,10 @@ internal sealed partial class BitIndexSource : IIndexSource
 public BitIndexSource()
     {
         this.startOffset = 0;
-        // With bim() 1024 these give 256, 512 and 32; integer division rounds down.
-        this.quarterChunk = Codec.CodecLimits.bim()/4;
-        this.halfChunk = Codec.CodecLimits.bim()/2;
-        this.minimumChunk = Codec.CodecLimits.bim()/32;
+        // With GetIndexLimit() 1024 these give 256, 512 and 32; integer division rounds down.
+        this.quarterChunk = Codec.CodecLimits.GetIndexLimit()/4;
+        this.halfChunk = Codec.CodecLimits.GetIndexLimit()/2;
+        this.minimumChunk = Codec.CodecLimits.GetIndexLimit()/32;
     }
 
 public string Name

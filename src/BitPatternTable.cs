@@ -6,9 +6,9 @@ using System.Diagnostics;
 internal sealed partial class BitPatternTable : IIndexSource
 {
 	// Each copied bit gives one index: set bits from setBitOffset, clear bits from clearBitOffset.
-	private readonly int maxBytes = Codec.CodecLimits.bim() / 16;
+	private readonly int maxBytes = Codec.CodecLimits.GetIndexLimit() / 16;
 	private readonly int setBitOffset = 0;
-	private readonly int clearBitOffset = Codec.CodecLimits.bim() / 2;
+	private readonly int clearBitOffset = Codec.CodecLimits.GetIndexLimit() / 2;
 
 	public string GetName()
 	{

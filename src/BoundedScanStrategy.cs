@@ -5,14 +5,14 @@ internal sealed partial class BoundedScanStrategy : IIndexSource
   private readonly int pipeSizeMax;
 
   /// <summary>
-  /// All bounds come from CodecLimits.bim(). For example, a value of 64 gives a maximum of 32 and a
-  /// minimum of 2, and the start is always 0.
+  /// All bounds come from CodecLimits.GetIndexLimit(). For example, a value of 64 gives a maximum
+  /// of 32 and a minimum of 2, and the start is always 0.
   /// </summary>
   public BoundedScanStrategy()
   {
     pipeSizeStart = 0;
-    pipeSizeMax = Codec.CodecLimits.bim() / 2;
-    pipeSizeMin = Codec.CodecLimits.bim() / 32;
+    pipeSizeMax = Codec.CodecLimits.GetIndexLimit() / 2;
+    pipeSizeMin = Codec.CodecLimits.GetIndexLimit() / 32;
   }
 
   public string Name

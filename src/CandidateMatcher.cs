@@ -17,7 +17,7 @@ internal sealed partial class CandidateMatcher : IIndexSource
     this.currentDirection = Codec.FlowDirection.Unknown;
     // One ninth of the limit per band, matching the nine direction pairs that ComputeOffset can
     // produce.
-    this.unitSize = Codec.CodecLimits.bim() / 9;
+    this.unitSize = Codec.CodecLimits.GetIndexLimit() / 9;
   }
 
   #endregion Constructors

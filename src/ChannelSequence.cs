@@ -9,9 +9,9 @@ internal sealed partial class ChannelSequence : IIndexSource
     /// <summary>
     /// Block sizes derived from the codec limit: two halves, plus a 1/512 block.
     /// </summary>
-    private readonly int primaryBlockSize = Codec.CodecLimits.bim() / 2;
-    private readonly int secondaryBlockSize = Codec.CodecLimits.bim() / 2;
-    private readonly int smallBlockSize = Codec.CodecLimits.bim() / 512;
+    private readonly int primaryBlockSize = Codec.CodecLimits.GetIndexLimit() / 2;
+    private readonly int secondaryBlockSize = Codec.CodecLimits.GetIndexLimit() / 2;
+    private readonly int smallBlockSize = Codec.CodecLimits.GetIndexLimit() / 512;
 
     public ChannelSequence()
     {

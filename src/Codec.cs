@@ -15,7 +15,7 @@ public sealed class Codec
     internal static class CodecLimits
     {
         internal static ushort GetVectorSize() { return 1024; }
-        internal static int bim() { return GetVectorSize(); }
+        internal static int GetIndexLimit() { return GetVectorSize(); }
         internal static int GetTableSize() { return GetVectorSize(); }
         internal static int GetBlockSize() { return GetVectorSize(); }
         /// <summary>Bits of a bin number: log2 of the vector size.</summary>

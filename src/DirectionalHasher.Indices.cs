@@ -29,7 +29,7 @@ internal sealed partial class DirectionalHasher : IIndexSource
                 // windowSize, with i * 16 leaving a slot for each folded byte value.
                 var index =
                     (position + (i * 16) + HashHelper.FoldNibble(data[offset + i]))
-                    % Codec.CodecLimits.bim();
+                    % Codec.CodecLimits.GetIndexLimit();
                 yield return index;
             }
         }
@@ -47,7 +47,7 @@ internal sealed partial class DirectionalHasher : IIndexSource
             {
                 var index =
                     (windowSize + (i * 16) + HashHelper.FoldNibble(data[offset + i]))
-                    % Codec.CodecLimits.bim();
+                    % Codec.CodecLimits.GetIndexLimit();
                 yield return index;
             }
         }

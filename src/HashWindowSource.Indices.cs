@@ -32,7 +32,7 @@ internal sealed partial class HashWindowSource : IIndexSource
             var index = (
                             data[position + 1] << slotExponent + 1 + slot
                             << 1 + pass)
-                        % Codec.CodecLimits.bim();
+                        % Codec.CodecLimits.GetIndexLimit();
             yield return index;
             ++slot;
         }

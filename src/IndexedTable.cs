@@ -19,8 +19,8 @@ internal sealed partial class IndexedTable : IIndexSource
     thresholds[Codec.FlowDirection.ClientToServer] = 0;
     // The server-to-client direction starts halfway through the range, so the two directions never
     // overlap.
-    thresholds[Codec.FlowDirection.ServerToClient] = Codec.CodecLimits.bim() / 2;
-    maxSize = Codec.CodecLimits.bim() / 8;
+    thresholds[Codec.FlowDirection.ServerToClient] = Codec.CodecLimits.GetIndexLimit() / 2;
+    maxSize = Codec.CodecLimits.GetIndexLimit() / 8;
     // The exponent is chosen so that sampleCount to this power equals maxSize, which maps sizes 0
     // to 1500 onto 0 to maxSize.
     exponent = Math.Log((double)maxSize) / Math.Log((double)sampleCount);

@@ -16,7 +16,7 @@ internal sealed partial class PortPairSegmenter : IIndexSource
         direction = Codec.FlowDirection.Unknown;
         // The index space is split into nine equal segments: three for the stored direction times
         // three for the second direction.
-        segmentSize = Codec.CodecLimits.bim() / 9;
+        segmentSize = Codec.CodecLimits.GetIndexLimit() / 9;
     }
 
     [SpecialName]
