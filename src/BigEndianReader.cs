@@ -21,7 +21,7 @@ internal sealed partial class BigEndianReader : IIndexSource
                                            Codec.FlowDirection direction, int layer)
   {
     // The layer is passed so the iterator can take the protocol layer into account when reading.
-    return new BigEndianIterator(-2) { cur = data, cut = offset, cup = length, cun = layer };
+    return new BigEndianIterator(-2) { givenPayload = data, givenStart = offset, givenLength = length, givenPacketNumber = layer };
   }
 
   public bool IsEnabled
@@ -32,10 +32,10 @@ internal sealed partial class BigEndianReader : IIndexSource
 
   private sealed partial class BigEndianIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal byte[] payload, cur;
-    internal int start, cut, length, cup, packetNumber, cun;
+    internal byte[] payload, givenPayload;
+    internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber;
 
-    protected override void Bind() { payload = cur; start = cut; length = cup; packetNumber = cun; }
+    protected override void Bind() { payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
     [DebuggerHidden]
     public BigEndianIterator(

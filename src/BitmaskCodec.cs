@@ -35,16 +35,16 @@ internal sealed partial class BitmaskCodec : IIndexSource
     /// </summary>
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength, DateTime time, Codec.FlowDirection direction, int linkType)
     {
-        return new BitmaskCodec.ModuloIndexIterator(-2){cwb = this, cwd = readBytes, cwf = offset, cwh = remainingLength, cwa = linkType};
+        return new BitmaskCodec.ModuloIndexIterator(-2){givenOwner = this, givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = linkType};
     }
 
     private sealed partial class ModuloIndexIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal BitmaskCodec owner, cwb;
-        internal byte[] payload, cwd;
-        internal int start, cwf, length, cwh, packetNumber, cwa, index;
+        internal BitmaskCodec owner, givenOwner;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
 
-        protected override void Bind() { owner = cwb; payload = cwd; start = cwf; length = cwh; packetNumber = cwa; }
+        protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public ModuloIndexIterator(

@@ -25,15 +25,15 @@ internal sealed partial class ByteDecoder : IIndexSource
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength,
         DateTime time, Codec.FlowDirection direction, int linkType)
     {
-        return new ByteDecoder.HalfByteIterator(-2){cxq = readBytes, cxo = offset, cxs = remainingLength, cxm = linkType};
+        return new ByteDecoder.HalfByteIterator(-2){givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = linkType};
     }
 
     private sealed partial class HalfByteIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal byte[] payload, cxq;
-        internal int start, cxo, length, cxs, packetNumber, cxm, index;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
 
-        protected override void Bind() { payload = cxq; start = cxo; length = cxs; packetNumber = cxm; }
+        protected override void Bind() { payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public HalfByteIterator(

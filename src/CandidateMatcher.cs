@@ -35,7 +35,7 @@ internal sealed partial class CandidateMatcher : IIndexSource
                                            DateTime timestamp,
                                            Codec.FlowDirection direction, int layer)
   {
-    return new CandidateIterator(-2) { csq = this, css = data, csu = offset, csy = length, csw = direction };
+    return new CandidateIterator(-2) { givenOwner = this, givenPayload = data, givenStart = offset, givenLength = length, givenDirection = direction };
   }
 
   public bool IsEnabled
@@ -84,13 +84,13 @@ internal sealed partial class CandidateMatcher : IIndexSource
 
   private sealed partial class CandidateIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal CandidateMatcher owner, csq;
-    internal byte[] payload, css;
-    internal int start, csu, length, csy, index;
-    internal Codec.FlowDirection direction, csw;
+    internal CandidateMatcher owner, givenOwner;
+    internal byte[] payload, givenPayload;
+    internal int start, givenStart, length, givenLength, index;
+    internal Codec.FlowDirection direction, givenDirection;
     internal List<ushort> keys;
 
-    protected override void Bind() { owner = csq; payload = css; start = csu; length = csy; direction = csw; }
+    protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; direction = givenDirection; }
 
     [DebuggerHidden]
     public CandidateIterator(

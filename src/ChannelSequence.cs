@@ -38,12 +38,12 @@ internal sealed partial class ChannelSequence : IIndexSource
     {
         return new ChannelSequenceIterator(-2)
         {
-            chv = this,
-            chz = availableBytes,
-            chu = startingOffset,
-            cib = maxLength,
-            chx = direction,
-            chs = parsedLength
+            givenOwner = this,
+            givenPayload = availableBytes,
+            givenStart = startingOffset,
+            givenLength = maxLength,
+            givenDirection = direction,
+            givenPacketNumber = parsedLength
         };
     }
 
@@ -55,12 +55,12 @@ internal sealed partial class ChannelSequence : IIndexSource
 
     private sealed partial class ChannelSequenceIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal ChannelSequence owner, chv;
-        internal byte[] payload, chz;
-        internal int start, chu, length, cib, packetNumber, chs, index;
-        internal Codec.FlowDirection direction, chx;
+        internal ChannelSequence owner, givenOwner;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
+        internal Codec.FlowDirection direction, givenDirection;
 
-        protected override void Bind() { owner = chv; payload = chz; start = chu; length = cib; direction = chx; packetNumber = chs; }
+        protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; direction = givenDirection; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public ChannelSequenceIterator(

@@ -34,7 +34,7 @@ internal sealed partial class ChecksumFilter : IIndexSource
                                            DateTime timestamp,
                                            Codec.FlowDirection direction, int layer)
   {
-    return new ChecksumEnumerator(-2) { crs = this, crw = data, cry = offset, csa = length, cru = direction };
+    return new ChecksumEnumerator(-2) { givenOwner = this, givenPayload = data, givenStart = offset, givenLength = length, givenDirection = direction };
   }
 
   public bool IsEnabled
@@ -88,12 +88,12 @@ internal sealed partial class ChecksumFilter : IIndexSource
 
   private sealed partial class ChecksumEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal ChecksumFilter owner, crs;
-    internal byte[] payload, crw;
-    internal int start, cry, length, csa;
-    internal Codec.FlowDirection direction, cru;
+    internal ChecksumFilter owner, givenOwner;
+    internal byte[] payload, givenPayload;
+    internal int start, givenStart, length, givenLength;
+    internal Codec.FlowDirection direction, givenDirection;
 
-    protected override void Bind() { owner = crs; payload = crw; start = cry; length = csa; direction = cru; }
+    protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; direction = givenDirection; }
 
     [DebuggerHidden]
     public ChecksumEnumerator(

@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 internal sealed partial class ChunkedDecoder : IIndexSource
 {
-    #region IFileFormat Members
+    #region IIndexSource Members
     public string Name
     {
         get { return StringTable.Get(-1748563353); }
@@ -17,12 +17,12 @@ internal sealed partial class ChunkedDecoder : IIndexSource
     }
 
     /// <summary>
-    /// Returns a fresh enumerator for each call; the date filter and flow direction are ignored,
+    /// Returns a fresh enumerator for each call; the timestamp and flow direction are ignored,
     /// matching SupportsDateFilter being false.
     /// </summary>
-    public IEnumerable<int> EnumerateIndices(byte[] data, int Offset, int Length, DateTime minDateFilter, Codec.FlowDirection DataType, int pauseOffset)
+    public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
     {
-        return new DecodeEnumerator(-2) { data = data, offset = Offset, count = Length, seed = pauseOffset };
+        return new DecodeEnumerator(-2) { givenPayload = data, givenStart = offset, givenLength = length, givenPacketNumber = packetNumber };
     }
 
     public bool SupportsDateFilter
@@ -34,10 +34,10 @@ internal sealed partial class ChunkedDecoder : IIndexSource
 
     private sealed partial class DecodeEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal byte[] data, payload, histogram;
-        internal int offset, start, count, length, seed, packetNumber, index;
+        internal byte[] payload, givenPayload, histogram;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
 
-        protected override void Bind() { payload = data; start = offset; length = count; packetNumber = seed; }
+        protected override void Bind() { payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public DecodeEnumerator(

@@ -28,7 +28,7 @@ internal sealed partial class DirectionalOffsets : IIndexSource
 
     #endregion Constructors
 
-    #region IFileFormat Members
+    #region IIndexSource Members
 
     public string Name
     {
@@ -42,11 +42,11 @@ internal sealed partial class DirectionalOffsets : IIndexSource
 
     /// <summary>
     /// Each call builds a new iterator that reads this instance's sizes and the given flow
-    /// direction and pause offset.
+    /// direction and packet number.
     /// </summary>
-    public IEnumerable<int> EnumerateIndices(byte[] data, int Offset, int Length, DateTime minDateFilter, Codec.FlowDirection DataType, int pauseOffset)
+    public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
     {
-        return new DirectionalOffsetIterator(-2) { owner = this, data = data, offset = Offset, length = Length, direction = DataType, pauseOffset = pauseOffset };
+        return new DirectionalOffsetIterator(-2) { owner = this, givenPayload = data, givenStart = offset, length = length, direction = direction, givenPacketNumber = packetNumber };
     }
 
     public bool SupportsDateFilter
@@ -54,16 +54,16 @@ internal sealed partial class DirectionalOffsets : IIndexSource
         get { return false; }
     }
 
-    #endregion IFileFormat Members
+    #endregion IIndexSource Members
 
     private sealed partial class DirectionalOffsetIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         internal DirectionalOffsets owner;
-        internal byte[] data, payload;
-        internal int offset, start, length, pauseOffset, packetNumber, baseOffset, index;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, packetNumber, givenPacketNumber, baseOffset, index;
         internal Codec.FlowDirection direction;
 
-        protected override void Bind() { payload = data; start = offset; packetNumber = pauseOffset; }
+        protected override void Bind() { payload = givenPayload; start = givenStart; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public DirectionalOffsetIterator(

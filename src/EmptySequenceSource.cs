@@ -5,8 +5,8 @@ using System.Diagnostics;
 
 internal sealed partial class EmptySequenceSource : IIndexSource
 {
-  private int seedValue;
-  private int counter;
+  private int lastClientLength;
+  private int lastServerLength;
 
   public EmptySequenceSource()
   {
@@ -25,7 +25,7 @@ internal sealed partial class EmptySequenceSource : IIndexSource
   {
     // The data and offset are not passed, so the enumerator sees only the length and the
     // direction.
-    return new EmptyEnumerator(-2) { cui = this, cuh = length, cuf = direction };
+    return new EmptyEnumerator(-2) { givenOwner = this, givenLength = length, givenDirection = direction };
   }
 
   public bool IsEnabled
@@ -35,11 +35,11 @@ internal sealed partial class EmptySequenceSource : IIndexSource
 
   private sealed partial class EmptyEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal EmptySequenceSource owner, cui;
-    internal int value, cuh;
-    internal Codec.FlowDirection direction, cuf;
+    internal EmptySequenceSource owner, givenOwner;
+    internal int length, givenLength;
+    internal Codec.FlowDirection direction, givenDirection;
 
-    protected override void Bind() { owner = cui; value = cuh; direction = cuf; }
+    protected override void Bind() { owner = givenOwner; length = givenLength; direction = givenDirection; }
 
     [DebuggerHidden]
     public EmptyEnumerator(
@@ -55,27 +55,27 @@ internal sealed partial class EmptySequenceSource : IIndexSource
       if (this.state == 0)
       {
         this.state = -1;
-        int num = 0;
-        int num2 = 0;
+        int delta = 0;
+        int bandStart = 0;
         if (this.direction == Codec.FlowDirection.ClientToServer)
         {
-          num = this.value - owner.seedValue;
-          owner.seedValue = this.value;
+          delta = this.length - owner.lastClientLength;
+          owner.lastClientLength = this.length;
         }
         else if (this.direction == Codec.FlowDirection.ServerToClient)
         {
-          num = this.value - owner.counter;
-          owner.counter = this.value;
-          num2 = Codec.CodecLimits.GetTableSize() / 2;
+          delta = this.length - owner.lastServerLength;
+          owner.lastServerLength = this.length;
+          bandStart = Codec.CodecLimits.GetTableSize() / 2;
         }
-        // Uses the absolute change since the last value in the same direction, kept in the
+        // Uses the absolute change since the last length in the same direction, kept in the
         // lower half for client-to-server and the upper half for server-to-client.
-        if (num < 0)
+        if (delta < 0)
         {
-          num = -num;
+          delta = -delta;
         }
-        num %= Codec.CodecLimits.GetTableSize() / 2;
-        this.current = num + num2;
+        delta %= Codec.CodecLimits.GetTableSize() / 2;
+        this.current = delta + bandStart;
         this.state = 1;
         return true;
       }

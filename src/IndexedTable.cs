@@ -45,7 +45,7 @@ internal sealed partial class IndexedTable : IIndexSource
                                            DateTime timestamp,
                                            Codec.FlowDirection direction, int layer)
   {
-    return new IndexedTableIterator(-2) { cvi = this, cvk = length, cvh = direction, cvf = layer };
+    return new IndexedTableIterator(-2) { givenOwner = this, givenLength = length, givenDirection = direction, givenPacketNumber = layer };
   }
 
   #region Properties
@@ -59,11 +59,11 @@ internal sealed partial class IndexedTable : IIndexSource
 
   private sealed partial class IndexedTableIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal IndexedTable owner, cvi;
-    internal int length, cvk, packetNumber, cvf;
-    internal Codec.FlowDirection tableIndex, cvh;
+    internal IndexedTable owner, givenOwner;
+    internal int length, givenLength, packetNumber, givenPacketNumber;
+    internal Codec.FlowDirection direction, givenDirection;
 
-    protected override void Bind() { owner = cvi; length = cvk; tableIndex = cvh; packetNumber = cvf; }
+    protected override void Bind() { owner = givenOwner; length = givenLength; direction = givenDirection; packetNumber = givenPacketNumber; }
 
     [DebuggerHidden]
     public IndexedTableIterator(
@@ -83,14 +83,14 @@ internal sealed partial class IndexedTable : IIndexSource
         {
           return false;
         }
-        if (this.tableIndex == 0)
+        if (this.direction == 0)
         {
-          // Table index 0 yields nothing.
+          // An unknown direction yields nothing.
           return false;
         }
         // Each packet number takes a band of maxSize values above the threshold for the
-        // table index, and the scaled length picks the place inside the band.
-        this.current = owner.thresholds[this.tableIndex] + this.packetNumber * owner.maxSize + owner.ScaleSize(this.length);
+        // direction, and the scaled length picks the place inside the band.
+        this.current = owner.thresholds[this.direction] + this.packetNumber * owner.maxSize + owner.ScaleSize(this.length);
         this.state = 1;
         return true;
       }

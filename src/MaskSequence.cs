@@ -51,8 +51,8 @@ internal sealed partial class MaskSequence : IIndexSource
    {
       return new MaskIterator(-2)
       {
-         cbh = this,
-         cbj = length
+         givenOwner = this,
+         givenLength = length
       };
    }
 
@@ -60,10 +60,10 @@ internal sealed partial class MaskSequence : IIndexSource
 
    private sealed partial class MaskIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
    {
-      internal MaskSequence owner, cbh;
-      internal int value, cbj;
+      internal MaskSequence owner, givenOwner;
+      internal int length, givenLength;
 
-      protected override void Bind() { owner = cbh; value = cbj; }
+      protected override void Bind() { owner = givenOwner; length = givenLength; }
 
       [DebuggerHidden]
       public MaskIterator(
@@ -81,15 +81,15 @@ internal sealed partial class MaskSequence : IIndexSource
             {
                this.state = -1;
                // The mask is a sliding window of bits. The previous 5 bits move down and the
-               // new 5 divisibility bits fill bits 5 to 9, so each result encodes this value
+               // new 5 divisibility bits fill bits 5 to 9, so each result encodes this length
                // and the one before it.
                this.owner.mask >>= 5;
                uint bits = 0U;
                for (int i = 0; i < 5; i++)
                {
-                  // Bit i is set when the value is divisible by divisors[i]. A zero divisor
+                  // Bit i is set when the length is divisible by divisors[i]. A zero divisor
                   // would throw here.
-                  if (this.value % this.owner.divisors[i] == 0)
+                  if (this.length % this.owner.divisors[i] == 0)
                   {
                      bits |= 1U << i;
                   }

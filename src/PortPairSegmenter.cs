@@ -35,11 +35,11 @@ internal sealed partial class PortPairSegmenter : IIndexSource
     {
         return new SegmentEnumerator(-2)
         {
-            cfs = this,
-            cfu = availableBytes,
-            cfw = startingOffset,
-            cfy = maxLength,
-            cga = direction
+            givenOwner = this,
+            givenPayload = availableBytes,
+            givenStart = startingOffset,
+            givenLength = maxLength,
+            givenDirection = direction
         };
     }
 
@@ -84,12 +84,12 @@ internal sealed partial class PortPairSegmenter : IIndexSource
 
     private sealed partial class SegmentEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal PortPairSegmenter owner, cfs;
-        internal byte[] payload, cfu;
-        internal int start, cfw, length, cfy;
-        internal Codec.FlowDirection direction, cga;
+        internal PortPairSegmenter owner, givenOwner;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength;
+        internal Codec.FlowDirection direction, givenDirection;
 
-        protected override void Bind() { owner = cfs; payload = cfu; start = cfw; length = cfy; direction = cga; }
+        protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; direction = givenDirection; }
 
         [DebuggerHidden]
         public SegmentEnumerator(
