@@ -18,10 +18,10 @@ internal sealed partial class BigEndianReader : IIndexSource
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
-                                           Codec.FlowDirection direction, int layer)
+                                           Codec.FlowDirection direction, int packetNumber)
   {
-    // The layer is passed so the iterator can take the protocol layer into account when reading.
-    return new BigEndianIterator(-2) { givenPayload = data, givenStart = offset, givenLength = length, givenPacketNumber = layer };
+    // The packet number is passed so the iterator reads only the first two packets.
+    return new BigEndianIterator(-2) { givenPayload = data, givenStart = offset, givenLength = length, givenPacketNumber = packetNumber };
   }
 
   public bool IsEnabled

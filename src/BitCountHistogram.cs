@@ -24,7 +24,7 @@ internal sealed partial class BitCountHistogram: IIndexSource {
   /// A histogram of payload sizes: one bin per packet, the size's bucket, with server-to-client
   /// sizes in the buckets after the client's. Data and timestamp are not read.
   /// </summary>
-  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int limit) {
+  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int packetNumber) {
     yield return (direction == Codec.FlowDirection.ServerToClient ? bucketCount : 0) + Math.Min(count / 16, bucketCount - 1);
   }
   

@@ -22,9 +22,9 @@ internal sealed partial class BitLengthCodec : IIndexSource
     /// packets; each block's value, folded into the vector, is one index.
     /// </summary>
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength,
-        DateTime time, Codec.FlowDirection direction, int linkType)
+        DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
-        if (linkType >= 4)
+        if (packetNumber >= 4)
             yield break;
         int bitCount = Math.Min(remainingLength, readBytes.Length - offset) * 8;
         for (int block = 0; block < 16 && (block + 1) * this.bitLength <= bitCount; block++)

@@ -33,9 +33,9 @@ internal sealed partial class BitmaskCodec : IIndexSource
     /// Iteration is lazy. The iterator keeps the buffer reference, so the bytes must not change
     /// while it is enumerated.
     /// </summary>
-    public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength, DateTime time, Codec.FlowDirection direction, int linkType)
+    public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
-        return new BitmaskCodec.ModuloIndexIterator(-2){givenOwner = this, givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = linkType};
+        return new BitmaskCodec.ModuloIndexIterator(-2){givenOwner = this, givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = packetNumber};
     }
 
     private sealed partial class ModuloIndexIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator

@@ -23,9 +23,9 @@ internal sealed partial class ByteDecoder : IIndexSource
     /// Returns a lazy iterator. Time and direction are not passed on to it.
     /// </summary>
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength,
-        DateTime time, Codec.FlowDirection direction, int linkType)
+        DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
-        return new ByteDecoder.HalfByteIterator(-2){givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = linkType};
+        return new ByteDecoder.HalfByteIterator(-2){givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = packetNumber};
     }
 
     private sealed partial class HalfByteIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator

@@ -24,8 +24,8 @@ internal sealed partial class ByteLogSlicer: IIndexSource {
   /// Hashes the first 1, 2, 4, ... bytes of the first two packets, one bin of bitCount bits per
   /// slice. Direction and timestamp are not read. Data is only read when the result is enumerated.
   /// </summary>
-  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int limit) {
-    if(limit >= 2)
+  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int packetNumber) {
+    if(packetNumber >= 2)
       yield break;
     for(int slice = 0; slice < bitCount && 1 << slice <= count && offset + (1 << slice) <= data.Length; slice++)
       yield return HashHelper.ModReduce(HashHelper.HashRange(data, offset, 1 << slice), bitCount);

@@ -33,7 +33,7 @@ internal sealed partial class CandidateMatcher : IIndexSource
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
-                                           Codec.FlowDirection direction, int layer)
+                                           Codec.FlowDirection direction, int packetNumber)
   {
     return new CandidateIterator(-2) { givenOwner = this, givenPayload = data, givenStart = offset, givenLength = length, givenDirection = direction };
   }

@@ -34,7 +34,7 @@ internal sealed partial class ChannelSequence : IIndexSource
         int maxLength,
         DateTime timestamp,
         Codec.FlowDirection direction,
-        int parsedLength)
+        int packetNumber)
     {
         return new ChannelSequenceIterator(-2)
         {
@@ -43,7 +43,7 @@ internal sealed partial class ChannelSequence : IIndexSource
             givenStart = startingOffset,
             givenLength = maxLength,
             givenDirection = direction,
-            givenPacketNumber = parsedLength
+            givenPacketNumber = packetNumber
         };
     }
 

@@ -32,7 +32,7 @@ internal sealed partial class ChecksumFilter : IIndexSource
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
-                                           Codec.FlowDirection direction, int layer)
+                                           Codec.FlowDirection direction, int packetNumber)
   {
     return new ChecksumEnumerator(-2) { givenOwner = this, givenPayload = data, givenStart = offset, givenLength = length, givenDirection = direction };
   }

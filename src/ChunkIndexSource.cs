@@ -18,7 +18,7 @@ sealed class ChunkIndexSource : IIndexSource
 	/// </summary>
 	public bool IsEnabled { get { return false; } }
 
-	public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, DateTime time, Codec.FlowDirection direction, int value)
+	public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
 	{
 		yield break;
 	}

@@ -21,7 +21,7 @@ internal sealed partial class EmptySequenceSource : IIndexSource
 
   IEnumerable<int> IIndexSource.EnumerateIndices(byte[] data, int offset, int length,
                                                  DateTime timestamp,
-                                                 Codec.FlowDirection direction, int layer)
+                                                 Codec.FlowDirection direction, int packetNumber)
   {
     // The data and offset are not passed, so the enumerator sees only the length and the
     // direction.

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 
 internal sealed partial class FlowReader : IIndexSource
 {
-	private Codec.FlowDirection currentState;
+	private Codec.FlowDirection currentDirection;
 
-	private int readCount;
+	private int packetsInTurn;
 
-	private int position;
+	private int turnCount;
 
 	public FlowReader()
 	{
-		currentState = Codec.FlowDirection.Unknown;
-		readCount = 0;
-		position = 0;
+		currentDirection = Codec.FlowDirection.Unknown;
+		packetsInTurn = 0;
+		turnCount = 0;
 	}
 
 	public string GetName()
@@ -25,16 +25,16 @@ internal sealed partial class FlowReader : IIndexSource
 	/// One index per packet from the turn it belongs to (a turn is a run of packets in one
 	/// direction), the packet's place in its turn and the direction; the payload is not read.
 	/// </summary>
-	public IEnumerable<int> EnumerateIndices(byte[] @as, int by, int @do, DateTime @if, Codec.FlowDirection @in, int ip)
+	public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
 	{
-		if (@in != currentState)
+		if (direction != currentDirection)
 		{
-			currentState = @in;
-			position++;
-			readCount = 0;
+			currentDirection = direction;
+			turnCount++;
+			packetsInTurn = 0;
 		}
-		readCount++;
-		yield return (@in == Codec.FlowDirection.ServerToClient ? Codec.CodecLimits.GetVectorSize() / 2 : 0) + Math.Min(position, 15) * 32 + Math.Min(readCount, 31);
+		packetsInTurn++;
+		yield return (direction == Codec.FlowDirection.ServerToClient ? Codec.CodecLimits.GetVectorSize() / 2 : 0) + Math.Min(turnCount, 15) * 32 + Math.Min(packetsInTurn, 31);
 	}
 
 	public bool IsEnabled()

@@ -23,7 +23,7 @@ sealed class HistogramUpdater : IIndexSource
 	/// <summary>
 	/// Nothing is yielded yet, even though IsEnabled is true.
 	/// </summary>
-	public IEnumerable<int> EnumerateIndices(byte[] data, int index, int signalLength, DateTime time, Codec.FlowDirection direction, int value)
+	public IEnumerable<int> EnumerateIndices(byte[] data, int index, int length, DateTime time, Codec.FlowDirection direction, int packetNumber)
 	{
 		yield break;
 	}

@@ -43,9 +43,9 @@ internal sealed partial class IndexedTable : IIndexSource
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
-                                           Codec.FlowDirection direction, int layer)
+                                           Codec.FlowDirection direction, int packetNumber)
   {
-    return new IndexedTableIterator(-2) { givenOwner = this, givenLength = length, givenDirection = direction, givenPacketNumber = layer };
+    return new IndexedTableIterator(-2) { givenOwner = this, givenLength = length, givenDirection = direction, givenPacketNumber = packetNumber };
   }
 
   #region Properties

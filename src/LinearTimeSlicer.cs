@@ -20,8 +20,8 @@ internal sealed partial class LinearTimeSlicer: IIndexSource {
   /// such as a command or a version), server-to-client words in the upper half. Timestamp is not
   /// read. Data is only read when the result is enumerated.
   /// </summary>
-  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int limit) {
-    if(limit >= 4)
+  public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int count, DateTime timestamp, Codec.FlowDirection direction, int packetNumber) {
+    if(packetNumber >= 4)
       yield break;
     int length = 0;
     while(length < count && length < 16 && offset + length < data.Length && data[offset + length] > 0x20 && data[offset + length] < 0x7F)

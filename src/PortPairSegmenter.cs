@@ -31,7 +31,7 @@ internal sealed partial class PortPairSegmenter : IIndexSource
     }
 
     public IEnumerable<int> EnumerateIndices(byte[] availableBytes, int startingOffset, int maxLength,
-        DateTime timestamp, Codec.FlowDirection direction, int parsedLength)
+        DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
     {
         return new SegmentEnumerator(-2)
         {
