@@ -4,69 +4,68 @@ using System.Text;
 
 internal sealed class CsvLineReader
 {
-	public static IEnumerable<IList<string>> SplitRecords(string @as, bool by, char[] @do)
+	public static IEnumerable<IList<string>> SplitRecords(string text, bool newRecordAtSeparator, char[] separators)
 	{
-		if (@do == null || @do.Length == 0)
+		if (separators == null || separators.Length == 0)
 		{
-			@do = new char[1] { ',' };
+			separators = new char[1] { ',' };
 		}
-		Func<char, bool> func = (char ch) => Array.IndexOf(@do, ch) >= 0;
-		Func<char, bool> func2 = (char ch) => ch.Equals(StringTable.aun(-1748549318)[0]);
-		StringBuilder @in = new StringBuilder();
-		List<string> ip = null;
-		bool flag = false;
-		int num = @as.Length;
-		for (int i = 0; i < num; i++)
+		Func<char, bool> isSeparator = (char ch) => Array.IndexOf(separators, ch) >= 0;
+		Func<char, bool> isQuote = (char ch) => ch.Equals(StringTable.aun(-1748549318)[0]);
+		StringBuilder field = new StringBuilder();
+		List<string> record = null;
+		bool inQuotes = false;
+		for (int i = 0; i < text.Length; i++)
 		{
-			char ch = @as[i];
-			if (func(ch))
+			char ch = text[i];
+			if (isSeparator(ch))
 			{
-				if (flag)
+				if (inQuotes)
 				{
-					@in.Append(ch);
+					field.Append(ch);
 					continue;
 				}
-				if (ip == null || by)
+				if (record == null || newRecordAtSeparator)
 				{
-					yield return ip = new List<string>();
+					yield return record = new List<string>();
 				}
-				if (@in.Length > 0)
+				if (field.Length > 0)
 				{
-					ip.Add(@in.ToString());
+					record.Add(field.ToString());
 				}
-				@in.Length = 0;
+				field.Length = 0;
 			}
-			else if (func2(ch))
+			else if (isQuote(ch))
 			{
-				if (flag)
+				if (inQuotes)
 				{
-					if (i < num - 1 && func(@as[i + 1]))
+					if (i < text.Length - 1 && isSeparator(text[i + 1]))
 					{
-						flag = false;
+						inQuotes = false;
 						i++;
 					}
 					else
 					{
-						@in.Append(ch);
+						field.Append(ch);
 					}
 				}
 				else
 				{
-					flag = true;
+					inQuotes = true;
 				}
 			}
 			else
 			{
-				@in.Append(ch);
+				field.Append(ch);
 			}
 		}
-		if (ip == null)
+		if (record == null)
 		{
-			yield return ip = new List<string>();
+			yield return record = new List<string>();
 		}
-		if (@in.Length > 0)
+		if (field.Length > 0)
 		{
-			ip.Add(@in.ToString());
+			record.Add(field.ToString());
 		}
 	}
 }
