@@ -67,7 +67,7 @@ internal sealed partial class BigEndianReader : IIndexSource
       {
         return false;
       }
-      int num = 0;
+      int value = 0;
       for (int i = 0; i < 4; i++)
       {
         if (i >= this.length)
@@ -80,10 +80,10 @@ internal sealed partial class BigEndianReader : IIndexSource
         }
         // Four bytes shifted into an int can make it negative when the top byte is 0x80 or
         // more.
-        num <<= 8;
-        num += (int)this.payload[this.start + i];
+        value <<= 8;
+        value += this.payload[this.start + i];
       }
-      this.current = HashHelper.ReduceModulo(num, 10, true);
+      this.current = HashHelper.ReduceModulo(value, 10, true);
       this.state = 1;
       return true;
     }

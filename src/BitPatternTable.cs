@@ -49,9 +49,9 @@ internal sealed partial class BitPatternTable : IIndexSource
 					}
 					// The copy is capped by length, maxBytes and the bytes left, so the BitArray
 					// never reads past the payload.
-					byte[] array = new byte[Math.Min(Math.Min(this.length, owner.maxBytes), this.payload.Length - this.start)];
-					Array.Copy(this.payload, this.start, array, 0, array.Length);
-					this.bits = new BitArray(array);
+					byte[] chunk = new byte[Math.Min(Math.Min(this.length, owner.maxBytes), this.payload.Length - this.start)];
+					Array.Copy(this.payload, this.start, chunk, 0, chunk.Length);
+					this.bits = new BitArray(chunk);
 					this.index = 0;
 					break;
 				}

@@ -79,8 +79,8 @@ internal sealed partial class ByteDecoder : IIndexSource
             }
             int position = this.start + this.index / 2;
             bool highNibble = (this.index & 1) == 0;
-            byte b = HashHelper.SelectNibble(this.payload[position], highNibble);
-            this.current = this.index * 16 + (int)b;
+            byte nibble = HashHelper.SelectNibble(this.payload[position], highNibble);
+            this.current = this.index * 16 + nibble;
             this.state = 1;
             return true;
         }

@@ -9,16 +9,16 @@ internal static class CommonExtensions
 	/// </summary>
 	public static string FormatTimestamp(this DateTime timestamp)
 	{
-		string str = timestamp.ToUniversalTime().ToString(StringTable.Get(-1748550695));
+		string utc = timestamp.ToUniversalTime().ToString(StringTable.Get(-1748550695));
 		string result;
 		try
 		{
-			string str2 = timestamp.ToLocalTime().ToString(StringTable.Get(-1748550912));
-			result = str + StringTable.Get(-1748550883) + str2 + StringTable.Get(-1748537584);
+			string local = timestamp.ToLocalTime().ToString(StringTable.Get(-1748550912));
+			result = utc + StringTable.Get(-1748550883) + local + StringTable.Get(-1748537584);
 		}
 		catch
 		{
-			result = str;
+			result = utc;
 		}
 		return result;
 	}
@@ -33,12 +33,12 @@ internal static class CommonExtensions
 			return (int)ipa.AddressFamily - (int)other.AddressFamily;
 		}
 		byte[] addressBytes = ipa.GetAddressBytes();
-		byte[] addressBytes2 = other.GetAddressBytes();
+		byte[] otherBytes = other.GetAddressBytes();
 		for (int i = 0; i < addressBytes.Length; i++)
 		{
-			if (addressBytes[i] != addressBytes2[i])
+			if (addressBytes[i] != otherBytes[i])
 			{
-				return (int)(addressBytes[i] - addressBytes2[i]);
+				return addressBytes[i] - otherBytes[i];
 			}
 		}
 		return 0;

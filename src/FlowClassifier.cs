@@ -13,12 +13,12 @@ internal sealed class FlowClassifier : IFrameSink
 		this.conversation = conversation;
 		this.knownProfiles = knownProfiles;
 		this.indexSources = indexSources;
-		List<string> list = new List<string>();
+		List<string> sourceNames = new List<string>();
 		foreach (IIndexSource indexSource in indexSources)
 		{
-			list.Add(indexSource.GetName());
+			sourceNames.Add(indexSource.GetName());
 		}
-		this.profile = new ConnectionInfo(conversation.FiveTuple.ToString(), list, false);
+		this.profile = new ConnectionInfo(conversation.FiveTuple.ToString(), sourceNames, false);
 		PacketParser.Packets.IPv4Packet.RFC1700Protocols protocol = conversation.FiveTuple.Protocol;
 		this.transport = protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP ? ConnectionInfo.TransportProtocol.UDP : protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP ? ConnectionInfo.TransportProtocol.SCTP : ConnectionInfo.TransportProtocol.TCP;
 		this.maxFrames = maxFrames;
@@ -96,19 +96,19 @@ internal sealed class FlowClassifier : IFrameSink
 			// With no frames there is no result; this null is not cached.
 			return null;
 		}
-		double num = double.MaxValue;
-		string item = null;
+		double bestDivergence = double.MaxValue;
+		string bestName = null;
 		foreach (ConnectionInfo candidate in this.knownProfiles)
 		{
-			double num2 = this.profile.GetDivergence(candidate);
-			if (num2 < num)
+			double divergence = this.profile.GetDivergence(candidate);
+			if (divergence < bestDivergence)
 			{
-				item = candidate.GetApplicationId();
-				num = num2;
+				bestName = candidate.GetApplicationId();
+				bestDivergence = divergence;
 			}
 		}
 		// If no known profiles exist, the name is null and the distance is double.MaxValue.
-		return new Tuple<string, double>(item, num);
+		return new Tuple<string, double>(bestName, bestDivergence);
 	}
 
 	private ConnectionInfo profile;

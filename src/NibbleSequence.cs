@@ -67,7 +67,7 @@ internal sealed partial class NibbleSequence : IIndexSource
 			// Even indexes take the high nibble and odd ones the low nibble of the same byte.
 			bool highNibble = (this.index & 1) == 0;
 			byte nibble = HashHelper.SelectNibble(this.payload[position], highNibble);
-			this.current = this.index * 16 + (int)nibble;
+			this.current = this.index * 16 + nibble;
 			this.state = 1;
 			return true;
 		}

@@ -62,24 +62,24 @@ internal sealed partial class PortPairSegmenter : IIndexSource
     /// </summary>
     private int ComputeDirectionOffset(Codec.FlowDirection first, Codec.FlowDirection second)
     {
-        var num = 0;
+        var offset = 0;
         if (direction == Codec.FlowDirection.ClientToServer)
         {
-            num += 3 * segmentSize;
+            offset += 3 * segmentSize;
         }
         else if (direction == Codec.FlowDirection.ServerToClient)
         {
-            num += 6 * segmentSize;
+            offset += 6 * segmentSize;
         }
         if (second == Codec.FlowDirection.ClientToServer)
         {
-            num += segmentSize;
+            offset += segmentSize;
         }
         else if (second == Codec.FlowDirection.ServerToClient)
         {
-            num += 2 * segmentSize;
+            offset += 2 * segmentSize;
         }
-        return num;
+        return offset;
     }
 
     private sealed partial class SegmentEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
