@@ -17,9 +17,8 @@ internal sealed class BucketWalker : IIndexSource
 		return Description();
 	}
 
-	public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] payload, int off, int len, DateTime timestamp, Codec.FlowDirection direction, int index)
+	public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int off, int len, DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
 	{
-		byte[] data = payload;
 		// Offset and length must lie within the payload; otherwise nothing is yielded.
 		if (data != null && off >= 0 && len > 0 && off <= data.Length && len <= data.Length - off)
 		{

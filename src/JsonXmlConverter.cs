@@ -54,6 +54,5 @@ internal sealed class JsonXmlConverter
         ConvertToXml(StringTable.aun(-1748553391));
 
         ConvertToXml(StringTable.aun(-1748553584));
-        MemoryStream stream = new MemoryStream();
     }
 }
