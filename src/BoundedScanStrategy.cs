@@ -1,18 +1,18 @@
 internal sealed partial class BoundedScanStrategy : IIndexSource
 {
-  private readonly int pipeSizeMin;
-  private readonly int pipeSizeStart;
-  private readonly int pipeSizeMax;
+  private readonly int maxBytes;
+  private readonly int clientBase;
+  private readonly int serverBase;
 
   /// <summary>
-  /// All bounds come from CodecLimits.GetIndexLimit(). For example, a value of 64 gives a maximum
-  /// of 32 and a minimum of 2, and the start is always 0.
+  /// All bounds come from CodecLimits.GetIndexLimit(). For example, a value of 64 gives a server
+  /// base of 32 and at most 2 bytes, and the client base is always 0.
   /// </summary>
   public BoundedScanStrategy()
   {
-    pipeSizeStart = 0;
-    pipeSizeMax = Codec.CodecLimits.GetIndexLimit() / 2;
-    pipeSizeMin = Codec.CodecLimits.GetIndexLimit() / 32;
+    clientBase = 0;
+    serverBase = Codec.CodecLimits.GetIndexLimit() / 2;
+    maxBytes = Codec.CodecLimits.GetIndexLimit() / 32;
   }
 
   public string Name
@@ -23,13 +23,13 @@ internal sealed partial class BoundedScanStrategy : IIndexSource
   public string GetName() { return Name; }
 
   /// <summary>
-  /// Scans at most pipeSizeMin bytes of every packet; each byte takes 16 slots for its folded
-  /// nibble, from pipeSizeStart for client-to-server and from pipeSizeMax for server-to-client.
+  /// Scans at most maxBytes bytes of every packet; each byte takes 16 slots for its folded
+  /// nibble, from clientBase for client-to-server and from serverBase for server-to-client.
   /// </summary>
   public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length, System.DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
   {
-    int start = direction == Codec.FlowDirection.ServerToClient ? pipeSizeMax : pipeSizeStart;
-    for (int i = 0; i < length && i < pipeSizeMin && offset + i < data.Length; i++)
+    int start = direction == Codec.FlowDirection.ServerToClient ? serverBase : clientBase;
+    for (int i = 0; i < length && i < maxBytes && offset + i < data.Length; i++)
       yield return start + i * 16 + HashHelper.FoldNibble(data[offset + i]);
   }
 

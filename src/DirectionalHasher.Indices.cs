@@ -14,10 +14,10 @@ internal sealed partial class DirectionalHasher : IIndexSource
         int length)
     {
         if (direction == Codec.FlowDirection.ClientToServer
-            && !isFinished
+            && !clientDone
            )
         {
-            isFinished = true;
+            clientDone = true;
 
             for (
                 var i = 0;
@@ -25,19 +25,19 @@ internal sealed partial class DirectionalHasher : IIndexSource
                 && offset + i < data.Length;
                 ++i)
             {
-                // Client-to-server indices start from position and server-to-client from
-                // windowSize, with i * 16 leaving a slot for each folded byte value.
+                // Client-to-server indices start from clientBase and server-to-client from
+                // serverBase, with i * 16 leaving a slot for each folded byte value.
                 var index =
-                    (position + (i * 16) + HashHelper.FoldNibble(data[offset + i]))
+                    (clientBase + (i * 16) + HashHelper.FoldNibble(data[offset + i]))
                     % Codec.CodecLimits.GetIndexLimit();
                 yield return index;
             }
         }
         else if (direction == Codec.FlowDirection.ServerToClient
-                 && !isPaused
+                 && !serverDone
                 )
         {
-            isPaused = true;
+            serverDone = true;
 
             for (
                 var i = 0;
@@ -46,7 +46,7 @@ internal sealed partial class DirectionalHasher : IIndexSource
                 ++i)
             {
                 var index =
-                    (windowSize + (i * 16) + HashHelper.FoldNibble(data[offset + i]))
+                    (serverBase + (i * 16) + HashHelper.FoldNibble(data[offset + i]))
                     % Codec.CodecLimits.GetIndexLimit();
                 yield return index;
             }

@@ -1,22 +1,22 @@
 internal sealed partial class DirectionalHasher : IIndexSource
 {
     /// <summary>
-    /// Both sizes come from the codec block size: the window is half a block and a chunk is one
-    /// thirty-second of a block, so 65536 gives 32768 and 2048.
+    /// Both sizes come from the codec block size: the server base is half a block and a chunk is
+    /// one thirty-second of a block, so 65536 gives 32768 and 2048.
     /// </summary>
     private int chunkSize;
-    private int position;
-    private int windowSize;
-    private bool isFinished;
-    private bool isPaused;
+    private int clientBase;
+    private int serverBase;
+    private bool clientDone;
+    private bool serverDone;
 
     public DirectionalHasher()
     {
-        position = 0;
-        windowSize = Codec.CodecLimits.GetBlockSize() / 2;
+        clientBase = 0;
+        serverBase = Codec.CodecLimits.GetBlockSize() / 2;
         chunkSize = Codec.CodecLimits.GetBlockSize() / 32;
-        isFinished = false;
-        isPaused = false;
+        clientDone = false;
+        serverDone = false;
     }
 
     public string Name => "DirectionalHasher";
