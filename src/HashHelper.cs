@@ -23,29 +23,29 @@ sealed class HashHelper
 		return (byte)((FoldNibble(a) << 4) ^ FoldNibble(b));
 	}
 
-	public static byte SelectNibble(byte a, bool b)
+	public static byte SelectNibble(byte a, bool high)
 	{
-		if (b)
+		if (high)
 			return (byte)(a >> 4);
 		else
 			return (byte)(a & 0x0F);
 	}
 
 	/// <summary>
-	/// Keeps the top offset1 bits and the bottom offset2 bits of key. For example, (1, 2) gives
+	/// Keeps the top topBits bits and the bottom bottomBits bits of key. For example, (1, 2) gives
 	/// mask 0x80000003.
 	/// </summary>
-	public static int MaskBits(int key, int offset1, int offset2)
+	public static int MaskBits(int key, int topBits, int bottomBits)
 	{
 		int result = 0;
 		int i;
-		int hashResult1 = 0;
-		int hashResult2 = 0;
-		for (i = 0; i < offset1; i++)
-			hashResult1 |= (1 << (31 - i));
-		for (i = 0; i < offset2; i++)
-			hashResult2 |= (1 << i);
-		result = hashResult1 | hashResult2;
+		int topMask = 0;
+		int bottomMask = 0;
+		for (i = 0; i < topBits; i++)
+			topMask |= (1 << (31 - i));
+		for (i = 0; i < bottomBits; i++)
+			bottomMask |= (1 << i);
+		result = topMask | bottomMask;
 		return key & result;
 	}
 
@@ -86,10 +86,10 @@ sealed class HashHelper
 		int result = 0;
 		for (int i = 0; i < key.Length; ++i)
 		{
-			int mod2 = (i * 3) % 32;
+			int shift = (i * 3) % 32;
 			// For i ≥ 1 the shift count 32 - i is masked to its low 5 bits by C#, so it works out
 			// to a right shift by 32 - i. For i = 0 it becomes 0.
-			result = result ^ (key[i] << mod2) ^ ((MaskBits(key[i], mod2, 0) >> (32 - i)));
+			result = result ^ (key[i] << shift) ^ ((MaskBits(key[i], shift, 0) >> (32 - i)));
 		}
 		return ModReduce(result, mod);
 	}
@@ -99,14 +99,14 @@ sealed class HashHelper
 		return ReduceModulo(key, mod, true);
 	}
 
-	public static int ReduceModulo(int key, int mod, bool multiply)
+	public static int ReduceModulo(int key, int mod, bool prime)
 	{
 		// Results below zero are raised by adding 2^mod, not the prime. So for a negative key in
 		// prime mode the result can exceed the prime. For example, mod = 4 and key = -1 give -1 +
 		// 16 = 15.
 		int modulation = 1 << mod;
 		int result;
-		if (multiply)
+		if (prime)
 			result = key % GetPrimeModulus(mod);
 		else
 		{
