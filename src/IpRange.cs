@@ -5,31 +5,31 @@ internal sealed class IpRange : IComparable<IpRange>, IComparable<IPAddress>, IC
 {
 	public IpRange(string subnet)
 	{
-		Tuple<IPAddress, byte> tuple = NetworkHelper.ParseCidr(subnet);
+		Tuple<IPAddress, byte> parsed = NetworkHelper.ParseCidr(subnet);
 		// A full-length prefix such as /32 or /128 is a single address.
-		if ((int)tuple.Item2 == tuple.Item1.GetAddressBytes().Length * 8)
+		if (parsed.Item2 == parsed.Item1.GetAddressBytes().Length * 8)
 		{
-			this.lastAddress = tuple.Item1;
+			this.lastAddress = parsed.Item1;
 			this.firstAddress = this.lastAddress;
 			return;
 		}
-		byte[] addressBytes = tuple.Item1.GetAddressBytes();
-		byte item = tuple.Item2;
+		byte[] addressBytes = parsed.Item1.GetAddressBytes();
+		byte prefixLength = parsed.Item2;
 		for (int i = 0; i < addressBytes.Length; i++)
 		{
-			uint num = 255U;
+			uint mask = 255U;
 			// Clears the host bits of each byte. With prefix 20, byte 2 shifts by 4 and keeps only
 			// its top nibble.
-			num <<= Math.Min(8, Math.Max(0, (i + 1) * 8 - (int)item));
-			addressBytes[i] &= (byte)num;
+			mask <<= Math.Min(8, Math.Max(0, (i + 1) * 8 - prefixLength));
+			addressBytes[i] &= (byte)mask;
 		}
 		this.firstAddress = new IPAddress(addressBytes);
 		for (int j = 0; j < addressBytes.Length; j++)
 		{
-			uint num2 = 255U;
+			uint hostMask = 255U;
 			// Sets the host bits of each byte. With prefix 20, byte 2 is ORed with 0x0F.
-			num2 >>= Math.Min(8, Math.Max(0, (int)item - j * 8));
-			addressBytes[j] |= (byte)num2;
+			hostMask >>= Math.Min(8, Math.Max(0, prefixLength - j * 8));
+			addressBytes[j] |= (byte)hostMask;
 		}
 		this.lastAddress = new IPAddress(addressBytes);
 	}
@@ -97,26 +97,26 @@ internal sealed class IpRange : IComparable<IpRange>, IComparable<IPAddress>, IC
 	/// </summary>
 	public string FormatCidr()
 	{
-		byte[] array = this.firstAddress.GetAddressBytes();
-		byte[] array2 = this.lastAddress.GetAddressBytes();
-		int num = 0;
-		for (int i = 0; i < array.Length; i++)
+		byte[] firstBytes = this.firstAddress.GetAddressBytes();
+		byte[] lastBytes = this.lastAddress.GetAddressBytes();
+		int hostBits = 0;
+		for (int i = 0; i < firstBytes.Length; i++)
 		{
-			if (num == 0)
+			if (hostBits == 0)
 			{
-				int num2 = (int)(array2[i] - array[i]);
-				while (num2 > 0)
+				int difference = lastBytes[i] - firstBytes[i];
+				while (difference > 0)
 				{
-					num2 >>= 1;
-					num++;
+					difference >>= 1;
+					hostBits++;
 				}
 			}
 			else
 			{
-				num += 8;
+				hostBits += 8;
 			}
 		}
-		return this.firstAddress.ToString() + StringTable.Get(-1748549967) + (array.Length * 8 - num).ToString();
+		return this.firstAddress.ToString() + StringTable.Get(-1748549967) + (firstBytes.Length * 8 - hostBits).ToString();
 	}
 
 	public override string ToString()
