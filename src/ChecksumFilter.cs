@@ -5,10 +5,10 @@ using System.Diagnostics;
 
 internal sealed partial class ChecksumFilter : IIndexSource
 {
-  private byte[] sourceKey;
-  private byte[] targetKey;
-  private bool isSourceEnabled, isTargetEnabled;
-  private int position;
+  private byte[] serverKey;
+  private byte[] clientKey;
+  private bool clientTurn, serverTurn;
+  private int turnCount;
 
   #region Public Methods
 
@@ -16,11 +16,11 @@ internal sealed partial class ChecksumFilter : IIndexSource
   {
     // The keys start empty rather than null, so the length-driven loops in the checksum code do
     // nothing until a key is assigned.
-    sourceKey = new byte[0];
-    targetKey = new byte[0];
-    isSourceEnabled = true;
-    isTargetEnabled = true;
-    position = 0;
+    serverKey = new byte[0];
+    clientKey = new byte[0];
+    clientTurn = true;
+    serverTurn = true;
+    turnCount = 0;
   }
 
   public string Description
@@ -110,14 +110,14 @@ internal sealed partial class ChecksumFilter : IIndexSource
       {
         case 0:
           this.state = -1;
-          if (owner.position >= 5)
+          if (owner.turnCount >= 5)
           {
             return false;
           }
           // Client and server turns alternate: a key is taken from one side only after
-          // the other side took its turn. At most 5 turns count toward the position
+          // the other side took its turn. At most 5 turns count toward the turn
           // limit.
-          if (this.direction == Codec.FlowDirection.ClientToServer && owner.isSourceEnabled)
+          if (this.direction == Codec.FlowDirection.ClientToServer && owner.clientTurn)
           {
             int len = Math.Min(this.payload.Length - this.start, this.length);
             if (len < 0)
@@ -126,28 +126,28 @@ internal sealed partial class ChecksumFilter : IIndexSource
             }
             // The key holds at most the first 3 payload bytes. It is empty when start
             // equals the payload length.
-            owner.targetKey = new byte[Math.Min(3, len)];
-            Array.Copy(this.payload, this.start, owner.targetKey, 0, owner.targetKey.Length);
-            owner.isSourceEnabled = false;
-            owner.isTargetEnabled = true;
-            owner.position++;
-            this.current = owner.ComputeChecksum(owner.sourceKey, owner.targetKey);
+            owner.clientKey = new byte[Math.Min(3, len)];
+            Array.Copy(this.payload, this.start, owner.clientKey, 0, owner.clientKey.Length);
+            owner.clientTurn = false;
+            owner.serverTurn = true;
+            owner.turnCount++;
+            this.current = owner.ComputeChecksum(owner.serverKey, owner.clientKey);
             this.state = 1;
             return true;
           }
-          if (this.direction == Codec.FlowDirection.ServerToClient && owner.isTargetEnabled)
+          if (this.direction == Codec.FlowDirection.ServerToClient && owner.serverTurn)
           {
             int len2 = Math.Min(this.payload.Length - this.start, this.length);
             if (len2 < 0)
             {
               return false;
             }
-            owner.sourceKey = new byte[Math.Min(3, len2)];
-            Array.Copy(this.payload, this.start, owner.sourceKey, 0, owner.sourceKey.Length);
-            owner.isTargetEnabled = false;
-            owner.isSourceEnabled = true;
-            owner.position++;
-            this.current = owner.ComputeChecksum(owner.targetKey, owner.sourceKey);
+            owner.serverKey = new byte[Math.Min(3, len2)];
+            Array.Copy(this.payload, this.start, owner.serverKey, 0, owner.serverKey.Length);
+            owner.serverTurn = false;
+            owner.clientTurn = true;
+            owner.turnCount++;
+            this.current = owner.ComputeChecksum(owner.clientKey, owner.serverKey);
             this.state = 4;
             return true;
           }
@@ -157,13 +157,13 @@ internal sealed partial class ChecksumFilter : IIndexSource
           this.state = -1;
           // After the plain checksum, two keyed checksums follow on the next calls, with
           // keys in the same order as the first one.
-          this.current = owner.ComputeKeyedChecksum(owner.sourceKey, owner.targetKey, StringTable.GetString(-1748563667));
+          this.current = owner.ComputeKeyedChecksum(owner.serverKey, owner.clientKey, StringTable.GetString(-1748563667));
           this.state = 2;
           return true;
 
         case 2:
           this.state = -1;
-          this.current = owner.ComputeKeyedChecksum(owner.sourceKey, owner.targetKey, StringTable.GetString(-1748563661));
+          this.current = owner.ComputeKeyedChecksum(owner.serverKey, owner.clientKey, StringTable.GetString(-1748563661));
           this.state = 3;
           return true;
 
@@ -173,13 +173,13 @@ internal sealed partial class ChecksumFilter : IIndexSource
 
         case 4:
           this.state = -1;
-          this.current = owner.ComputeKeyedChecksum(owner.targetKey, owner.sourceKey, StringTable.GetString(-1748563655));
+          this.current = owner.ComputeKeyedChecksum(owner.clientKey, owner.serverKey, StringTable.GetString(-1748563655));
           this.state = 5;
           return true;
 
         case 5:
           this.state = -1;
-          this.current = owner.ComputeKeyedChecksum(owner.targetKey, owner.sourceKey, StringTable.GetString(-1748563703));
+          this.current = owner.ComputeKeyedChecksum(owner.clientKey, owner.serverKey, StringTable.GetString(-1748563703));
           this.state = 6;
           return true;
 

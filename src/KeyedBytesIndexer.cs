@@ -5,8 +5,8 @@ using System.Linq;
 
 internal sealed partial class KeyedBytesIndexer : IIndexSource
 {
-    private bool isStarted, isReset, isPrimed, isFinished;
-    private readonly byte[] rightBuffer = new byte[5], leftBuffer = new byte[5];
+    private bool clientStored, clientCompared, serverStored, serverCompared;
+    private readonly byte[] clientBytes = new byte[5], serverBytes = new byte[5];
 
     public string GetName() { return "KeyedBytesIndexer"; }
 
@@ -26,32 +26,32 @@ internal sealed partial class KeyedBytesIndexer : IIndexSource
     {
         if (direction == Codec.FlowDirection.ClientToServer)
         {
-            if (!isStarted)
+            if (!clientStored)
             {
-                isStarted = true;
+                clientStored = true;
                 // A payload of fewer than five bytes copies only what it has; the rest of the
                 // buffer is left as it was.
-                Array.Copy(payload, index, rightBuffer, 0, Math.Min(5, length));
+                Array.Copy(payload, index, clientBytes, 0, Math.Min(5, length));
             }
-            else if (!isReset)
+            else if (!clientCompared)
             {
-                isReset = true;
+                clientCompared = true;
                 for (int i = 0; i < 5 && i < length; i++)
-                    yield return GetBoundedDistance(rightBuffer[i], payload[index + i]);
+                    yield return GetBoundedDistance(clientBytes[i], payload[index + i]);
             }
         }
         else if (direction == Codec.FlowDirection.ServerToClient)
         {
-            if (!isPrimed)
+            if (!serverStored)
             {
-                isPrimed = true;
-                Array.Copy(payload, index, leftBuffer, 0, Math.Min(5, length));
+                serverStored = true;
+                Array.Copy(payload, index, serverBytes, 0, Math.Min(5, length));
             }
-            else if (!isFinished)
+            else if (!serverCompared)
             {
-                isFinished = true;
+                serverCompared = true;
                 for (int i = 0; i < 5 && i < length; i++)
-                    yield return Codec.CodecLimits.GetVectorSize() / 2 + GetBoundedDistance(leftBuffer[i], payload[index + i]);
+                    yield return Codec.CodecLimits.GetVectorSize() / 2 + GetBoundedDistance(serverBytes[i], payload[index + i]);
             }
         }
     }
