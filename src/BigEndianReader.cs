@@ -83,7 +83,7 @@ internal sealed partial class BigEndianReader : IIndexSource
         value <<= 8;
         value += this.payload[this.start + i];
       }
-      this.current = HashHelper.ReduceModulo(value, 10, true);
+      this.current = HashHelper.ReduceModulo(value, Codec.CodecLimits.GetHashBits(), true);
       this.state = 1;
       return true;
     }

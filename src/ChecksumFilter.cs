@@ -81,7 +81,7 @@ internal sealed partial class ChecksumFilter : IIndexSource
     Array.Copy(fingerprintLocal, 0, combinedFingerprint, 0, fingerprintLocal.Length);
     Array.Copy(fingerprintRemote, 0, combinedFingerprint, fingerprintLocal.Length,
                fingerprintRemote.Length);
-    return HashHelper.HashBytesSeeded(combinedFingerprint, 10);
+    return HashHelper.HashBytesSeeded(combinedFingerprint, Codec.CodecLimits.GetHashBits());
   }
 
   #endregion Non-Public Methods

@@ -17,7 +17,7 @@ internal sealed class NullDecoder : IIndexSource
                 int value = payload[index + i - 1];
                 value <<= 8;
                 value += payload[index + i];
-                yield return HashHelper.ModReduce(value, 10);
+                yield return HashHelper.ModReduce(value, Codec.CodecLimits.GetHashBits());
             }
         }
     }
