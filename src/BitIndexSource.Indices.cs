@@ -14,7 +14,7 @@ internal sealed partial class BitIndexSource : IIndexSource
         if (pass >= 2)
             yield break;
 
-        // The chunk is capped by length, minimumChunk and the bytes left after offset; an offset
+        // The chunk is capped by length, maxBytes and the bytes left after offset; an offset
         // past the end yields nothing.
         var chunk = new byte[
             Math.Max(
@@ -22,7 +22,7 @@ internal sealed partial class BitIndexSource : IIndexSource
                 Math.Min(
                     Math.Min(
                         length,
-                        minimumChunk),
+                        maxBytes),
                     data.Length - offset))];
         if (chunk.Length == 0)
             yield break;

@@ -1,6 +1,6 @@
 internal sealed partial class BitIndexSource : IIndexSource
 {
-    readonly int minimumChunk;
+    readonly int maxBytes;
 
     readonly int startOffset;
 
@@ -14,7 +14,7 @@ public BitIndexSource()
         // With GetIndexLimit() 1024 these give 256, 512 and 32; integer division rounds down.
         this.quarterChunk = Codec.CodecLimits.GetIndexLimit()/4;
         this.halfChunk = Codec.CodecLimits.GetIndexLimit()/2;
-        this.minimumChunk = Codec.CodecLimits.GetIndexLimit()/32;
+        this.maxBytes = Codec.CodecLimits.GetIndexLimit()/32;
     }
 
 public string Name

@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 internal sealed partial class IndexedTable : IIndexSource
 {
-  private readonly int sampleCount;
+  private readonly int maxSegmentSize;
   private readonly SortedList<Codec.FlowDirection, int> thresholds;
   private readonly int maxSize;
   private readonly double exponent;
@@ -14,16 +14,16 @@ internal sealed partial class IndexedTable : IIndexSource
 
   public IndexedTable()
   {
-    sampleCount = 1500;
+    maxSegmentSize = Codec.CodecLimits.GetMaxSegmentSize();
     thresholds = new SortedList<Codec.FlowDirection, int>(2);
     thresholds[Codec.FlowDirection.ClientToServer] = 0;
     // The server-to-client direction starts halfway through the range, so the two directions never
     // overlap.
     thresholds[Codec.FlowDirection.ServerToClient] = Codec.CodecLimits.GetIndexLimit() / 2;
     maxSize = Codec.CodecLimits.GetIndexLimit() / 8;
-    // The exponent is chosen so that sampleCount to this power equals maxSize, which maps sizes 0
-    // to 1500 onto 0 to maxSize.
-    exponent = Math.Log((double)maxSize) / Math.Log((double)sampleCount);
+    // The exponent is chosen so that maxSegmentSize to this power equals maxSize, which maps sizes
+    // 0 to 1500 onto 0 to maxSize.
+    exponent = Math.Log(maxSize) / Math.Log(maxSegmentSize);
   }
 
   #endregion Constructors
