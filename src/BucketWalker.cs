@@ -1,12 +1,10 @@
 using System;
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Looks for comma-separated groups of numbers in a payload and yields the values built from them.
 /// </summary>
 internal sealed class BucketWalker : IIndexSource
 {
-	[SpecialName]
 	public string Description()
 	{
 		return "FTP_dataport_detector";
@@ -65,7 +63,6 @@ internal sealed class BucketWalker : IIndexSource
 		}
 	}
 
-	[SpecialName]
 	public bool IsExclusive()
 	{
 		return false;

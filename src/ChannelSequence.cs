@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 internal sealed partial class ChannelSequence : IIndexSource
 {
@@ -17,7 +16,6 @@ internal sealed partial class ChannelSequence : IIndexSource
     {
     }
 
-    [SpecialName]
     public string GetLabel()
     {
         return StringTable.aun(-1748563139);
@@ -47,7 +45,6 @@ internal sealed partial class ChannelSequence : IIndexSource
         };
     }
 
-    [SpecialName]
     public bool IsDirectional()
     {
         return false;

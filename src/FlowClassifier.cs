@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Profiles the first maxFrames non-empty packets of a flow and picks the known profile with the
@@ -26,13 +25,11 @@ internal sealed class FlowClassifier : IFrameSink
 		this.result = null;
 	}
 
-	[SpecialName]
 	public ICollection<IIndexSource> GetIndexSources()
 	{
 		return this.indexSources;
 	}
 
-	[SpecialName]
 	public ICollection<ConnectionInfo> GetKnownProfiles()
 	{
 		return this.knownProfiles;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 internal sealed partial class PortPairSegmenter : IIndexSource
 {
@@ -19,7 +18,6 @@ internal sealed partial class PortPairSegmenter : IIndexSource
         segmentSize = Codec.CodecLimits.GetIndexLimit() / 9;
     }
 
-    [SpecialName]
     public string GetLabel()
     {
         return StringTable.aun(-1748563763);
@@ -43,7 +41,6 @@ internal sealed partial class PortPairSegmenter : IIndexSource
         };
     }
 
-    [SpecialName]
     public bool IsDirectional()
     {
         return true;
