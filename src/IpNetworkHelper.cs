@@ -23,8 +23,8 @@ internal sealed class IpNetworkHelper
 			string[] parts = cidr.Split(separator);
 			return new Tuple<IPAddress, byte>(IPAddress.Parse(parts[0]), byte.Parse(parts[1]));
 		}
-		IPAddress iPAddress = IPAddress.Parse(cidr);
-		return new Tuple<IPAddress, byte>(iPAddress, (byte)(iPAddress.GetAddressBytes().Length * 8));
+		IPAddress address = IPAddress.Parse(cidr);
+		return new Tuple<IPAddress, byte>(address, (byte)(address.GetAddressBytes().Length * 8));
 	}
 
 	public static string MaskAddress(IPAddress address, int prefixLength)

@@ -36,11 +36,11 @@ public sealed class IpRangeRegistry
                 m_ranges.Add(subnet, entry);
             }
 
-            foreach (IList<string> item2 in CsvLineReader.SplitRecords(ipv6List, true, null))
+            foreach (IList<string> ipv6Record in CsvLineReader.SplitRecords(ipv6List, true, null))
             {
-                IpSubnet subnet2 = new IpSubnet(item2[0]);
-                IpRangeEntry entry2 = new IpRangeEntry(subnet2, int.Parse(item2[1]), item2[2]);
-                m_ranges.Add(subnet2, entry2);
+                IpSubnet ipv6Subnet = new IpSubnet(ipv6Record[0]);
+                IpRangeEntry ipv6Entry = new IpRangeEntry(ipv6Subnet, int.Parse(ipv6Record[1]), ipv6Record[2]);
+                m_ranges.Add(ipv6Subnet, ipv6Entry);
             }
         }
     }
