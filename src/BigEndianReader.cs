@@ -18,10 +18,10 @@ internal sealed partial class BigEndianReader : IIndexSource
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
-                                           Codec.FlowDirection direction, int layer)
+                                           Codec.FlowDirection direction, int packetNumber)
   {
-    // The layer is passed so the iterator can take the protocol layer into account when reading.
-    return new BigEndianIterator(-2) { cur = data, cut = offset, cup = length, cun = layer };
+    // The packet number is passed so the iterator reads only the first two packets.
+    return new BigEndianIterator(-2) { givenPayload = data, givenStart = offset, givenLength = length, givenPacketNumber = packetNumber };
   }
 
   public bool IsEnabled
@@ -32,10 +32,10 @@ internal sealed partial class BigEndianReader : IIndexSource
 
   private sealed partial class BigEndianIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal byte[] payload, cur;
-    internal int start, cut, length, cup, packetNumber, cun;
+    internal byte[] payload, givenPayload;
+    internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber;
 
-    protected override void Bind() { payload = cur; start = cut; length = cup; packetNumber = cun; }
+    protected override void Bind() { payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
     [DebuggerHidden]
     public BigEndianIterator(
@@ -67,7 +67,7 @@ internal sealed partial class BigEndianReader : IIndexSource
       {
         return false;
       }
-      int num = 0;
+      int value = 0;
       for (int i = 0; i < 4; i++)
       {
         if (i >= this.length)
@@ -80,10 +80,10 @@ internal sealed partial class BigEndianReader : IIndexSource
         }
         // Four bytes shifted into an int can make it negative when the top byte is 0x80 or
         // more.
-        num <<= 8;
-        num += (int)this.payload[this.start + i];
+        value <<= 8;
+        value += this.payload[this.start + i];
       }
-      this.current = HashHelper.ReduceModulo(num, 10, true);
+      this.current = HashHelper.ReduceModulo(value, Codec.CodecLimits.GetHashBits(), true);
       this.state = 1;
       return true;
     }

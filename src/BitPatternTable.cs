@@ -6,9 +6,9 @@ using System.Diagnostics;
 internal sealed partial class BitPatternTable : IIndexSource
 {
 	// Each copied bit gives one index: set bits from setBitOffset, clear bits from clearBitOffset.
-	private readonly int maxBytes = Codec.CodecLimits.bim() / 16;
+	private readonly int maxBytes = Codec.CodecLimits.GetIndexLimit() / 16;
 	private readonly int setBitOffset = 0;
-	private readonly int clearBitOffset = Codec.CodecLimits.bim() / 2;
+	private readonly int clearBitOffset = Codec.CodecLimits.GetIndexLimit() / 2;
 
 	public string GetName()
 	{
@@ -49,9 +49,9 @@ internal sealed partial class BitPatternTable : IIndexSource
 					}
 					// The copy is capped by length, maxBytes and the bytes left, so the BitArray
 					// never reads past the payload.
-					byte[] array = new byte[Math.Min(Math.Min(this.length, owner.maxBytes), this.payload.Length - this.start)];
-					Array.Copy(this.payload, this.start, array, 0, array.Length);
-					this.bits = new BitArray(array);
+					byte[] chunk = new byte[Math.Min(Math.Min(this.length, owner.maxBytes), this.payload.Length - this.start)];
+					Array.Copy(this.payload, this.start, chunk, 0, chunk.Length);
+					this.bits = new BitArray(chunk);
 					this.index = 0;
 					break;
 				}

@@ -33,18 +33,18 @@ internal sealed partial class BitmaskCodec : IIndexSource
     /// Iteration is lazy. The iterator keeps the buffer reference, so the bytes must not change
     /// while it is enumerated.
     /// </summary>
-    public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength, DateTime time, Codec.FlowDirection direction, int linkType)
+    public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength, DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
-        return new BitmaskCodec.ModuloIndexIterator(-2){cwb = this, cwd = readBytes, cwf = offset, cwh = remainingLength, cwa = linkType};
+        return new BitmaskCodec.ModuloIndexIterator(-2){givenOwner = this, givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = packetNumber};
     }
 
     private sealed partial class ModuloIndexIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal BitmaskCodec owner, cwb;
-        internal byte[] payload, cwd;
-        internal int start, cwf, length, cwh, packetNumber, cwa, index;
+        internal BitmaskCodec owner, givenOwner;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
 
-        protected override void Bind() { owner = cwb; payload = cwd; start = cwf; length = cwh; packetNumber = cwa; }
+        protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public ModuloIndexIterator(

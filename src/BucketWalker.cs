@@ -1,12 +1,10 @@
 using System;
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Looks for comma-separated groups of numbers in a payload and yields the values built from them.
 /// </summary>
 internal sealed class BucketWalker : IIndexSource
 {
-	[SpecialName]
 	public string Description()
 	{
 		return "FTP_dataport_detector";
@@ -17,9 +15,8 @@ internal sealed class BucketWalker : IIndexSource
 		return Description();
 	}
 
-	public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] payload, int off, int len, DateTime timestamp, Codec.FlowDirection direction, int index)
+	public System.Collections.Generic.IEnumerable<int> EnumerateIndices(byte[] data, int off, int len, DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
 	{
-		byte[] data = payload;
 		// Offset and length must lie within the payload; otherwise nothing is yielded.
 		if (data != null && off >= 0 && len > 0 && off <= data.Length && len <= data.Length - off)
 		{
@@ -66,7 +63,6 @@ internal sealed class BucketWalker : IIndexSource
 		}
 	}
 
-	[SpecialName]
 	public bool IsExclusive()
 	{
 		return false;

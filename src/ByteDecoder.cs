@@ -23,17 +23,17 @@ internal sealed partial class ByteDecoder : IIndexSource
     /// Returns a lazy iterator. Time and direction are not passed on to it.
     /// </summary>
     public IEnumerable<int> EnumerateIndices(byte[] readBytes, int offset, int remainingLength,
-        DateTime time, Codec.FlowDirection direction, int linkType)
+        DateTime time, Codec.FlowDirection direction, int packetNumber)
     {
-        return new ByteDecoder.HalfByteIterator(-2){cxq = readBytes, cxo = offset, cxs = remainingLength, cxm = linkType};
+        return new ByteDecoder.HalfByteIterator(-2){givenPayload = readBytes, givenStart = offset, givenLength = remainingLength, givenPacketNumber = packetNumber};
     }
 
     private sealed partial class HalfByteIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal byte[] payload, cxq;
-        internal int start, cxo, length, cxs, packetNumber, cxm, index;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
 
-        protected override void Bind() { payload = cxq; start = cxo; length = cxs; packetNumber = cxm; }
+        protected override void Bind() { payload = givenPayload; start = givenStart; length = givenLength; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public HalfByteIterator(
@@ -79,8 +79,8 @@ internal sealed partial class ByteDecoder : IIndexSource
             }
             int position = this.start + this.index / 2;
             bool highNibble = (this.index & 1) == 0;
-            byte b = HashHelper.SelectNibble(this.payload[position], highNibble);
-            this.current = this.index * 16 + (int)b;
+            byte nibble = HashHelper.SelectNibble(this.payload[position], highNibble);
+            this.current = this.index * 16 + nibble;
             this.state = 1;
             return true;
         }

@@ -2,22 +2,20 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 internal sealed partial class ChannelSequence : IIndexSource
 {
     /// <summary>
     /// Block sizes derived from the codec limit: two halves, plus a 1/512 block.
     /// </summary>
-    private readonly int primaryBlockSize = Codec.CodecLimits.bim() / 2;
-    private readonly int secondaryBlockSize = Codec.CodecLimits.bim() / 2;
-    private readonly int smallBlockSize = Codec.CodecLimits.bim() / 512;
+    private readonly int primaryBlockSize = Codec.CodecLimits.GetIndexLimit() / 2;
+    private readonly int secondaryBlockSize = Codec.CodecLimits.GetIndexLimit() / 2;
+    private readonly int smallBlockSize = Codec.CodecLimits.GetIndexLimit() / 512;
 
     public ChannelSequence()
     {
     }
 
-    [SpecialName]
     public string GetLabel()
     {
         return StringTable.aun(-1748563139);
@@ -34,20 +32,19 @@ internal sealed partial class ChannelSequence : IIndexSource
         int maxLength,
         DateTime timestamp,
         Codec.FlowDirection direction,
-        int parsedLength)
+        int packetNumber)
     {
         return new ChannelSequenceIterator(-2)
         {
-            chv = this,
-            chz = availableBytes,
-            chu = startingOffset,
-            cib = maxLength,
-            chx = direction,
-            chs = parsedLength
+            givenOwner = this,
+            givenPayload = availableBytes,
+            givenStart = startingOffset,
+            givenLength = maxLength,
+            givenDirection = direction,
+            givenPacketNumber = packetNumber
         };
     }
 
-    [SpecialName]
     public bool IsDirectional()
     {
         return false;
@@ -55,12 +52,12 @@ internal sealed partial class ChannelSequence : IIndexSource
 
     private sealed partial class ChannelSequenceIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal ChannelSequence owner, chv;
-        internal byte[] payload, chz;
-        internal int start, chu, length, cib, packetNumber, chs, index;
-        internal Codec.FlowDirection direction, chx;
+        internal ChannelSequence owner, givenOwner;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength, packetNumber, givenPacketNumber, index;
+        internal Codec.FlowDirection direction, givenDirection;
 
-        protected override void Bind() { owner = chv; payload = chz; start = chu; length = cib; direction = chx; packetNumber = chs; }
+        protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; direction = givenDirection; packetNumber = givenPacketNumber; }
 
         [DebuggerHidden]
         public ChannelSequenceIterator(

@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 internal sealed partial class IndexedTable : IIndexSource
 {
-  private readonly int sampleCount;
+  private readonly int maxSegmentSize;
   private readonly SortedList<Codec.FlowDirection, int> thresholds;
   private readonly int maxSize;
   private readonly double exponent;
@@ -14,16 +14,16 @@ internal sealed partial class IndexedTable : IIndexSource
 
   public IndexedTable()
   {
-    sampleCount = 1500;
+    maxSegmentSize = Codec.CodecLimits.GetMaxSegmentSize();
     thresholds = new SortedList<Codec.FlowDirection, int>(2);
     thresholds[Codec.FlowDirection.ClientToServer] = 0;
     // The server-to-client direction starts halfway through the range, so the two directions never
     // overlap.
-    thresholds[Codec.FlowDirection.ServerToClient] = Codec.CodecLimits.bim() / 2;
-    maxSize = Codec.CodecLimits.bim() / 8;
-    // The exponent is chosen so that sampleCount to this power equals maxSize, which maps sizes 0
-    // to 1500 onto 0 to maxSize.
-    exponent = Math.Log((double)maxSize) / Math.Log((double)sampleCount);
+    thresholds[Codec.FlowDirection.ServerToClient] = Codec.CodecLimits.GetIndexLimit() / 2;
+    maxSize = Codec.CodecLimits.GetIndexLimit() / 8;
+    // The exponent is chosen so that maxSegmentSize to this power equals maxSize, which maps sizes
+    // 0 to 1500 onto 0 to maxSize.
+    exponent = Math.Log(maxSize) / Math.Log(maxSegmentSize);
   }
 
   #endregion Constructors
@@ -43,9 +43,9 @@ internal sealed partial class IndexedTable : IIndexSource
 
   public IEnumerable<int> EnumerateIndices(byte[] data, int offset, int length,
                                            DateTime timestamp,
-                                           Codec.FlowDirection direction, int layer)
+                                           Codec.FlowDirection direction, int packetNumber)
   {
-    return new IndexedTableIterator(-2) { cvi = this, cvk = length, cvh = direction, cvf = layer };
+    return new IndexedTableIterator(-2) { givenOwner = this, givenLength = length, givenDirection = direction, givenPacketNumber = packetNumber };
   }
 
   #region Properties
@@ -59,11 +59,11 @@ internal sealed partial class IndexedTable : IIndexSource
 
   private sealed partial class IndexedTableIterator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
   {
-    internal IndexedTable owner, cvi;
-    internal int length, cvk, packetNumber, cvf;
-    internal Codec.FlowDirection tableIndex, cvh;
+    internal IndexedTable owner, givenOwner;
+    internal int length, givenLength, packetNumber, givenPacketNumber;
+    internal Codec.FlowDirection direction, givenDirection;
 
-    protected override void Bind() { owner = cvi; length = cvk; tableIndex = cvh; packetNumber = cvf; }
+    protected override void Bind() { owner = givenOwner; length = givenLength; direction = givenDirection; packetNumber = givenPacketNumber; }
 
     [DebuggerHidden]
     public IndexedTableIterator(
@@ -83,14 +83,14 @@ internal sealed partial class IndexedTable : IIndexSource
         {
           return false;
         }
-        if (this.tableIndex == 0)
+        if (this.direction == 0)
         {
-          // Table index 0 yields nothing.
+          // An unknown direction yields nothing.
           return false;
         }
         // Each packet number takes a band of maxSize values above the threshold for the
-        // table index, and the scaled length picks the place inside the band.
-        this.current = owner.thresholds[this.tableIndex] + this.packetNumber * owner.maxSize + owner.ScaleSize(this.length);
+        // direction, and the scaled length picks the place inside the band.
+        this.current = owner.thresholds[this.direction] + this.packetNumber * owner.maxSize + owner.ScaleSize(this.length);
         this.state = 1;
         return true;
       }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 internal sealed partial class PortPairSegmenter : IIndexSource
 {
@@ -16,10 +15,9 @@ internal sealed partial class PortPairSegmenter : IIndexSource
         direction = Codec.FlowDirection.Unknown;
         // The index space is split into nine equal segments: three for the stored direction times
         // three for the second direction.
-        segmentSize = Codec.CodecLimits.bim() / 9;
+        segmentSize = Codec.CodecLimits.GetIndexLimit() / 9;
     }
 
-    [SpecialName]
     public string GetLabel()
     {
         return StringTable.aun(-1748563763);
@@ -31,19 +29,18 @@ internal sealed partial class PortPairSegmenter : IIndexSource
     }
 
     public IEnumerable<int> EnumerateIndices(byte[] availableBytes, int startingOffset, int maxLength,
-        DateTime timestamp, Codec.FlowDirection direction, int parsedLength)
+        DateTime timestamp, Codec.FlowDirection direction, int packetNumber)
     {
         return new SegmentEnumerator(-2)
         {
-            cfs = this,
-            cfu = availableBytes,
-            cfw = startingOffset,
-            cfy = maxLength,
-            cga = direction
+            givenOwner = this,
+            givenPayload = availableBytes,
+            givenStart = startingOffset,
+            givenLength = maxLength,
+            givenDirection = direction
         };
     }
 
-    [SpecialName]
     public bool IsDirectional()
     {
         return true;
@@ -62,34 +59,34 @@ internal sealed partial class PortPairSegmenter : IIndexSource
     /// </summary>
     private int ComputeDirectionOffset(Codec.FlowDirection first, Codec.FlowDirection second)
     {
-        var num = 0;
+        var offset = 0;
         if (direction == Codec.FlowDirection.ClientToServer)
         {
-            num += 3 * segmentSize;
+            offset += 3 * segmentSize;
         }
         else if (direction == Codec.FlowDirection.ServerToClient)
         {
-            num += 6 * segmentSize;
+            offset += 6 * segmentSize;
         }
         if (second == Codec.FlowDirection.ClientToServer)
         {
-            num += segmentSize;
+            offset += segmentSize;
         }
         else if (second == Codec.FlowDirection.ServerToClient)
         {
-            num += 2 * segmentSize;
+            offset += 2 * segmentSize;
         }
-        return num;
+        return offset;
     }
 
     private sealed partial class SegmentEnumerator : IteratorBase<int>, IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
-        internal PortPairSegmenter owner, cfs;
-        internal byte[] payload, cfu;
-        internal int start, cfw, length, cfy;
-        internal Codec.FlowDirection direction, cga;
+        internal PortPairSegmenter owner, givenOwner;
+        internal byte[] payload, givenPayload;
+        internal int start, givenStart, length, givenLength;
+        internal Codec.FlowDirection direction, givenDirection;
 
-        protected override void Bind() { owner = cfs; payload = cfu; start = cfw; length = cfy; direction = cga; }
+        protected override void Bind() { owner = givenOwner; payload = givenPayload; start = givenStart; length = givenLength; direction = givenDirection; }
 
         [DebuggerHidden]
         public SegmentEnumerator(
