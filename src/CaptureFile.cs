@@ -95,7 +95,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			}
 			else if(0x0A0D0D0Au == magic) {
 				//file seems to be at least pcap-ng
-				try { CaptureFile file = new AttributeContainer(path, version); openFiles.TryAdd(path, file); return file; }
+				try { CaptureFile file = new PcapNgFile(path, version); openFiles.TryAdd(path, file); return file; }
 				catch(IndexOutOfRangeException ex) { throw new InvalidDataException(StringTable.Get(-1748554131), ex); }
 			}
 			else if((magic >> 16) == 0x1F8Bu) {
@@ -130,7 +130,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			else if(path.EndsWith(StringTable.Get(-1748557415))) {
 				string fileName = Path.GetFileNameWithoutExtension(path) + StringTable.Get(-1748541874);
 				string tempPath = Path.GetTempPath() + Path.DirectorySeparatorChar + fileName;
-				AttributeContainer.ConvertEtlToPcap(path, ref tempPath);
+				PcapNgFile.ConvertEtlToPcap(path, ref tempPath);
 				return OpenFile(tempPath, version, null);
 			}
 			else throw new InvalidDataException(StringTable.Get(-1748554226));

@@ -167,7 +167,7 @@ public sealed class CaptureRecord
             // The block length counts the 28-byte header, the payload padded to 4 bytes and the
             // 4-byte trailing length.
             lengthInFile = (uint)((payload.Length + 3) / 4 * 4 + 28 + 4);
-            AttributeContainer.PacketBlock.ToTimestampParts(header.GetTimestamp(), out uint timestampSec, out uint timestampMicroSec);
+            PcapNgFile.PacketBlock.ToTimestampParts(header.GetTimestamp(), out uint timestampSec, out uint timestampMicroSec);
             lengthInCapFile = (uint)payload.Length;
 
             Array.Copy(BitConverter.GetBytes(signature), 0, data, 0, 4);

@@ -271,9 +271,9 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                     GetLatencies().Add(entry.Key, 1d);
             }
             // Names resolved inside attribute-carrying files are added to the same address tags.
-            foreach (CaptureFile file in flows.Where(f => f is AttributeContainer))
+            foreach (CaptureFile file in flows.Where(f => f is PcapNgFile))
             {
-                foreach (KeyValuePair<IPAddress, string> address in ((AttributeContainer)file).GetResolvedAddresses())
+                foreach (KeyValuePair<IPAddress, string> address in ((PcapNgFile)file).GetResolvedAddresses())
                 {
                     if (GetAddressTags().ContainsKey(address.Key))
                         GetAddressTags()[address.Key].Add(address.Value);

@@ -10,19 +10,19 @@ using SharedUtils.Pcap;
 /// <summary>
 /// PCAPNG Dateiformat
 /// </summary>
-internal sealed partial class AttributeContainer : CaptureFile
+internal sealed partial class PcapNgFile : CaptureFile
 {
     private readonly List<KeyValuePair<IPAddress, string>> resolvedAddresses;
-    private List<AttributeGroup> chunks;
+    private List<Section> chunks;
     private readonly int dataStart;
 
     /// <summary>
     /// Reads everything up to the first packet block, collecting sections and interfaces, and
     /// records where packet data begins in dataStart.
     /// </summary>
-    internal AttributeContainer(string filename, int iFilenr = 0) : base(filename, iFilenr)
+    internal PcapNgFile(string filename, int iFilenr = 0) : base(filename, iFilenr)
     {
-        chunks = new List<AttributeGroup>();
+        chunks = new List<Section>();
         resolvedAddresses = new List<KeyValuePair<IPAddress, string>>();
 
         var fs = new FileStream(GetFile().FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -39,7 +39,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
             // The first section starts at offset 0 and sets the byte order used for the blocks
             // that follow until the next section header.
-            var workingInterface = new AttributeGroup();
+            var workingInterface = new Section();
             workingInterface.SetLittleEndian(header.IsLittleEndian());
             workingInterface.SetOffset(0);
             workingInterface.SetOwner(this);
@@ -129,7 +129,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
     public IEnumerable<FlowPacket> Interfaces
     {
-        get { return new NestedAttributeEnumerator(-2) { owner = this }; }
+        get { return new InterfaceEnumerator(-2) { owner = this }; }
     }
 
     public int DataStart
@@ -177,9 +177,9 @@ internal sealed partial class AttributeContainer : CaptureFile
     /// Chunks are in file order, so the last one starting at or before curPos is the section that
     /// contains that position.
     /// </summary>
-    private AttributeGroup FindChunkAt(long curPos)
+    private Section FindChunkAt(long curPos)
     {
-        AttributeGroup retval = null;
+        Section retval = null;
         foreach (var chunk in chunks)
             if (chunk.GetOffset() <= curPos)
                 retval = chunk;
@@ -192,7 +192,7 @@ internal sealed partial class AttributeContainer : CaptureFile
     /// <param name="blockType">block type code</param>
     /// <param name="fs">the file stream to operate on</param>
     /// <param name="workingInterface">the current interface</param>
-    private void ReadRecord(uint blockType, FileStream fs, ref AttributeGroup workingInterface)
+    private void ReadRecord(uint blockType, FileStream fs, ref Section workingInterface)
     {
         switch (blockType)
         {
@@ -200,7 +200,7 @@ internal sealed partial class AttributeContainer : CaptureFile
                 {
                     //Interface Definition -> read new
                     BlockBase block = new InterfaceBlock(fs, blockType, workingInterface.IsLittleEndian());
-                    AttributeEntry idb = new AttributeEntry(workingInterface, (InterfaceBlock)block);
+                    InterfaceDescription idb = new InterfaceDescription(workingInterface, (InterfaceBlock)block);
                     if (!workingInterface.GetEntries().Contains(idb))
                         workingInterface.GetEntries().Add(idb);
                     break;
@@ -211,11 +211,11 @@ internal sealed partial class AttributeContainer : CaptureFile
                     //SHB -> read new
                     long offset = fs.Position - 4 /* Blocktyp schon ausgelesen*/;
                     SectionHeader block = new SectionHeader(fs, blockType);
-                    var newInterface = new AttributeGroup();
+                    var newInterface = new Section();
                     newInterface.SetLittleEndian(block.IsLittleEndian());
                     newInterface.SetOffset(offset);
                     newInterface.SetOwner(this);
-                    AttributeGroup group = newInterface;
+                    Section group = newInterface;
                     // Equality uses the owner and offset, so a section already recorded is not
                     // added twice; the recorded one becomes the working interface again.
                     if (!chunks.Contains(group))
@@ -249,7 +249,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         return ReadBlock(fs, iFilenr, ref curInterface, out var epb);
     }
 
-    protected CaptureRecord ReadBlock(FileStream fs, int iFilenr, ref AttributeGroup workingInterface, out PacketBlock epb)
+    protected CaptureRecord ReadBlock(FileStream fs, int iFilenr, ref Section workingInterface, out PacketBlock epb)
     {
         var blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
         // Name-resolution and structural blocks ahead of the next packet block (enhanced, obsolete
@@ -318,7 +318,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
     private static IEnumerable<Tuple<ushort, byte[]>> EnumerateOptions(BlockBase packetBlock, int iType, bool byteOrder)
     {
-        return new AttributeReader(-2) { block = packetBlock, start = iType, isBigEndian = byteOrder };
+        return new OptionReader(-2) { block = packetBlock, start = iType, isBigEndian = byteOrder };
     }
 
     #endregion
@@ -384,14 +384,14 @@ internal sealed partial class AttributeContainer : CaptureFile
         internal bool IsLittleEndian() => isBigEndian;
     }
 
-    internal sealed class AttributeEntry : FlowPacket, IEquatable<AttributeEntry>, IComparable<AttributeEntry>
+    internal sealed class InterfaceDescription : FlowPacket, IEquatable<InterfaceDescription>, IComparable<InterfaceDescription>
     {
-        private AttributeGroup chunk;
+        private Section chunk;
         private InterfaceBlock descriptor;
         private PcapFrame.DataLinkTypeEnum linkType;
         private IList<string> comments;
 
-        internal AttributeEntry(AttributeGroup chunk, InterfaceBlock descriptor)
+        internal InterfaceDescription(Section chunk, InterfaceBlock descriptor)
         {
             this.chunk = chunk;
             this.descriptor = descriptor;
@@ -435,12 +435,12 @@ internal sealed partial class AttributeContainer : CaptureFile
             return descriptor.GetTimestampResolution();
         }
 
-        public bool Equals(AttributeEntry other)
+        public bool Equals(InterfaceDescription other)
         {
             return chunk.Equals(other.chunk) && descriptor.Equals(other.descriptor);
         }
 
-        public int CompareTo(AttributeEntry other)
+        public int CompareTo(InterfaceDescription other)
         {
             if (!chunk.Equals(other.chunk))
                 return chunk.CompareTo(other.chunk);
@@ -524,7 +524,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         private byte[] packetData;
         private DateTime timestamp;
 
-        internal PacketBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
+        internal PacketBlock(FileStream fs, uint type, Section group) : base(fs, type, group.IsLittleEndian())
         {
             // An obsolete packet block (2) has a 2-byte interface index before a 2-byte drops
             // count; a simple packet block (3) holds only the original length before its data, for
@@ -631,7 +631,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         private readonly IPAddress address;
         private readonly string name;
 
-        internal NameBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
+        internal NameBlock(FileStream fs, uint type, Section group) : base(fs, type, group.IsLittleEndian())
         {
             ushort recordType = ByteConverter.ToUInt16(GetBody(), 0, group.IsLittleEndian());
             ushort recordLength = ByteConverter.ToUInt16(GetBody(), 2, group.IsLittleEndian());
@@ -674,16 +674,16 @@ internal sealed partial class AttributeContainer : CaptureFile
         internal string GetName() => name;
     }
 
-    internal sealed partial class AttributeGroup : IEquatable<AttributeGroup>, IComparable<AttributeGroup>
+    internal sealed partial class Section : IEquatable<Section>, IComparable<Section>
     {
-        private List<AttributeEntry> entries;
+        private List<InterfaceDescription> entries;
         private bool littleEndian;
         private long offset;
         private CaptureFile owner;
 
-        internal AttributeGroup()
+        internal Section()
         {
-            entries = new List<AttributeEntry>();
+            entries = new List<InterfaceDescription>();
         }
 
         internal bool IsLittleEndian() => littleEndian;
@@ -698,14 +698,14 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         internal void SetOwner(CaptureFile value) => owner = value;
 
-        internal List<AttributeEntry> GetEntries() => entries;
+        internal List<InterfaceDescription> GetEntries() => entries;
 
-        public bool Equals(AttributeGroup other)
+        public bool Equals(Section other)
         {
             return GetOwner().Equals(other.GetOwner()) && GetOffset() == other.GetOffset();
         }
 
-        public int CompareTo(AttributeGroup other)
+        public int CompareTo(Section other)
         {
             if (!GetOwner().Equals(other.GetOwner()))
                 return GetOwner().GetFile().FullName.CompareTo(other.GetOwner().GetFile().FullName);
@@ -713,10 +713,10 @@ internal sealed partial class AttributeContainer : CaptureFile
         }
     }
 
-    private sealed partial class AttributeReader : IEnumerable<Tuple<ushort, byte[]>>, IEnumerable, IEnumerator<Tuple<ushort, byte[]>>, IDisposable, IEnumerator
+    private sealed partial class OptionReader : IEnumerable<Tuple<ushort, byte[]>>, IEnumerable, IEnumerator<Tuple<ushort, byte[]>>, IDisposable, IEnumerator
     {
         [DebuggerHidden]
-        public AttributeReader(
+        public OptionReader(
             int state)
         {
             this.state = state;
@@ -739,7 +739,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         IEnumerator<Tuple<ushort, byte[]>> IEnumerable<Tuple<ushort, byte[]>>.GetEnumerator()
         {
-            AttributeReader reader = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new AttributeReader(0) { block = block };
+            OptionReader reader = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new OptionReader(0) { block = block };
             reader.state = 0;
             reader.position = start;
             reader.reverseByteOrder = isBigEndian;
@@ -790,21 +790,21 @@ internal sealed partial class AttributeContainer : CaptureFile
         }
     }
 
-    private sealed partial class NestedAttributeEnumerator : IEnumerable<FlowPacket>, IEnumerable, IEnumerator<FlowPacket>, IDisposable, IEnumerator
+    private sealed partial class InterfaceEnumerator : IEnumerable<FlowPacket>, IEnumerable, IEnumerator<FlowPacket>, IDisposable, IEnumerator
     {
         [DebuggerHidden]
-        public NestedAttributeEnumerator(
+        public InterfaceEnumerator(
             int state)
         {
             this.state = state;
             this.initialThreadId = Environment.CurrentManagedThreadId;
         }
 
-        public AttributeContainer owner;
+        public PcapNgFile owner;
         private int state, initialThreadId;
         private FlowPacket current;
-        private List<AttributeGroup>.Enumerator groupEnumerator;
-        private List<AttributeEntry>.Enumerator entryEnumerator;
+        private List<Section>.Enumerator groupEnumerator;
+        private List<InterfaceDescription>.Enumerator entryEnumerator;
 
         FlowPacket IEnumerator<FlowPacket>.Current => current;
         object IEnumerator.Current => current;
@@ -831,7 +831,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         IEnumerator<FlowPacket> IEnumerable<FlowPacket>.GetEnumerator()
         {
-            NestedAttributeEnumerator enumerator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new NestedAttributeEnumerator(0) { owner = owner };
+            InterfaceEnumerator enumerator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new InterfaceEnumerator(0) { owner = owner };
             enumerator.state = 0;
             return enumerator;
         }
@@ -843,7 +843,7 @@ internal sealed partial class AttributeContainer : CaptureFile
             bool handled = false;
             try
             {
-                AttributeContainer owner = this.owner;
+                PcapNgFile owner = this.owner;
                 bool resumeEntries;
                 switch (this.state)
                 {
@@ -869,24 +869,24 @@ internal sealed partial class AttributeContainer : CaptureFile
                 {
                     if (!resumeEntries)
                     {
-                        AttributeContainer.AttributeGroup group = this.groupEnumerator.Current;
+                        PcapNgFile.Section group = this.groupEnumerator.Current;
                         this.entryEnumerator = group.GetEntries().GetEnumerator();
                         this.state = -4;
                     }
                     resumeEntries = false;
                     if (this.entryEnumerator.MoveNext())
                     {
-                        AttributeContainer.AttributeEntry entry = this.entryEnumerator.Current;
+                        PcapNgFile.InterfaceDescription entry = this.entryEnumerator.Current;
                         this.current = entry;
                         this.state = 1;
                         handled = true;
                         return true;
                     }
                     this.DisposeEntryEnumerator();
-                    this.entryEnumerator = default(List<AttributeContainer.AttributeEntry>.Enumerator);
+                    this.entryEnumerator = default(List<PcapNgFile.InterfaceDescription>.Enumerator);
                 }
                 this.DisposeGroupEnumerator();
-                this.groupEnumerator = default(List<AttributeContainer.AttributeGroup>.Enumerator);
+                this.groupEnumerator = default(List<PcapNgFile.Section>.Enumerator);
                 handled = true;
                 return false;
             }
