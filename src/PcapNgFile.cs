@@ -13,7 +13,7 @@ using SharedUtils.Pcap;
 internal sealed partial class PcapNgFile : CaptureFile
 {
     private readonly List<KeyValuePair<IPAddress, string>> resolvedAddresses;
-    private List<Section> chunks;
+    private List<Section> sections;
     private readonly int dataStart;
 
     /// <summary>
@@ -22,7 +22,7 @@ internal sealed partial class PcapNgFile : CaptureFile
     /// </summary>
     internal PcapNgFile(string filename, int iFilenr = 0) : base(filename, iFilenr)
     {
-        chunks = new List<Section>();
+        sections = new List<Section>();
         resolvedAddresses = new List<KeyValuePair<IPAddress, string>>();
 
         var fs = new FileStream(GetFile().FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -39,11 +39,11 @@ internal sealed partial class PcapNgFile : CaptureFile
 
             // The first section starts at offset 0 and sets the byte order used for the blocks
             // that follow until the next section header.
-            var workingInterface = new Section();
-            workingInterface.SetLittleEndian(header.IsLittleEndian());
-            workingInterface.SetOffset(0);
-            workingInterface.SetOwner(this);
-            chunks.Add(workingInterface);
+            var workingSection = new Section();
+            workingSection.SetLittleEndian(header.IsLittleEndian());
+            workingSection.SetOffset(0);
+            workingSection.SetOwner(this);
+            sections.Add(workingSection);
 
             while (true)
             {
@@ -51,7 +51,7 @@ internal sealed partial class PcapNgFile : CaptureFile
                 {
                     // Reaching the end of the stream shows up as IndexOutOfRangeException from
                     // ReadBytes. In that case the loop ends and dataStart stays 0.
-                    blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+                    blockType = ReadUInt32(fs, workingSection.IsLittleEndian());
                 }
                 catch (IndexOutOfRangeException)
                 {
@@ -71,7 +71,7 @@ internal sealed partial class PcapNgFile : CaptureFile
 
                     //alle anderen Blöcke
                     default:
-                        ReadRecord(blockType, fs, ref workingInterface);
+                        ReadRecord(blockType, fs, ref workingSection);
                         break;
                 }
             }
@@ -153,7 +153,7 @@ internal sealed partial class PcapNgFile : CaptureFile
     /// </summary>
     protected override long ReadFrameOffset(FileStream fs, long position)
     {
-        bool littleEndian = FindChunkAt(position).IsLittleEndian();
+        bool littleEndian = FindSectionAt(position).IsLittleEndian();
         byte[] marker = PacketBlock.GetTypeMarker(littleEndian);
         for (; position + 32 <= fs.Length; position++)
         {
@@ -174,15 +174,15 @@ internal sealed partial class PcapNgFile : CaptureFile
     }
 
     /// <summary>
-    /// Chunks are in file order, so the last one starting at or before curPos is the section that
+    /// Sections are in file order, so the last one starting at or before curPos is the section that
     /// contains that position.
     /// </summary>
-    private Section FindChunkAt(long curPos)
+    private Section FindSectionAt(long curPos)
     {
         Section retval = null;
-        foreach (var chunk in chunks)
-            if (chunk.GetOffset() <= curPos)
-                retval = chunk;
+        foreach (var section in sections)
+            if (section.GetOffset() <= curPos)
+                retval = section;
         return retval;
     }
 
@@ -191,18 +191,18 @@ internal sealed partial class PcapNgFile : CaptureFile
     /// </summary>
     /// <param name="blockType">block type code</param>
     /// <param name="fs">the file stream to operate on</param>
-    /// <param name="workingInterface">the current interface</param>
-    private void ReadRecord(uint blockType, FileStream fs, ref Section workingInterface)
+    /// <param name="workingSection">the current section</param>
+    private void ReadRecord(uint blockType, FileStream fs, ref Section workingSection)
     {
         switch (blockType)
         {
             case 1:
                 {
                     //Interface Definition -> read new
-                    BlockBase block = new InterfaceBlock(fs, blockType, workingInterface.IsLittleEndian());
-                    InterfaceDescription idb = new InterfaceDescription(workingInterface, (InterfaceBlock)block);
-                    if (!workingInterface.GetEntries().Contains(idb))
-                        workingInterface.GetEntries().Add(idb);
+                    BlockBase block = new InterfaceBlock(fs, blockType, workingSection.IsLittleEndian());
+                    InterfaceDescription idb = new InterfaceDescription(workingSection, (InterfaceBlock)block);
+                    if (!workingSection.GetEntries().Contains(idb))
+                        workingSection.GetEntries().Add(idb);
                     break;
                 }
 
@@ -211,20 +211,20 @@ internal sealed partial class PcapNgFile : CaptureFile
                     //SHB -> read new
                     long offset = fs.Position - 4 /* Blocktyp schon ausgelesen*/;
                     SectionHeader block = new SectionHeader(fs, blockType);
-                    var newInterface = new Section();
-                    newInterface.SetLittleEndian(block.IsLittleEndian());
-                    newInterface.SetOffset(offset);
-                    newInterface.SetOwner(this);
-                    Section group = newInterface;
+                    var newSection = new Section();
+                    newSection.SetLittleEndian(block.IsLittleEndian());
+                    newSection.SetOffset(offset);
+                    newSection.SetOwner(this);
+                    Section group = newSection;
                     // Equality uses the owner and offset, so a section already recorded is not
-                    // added twice; the recorded one becomes the working interface again.
-                    if (!chunks.Contains(group))
+                    // added twice; the recorded one becomes the working section again.
+                    if (!sections.Contains(group))
                     {
-                        chunks.Add(group);
-                        workingInterface = group;
+                        sections.Add(group);
+                        workingSection = group;
                     }
                     else
-                        workingInterface = chunks[chunks.IndexOf(group)];
+                        workingSection = sections[sections.IndexOf(group)];
 
                     break;
                 }
@@ -238,46 +238,46 @@ internal sealed partial class PcapNgFile : CaptureFile
 
             default:
                 //unknown block
-                new BlockBase(fs, blockType, workingInterface.IsLittleEndian());
+                new BlockBase(fs, blockType, workingSection.IsLittleEndian());
                 break;
         }
     }
 
-    protected override CaptureRecord ReadFrame(FileStream fs, int iFilenr)
+    protected override CaptureRecord ReadFrame(FileStream fs, int frameNumber)
     {
-        var curInterface = FindChunkAt(fs.Position);
-        return ReadBlock(fs, iFilenr, ref curInterface, out var epb);
+        var currentSection = FindSectionAt(fs.Position);
+        return ReadBlock(fs, frameNumber, ref currentSection, out var epb);
     }
 
-    protected CaptureRecord ReadBlock(FileStream fs, int iFilenr, ref Section workingInterface, out PacketBlock epb)
+    protected CaptureRecord ReadBlock(FileStream fs, int frameNumber, ref Section workingSection, out PacketBlock epb)
     {
-        var blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+        var blockType = ReadUInt32(fs, workingSection.IsLittleEndian());
         // Name-resolution and structural blocks ahead of the next packet block (enhanced, obsolete
-        // or simple) are handled on the way, so section changes update workingInterface before
+        // or simple) are handled on the way, so section changes update workingSection before
         // the packet block is read.
         while (blockType != 0x00000006 && blockType != 0x00000002 && blockType != 0x00000003)
         {
             if (blockType == 0x00000004)
             {
                 //Name Resolution
-                var block = new NameBlock(fs, blockType, workingInterface);
+                var block = new NameBlock(fs, blockType, workingSection);
                 GetResolvedAddresses().Add(new KeyValuePair<IPAddress, string>(block.GetAddress(), block.GetName()));
             }
             else
             {
-                ReadRecord(blockType, fs, ref workingInterface);
+                ReadRecord(blockType, fs, ref workingSection);
             }
 
-            blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+            blockType = ReadUInt32(fs, workingSection.IsLittleEndian());
         }
 
-        epb = new PacketBlock(fs, blockType, workingInterface);
+        epb = new PacketBlock(fs, blockType, workingSection);
         // The interface index must name an interface already seen in the current section.
-        if ((int)epb.GetInterfaceIndex() < 0 || (int)epb.GetInterfaceIndex() >= workingInterface.GetEntries().Count)
+        if ((int)epb.GetInterfaceIndex() < 0 || (int)epb.GetInterfaceIndex() >= workingSection.GetEntries().Count)
             throw new ProcessingException(StringTable.Get(-1748557065) + epb.GetInterfaceIndex() + StringTable.Get(-1748557754) +
-                              workingInterface.GetEntries().Count + StringTable.Get(-1748538791));
+                              workingSection.GetEntries().Count + StringTable.Get(-1748538791));
 
-        var meta = new RecordHeader(workingInterface.GetEntries()[(int)epb.GetInterfaceIndex()], epb.GetBlockStart(), iFilenr, epb.GetTimestamp(), epb.GetCapturedLength(), epb.GetOriginalLength());
+        var meta = new RecordHeader(workingSection.GetEntries()[(int)epb.GetInterfaceIndex()], epb.GetBlockStart(), frameNumber, epb.GetTimestamp(), epb.GetCapturedLength(), epb.GetOriginalLength());
         return new CaptureRecord(this, meta, epb.GetPacketData(), epb.GetRawHeader());
     }
 
@@ -290,14 +290,14 @@ internal sealed partial class PcapNgFile : CaptureFile
                                        share: FileShare.ReadWrite))
         {
             // Reading starts at the first packet block using the first section, because
-            // FindChunkAt is not used here.
+            // FindSectionAt is not used here.
             fs.Position = dataStart;
-            var workingInterface = chunks[0];
+            var workingSection = sections[0];
 
             try
             {
                 // The first packet block is frame number 1.
-                return ReadBlock(fs, 1, ref workingInterface, out _).GetHeader();
+                return ReadBlock(fs, 1, ref workingSection, out _).GetHeader();
             }
             catch (IndexOutOfRangeException)
             {
@@ -318,7 +318,7 @@ internal sealed partial class PcapNgFile : CaptureFile
 
     private static IEnumerable<Tuple<ushort, byte[]>> EnumerateOptions(BlockBase packetBlock, int iType, bool byteOrder)
     {
-        return new OptionReader(-2) { block = packetBlock, start = iType, isBigEndian = byteOrder };
+        return new OptionReader(-2) { block = packetBlock, start = iType, littleEndian = byteOrder };
     }
 
     #endregion
@@ -342,12 +342,12 @@ internal sealed partial class PcapNgFile : CaptureFile
             magic = ByteConverter.ToUInt32(buffer, 0, 4, false);
             if (magic == 439041101u)
             {
-                isBigEndian = false;
+                littleEndian = false;
                 length = lengthLittle;
             }
             else if (ByteConverter.ToUInt32(buffer, 0, 4, true) == 439041101u)
             {
-                isBigEndian = true;
+                littleEndian = true;
                 length = lengthBig;
             }
             else
@@ -368,9 +368,9 @@ internal sealed partial class PcapNgFile : CaptureFile
             ReadFully(fs, body, 4, body.Length - 4);
             // This reads the trailing length word and does not check it.
             buffer = ReadBytes(fs, 4);
-            majorVersion = ByteConverter.ToUInt16(GetBody(), 4, isBigEndian);
-            minorVersion = ByteConverter.ToUInt16(GetBody(), 6, isBigEndian);
-            fileTime = (long)ByteConverter.ToUInt64(GetBody(), 8, isBigEndian);
+            majorVersion = ByteConverter.ToUInt16(GetBody(), 4, littleEndian);
+            minorVersion = ByteConverter.ToUInt16(GetBody(), 6, littleEndian);
+            fileTime = (long)ByteConverter.ToUInt64(GetBody(), 8, littleEndian);
         }
 
         internal long GetFileTime()
@@ -381,19 +381,19 @@ internal sealed partial class PcapNgFile : CaptureFile
         /// <summary>
         /// The flag passed to ByteConverter as its reverse (little-endian) order.
         /// </summary>
-        internal bool IsLittleEndian() => isBigEndian;
+        internal bool IsLittleEndian() => littleEndian;
     }
 
     internal sealed class InterfaceDescription : FlowPacket, IEquatable<InterfaceDescription>, IComparable<InterfaceDescription>
     {
-        private Section chunk;
+        private Section section;
         private InterfaceBlock descriptor;
         private PcapFrame.DataLinkTypeEnum linkType;
         private IList<string> comments;
 
-        internal InterfaceDescription(Section chunk, InterfaceBlock descriptor)
+        internal InterfaceDescription(Section section, InterfaceBlock descriptor)
         {
-            this.chunk = chunk;
+            this.section = section;
             this.descriptor = descriptor;
             Comments = new List<string>();
             LinkType = (PcapFrame.DataLinkTypeEnum)descriptor.GetLinkType();
@@ -413,37 +413,37 @@ internal sealed partial class PcapNgFile : CaptureFile
 
         public long SectionOffset
         {
-            get { return chunk.GetOffset(); }
+            get { return section.GetOffset(); }
         }
 
         public bool IsLittleEndian
         {
-            get { return chunk.IsLittleEndian(); }
+            get { return section.IsLittleEndian(); }
         }
 
         public CaptureFile File
         {
-            get { return chunk.GetOwner(); }
+            get { return section.GetOwner(); }
         }
 
         public long Offset => SectionOffset;
 
         public PcapFrame.DataLinkTypeEnum GetDataLinkType() => LinkType;
 
-        public byte Code()
+        public byte GetTimestampResolution()
         {
             return descriptor.GetTimestampResolution();
         }
 
         public bool Equals(InterfaceDescription other)
         {
-            return chunk.Equals(other.chunk) && descriptor.Equals(other.descriptor);
+            return section.Equals(other.section) && descriptor.Equals(other.descriptor);
         }
 
         public int CompareTo(InterfaceDescription other)
         {
-            if (!chunk.Equals(other.chunk))
-                return chunk.CompareTo(other.chunk);
+            if (!section.Equals(other.section))
+                return section.CompareTo(other.section);
             return descriptor.GetBlockStart().CompareTo(other.descriptor.GetBlockStart());
         }
     }
@@ -454,7 +454,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         protected uint length;
         protected byte[] body;
         protected long blockStart;
-        protected bool isBigEndian;
+        protected bool littleEndian;
 
         internal BlockBase()
         {
@@ -462,7 +462,7 @@ internal sealed partial class PcapNgFile : CaptureFile
 
         internal BlockBase(FileStream fs, uint type, bool byteOrder)
         {
-            isBigEndian = byteOrder;
+            littleEndian = byteOrder;
             blockStart = fs.Position - 4;
             blockType = type;
             byte[] buffer = ReadBytes(fs, 4);
@@ -531,14 +531,14 @@ internal sealed partial class PcapNgFile : CaptureFile
             // interface 0 and without a timestamp.
             int dataOffset = type == 3 ? 4 : 20;
             if (type == 3)
-                capturedLength = originalLength = ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
+                capturedLength = originalLength = ByteConverter.ToUInt32(GetBody(), 0, 4, littleEndian);
             else
             {
-                interfaceIndex = type == 2 ? ByteConverter.ToUInt16(GetBody(), 0, isBigEndian) : ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
-                seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, isBigEndian);
-                microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, isBigEndian);
-                capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, isBigEndian);
-                originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, isBigEndian);
+                interfaceIndex = type == 2 ? ByteConverter.ToUInt16(GetBody(), 0, littleEndian) : ByteConverter.ToUInt32(GetBody(), 0, 4, littleEndian);
+                seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, littleEndian);
+                microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, littleEndian);
+                capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, littleEndian);
+                originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, littleEndian);
             }
 
             // The captured length is cut down to the bytes the body actually holds after its
@@ -555,7 +555,7 @@ internal sealed partial class PcapNgFile : CaptureFile
             }
 
             // Each packet's timestamp resolution comes from its interface, so the index has to be
-            // checked before line 721 reads it.
+            // checked before it is read below.
             if (interfaceIndex >= group.GetEntries().Count)
             {
                 var error = new ErrorCodeException(blockStart, StringTable.Get(-1748557713) + interfaceIndex + StringTable.Get(-1748557754) + group.GetEntries().Count);
@@ -566,7 +566,7 @@ internal sealed partial class PcapNgFile : CaptureFile
             packetData = new byte[(int)capturedLength];
             Array.Copy(GetBody(), dataOffset, packetData, 0, packetData.Length);
 
-            byte resolution = group.GetEntries()[(int)interfaceIndex].Code();
+            byte resolution = group.GetEntries()[(int)interfaceIndex].GetTimestampResolution();
             timestamp = ToDateTime(seconds, microseconds, resolution);
         }
 
@@ -592,12 +592,12 @@ internal sealed partial class PcapNgFile : CaptureFile
         internal byte[] GetRawHeader()
         {
             byte[] raw = new byte[28];
-            GetTypeMarker(isBigEndian).CopyTo(raw, 0);
+            GetTypeMarker(littleEndian).CopyTo(raw, 0);
             uint[] words = { length, interfaceIndex, seconds, microseconds, capturedLength, originalLength };
             for (int i = 0; i < words.Length; i++)
             {
                 byte[] wordBytes = BitConverter.GetBytes(words[i]);
-                if (BitConverter.IsLittleEndian != isBigEndian) Array.Reverse(wordBytes);
+                if (BitConverter.IsLittleEndian != littleEndian) Array.Reverse(wordBytes);
                 wordBytes.CopyTo(raw, 4 + 4 * i);
             }
             return raw;
@@ -662,9 +662,9 @@ internal sealed partial class PcapNgFile : CaptureFile
 
                 position += recordLength;
                 position += (4 - position % 4) % 4;
-                recordType = ByteConverter.ToUInt16(GetBody(), position, isBigEndian);
+                recordType = ByteConverter.ToUInt16(GetBody(), position, littleEndian);
                 position += 2;
-                recordLength = ByteConverter.ToUInt16(GetBody(), position, isBigEndian);
+                recordLength = ByteConverter.ToUInt16(GetBody(), position, littleEndian);
                 position += 2;
             }
         }
@@ -723,11 +723,11 @@ internal sealed partial class PcapNgFile : CaptureFile
             this.initialThreadId = Environment.CurrentManagedThreadId;
         }
 
-        // block, start and isBigEndian are set by the caller; each enumeration copies start and
-        // isBigEndian to position and reverseByteOrder.
+        // block, start and littleEndian are set by the caller; each enumeration copies start and
+        // littleEndian to position and reverseByteOrder.
         public BlockBase block;
         public int start;
-        public bool isBigEndian;
+        public bool littleEndian;
         private int state, initialThreadId, position, optionLength;
         private bool reverseByteOrder;
         private Tuple<ushort, byte[]> current;
@@ -742,7 +742,7 @@ internal sealed partial class PcapNgFile : CaptureFile
             OptionReader reader = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new OptionReader(0) { block = block };
             reader.state = 0;
             reader.position = start;
-            reader.reverseByteOrder = isBigEndian;
+            reader.reverseByteOrder = littleEndian;
             return reader;
         }
 
@@ -849,7 +849,7 @@ internal sealed partial class PcapNgFile : CaptureFile
                 {
                     case 0:
                         this.state = -1;
-                        this.groupEnumerator = owner.chunks.GetEnumerator();
+                        this.groupEnumerator = owner.sections.GetEnumerator();
                         this.state = -3;
                         resumeEntries = false;
                         break;
