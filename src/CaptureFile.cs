@@ -208,12 +208,12 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			filter.Add(flow.FiveTuple);
 			foreach(CaptureFile file in flow.GetFileRanges().Keys) {
 				PacketRangeTracker tracker = flow.GetFileRanges()[file];
-				foreach(FlowPacket packet in tracker.GetDistinctKeys()) {
-					if(!linkTypes.Contains(packet.GetDataLinkType())) linkTypes.Add(packet.GetDataLinkType());
-					if(packet.IsLittleEndian)
-						extendedBytes += flow.GetTotalBytes() / tracker.GetDistinctKeys().Count;
+				foreach(ICaptureInterface captureInterface in tracker.GetInterfaces()) {
+					if(!linkTypes.Contains(captureInterface.GetDataLinkType())) linkTypes.Add(captureInterface.GetDataLinkType());
+					if(captureInterface.IsLittleEndian)
+						extendedBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
 					else
-						plainBytes += flow.GetTotalBytes() / tracker.GetDistinctKeys().Count;
+						plainBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
 				}
 				SortedList<long, long> fileRanges;
 				if(!rangesByFile.ContainsKey(file)) {
@@ -443,7 +443,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 	}
 
 	public abstract int GetDataOffset();
-	public abstract IEnumerable<FlowPacket> GetPackets();
+	public abstract IEnumerable<ICaptureInterface> GetInterfaces();
 	public abstract RecordHeader ReadFirstHeader();
 	public abstract bool IsPcapNg { get; }
 	protected abstract CaptureRecord ReadFrame(FileStream stream, int index);

@@ -596,7 +596,7 @@ public sealed partial class MainForm : Form
         // One list row is added per distinct pair of extended flag and link type in a file, not
         // one row per packet.
         HashSet<string> seen = new HashSet<string>();
-        foreach (FlowPacket item in captureFile.GetPackets())
+        foreach (ICaptureInterface item in captureFile.GetInterfaces())
         {
             if (!seen.Contains(item.IsLittleEndian.ToString() + item.GetDataLinkType().ToString()))
             {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Accumulates, for a capture file, the earliest and latest record, the distinct flow keys seen and
+/// Accumulates, for a capture file, the earliest and latest record, the distinct interfaces seen and
 /// a record count.
 /// </summary>
 public sealed class PacketRangeTracker
@@ -9,13 +9,13 @@ public sealed class PacketRangeTracker
     private CaptureFile captureFile;
     private RecordHeader earliest;
     private RecordHeader latest;
-    private HashSet<FlowPacket> distinctKeys;
+    private HashSet<ICaptureInterface> interfaces;
     private int count;
 
     public PacketRangeTracker(CaptureFile file)
     {
         captureFile = file;
-        SetDistinctKeys(new HashSet<FlowPacket>());
+        SetInterfaces(new HashSet<ICaptureInterface>());
     }
 
     public RecordHeader GetEarliest()
@@ -38,14 +38,14 @@ public sealed class PacketRangeTracker
         latest = header;
     }
 
-    public HashSet<FlowPacket> GetDistinctKeys()
+    public HashSet<ICaptureInterface> GetInterfaces()
     {
-        return distinctKeys;
+        return interfaces;
     }
 
-    public void SetDistinctKeys(HashSet<FlowPacket> keys)
+    public void SetInterfaces(HashSet<ICaptureInterface> value)
     {
-        distinctKeys = keys;
+        interfaces = value;
     }
 
     public int GetCount()
@@ -74,9 +74,9 @@ public sealed class PacketRangeTracker
             SetLatest(header);
         }
 
-        if (!GetDistinctKeys().Contains(header.GetSource()))
+        if (!GetInterfaces().Contains(header.GetSource()))
         {
-            GetDistinctKeys().Add(header.GetSource());
+            GetInterfaces().Add(header.GetSource());
         }
         var current = GetCount();
         SetCount(current + 1);
@@ -84,7 +84,7 @@ public sealed class PacketRangeTracker
 
     /// <summary>
     /// Requires both trackers to have earliest and latest set, otherwise it throws
-    /// NullReferenceException. Distinct keys are not merged, only the bounds and the count.
+    /// NullReferenceException. Interfaces are not merged, only the bounds and the count.
     /// </summary>
     public void Merge(PacketRangeTracker other)
     {

@@ -8,7 +8,7 @@ using SharedUtils.Pcap;
 /// Reader for classic capture files: a fixed 24-byte file header followed by records, each with a
 /// 16-byte header and then its packet data.
 /// </summary>
-public sealed class PcapFile : CaptureFile, FlowPacket
+public sealed class PcapFile : CaptureFile, ICaptureInterface
 {
   /// <summary>
   /// Upper bound for both the captured and the original length of a record; any header above it is
@@ -236,11 +236,11 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   }
 
   /// <summary>
-  /// The whole file acts as a single flow packet.
+  /// The whole file is its only interface.
   /// </summary>
-  public IEnumerable<FlowPacket> FlowPackets
+  public IEnumerable<ICaptureInterface> Interfaces
   {
-    get { return new FlowPacket[] { this }; }
+    get { return new ICaptureInterface[] { this }; }
   }
 
   /// <summary>
@@ -271,11 +271,11 @@ public sealed class PcapFile : CaptureFile, FlowPacket
 
   public PcapFrame.DataLinkTypeEnum GetDataLinkType() { return DataLinkType; }
 
-  public override IEnumerable<FlowPacket> GetPackets() { return FlowPackets; }
+  public override IEnumerable<ICaptureInterface> GetInterfaces() { return Interfaces; }
 
   public override int GetDataOffset() { return FirstRecordOffset; }
 
-  CaptureFile FlowPacket.File
+  CaptureFile ICaptureInterface.File
   {
     get { return this; }
   }

@@ -127,7 +127,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         return ByteConverter.ToUInt32(ReadBytes(fs, 4), 0, 4, byteOrder);
     }
 
-    public IEnumerable<FlowPacket> Interfaces
+    public IEnumerable<ICaptureInterface> Interfaces
     {
         get { return new InterfaceEnumerator(-2) { owner = this }; }
     }
@@ -142,7 +142,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         get { return true; }
     }
 
-    public override IEnumerable<FlowPacket> GetPackets() => Interfaces;
+    public override IEnumerable<ICaptureInterface> GetInterfaces() => Interfaces;
 
     public override int GetDataOffset() => dataStart;
 
@@ -384,7 +384,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         internal bool IsLittleEndian() => littleEndian;
     }
 
-    internal sealed class InterfaceDescription : FlowPacket, IEquatable<InterfaceDescription>, IComparable<InterfaceDescription>
+    internal sealed class InterfaceDescription : ICaptureInterface, IEquatable<InterfaceDescription>, IComparable<InterfaceDescription>
     {
         private Section section;
         private InterfaceBlock descriptor;
@@ -790,7 +790,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         }
     }
 
-    private sealed partial class InterfaceEnumerator : IEnumerable<FlowPacket>, IEnumerable, IEnumerator<FlowPacket>, IDisposable, IEnumerator
+    private sealed partial class InterfaceEnumerator : IEnumerable<ICaptureInterface>, IEnumerable, IEnumerator<ICaptureInterface>, IDisposable, IEnumerator
     {
         [DebuggerHidden]
         public InterfaceEnumerator(
@@ -802,11 +802,11 @@ internal sealed partial class PcapNgFile : CaptureFile
 
         public PcapNgFile owner;
         private int state, initialThreadId;
-        private FlowPacket current;
+        private ICaptureInterface current;
         private List<Section>.Enumerator groupEnumerator;
         private List<InterfaceDescription>.Enumerator entryEnumerator;
 
-        FlowPacket IEnumerator<FlowPacket>.Current => current;
+        ICaptureInterface IEnumerator<ICaptureInterface>.Current => current;
         object IEnumerator.Current => current;
         void IEnumerator.Reset() => throw new NotSupportedException();
 
@@ -829,14 +829,14 @@ internal sealed partial class PcapNgFile : CaptureFile
             if (state == -3) DisposeGroupEnumerator();
         }
 
-        IEnumerator<FlowPacket> IEnumerable<FlowPacket>.GetEnumerator()
+        IEnumerator<ICaptureInterface> IEnumerable<ICaptureInterface>.GetEnumerator()
         {
             InterfaceEnumerator enumerator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new InterfaceEnumerator(0) { owner = owner };
             enumerator.state = 0;
             return enumerator;
         }
 
-        IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<FlowPacket>)this).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<ICaptureInterface>)this).GetEnumerator();
 
         bool IEnumerator.MoveNext()
         {

@@ -6,14 +6,14 @@ using System;
 /// </summary>
 public sealed class RecordHeader
 {
-    private readonly FlowPacket source;
+    private readonly ICaptureInterface source;
     private readonly long offset;
     private readonly int frameNumber;
     private readonly DateTime timestamp;
     private readonly uint capturedLength;
     private readonly uint originalLength;
 
-    internal RecordHeader(FlowPacket source, long offset, int frameNumber, DateTime timestamp, uint capturedLength, uint originalLength)
+    internal RecordHeader(ICaptureInterface source, long offset, int frameNumber, DateTime timestamp, uint capturedLength, uint originalLength)
     {
         this.source = source;
         this.offset = offset;
@@ -23,7 +23,7 @@ public sealed class RecordHeader
         this.originalLength = originalLength;
     }
 
-    public FlowPacket GetSource() => source;
+    public ICaptureInterface GetSource() => source;
 
     /// <summary>
     /// File position of the record's first byte.

@@ -5,7 +5,7 @@ using SharedUtils.Pcap;
 /// One capture interface: the file that holds it, its link type and the byte order of its
 /// records.
 /// </summary>
-public interface FlowPacket
+public interface ICaptureInterface
 {
     CaptureFile File { get; }
 
