@@ -203,7 +203,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		SortedList<CaptureFile, SortedList<long, long>> rangesByFile = new SortedList<CaptureFile, SortedList<long, long>>();
 		FilterSet<FiveTuple> filter = new FilterSet<FiveTuple>(true);
 		SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes = new SortedSet<PcapFrame.DataLinkTypeEnum>();
-		long plainBytes = 0, extendedBytes = 0;
+		long bigEndianBytes = 0, littleEndianBytes = 0;
 		foreach(IFlowListener flow in flows) {
 			filter.Add(flow.FiveTuple);
 			foreach(CaptureFile file in flow.GetFileRanges().Keys) {
@@ -211,9 +211,9 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				foreach(ICaptureInterface captureInterface in tracker.GetInterfaces()) {
 					if(!linkTypes.Contains(captureInterface.GetDataLinkType())) linkTypes.Add(captureInterface.GetDataLinkType());
 					if(captureInterface.IsLittleEndian)
-						extendedBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
+						littleEndianBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
 					else
-						plainBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
+						bigEndianBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
 				}
 				SortedList<long, long> fileRanges;
 				if(!rangesByFile.ContainsKey(file)) {
@@ -229,8 +229,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 					fileRanges.Add(start, end);
 			}
 		}
-		bool extended = false;
-		if(extendedBytes > plainBytes) extended = true;
+		bool littleEndian = false;
+		if(littleEndianBytes > bigEndianBytes) littleEndian = true;
 		List<PacketPipeline> pipelines = new List<PacketPipeline>();
 		foreach(CaptureFile file in rangesByFile.Keys) {
 			SortedList<long, long> fileRanges = rangesByFile[file];
@@ -238,10 +238,10 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		}
 		if(isCancelled != null && isCancelled())
 			return null;
-		return WritePcap(pipelines, path, linkTypes, extended, isCancelled);
+		return WritePcap(pipelines, path, linkTypes, littleEndian, isCancelled);
 	}
-	private static CaptureFile WritePcap(List<PacketPipeline> pipelines, string path, SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes, bool extended, Func<bool> isCancelled) {
-		using(IFrameWriter writer = CreateFrameWriter(ref path, linkTypes, extended)) {
+	private static CaptureFile WritePcap(List<PacketPipeline> pipelines, string path, SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes, bool littleEndian, Func<bool> isCancelled) {
+		using(IFrameWriter writer = CreateFrameWriter(ref path, linkTypes, littleEndian)) {
 			Dictionary<PcapFrame.DataLinkTypeEnum, uint> interfaceIds = new Dictionary<PcapFrame.DataLinkTypeEnum, uint>();
 			foreach(PcapFrame.DataLinkTypeEnum linkType in linkTypes) interfaceIds.Add(linkType, (uint)interfaceIds.Count);
 			Stopwatch stopwatch = new Stopwatch();
@@ -253,16 +253,16 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 					if(isCancelled()) return null;
 					stopwatch.Restart();
 				}
-				writer.WriteFrame(record.GetSession().EncodeHeader(extended, writer.OutputIsPcapNg, interfaceIds[record.GetSession().GetHeader().GetSource().GetDataLinkType()]), record.GetSession().GetPayload(), extended);
+				writer.WriteFrame(record.GetSession().EncodeHeader(littleEndian, writer.OutputIsPcapNg, interfaceIds[record.GetSession().GetHeader().GetSource().GetDataLinkType()]), record.GetSession().GetPayload(), littleEndian);
 			}
 		}
 		return OpenFile(path, 0, null);
 	}
 
-	private static IFrameWriter CreateFrameWriter(ref string path, ISet<PcapFrame.DataLinkTypeEnum> linkTypes, bool extended) {
+	private static IFrameWriter CreateFrameWriter(ref string path, ISet<PcapFrame.DataLinkTypeEnum> linkTypes, bool littleEndian) {
 		int bufferSize = 1024 * 1024;
-		if(linkTypes.Count == 1) return new SharedUtils.Pcap.PcapFileWriter(path, linkTypes.ElementAt(0), FileMode.Create, bufferSize, extended, FileAccess.Write, FileShare.Read);
-		return new PcapFileWriter(ref path, FileMode.Create, bufferSize, extended, linkTypes);
+		if(linkTypes.Count == 1) return new SharedUtils.Pcap.PcapFileWriter(path, linkTypes.ElementAt(0), FileMode.Create, bufferSize, littleEndian, FileAccess.Write, FileShare.Read);
+		return new PcapFileWriter(ref path, FileMode.Create, bufferSize, littleEndian, linkTypes);
 	}
 
 	public static byte[] ReadBytes(FileStream stream, int count) {

@@ -102,33 +102,33 @@ public sealed class CaptureRecord
     /// <summary>
     /// die nicht untersuchten Header-Daten des File-Index
     /// </summary>
-    /// <param name="byteOrder"></param>
-    /// <param name="mpr"></param>
-    /// <param name="packetNr"></param>
-    public byte[] EncodeHeader(bool byteOrder, bool mpr, uint packetNr)
+    /// <param name="littleEndian"></param>
+    /// <param name="pcapNg"></param>
+    /// <param name="interfaceIndex"></param>
+    public byte[] EncodeHeader(bool littleEndian, bool pcapNg, uint interfaceIndex)
     {
-        if (!mpr && !GetHeader().GetSource().File.IsPcapNg)
+        if (!pcapNg && !GetHeader().GetSource().File.IsPcapNg)
         {
             // The clone keeps the stored raw header unchanged while words are swapped for the
             // requested byte order.
             byte[] data = (byte[])rawHeader.Clone();
-            if (byteOrder != GetHeader().GetSource().IsLittleEndian)
+            if (littleEndian != GetHeader().GetSource().IsLittleEndian)
                 //Drehen der Bytes in jedem 4-Byte-Wort
                 for (int i = 0; i < 16; i += 4) Array.Reverse(data, i, 4);
 
             return data;
         }
 
-        if (mpr && GetHeader().GetSource().File.IsPcapNg)
+        if (pcapNg && GetHeader().GetSource().File.IsPcapNg)
         {
             byte[] data = (byte[])rawHeader.Clone();
             // The packet number is written in the source file's byte order first, so the
             // whole-header swap that follows treats it like every other word.
-            var packetNrBytes = BitConverter.GetBytes(packetNr);
-            if (BitConverter.IsLittleEndian != header.GetSource().IsLittleEndian) Array.Reverse(packetNrBytes);
+            var interfaceIndexBytes = BitConverter.GetBytes(interfaceIndex);
+            if (BitConverter.IsLittleEndian != header.GetSource().IsLittleEndian) Array.Reverse(interfaceIndexBytes);
             // Bytes 8 to 11 of this 28-byte header receive the packet number.
-            Array.Copy(packetNrBytes, 0, data, 8, 4);
-            if (header.GetSource().IsLittleEndian != byteOrder)
+            Array.Copy(interfaceIndexBytes, 0, data, 8, 4);
+            if (header.GetSource().IsLittleEndian != littleEndian)
                 //Drehen der Bytes in jedem 4-Byte-Wort
                 for (int i = 0; i < 28; i += 4) Array.Reverse(data, i, 4);
 
@@ -138,15 +138,15 @@ public sealed class CaptureRecord
         uint lengthInFile;
         uint lengthInCapFile;
 
-        if (!mpr)
+        if (!pcapNg)
         {
             byte[] data = new byte[16];
             var timestamp = header.GetTimestamp().Subtract(SortedRecordEnumerables.UnixEpoch);
-            var leng2 = timestamp.Ticks;
+            var ticks = timestamp.Ticks;
             // Ticks are 100 ns, so 10,000,000 ticks make one second and dividing the remainder by
             // 10 gives microseconds; for example, 15,000,005 ticks give 1 s and 500,000 µs.
-            var timestampSec = (uint)(leng2 / 10000000);
-            var timestampMicroSec = (uint)(leng2 % 10000000 / 10);
+            var timestampSec = (uint)(ticks / 10000000);
+            var timestampMicroSec = (uint)(ticks % 10000000 / 10);
             lengthInFile = (uint)payload.Length;
 
             Array.Copy(BitConverter.GetBytes(timestampSec), 0, data, 0, 4);
@@ -155,7 +155,7 @@ public sealed class CaptureRecord
             Array.Copy(BitConverter.GetBytes(header.GetOriginalLength()), 0, data, 12, 4);
 
             //Anpassung Bytereihenfolge
-            if (BitConverter.IsLittleEndian != byteOrder)
+            if (BitConverter.IsLittleEndian != littleEndian)
                 for (int i = 0; i < 16; i += 4) Array.Reverse(data, i, 4);
 
             return data;
@@ -172,14 +172,14 @@ public sealed class CaptureRecord
 
             Array.Copy(BitConverter.GetBytes(signature), 0, data, 0, 4);
             Array.Copy(BitConverter.GetBytes(lengthInFile), 0, data, 4, 4);
-            Array.Copy(BitConverter.GetBytes(packetNr), 0, data, 8, 4);
+            Array.Copy(BitConverter.GetBytes(interfaceIndex), 0, data, 8, 4);
             Array.Copy(BitConverter.GetBytes(timestampSec), 0, data, 12, 4);
             Array.Copy(BitConverter.GetBytes(timestampMicroSec), 0, data, 16, 4);
             Array.Copy(BitConverter.GetBytes(lengthInCapFile), 0, data, 20, 4);
             Array.Copy(BitConverter.GetBytes(header.GetOriginalLength()), 0, data, 24, 4);
 
             //Anpassung Bytereihenfolge
-            if (BitConverter.IsLittleEndian != byteOrder)
+            if (BitConverter.IsLittleEndian != littleEndian)
                 for (int i = 0; i < 28; i += 4) Array.Reverse(data, i, 4);
 
             return data;

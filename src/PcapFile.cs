@@ -23,27 +23,27 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
     using (FileStream fileStream = GetFile().OpenRead())
       firstData = ReadBytes(fileStream, FirstRecordOffset);
 
-    // The signature is tried little-endian first (foundBe), then big-endian; the matching order is used
+    // The signature is tried little-endian first (littleEndian true), then big-endian; the matching order is used
     // for every later field. If neither order matches, the file is refused.
     UInt32 magicValue = (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, true);
     if (0xA1B2C3D4u == magicValue)
-      foundBe = true;
+      littleEndian = true;
     else if (0xA1B2C3D4u == (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, false))
-      foundBe = false;
+      littleEndian = false;
     else
       throw new InvalidDataException(StringTable.aun(-1748554226));
 
     // The header fields at offsets 8 and 20 are read in the byte order found above, so they are
     // only valid after the signature check.
-    blockTotalLength = (Int32)SortedRecordEnumerables.ReadUInt32(firstData, 8, foundBe);
-    network = SortedRecordEnumerables.ReadUInt32(firstData, 20, foundBe);
+    timeZoneOffset = (Int32)SortedRecordEnumerables.ReadUInt32(firstData, 8, littleEndian);
+    network = SortedRecordEnumerables.ReadUInt32(firstData, 20, littleEndian);
   }
   #endregion
 
 
   #region Instance Properties
-  private bool foundBe;
-  private int blockTotalLength;
+  private bool littleEndian;
+  private int timeZoneOffset;
   private uint network;
 
   public PcapFrame.DataLinkTypeEnum DataLinkType
@@ -52,8 +52,8 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
   }
 
 
-  public bool FoundBe
-  { get { return foundBe; } }
+  public bool LittleEndian
+  { get { return littleEndian; } }
   #endregion
 
 
@@ -103,8 +103,8 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
 
     // 32-bit seconds, microseconds, captured length and original length
     headerBytes = ReadBytes(fileStream, sizeof(Int32) * 4);
-    UInt64 seconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 0, FoundBe);
-    Int64 microseconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 4, FoundBe);
+    UInt64 seconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 0, LittleEndian);
+    Int64 microseconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 4, LittleEndian);
     // Ticks are 100 ns units. For example, 2 s and 500000 µs give (2 * 1000000 + 500000) * 10 =
     // 25000000 ticks, which is 2.5 s.
     Int64 timestampTicks = ((Int64)seconds * 1000000L + microseconds) * 10L;
@@ -155,33 +155,33 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
       throw exc;
     }
 
-    UInt32 cso = SortedRecordEnumerables.ReadUInt32(headerBytes, 8, FoundBe);
-    UInt32 oco = SortedRecordEnumerables.ReadUInt32(headerBytes, 12, FoundBe);
-    if (cso > maxSnapLen) {
-      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557475) + cso.ToString()
+    UInt32 capturedLength = SortedRecordEnumerables.ReadUInt32(headerBytes, 8, LittleEndian);
+    UInt32 originalLength = SortedRecordEnumerables.ReadUInt32(headerBytes, 12, LittleEndian);
+    if (capturedLength > maxSnapLen) {
+      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557475) + capturedLength.ToString()
         + StringTable.aun(-1748557643) + maxSnapLen.ToString());
       exc.SetDetail(fileStream.Name);
       throw exc;
     }
-    if (oco > maxSnapLen) {
-      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557683) + oco.ToString()
+    if (originalLength > maxSnapLen) {
+      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557683) + originalLength.ToString()
         + StringTable.aun(-1748557643) + maxSnapLen.ToString());
       exc.SetDetail(fileStream.Name);
       throw exc;
     }
     // The captured length may exceed the original length by at most 16 bytes.
-    if (cso > oco)
-      if(cso - oco > 16) {
+    if (capturedLength > originalLength)
+      if(capturedLength - originalLength > 16) {
         ErrorCodeException exc = new ErrorCodeException(frameOffset,
-          StringTable.aun(-1748557475) + cso.ToString() +
-          StringTable.aun(-1748557595) + oco.ToString() +
+          StringTable.aun(-1748557475) + capturedLength.ToString() +
+          StringTable.aun(-1748557595) + originalLength.ToString() +
           StringTable.aun(-1748537584));
         exc.SetDetail(fileStream.Name);
         throw exc;
       }
 
     return new RecordHeader(this, frameOffset, number, (DateTime)timestamp,
-      cso, oco);
+      capturedLength, originalLength);
   }
 
   /// <summary>
@@ -209,14 +209,14 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
     do
     {
       byte[] byteArray = shifter.ToArray();
-      maybeTimestamp = SortedRecordEnumerables.ReadUInt32(byteArray, 0, foundBe);
+      maybeTimestamp = SortedRecordEnumerables.ReadUInt32(byteArray, 0, littleEndian);
 
       if (maybeTimestamp > floorTime)
         if (maybeTimestamp < ceilingTime)
         {
           byte[] caplenChecker = ReadBytes(fileStream, sizeof(UInt32) * 3); // microseconds + captured length + original length
-          UInt32 captured = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32), foundBe);
-          UInt32 actual = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, foundBe);
+          UInt32 captured = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32), littleEndian);
+          UInt32 actual = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, littleEndian);
           // The candidate is accepted only when the captured length is at most the original length
           // and the original length is below maxSnapLen.
           if (captured <= actual && actual < maxSnapLen)
@@ -267,7 +267,7 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
   }
 
   public bool IsLittleEndian
-  { get { return foundBe; } }
+  { get { return littleEndian; } }
 
   public PcapFrame.DataLinkTypeEnum GetDataLinkType() { return DataLinkType; }
 
