@@ -81,8 +81,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				}
 				try {
 					byte[] header = ReadBytes(headerStream, 4);
-					magic = SortedRecordEnumerables.ReadUInt32(header, 0, false);
-					reversedMagic = SortedRecordEnumerables.ReadUInt32(header, 0, true);
+					magic = GeneralUtils.ReadUInt32(header, 0, false);
+					reversedMagic = GeneralUtils.ReadUInt32(header, 0, true);
 				} catch(Exception ex) { throw new InvalidDataException(StringTable.Get(-1748554226), ex); }
 			}
 
@@ -153,7 +153,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			foreach(CaptureFile file in flow.GetFileRanges().Keys) if(!fileNames.Contains(file.GetFile().Name)) fileNames.Add(file.GetFile().Name);
 			hash ^= flow.FiveTuple.GetHashCode();
 		}
-		string name = SortedRecordEnumerables.GetCommonPrefix(fileNames);
+		string name = GeneralUtils.GetCommonPrefix(fileNames);
 		foreach(string extension in new string[] { StringTable.Get(-1748557332), StringTable.Get(-1748554190), StringTable.Get(-1748557325), StringTable.Get(-1748557319), StringTable.Get(-1748549411), StringTable.Get(-1748557361), StringTable.Get(-1748557358) }) if(name.EndsWith(extension, StringComparison.InvariantCultureIgnoreCase)) name = name.Substring(0, name.Length - extension.Length);
 		{//shorten string (windows file system path may otherwise exceed system specific limit)
 			int maxLength = 16;
@@ -246,7 +246,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			foreach(PcapFrame.DataLinkTypeEnum linkType in linkTypes) interfaceIds.Add(linkType, (uint)interfaceIds.Count);
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
-			foreach(PacketRecord record in SortedRecordEnumerables.GetOrderedRecords(pipelines, 1024, isCancelled))
+			foreach(PacketRecord record in GeneralUtils.GetOrderedRecords(pipelines, 1024, isCancelled))
 			{
 				if(isCancelled != null && stopwatch.ElapsedMilliseconds > 200)
 				{

@@ -72,7 +72,7 @@ public sealed class CaptureRecord
     /// Epoch at 1970, this is roughly the whole elapsed time since then, so only grossly wrong
     /// timestamps fail the checks above.
     /// </summary>
-    internal static readonly TimeSpan ClockSkewLimit = DateTime.Now.Subtract(SortedRecordEnumerables.UnixEpoch).Add(TimeSpan.FromDays(1));
+    internal static readonly TimeSpan ClockSkewLimit = DateTime.Now.Subtract(GeneralUtils.UnixEpoch).Add(TimeSpan.FromDays(1));
 
     /// <summary>
     /// die Metadaten zu diesem Eintrag
@@ -141,7 +141,7 @@ public sealed class CaptureRecord
         if (!pcapNg)
         {
             byte[] data = new byte[16];
-            var timestamp = header.GetTimestamp().Subtract(SortedRecordEnumerables.UnixEpoch);
+            var timestamp = header.GetTimestamp().Subtract(GeneralUtils.UnixEpoch);
             var ticks = timestamp.Ticks;
             // Ticks are 100 ns, so 10,000,000 ticks make one second and dividing the remainder by
             // 10 gives microseconds; for example, 15,000,005 ticks give 1 s and 500,000 µs.

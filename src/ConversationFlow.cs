@@ -229,7 +229,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		IPEndPoint iPEndPoint = ((!FiveTuple.EndPointBig.Equals(initiatingEndPoint)) ? FiveTuple.EndPointBig : FiveTuple.EndPointSmall);
 		List<string> list = new List<string> { initiatingEndPoint.ToString(), StringTable.aun(-1748541890), iPEndPoint.ToString(), FiveTuple.Protocol.ToString() };
 		Tuple<string, double> tuple = frameSink.GetBestMatch();
-		if (tuple != null && tuple.Item1 != null && SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9) > 0.0)
+		if (tuple != null && tuple.Item1 != null && GeneralUtils.GetPercentageRemaining(tuple.Item2, 9.9) > 0.0)
 		{
 			list.Add(tuple.Item1);
 		}

@@ -549,6 +549,6 @@ internal sealed class FlowRoundTripTracker : IEquatable<FlowRoundTripTracker>
 		foreach (IFlowListener p in packets)
 			r.Add(p.InitialRoundTripTime);
 		// Averages the per-flow initial round-trip times within 70% of their median.
-		return SortedRecordEnumerables.GetTrimmedAverage(r, 0.7);
+		return GeneralUtils.GetTrimmedAverage(r, 0.7);
 	}
 }

@@ -138,7 +138,7 @@ public sealed partial class FlowTranscriptForm : Form
         this.DurationValueLabel.Text = this.Flow.GetTotalBytes().ToString();
         Tuple<string, double> tuple = this.Flow.GetFrameSink().GetBestMatch();
         if (tuple != null && tuple.Item1 != null) {
-            this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
+            this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + GeneralUtils.GetPercentageRemaining(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
         }
         else {
             this.IdentificationLabel.Text = string.Empty;
@@ -189,7 +189,7 @@ public sealed partial class FlowTranscriptForm : Form
                 pipelines.Add(new PacketPipeline(file, filter, ranges, false, false));
             }
             // Merges the per-file pipelines into one time-ordered stream.
-            foreach (PacketRecord packet in SortedRecordEnumerables.GetOrderedRecords(pipelines, 1024, null))
+            foreach (PacketRecord packet in GeneralUtils.GetOrderedRecords(pipelines, 1024, null))
                 yield return packet;
         }
     }
@@ -443,7 +443,7 @@ public sealed partial class FlowTranscriptForm : Form
     private void OnImageDoubleClick(object sender, EventArgs e)
     {
         CaptureFile captureFile = null;
-        SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out captureFile, this.DragImage.Tag as CaptureFile);
+        GeneralUtils.FindControlTag<CaptureFile>(sender as Control, out captureFile, this.DragImage.Tag as CaptureFile);
         this.ShellHost.StartProcess(captureFile, null);
     }
     private void OnImageMouseEnter(object sender, EventArgs e)

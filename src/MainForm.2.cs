@@ -220,7 +220,7 @@ public sealed partial class MainForm : Form
                 if (flow.FiveTuple.Protocol != IPv4Packet.RFC1700Protocols.TCP || flow.Flags.Synchronize || guess.Item2 < 6.7)
                 {
                     protocol = guess.Item1;
-                    certainty = SortedRecordEnumerables.GetPercentageRemaining(guess.Item2, 9.9);
+                    certainty = GeneralUtils.GetPercentageRemaining(guess.Item2, 9.9);
                 }
             }
             // If the protocol contains this marker, it is expected to also contain a comma.

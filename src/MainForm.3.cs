@@ -34,12 +34,12 @@ public sealed partial class MainForm : Form {
 
 	private void OnPreviewOpenClick(object sender, EventArgs e) {
 		CaptureFile fileWrap = null;
-		SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
+		GeneralUtils.FindControlTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
 		StartProcess(fileWrap, null);
 	}
 	private void OnPreviewMouseClick(object sender, MouseEventArgs e) {
 		CaptureFile fileWrap = null;
-		SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
+		GeneralUtils.FindControlTag<CaptureFile>(sender as Control, out fileWrap, previewBox.Tag as CaptureFile);
 		StartProcess(fileWrap, null);
 	}
 
@@ -47,7 +47,7 @@ public sealed partial class MainForm : Form {
 		if (this.importDialog.ShowDialog() == DialogResult.OK) {
 			string fileName = this.importDialog.FileName;
 			CaptureFile fileWrap = null;
-			SortedRecordEnumerables.FindToolStripTag<CaptureFile>(GridMenu, out fileWrap, previewBox.Tag as CaptureFile);
+			GeneralUtils.FindToolStripTag<CaptureFile>(GridMenu, out fileWrap, previewBox.Tag as CaptureFile);
 			if (fileWrap != null && File.Exists(fileName)) {
 				// Here the chosen file is the program, and the capture's path is passed to it as
 				// the argument.
@@ -107,7 +107,7 @@ public sealed partial class MainForm : Form {
 
 	private void OnCopyFileClick(object sender, EventArgs e) {
 		CaptureFile file = null;
-		SortedRecordEnumerables.FindToolStripItemTag<CaptureFile>(sender as ToolStripItem, out file, previewBox.Tag as CaptureFile);
+		GeneralUtils.FindToolStripItemTag<CaptureFile>(sender as ToolStripItem, out file, previewBox.Tag as CaptureFile);
 		if (file != null && file.GetFile() != null && file.GetFile().FullName!=null) {
 			string text = file.GetFile().FullName;
 			StringCollection sc=new StringCollection();

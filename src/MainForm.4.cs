@@ -400,7 +400,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
         CaptureFile file;
         // Uses the capture file from the clicked menu item if it has one, and otherwise the one in
         // the preview box's Tag.
-        SortedRecordEnumerables.FindToolStripItemTag<CaptureFile>(sender as System.Windows.Forms.ToolStripItem, out file, previewBox.Tag as CaptureFile);
+        GeneralUtils.FindToolStripItemTag<CaptureFile>(sender as System.Windows.Forms.ToolStripItem, out file, previewBox.Tag as CaptureFile);
         if (file != null && file.GetFile() != null && file.GetFile().FullName != null && saveDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
             try

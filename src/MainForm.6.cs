@@ -530,7 +530,7 @@ public sealed partial class MainForm : Form
 			CaptureFile captureFile = null;
 			// The grid's selected capture takes precedence; the file shown in the preview box is
 			// used as a fallback.
-			SortedRecordEnumerables.FindToolStripTag<CaptureFile>(Owner.GridMenu, out captureFile, Owner.previewBox.Tag as CaptureFile);
+			GeneralUtils.FindToolStripTag<CaptureFile>(Owner.GridMenu, out captureFile, Owner.previewBox.Tag as CaptureFile);
 			if (captureFile != null)
 			{
 				Owner.StartProcess(captureFile, FilePath);

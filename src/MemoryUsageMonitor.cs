@@ -17,7 +17,7 @@ public sealed class MemoryUsageMonitor {
     this.lastRefresh = DateTime.MinValue;
     // TimeSpan ticks are 100 ns, so 2000000 ticks is 0.2 seconds.
     this.refreshInterval = new TimeSpan(2000000);
-    this.is64Bit = SortedRecordEnumerables.Is64BitProcess();
+    this.is64Bit = GeneralUtils.Is64BitProcess();
   }
   
   public static MemoryUsageMonitor Instance() {

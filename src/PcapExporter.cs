@@ -99,7 +99,7 @@ internal sealed partial class PcapExporter
 		{
 			if (protocol == 17)
 			{
-				return SortedRecordEnumerables.ReadUInt16Circular(buffer, offset + 4L, 1048576, false) == length;
+				return GeneralUtils.ReadUInt16Circular(buffer, offset + 4L, 1048576, false) == length;
 			}
 		}
 		else
@@ -323,7 +323,7 @@ internal sealed partial class PcapExporter
 				if (this.option2 && first >> 4 == 4 && (first & 15) >= 5)
 				{
 					headerLength = (first & 15) * 4;
-					length = SortedRecordEnumerables.ReadUInt16Circular(this.buffer, this.offset + 2L, 1048576, false);
+					length = GeneralUtils.ReadUInt16Circular(this.buffer, this.offset + 2L, 1048576, false);
 					protocol = this.buffer[(this.offset + 9L) % 1048576L];
 					linkType = (PcapFrame.DataLinkTypeEnum)101;
 					valid = PcapExporter.knownProtocols.Contains(this.buffer[(this.offset + 1L) % 1048576L]) && this.buffer[(this.offset + 8L) % 1048576L] != 0 && (this.option1 || PcapExporter.OnesComplementSum(this.buffer, this.offset, headerLength, 0L) == 0xFFFF);
@@ -331,7 +331,7 @@ internal sealed partial class PcapExporter
 				else if (this.option3 && first >> 4 == 6 && this.offset + 48L <= this.end)
 				{
 					headerLength = 40;
-					length = 40 + SortedRecordEnumerables.ReadUInt16Circular(this.buffer, this.offset + 4L, 1048576, false);
+					length = 40 + GeneralUtils.ReadUInt16Circular(this.buffer, this.offset + 4L, 1048576, false);
 					protocol = this.buffer[(this.offset + 6L) % 1048576L];
 					linkType = (PcapFrame.DataLinkTypeEnum)229;
 					valid = PcapExporter.knownProtocols.Contains((byte)(first << 4 | this.buffer[(this.offset + 1L) % 1048576L] >> 4)) && this.buffer[(this.offset + 7L) % 1048576L] != 0;

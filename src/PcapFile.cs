@@ -25,18 +25,18 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
 
     // The signature is tried little-endian first (littleEndian true), then big-endian; the matching order is used
     // for every later field. If neither order matches, the file is refused.
-    UInt32 magicValue = (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, true);
+    UInt32 magicValue = (UInt32)GeneralUtils.ReadUInt32(firstData, 0, true);
     if (0xA1B2C3D4u == magicValue)
       littleEndian = true;
-    else if (0xA1B2C3D4u == (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, false))
+    else if (0xA1B2C3D4u == (UInt32)GeneralUtils.ReadUInt32(firstData, 0, false))
       littleEndian = false;
     else
       throw new InvalidDataException(StringTable.aun(-1748554226));
 
     // The header fields at offsets 8 and 20 are read in the byte order found above, so they are
     // only valid after the signature check.
-    timeZoneOffset = (Int32)SortedRecordEnumerables.ReadUInt32(firstData, 8, littleEndian);
-    network = SortedRecordEnumerables.ReadUInt32(firstData, 20, littleEndian);
+    timeZoneOffset = (Int32)GeneralUtils.ReadUInt32(firstData, 8, littleEndian);
+    network = GeneralUtils.ReadUInt32(firstData, 20, littleEndian);
   }
   #endregion
 
@@ -103,12 +103,12 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
 
     // 32-bit seconds, microseconds, captured length and original length
     headerBytes = ReadBytes(fileStream, sizeof(Int32) * 4);
-    UInt64 seconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 0, LittleEndian);
-    Int64 microseconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 4, LittleEndian);
+    UInt64 seconds = GeneralUtils.ReadUInt32(headerBytes, 0, LittleEndian);
+    Int64 microseconds = GeneralUtils.ReadUInt32(headerBytes, 4, LittleEndian);
     // Ticks are 100 ns units. For example, 2 s and 500000 µs give (2 * 1000000 + 500000) * 10 =
     // 25000000 ticks, which is 2.5 s.
     Int64 timestampTicks = ((Int64)seconds * 1000000L + microseconds) * 10L;
-    timestamp = SortedRecordEnumerables.UnixEpoch.AddTicks(timestampTicks);
+    timestamp = GeneralUtils.UnixEpoch.AddTicks(timestampTicks);
 
     // The first record seen sets both the start and the end time. This relies on the start time
     // still being DateTime.MinValue at that point.
@@ -155,8 +155,8 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
       throw exc;
     }
 
-    UInt32 capturedLength = SortedRecordEnumerables.ReadUInt32(headerBytes, 8, LittleEndian);
-    UInt32 originalLength = SortedRecordEnumerables.ReadUInt32(headerBytes, 12, LittleEndian);
+    UInt32 capturedLength = GeneralUtils.ReadUInt32(headerBytes, 8, LittleEndian);
+    UInt32 originalLength = GeneralUtils.ReadUInt32(headerBytes, 12, LittleEndian);
     if (capturedLength > maxSnapLen) {
       ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557475) + capturedLength.ToString()
         + StringTable.aun(-1748557643) + maxSnapLen.ToString());
@@ -201,22 +201,22 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
     Int32 readByte;
     // A candidate timestamp must lie within one year before the start time or one year after the
     // end time.
-    UInt32 floorTime = SortedRecordEnumerables.ToUnixTime(
+    UInt32 floorTime = GeneralUtils.ToUnixTime(
       GetStartTime().Subtract(year));
-    UInt32 ceilingTime = SortedRecordEnumerables.ToUnixTime(
+    UInt32 ceilingTime = GeneralUtils.ToUnixTime(
       GetEndTime().Add(year));
 
     do
     {
       byte[] byteArray = shifter.ToArray();
-      maybeTimestamp = SortedRecordEnumerables.ReadUInt32(byteArray, 0, littleEndian);
+      maybeTimestamp = GeneralUtils.ReadUInt32(byteArray, 0, littleEndian);
 
       if (maybeTimestamp > floorTime)
         if (maybeTimestamp < ceilingTime)
         {
           byte[] caplenChecker = ReadBytes(fileStream, sizeof(UInt32) * 3); // microseconds + captured length + original length
-          UInt32 captured = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32), littleEndian);
-          UInt32 actual = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, littleEndian);
+          UInt32 captured = GeneralUtils.ReadUInt32(caplenChecker, sizeof(UInt32), littleEndian);
+          UInt32 actual = GeneralUtils.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, littleEndian);
           // The candidate is accepted only when the captured length is at most the original length
           // and the original length is below maxSnapLen.
           if (captured <= actual && actual < maxSnapLen)

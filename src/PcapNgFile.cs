@@ -101,7 +101,7 @@ internal sealed partial class PcapNgFile : CaptureFile
                 while ((pcapFrame = etlParser.ReadPcapPacketBlocking()) != null)
                 {
                     var timestamp = pcapFrame.Timestamp;
-                    var timespan = timestamp.Subtract(SortedRecordEnumerables.UnixEpoch);
+                    var timespan = timestamp.Subtract(GeneralUtils.UnixEpoch);
                     // Ticks divided by 10 give microseconds since Epoch, the unit passed to
                     // WriteFrame here.
                     var ticks = timespan.Ticks / 10;
@@ -611,7 +611,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         internal static DateTime ToDateTime(uint high, uint low, byte resolution)
         {
             decimal unitsPerSecond = (decimal)Math.Pow((resolution & 0x80) != 0 ? 2 : 10, resolution & 0x7F);
-            return SortedRecordEnumerables.UnixEpoch.AddTicks((long)(((ulong)high << 32 | low) / unitsPerSecond * TimeSpan.TicksPerSecond));
+            return GeneralUtils.UnixEpoch.AddTicks((long)(((ulong)high << 32 | low) / unitsPerSecond * TimeSpan.TicksPerSecond));
         }
 
         /// <summary>
@@ -620,7 +620,7 @@ internal sealed partial class PcapNgFile : CaptureFile
         /// </summary>
         internal static void ToTimestampParts(DateTime timestamp, out uint high, out uint low)
         {
-            ulong count = (ulong)(timestamp.Subtract(SortedRecordEnumerables.UnixEpoch).Ticks / 10);
+            ulong count = (ulong)(timestamp.Subtract(GeneralUtils.UnixEpoch).Ticks / 10);
             high = (uint)(count >> 32);
             low = (uint)count;
         }

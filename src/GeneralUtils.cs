@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using PacketParser.Utils;
 using System.Net;
-internal sealed partial class SortedRecordEnumerables
+internal sealed partial class GeneralUtils
 {
    /// <summary>
    /// ToUnixTime subtracts this without converting, so callers must pass UTC times; a local time
@@ -52,7 +52,7 @@ internal sealed partial class SortedRecordEnumerables
    /// <summary>
    /// The cast drops fractional seconds, so 1.9 s after the epoch gives 1.
    /// </summary>
-   public static uint ToUnixTime(DateTime time) => (uint)time.Subtract(SortedRecordEnumerables.UnixEpoch).TotalSeconds;
+   public static uint ToUnixTime(DateTime time) => (uint)time.Subtract(GeneralUtils.UnixEpoch).TotalSeconds;
 
    /// <summary>
    /// Returns the longest prefix shared by every string, so {"abc", "abd"} gives "ab". The set must
@@ -103,7 +103,7 @@ internal sealed partial class SortedRecordEnumerables
       T defaultValue)
       where T : class
    {
-      SortedRecordEnumerables.FindToolStripTag<T>(item.GetCurrentParent(), out tag, defaultValue);
+      GeneralUtils.FindToolStripTag<T>(item.GetCurrentParent(), out tag, defaultValue);
    }
 
    /// <summary>
@@ -129,7 +129,7 @@ internal sealed partial class SortedRecordEnumerables
          else
          {
             if (toolStrip.Parent is ToolStrip)
-               SortedRecordEnumerables.FindToolStripTag<T>(toolStrip.Parent as ToolStrip, out tag, defaultValue);
+               GeneralUtils.FindToolStripTag<T>(toolStrip.Parent as ToolStrip, out tag, defaultValue);
             else
                tag = defaultValue;
          }
@@ -158,7 +158,7 @@ internal sealed partial class SortedRecordEnumerables
          else
          {
             if (control.Parent != null)
-               SortedRecordEnumerables.FindControlTag<T>(control.Parent, out tag, defaultValue);
+               GeneralUtils.FindControlTag<T>(control.Parent, out tag, defaultValue);
             else
                tag = defaultValue;
          }
@@ -167,9 +167,9 @@ internal sealed partial class SortedRecordEnumerables
 
    public static IEnumerable<PacketRecord> GetOrderedRecords(IList<PacketPipeline> pipelines, int windowSize, Func<bool> isCancelled) => new OrderedRecordEnumerator(-2)
    {
-      byy = pipelines,
-      byw = windowSize,
-      bza = isCancelled
+      pipelines = pipelines,
+      windowSize = windowSize,
+      isCancelled = isCancelled
    };
 
    /// <summary>
@@ -207,8 +207,8 @@ internal sealed partial class SortedRecordEnumerables
 
    public static IEnumerable<IList<string>> ParseDelimited(string text, char[] separators) => new CsvLineEnumerator(-2)
    {
-      bzm = text,
-      bzo = separators
+      text = text,
+      separators = separators
    };
 
    /// <summary>
@@ -252,7 +252,7 @@ internal sealed partial class SortedRecordEnumerables
    public static bool TryParseComparable(string text, Type type, out IComparable result)
    {
       object parsed;
-      if (SortedRecordEnumerables.TryParse(text, type, out parsed) && parsed is IComparable)
+      if (GeneralUtils.TryParse(text, type, out parsed) && parsed is IComparable)
       {
          result = parsed as IComparable;
          return true;
@@ -338,15 +338,15 @@ internal sealed partial class SortedRecordEnumerables
    }
 
    /// <summary>
-   /// Repeatedly takes the earliest next record of all pipelines. Up to byw records are held back
+   /// Repeatedly takes the earliest next record of all pipelines. Up to windowSize records are held back
    /// and released in timestamp order, so records slightly out of order in a file come out in order.
-   /// bza is asked every byw records whether to stop.
+   /// isCancelled is asked every windowSize records whether to stop.
    /// </summary>
    private sealed class OrderedRecordEnumerator : IEnumerable<PacketRecord>
    {
-      public IList<PacketPipeline> byy;
-      public int byw;
-      public Func<bool> bza;
+      public IList<PacketPipeline> pipelines;
+      public int windowSize;
+      public Func<bool> isCancelled;
 
       public OrderedRecordEnumerator(int state)
       {
@@ -357,11 +357,11 @@ internal sealed partial class SortedRecordEnumerables
          SortedList<Tuple<DateTime, long>, PacketRecord> window = new SortedList<Tuple<DateTime, long>, PacketRecord>();
          for (long count = 0; ; count++)
          {
-            if (bza != null && count % byw == 0 && bza())
+            if (isCancelled != null && count % windowSize == 0 && isCancelled())
                yield break;
             PacketPipeline earliest = null;
             DateTime earliestTime = DateTime.MaxValue;
-            foreach (PacketPipeline pipeline in byy)
+            foreach (PacketPipeline pipeline in pipelines)
             {
                PacketRecord next = pipeline.ReadNext();
                if (next != null && (earliest == null || next.GetSession().GetHeader().GetTimestamp() < earliestTime))
@@ -374,7 +374,7 @@ internal sealed partial class SortedRecordEnumerables
                window.Add(Tuple.Create(earliestTime, count), earliest.Dequeue());
             else if (window.Count == 0)
                yield break;
-            if (earliest == null || window.Count >= byw)
+            if (earliest == null || window.Count >= windowSize)
             {
                yield return window.Values[0];
                window.RemoveAt(0);
@@ -387,8 +387,8 @@ internal sealed partial class SortedRecordEnumerables
 
    private sealed class CsvLineEnumerator : IEnumerable<IList<string>>
    {
-      public string bzm;
-      public char[] bzo;
+      public string text;
+      public char[] separators;
 
       public CsvLineEnumerator(int state)
       {
@@ -396,8 +396,8 @@ internal sealed partial class SortedRecordEnumerables
 
       public IEnumerator<IList<string>> GetEnumerator()
       {
-         foreach (string line in bzm.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-            yield return line.Split(bzo);
+         foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            yield return line.Split(separators);
       }
 
       System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
