@@ -156,7 +156,7 @@ public sealed class ExtractForm : Form
 			double ip = (double)exporter.byteOffset / @in.TotalSeconds / 1024.0 / 1024.0;
 			speedStatusLabel.Text = StringTable.aun(-1748549356) + ip.ToString(StringTable.aun(-1748549275)) + StringTable.aun(-1748549267);
 		}
-		if (progressBar.Value >= exporter.totalFrames)
+		if (progressBar.Value >= exporter.progressPercent)
 		{
 			return;
 		}
@@ -172,7 +172,7 @@ public sealed class ExtractForm : Form
 				{
 					progressBar.Style = ProgressBarStyle.Blocks;
 				}
-				progressBar.Value = exporter.totalFrames;
+				progressBar.Value = exporter.progressPercent;
 			}
 		}
 		catch (ObjectDisposedException)
@@ -422,6 +422,6 @@ public sealed class ExtractForm : Form
 		{
 			progressBar.Style = ProgressBarStyle.Blocks;
 		}
-		progressBar.Value = exporter.totalFrames;
+		progressBar.Value = exporter.progressPercent;
 	}
 }

@@ -16,16 +16,16 @@ internal sealed partial class PcapExporter
 	/// Every frame that is found and non-empty is written with an index into this list of link
 	/// types.
 	/// </summary>
-	internal string WritePcap(string sourcePath, string outputPath, bool option1, bool option2, bool option3, bool option4, bool option5)
+	internal string WritePcap(string sourcePath, string outputPath, bool ignoreIpv4Checksum, bool findIpv4, bool findIpv6, bool withEthernetHeader, bool checkIpv6Checksum)
 	{
 		List<PcapFrame.DataLinkTypeEnum> list = new List<PcapFrame.DataLinkTypeEnum>();
-		list.Add((PcapFrame.DataLinkTypeEnum)1);
-		list.Add((PcapFrame.DataLinkTypeEnum)101);
-		list.Add((PcapFrame.DataLinkTypeEnum)229);
+		list.Add(PcapFrame.DataLinkTypeEnum.LINK_LAYER_ETHERNET);
+		list.Add(PcapFrame.DataLinkTypeEnum.LINK_LAYER_RAW);
+		list.Add(PcapFrame.DataLinkTypeEnum.LINK_LAYER_IPV6);
 		PcapFileWriter writer = new PcapFileWriter(ref outputPath, FileMode.Create, 4096, PcapExporter.isLittleEndian, list);
 		try
 		{
-			foreach (Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]> tuple in this.EnumerateFrames(sourcePath, option1, option2, option3, option4, option5))
+			foreach (Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]> tuple in this.EnumerateFrames(sourcePath, ignoreIpv4Checksum, findIpv4, findIpv6, withEthernetHeader, checkIpv6Checksum))
 			{
 				if (tuple.Item3.Length != 0)
 				{
@@ -147,21 +147,21 @@ internal sealed partial class PcapExporter
 		return false;
 	}
 
-	internal IEnumerable<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>> EnumerateFrames(string sourcePath, bool option1, bool option2, bool option3, bool option4, bool option5)
+	internal IEnumerable<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>> EnumerateFrames(string sourcePath, bool ignoreIpv4Checksum, bool findIpv4, bool findIpv6, bool withEthernetHeader, bool checkIpv6Checksum)
 	{
 		return new PcapExporter.FrameEnumerator(-2)
 		{
 			owner = this,
 			sourcePath = sourcePath,
-			option1 = option1,
-			option2 = option2,
-			option3 = option3,
-			option4 = option4,
-			option5 = option5
+			ignoreIpv4Checksum = ignoreIpv4Checksum,
+			findIpv4 = findIpv4,
+			findIpv6 = findIpv6,
+			withEthernetHeader = withEthernetHeader,
+			checkIpv6Checksum = checkIpv6Checksum
 		};
 	}
 
-	public int totalFrames;
+	public int progressPercent;
 
 	public int writtenFrames;
 
@@ -241,12 +241,13 @@ internal sealed partial class PcapExporter
 	}
 
 	/// <summary>
-	/// Scans the source file byte by byte through the 1 MiB ring for an IPv4 (option2) or IPv6
-	/// (option3) header whose TCP or UDP packet passes IsValidPacket and that the file holds whole.
-	/// IPv4 needs a known TOS and a correct header checksum unless option1; IPv6 a known traffic
-	/// class and, with option5, a correct TCP/UDP checksum. With option4 an Ethernet header just
-	/// before it is taken along (link type 1); otherwise the packet is raw IP (101, or 229 for
-	/// IPv6). The file offset serves as the timestamp, and the search goes on after the packet.
+	/// Scans the source file byte by byte through the 1 MiB ring for an IPv4 (findIpv4) or IPv6
+	/// (findIpv6) header whose TCP or UDP packet passes IsValidPacket and that the file holds whole.
+	/// IPv4 needs a known TOS and a correct header checksum unless ignoreIpv4Checksum; IPv6 a known
+	/// traffic class and, with checkIpv6Checksum, a correct TCP/UDP checksum. With withEthernetHeader
+	/// an Ethernet header just before it is taken along (link type 1); otherwise the packet is raw IP
+	/// (101, or 229 for IPv6). The file offset serves as the timestamp, and the search goes on after
+	/// the packet.
 	/// </summary>
 	private sealed partial class FrameEnumerator : IEnumerable<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>>, IEnumerable, IEnumerator<Tuple<PcapFrame.DataLinkTypeEnum, long, byte[]>>, IDisposable, IEnumerator
 	{
@@ -254,7 +255,7 @@ internal sealed partial class PcapExporter
 
 		internal string sourcePath;
 
-		internal bool option1, option2, option3, option4, option5;
+		internal bool ignoreIpv4Checksum, findIpv4, findIpv6, withEthernetHeader, checkIpv6Checksum;
 
 		private int state, initialThreadId;
 
@@ -309,7 +310,7 @@ internal sealed partial class PcapExporter
 					this.end += this.stream.Read(this.buffer, (int)(this.end % 1048576L), 65536 - (int)(this.end % 65536L));
 				}
 				this.owner.byteOffset = this.offset;
-				this.owner.totalFrames = (int)(100L * this.offset / Math.Max(1L, this.size));
+				this.owner.progressPercent = (int)(100L * this.offset / Math.Max(1L, this.size));
 				if (this.offset + 28L > this.end)
 				{
 					this.state = -1;
@@ -320,20 +321,20 @@ internal sealed partial class PcapExporter
 				byte protocol;
 				bool valid;
 				PcapFrame.DataLinkTypeEnum linkType;
-				if (this.option2 && first >> 4 == 4 && (first & 15) >= 5)
+				if (this.findIpv4 && first >> 4 == 4 && (first & 15) >= 5)
 				{
 					headerLength = (first & 15) * 4;
 					length = GeneralUtils.ReadUInt16Circular(this.buffer, this.offset + 2L, 1048576, false);
 					protocol = this.buffer[(this.offset + 9L) % 1048576L];
-					linkType = (PcapFrame.DataLinkTypeEnum)101;
-					valid = PcapExporter.knownProtocols.Contains(this.buffer[(this.offset + 1L) % 1048576L]) && this.buffer[(this.offset + 8L) % 1048576L] != 0 && (this.option1 || PcapExporter.OnesComplementSum(this.buffer, this.offset, headerLength, 0L) == 0xFFFF);
+					linkType = PcapFrame.DataLinkTypeEnum.LINK_LAYER_RAW;
+					valid = PcapExporter.knownProtocols.Contains(this.buffer[(this.offset + 1L) % 1048576L]) && this.buffer[(this.offset + 8L) % 1048576L] != 0 && (this.ignoreIpv4Checksum || PcapExporter.OnesComplementSum(this.buffer, this.offset, headerLength, 0L) == 0xFFFF);
 				}
-				else if (this.option3 && first >> 4 == 6 && this.offset + 48L <= this.end)
+				else if (this.findIpv6 && first >> 4 == 6 && this.offset + 48L <= this.end)
 				{
 					headerLength = 40;
 					length = 40 + GeneralUtils.ReadUInt16Circular(this.buffer, this.offset + 4L, 1048576, false);
 					protocol = this.buffer[(this.offset + 6L) % 1048576L];
-					linkType = (PcapFrame.DataLinkTypeEnum)229;
+					linkType = PcapFrame.DataLinkTypeEnum.LINK_LAYER_IPV6;
 					valid = PcapExporter.knownProtocols.Contains((byte)(first << 4 | this.buffer[(this.offset + 1L) % 1048576L] >> 4)) && this.buffer[(this.offset + 7L) % 1048576L] != 0;
 				}
 				else
@@ -344,15 +345,15 @@ internal sealed partial class PcapExporter
 				{
 					continue;
 				}
-				if (linkType != (PcapFrame.DataLinkTypeEnum)101 && this.option5 && PcapExporter.OnesComplementSum(this.buffer, this.offset + 8L, length - 8, length - 40 + protocol) != 0xFFFF)
+				if (linkType != PcapFrame.DataLinkTypeEnum.LINK_LAYER_RAW && this.checkIpv6Checksum && PcapExporter.OnesComplementSum(this.buffer, this.offset + 8L, length - 8, length - 40 + protocol) != 0xFFFF)
 				{
 					continue;
 				}
 				long start = this.offset;
 				this.offset += length;
-				if (this.option4 && this.owner.IsEthernetFrame(this.buffer, start, linkType == (PcapFrame.DataLinkTypeEnum)101 ? (ushort)0x0800 : (ushort)0x86DD))
+				if (this.withEthernetHeader && this.owner.IsEthernetFrame(this.buffer, start, linkType == PcapFrame.DataLinkTypeEnum.LINK_LAYER_RAW ? (ushort)0x0800 : (ushort)0x86DD))
 				{
-					this.current = this.owner.MakeFrameTuple(this.buffer, start - 14L, length + 14, (PcapFrame.DataLinkTypeEnum)1);
+					this.current = this.owner.MakeFrameTuple(this.buffer, start - 14L, length + 14, PcapFrame.DataLinkTypeEnum.LINK_LAYER_ETHERNET);
 				}
 				else
 				{
