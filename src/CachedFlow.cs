@@ -69,7 +69,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                         {
                             using (var metarwer = new FlowIndexWriter<FlowUtils.FiveTuple>(metadata, true))
                             {
-                                metarwer.dam(this.FiveTuple);
+                                metarwer.Write(this.FiveTuple);
                             }
                         }
 

@@ -193,7 +193,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		{
 			packetRanges.Add(@as.GetSession().GetHeader().GetSource().File, new PacketRangeTracker(@as.GetSession().GetHeader().GetSource().File));
 		}
-		packetRanges[@as.GetSession().GetHeader().GetSource().File].Add2(@as.GetSession().GetHeader());
+		packetRanges[@as.GetSession().GetHeader().GetSource().File].Add(@as.GetSession().GetHeader());
 		if (@as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
 		{
 			if (inspectPayload && frameSink is CachedSource && @as.ByteCount > 0)

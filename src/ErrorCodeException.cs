@@ -30,9 +30,9 @@ public sealed class ErrorCodeException : Exception
     /// <summary>
     /// The number passed in becomes the error code that GetErrorCode returns.
     /// </summary>
-    public ErrorCodeException(long pnLineNumber, string pMessage) : base(pMessage)
+    public ErrorCodeException(long code, string pMessage) : base(pMessage)
     {
-        errorCode = pnLineNumber;
+        errorCode = code;
     }
 
     public long GetErrorCode()

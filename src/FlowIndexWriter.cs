@@ -16,7 +16,7 @@ internal sealed class FlowIndexWriter<T> : IDisposable
         writer = XmlWriter.Create(s, new XmlWriterSettings { CloseOutput = !leaveOpen });
     }
 
-    public void dam(T item)
+    public void Write(T item)
     {
         new XmlSerializer(typeof(T)).Serialize(writer, item);
     }

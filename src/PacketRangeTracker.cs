@@ -58,7 +58,7 @@ public sealed class PacketRangeTracker
         count = value;
     }
 
-    public void Add2(RecordHeader header)
+    public void Add(RecordHeader header)
     {
         // A record at an offset equal to the current earliest does not replace it, so the
         // first one seen is kept.
