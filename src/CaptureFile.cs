@@ -15,14 +15,14 @@ using PacketParser;
 using System.Net;
 
 public abstract partial class CaptureFile : IComparable<CaptureFile> {
-	private int formatVersion = 0;
+	private int fileNumber = 0;
 	private FileInfo fileInfo;
 	protected long length = 0;
 	protected string contentHash = null;
 	protected SortedList<long, long> ranges;
 	private DateTime startTime;
 	private DateTime endTime;
-	public static CaptureFile OpenFile(string path, int version, Action<string> statusCallback) {
+	public static CaptureFile OpenFile(string path, int fileNumber, Action<string> statusCallback) {
 		if(Uri.IsWellFormedUriString(path, UriKind.RelativeOrAbsolute) && !File.Exists(path)) {
 			//have path to a remote file
 			string localPath = null;
@@ -62,12 +62,12 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				}
 			} //finish up
 			if(localPath != null) tempFiles.Add(localPath);
-			return OpenFile(localPath, version, null);
+			return OpenFile(localPath, fileNumber, null);
 		}
 		else if(path != null && path.Length > 0 && openFiles.ContainsKey(Path.GetFullPath(path))) {
 			CaptureFile file = openFiles[Path.GetFullPath(path)];
 			file.SetLength(0);
-			file.SetVersion(version);
+			file.SetFileNumber(fileNumber);
 			return file;
 		}
 		else {
@@ -89,13 +89,13 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			//identify file type
 			if(0xA1B2C3D4u == reversedMagic || 0xA1B2C3D4u == magic) {
 				//legacy pcap file
-				CaptureFile file = new PcapFile(path, version);
+				CaptureFile file = new PcapFile(path, fileNumber);
 				openFiles.TryAdd(path, file);
 				return file;
 			}
 			else if(0x0A0D0D0Au == magic) {
 				//file seems to be at least pcap-ng
-				try { CaptureFile file = new PcapNgFile(path, version); openFiles.TryAdd(path, file); return file; }
+				try { CaptureFile file = new PcapNgFile(path, fileNumber); openFiles.TryAdd(path, file); return file; }
 				catch(IndexOutOfRangeException ex) { throw new InvalidDataException(StringTable.Get(-1748554131), ex); }
 			}
 			else if((magic >> 16) == 0x1F8Bu) {
@@ -116,7 +116,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				using(GZipStream gzipStream = new GZipStream(compressedStream, CompressionMode.Decompress, false))
 				using(FileStream output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.Read))
 				{ gzipStream.CopyTo(output); tempFiles.Add(tempPath); output.Close(); compressedStream.Close(); }
-				return OpenFile(tempPath, version, null);
+				return OpenFile(tempPath, fileNumber, null);
 			}
 			else if(path.EndsWith(StringTable.Get(-1748557384)) && Regex.IsMatch(Path.GetFileName(path), StringTable.Get(-1748557425))) {
 				string tempPath = Path.GetTempPath() + Path.GetFileName(path) + StringTable.Get(-1748541874);  //use temporary copy of decrypted file
@@ -125,13 +125,13 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				using(CryptoStream cryptoStream = NetworkHelper.OpenEncryptedStream(encryptedStream, false, key))
 				using(FileStream output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.Read))
 				{ cryptoStream.CopyTo(output); tempFiles.Add(tempPath); output.Close(); }
-				return OpenFile(tempPath, version, null);
+				return OpenFile(tempPath, fileNumber, null);
 			}
 			else if(path.EndsWith(StringTable.Get(-1748557415))) {
 				string fileName = Path.GetFileNameWithoutExtension(path) + StringTable.Get(-1748541874);
 				string tempPath = Path.GetTempPath() + Path.DirectorySeparatorChar + fileName;
 				PcapNgFile.ConvertEtlToPcap(path, ref tempPath);
-				return OpenFile(tempPath, version, null);
+				return OpenFile(tempPath, fileNumber, null);
 			}
 			else throw new InvalidDataException(StringTable.Get(-1748554226));
 		}
@@ -283,12 +283,12 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return read;
 	}
 
-	public int GetVersion() {
-		return this.formatVersion;
+	public int GetFileNumber() {
+		return this.fileNumber;
 	}
 
-	public void SetVersion(int version) {
-		this.formatVersion = version;
+	public void SetFileNumber(int fileNumber) {
+		this.fileNumber = fileNumber;
 	}
 
 	public FileInfo GetFile() {
@@ -434,9 +434,9 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 	internal static ConcurrentBag<string> tempFiles = new ConcurrentBag<string>();
 	internal static ConcurrentDictionary<string, CaptureFile> openFiles = new ConcurrentDictionary<string, CaptureFile>();
 
-	internal CaptureFile(string path, int version = 0) {
+	internal CaptureFile(string path, int fileNumber = 0) {
 		this.fileInfo = new FileInfo(path);
-		this.formatVersion = version;
+		this.fileNumber = fileNumber;
 		this.SetStartTime(DateTime.MinValue);
 		this.SetEndTime(DateTime.MinValue);
 		this.ranges = new SortedList<long, long>();

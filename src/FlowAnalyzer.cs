@@ -202,7 +202,7 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                         if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
                         {
                             Tuple<CaptureFile, CaptureFile> pair;
-                            if (peer.GetHeader().GetSource().File.GetVersion() < current.GetSource().GetVersion())
+                            if (peer.GetHeader().GetSource().File.GetFileNumber() < current.GetSource().GetFileNumber())
                                 pair = new Tuple<CaptureFile, CaptureFile>(peer.GetHeader().GetSource().File, current.GetSource());
                             else
                                 pair = new Tuple<CaptureFile, CaptureFile>(current.GetSource(), peer.GetHeader().GetSource().File);

@@ -238,7 +238,7 @@ public sealed partial class MainForm : Form
             }
             foreach (CaptureFile file in conversationFlow.GetFileRanges().Keys)
             {
-                fileIds.Append(StringTable.GetString(-1748537597) + file.GetVersion().ToString());
+                fileIds.Append(StringTable.GetString(-1748537597) + file.GetFileNumber().ToString());
             }
             if (fileIds.Length > 1)
             {

@@ -342,7 +342,7 @@ public sealed partial class MainForm : Form
 			report.AppendLine();
 			foreach (Tuple<CaptureFile, CaptureFile> pair in Conversations.GetFlowPairs())
 			{
-				report.AppendLine(pair.Item1.GetVersion().ToString() + StringTable.Get(-1748540870) + pair.Item1.GetFile().Name + StringTable.Get(-1748540925) + pair.Item2.GetVersion().ToString() + StringTable.Get(-1748540870) + pair.Item2.GetFile().Name);
+				report.AppendLine(pair.Item1.GetFileNumber().ToString() + StringTable.Get(-1748540870) + pair.Item1.GetFile().Name + StringTable.Get(-1748540925) + pair.Item2.GetFileNumber().ToString() + StringTable.Get(-1748540870) + pair.Item2.GetFile().Name);
 			}
 			// Lists every matching capture pair by version and file name; the header line is
 			// written even when there are no pairs.

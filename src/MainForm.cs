@@ -617,7 +617,7 @@ public sealed partial class MainForm : Form
                 // column stays empty.
                 if (limitInput.Value == 0) hash = captureFile.GetContentHash();
 
-                entry.Item = new ListViewItem(new string[] { captureFile.GetVersion().ToString(), captureFile.GetFile().Name, captureFile.GetFile().Length.ToString(StringTable.Get(-1748540062), numberFormat), hash, linkType, extendedText, captureFile.GetFile().FullName });
+                entry.Item = new ListViewItem(new string[] { captureFile.GetFileNumber().ToString(), captureFile.GetFile().Name, captureFile.GetFile().Length.ToString(StringTable.Get(-1748540062), numberFormat), hash, linkType, extendedText, captureFile.GetFile().FullName });
 
                 entry.Item.Tag = captureFile.GetFile().FullName;
                 entry.Item.ToolTipText = captureFile.GetFile().FullName;

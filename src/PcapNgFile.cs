@@ -20,7 +20,7 @@ internal sealed partial class PcapNgFile : CaptureFile
     /// Reads everything up to the first packet block, collecting sections and interfaces, and
     /// records where packet data begins in dataStart.
     /// </summary>
-    internal PcapNgFile(string filename, int iFilenr = 0) : base(filename, iFilenr)
+    internal PcapNgFile(string filename, int fileNumber = 0) : base(filename, fileNumber)
     {
         sections = new List<Section>();
         resolvedAddresses = new List<KeyValuePair<IPAddress, string>>();
