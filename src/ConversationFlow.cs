@@ -155,10 +155,10 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 	public void ProcessPacket(PacketRecord @as)
 	{
 		UpdateFromPacket(@as);
-		ushort? nullable = @as.GetPort();
+		ushort? nullable = @as.GetVlanId();
 		if (nullable.HasValue)
 		{
-			nullable = @as.GetPort();
+			nullable = @as.GetVlanId();
 			int? num;
 			int? num2;
 			if (!nullable.HasValue)
@@ -186,7 +186,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 			num4 = num3;
 			if (!(num2.GetValueOrDefault() == num4.GetValueOrDefault() && num2.HasValue == num4.HasValue))
 			{
-				SetPort(@as.GetPort());
+				SetPort(@as.GetVlanId());
 			}
 		}
 		if (!packetRanges.ContainsKey(@as.GetSession().GetHeader().GetSource().File))

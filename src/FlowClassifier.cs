@@ -56,7 +56,7 @@ internal sealed class FlowClassifier : IFrameSink
 			{
 				direction = Codec.FlowDirection.ServerToClient;
 			}
-			this.profile.AddObservation(packet.GetFrame().Data, packet.GetSequence(), packet.ByteCount, this.frameCount, direction, this.transport, this.indexSources);
+			this.profile.AddObservation(packet.GetFrame().Data, packet.GetPayloadOffset(), packet.ByteCount, this.frameCount, direction, this.transport, this.indexSources);
 			this.frameCount++;
 			// Reaching the limit fixes the result and drops the profile.
 			if (this.frameCount == this.maxFrames)

@@ -214,7 +214,7 @@ public sealed partial class FlowTranscriptForm : Form
                     // Bytes of this packet that fall past the end of the session buffer; clamped
                     // to zero below so only bytes actually held are rendered. Example: sequence
                     // 90, 20 bytes, buffer of 100 gives overflow 10 and payloadLength 10.
-                    int overflow = record.GetSequence() + record.ByteCount - record.GetSession().GetPayload().Length;
+                    int overflow = record.GetPayloadOffset() + record.ByteCount - record.GetSession().GetPayload().Length;
                     if (overflow < 0)
                     {
                         overflow = 0;
@@ -224,11 +224,11 @@ public sealed partial class FlowTranscriptForm : Form
                     {
                         if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Ascii)
                         {
-                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), record.GetSequence(), payloadLength, true));
+                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), record.GetPayloadOffset(), payloadLength, true));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.UTF8)
                         {
-                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetSession().GetPayload(), record.GetSequence(), payloadLength));
+                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetSession().GetPayload(), record.GetPayloadOffset(), payloadLength));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Hex)
                         {
@@ -238,7 +238,7 @@ public sealed partial class FlowTranscriptForm : Form
                             // separator between bytes. For 32 bytes this is 64 + 31 = 95, so a
                             // line break replaces the space after every 32nd byte.
                             int lineWidth = bytesPerLine * 2 + bytesPerLine - 1;
-                            for (int i = record.GetSequence(); i < record.GetSequence() + payloadLength; i++)
+                            for (int i = record.GetPayloadOffset(); i < record.GetPayloadOffset() + payloadLength; i++)
                             {
                                 stringBuilder.Append(record.GetSession().GetPayload()[i].ToString(StringTable.Get(-1748557442)));
                                 // Measured from lineStart rather than the whole builder so each
@@ -275,10 +275,10 @@ public sealed partial class FlowTranscriptForm : Form
                             // minRows rows exist, so the extra mode's metadata rows appear even
                             // when the payload fills fewer rows. Example: 10 bytes with minRows 6
                             // gives one hex row and five rows holding only labels.
-                            for (int j = record.GetSequence(); j < record.GetSequence() + payloadLength || (j - record.GetSequence()) / bytesPerRow < minRows; j += bytesPerRow)
+                            for (int j = record.GetPayloadOffset(); j < record.GetPayloadOffset() + payloadLength || (j - record.GetPayloadOffset()) / bytesPerRow < minRows; j += bytesPerRow)
                             {
                                 string value;
-                                if (j == record.GetSequence())
+                                if (j == record.GetPayloadOffset())
                                 {
                                     value = timeString;
                                 }
@@ -295,7 +295,7 @@ public sealed partial class FlowTranscriptForm : Form
                                         // Row index inside this packet's dump picks which metadata
                                         // line is shown: 1 direction, 2 hop limit, 3 flags, 4
                                         // sequence, 5 acknowledgment.
-                                        if ((j - record.GetSequence()) / bytesPerRow == 1)
+                                        if ((j - record.GetPayloadOffset()) / bytesPerRow == 1)
                                         {
                                             if (record.GetSourceEndPoint().Equals(this.Flow.InitiatingEndPoint))
                                             {
@@ -306,11 +306,11 @@ public sealed partial class FlowTranscriptForm : Form
                                                 value = StringTable.Get(-1748556105);
                                             }
                                         }
-                                        if ((j - record.GetSequence()) / bytesPerRow == 2)
+                                        if ((j - record.GetPayloadOffset()) / bytesPerRow == 2)
                                         {
                                             value = StringTable.Get(-1748556140) + record.GetIpPacket().HopLimit.ToString();
                                         }
-                                        else if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetSequence()) / bytesPerRow == 3)
+                                        else if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetPayloadOffset()) / bytesPerRow == 3)
                                         {
                                             value = StringTable.Get(-1748556061);
                                             // Without a parsed TCP packet the flags fall back to
@@ -324,11 +324,11 @@ public sealed partial class FlowTranscriptForm : Form
                                                 value += tcpPacket.FlagBits;
                                             }
                                         }
-                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetSequence()) / bytesPerRow == 4 && tcpPacket != null)
+                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetPayloadOffset()) / bytesPerRow == 4 && tcpPacket != null)
                                         {
                                             value = StringTable.Get(-1748556089) + tcpPacket.SequenceNumber;
                                         }
-                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetSequence()) / bytesPerRow == 5 && tcpPacket != null)
+                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetPayloadOffset()) / bytesPerRow == 5 && tcpPacket != null)
                                         {
                                             value = StringTable.Get(-1748556078) + tcpPacket.AcknowledgmentNumber;
                                         }
@@ -336,14 +336,14 @@ public sealed partial class FlowTranscriptForm : Form
                                 }
                                 // Rows beyond the payload carry only their label, with no hex or
                                 // text part.
-                                if (j < record.GetSequence() + payloadLength)
+                                if (j < record.GetPayloadOffset() + payloadLength)
                                 {
                                     // The label column is padded to the width of the timestamp
                                     // plus two spaces, so rows with and without a timestamp align.
                                     StringBuilder stringBuilder2 = new StringBuilder(value.PadRight(timeString.Length + 2, ' '));
                                     // A row holds at most 16 bytes and never reads past the buffer
                                     // end or the clamped payload end.
-                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetPayload().Length - j), record.GetSequence() + payloadLength - j);
+                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetPayload().Length - j), record.GetPayloadOffset() + payloadLength - j);
                                     for (int k = 0; k < rowLength; k++)
                                     {
                                         stringBuilder2.Append(record.GetSession().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));

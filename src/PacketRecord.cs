@@ -11,14 +11,14 @@ public sealed class PacketRecord: IEndPointSource {
   private PacketParser.Packets.ITransportLayerPacket transportLayerPacket;
   private PacketParser.Packets.IIPPacket ipPacket;
   private int byteCount;
-  private int sequence;
-  private Nullable<ushort> port;
+  private int payloadOffset;
+  private Nullable<ushort> vlanId;
   
   /// <summary>
   /// Takes the innermost IP layer before the first transport layer (TCP, UDP or SCTP) and that
   /// transport layer. The payload is what the transport layer carries, or the IP layer when there
-  /// is none: it starts at GetSequence() in the frame's data and is ByteCount bytes long. A VLAN tag
-  /// before the IP layer gives the VLAN id (GetPort()).
+  /// is none: it starts at GetPayloadOffset() in the frame's data and is ByteCount bytes long. A VLAN
+  /// tag before the IP layer gives the VLAN id (GetVlanId()).
   /// </summary>
   public PacketRecord(CaptureRecord session, PacketParser.Frame frame) {
     this.session = session;
@@ -33,13 +33,13 @@ public sealed class PacketRecord: IEndPointSource {
         this.transportLayerPacket = (PacketParser.Packets.ITransportLayerPacket)layers[i];
         carrier = i;
       } else if(layers[i] is PacketParser.Packets.VlanTagPacket && this.ipPacket == null) {
-        this.SetPort(((PacketParser.Packets.VlanTagPacket)layers[i]).VlanId);
+        this.SetVlanId(((PacketParser.Packets.VlanTagPacket)layers[i]).VlanId);
       }
     }
     if(carrier >= 0) {
-      this.sequence = carrier + 1 < layers.Count ? layers[carrier + 1].PacketStartIndex : layers[carrier].PacketEndIndex;
-      this.byteCount = layers[carrier].PacketEndIndex - this.sequence;
-      this.fiveTuple = new FlowUtils.FiveTuple(this.SourceEndPoint, this.DestinationEndPoint, this.transportLayerPacket != null ? this.transportLayerPacket.Protocol : this.ipPacket.NextRFC1700Protocol, this.port);
+      this.payloadOffset = carrier + 1 < layers.Count ? layers[carrier + 1].PacketStartIndex : layers[carrier].PacketEndIndex;
+      this.byteCount = layers[carrier].PacketEndIndex - this.payloadOffset;
+      this.fiveTuple = new FlowUtils.FiveTuple(this.SourceEndPoint, this.DestinationEndPoint, this.transportLayerPacket != null ? this.transportLayerPacket.Protocol : this.ipPacket.NextRFC1700Protocol, this.vlanId);
     }
   }
   
@@ -73,8 +73,8 @@ public sealed class PacketRecord: IEndPointSource {
     }
   }
   
-  public int GetSequence() {
-    return this.sequence;
+  public int GetPayloadOffset() {
+    return this.payloadOffset;
   }
   
   /// <summary>
@@ -86,12 +86,12 @@ public sealed class PacketRecord: IEndPointSource {
     }
   }
   
-  public Nullable<ushort> GetPort() {
-    return this.port;
+  public Nullable<ushort> GetVlanId() {
+    return this.vlanId;
   }
   
-  private void SetPort(Nullable<ushort> port) {
-    this.port = port;
+  private void SetVlanId(Nullable<ushort> vlanId) {
+    this.vlanId = vlanId;
   }
   
   public FlowUtils.FiveTuple GetFiveTuple() {

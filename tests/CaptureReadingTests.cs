@@ -36,7 +36,7 @@ public class CaptureReadingTests
         Assert.Equal(new[] { TcpTuple, UdpTuple }, records.Select(r => r.FiveTuple));
         Assert.Equal(new[] { Time(Micros[0]), Time(Micros[1]) }, records.Select(r => r.GetTimestamp()));
         Assert.Equal(new[] { 5, 3 }, records.Select(r => r.ByteCount));
-        Assert.Equal("HELLO", System.Text.Encoding.ASCII.GetString(records[0].GetFrame().Data, records[0].GetSequence(), 5));
+        Assert.Equal("HELLO", System.Text.Encoding.ASCII.GetString(records[0].GetFrame().Data, records[0].GetPayloadOffset(), 5));
         Assert.Null(CaptureFile.OpenFile(Write(new byte[0], "pcap"), 0, null));
     }
 
