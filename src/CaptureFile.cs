@@ -253,7 +253,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 					if(isCancelled()) return null;
 					stopwatch.Restart();
 				}
-				writer.WriteFrame(record.GetSession().EncodeHeader(littleEndian, writer.OutputIsPcapNg, interfaceIds[record.GetSession().GetHeader().GetSource().GetDataLinkType()]), record.GetSession().GetPayload(), littleEndian);
+				writer.WriteFrame(record.GetCaptureRecord().EncodeHeader(littleEndian, writer.OutputIsPcapNg, interfaceIds[record.GetCaptureRecord().GetHeader().GetSource().GetDataLinkType()]), record.GetCaptureRecord().GetPayload(), littleEndian);
 			}
 		}
 		return OpenFile(path, 0, null);

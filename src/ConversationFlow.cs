@@ -189,11 +189,11 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 				SetPort(@as.GetVlanId());
 			}
 		}
-		if (!packetRanges.ContainsKey(@as.GetSession().GetHeader().GetSource().File))
+		if (!packetRanges.ContainsKey(@as.GetCaptureRecord().GetHeader().GetSource().File))
 		{
-			packetRanges.Add(@as.GetSession().GetHeader().GetSource().File, new PacketRangeTracker(@as.GetSession().GetHeader().GetSource().File));
+			packetRanges.Add(@as.GetCaptureRecord().GetHeader().GetSource().File, new PacketRangeTracker(@as.GetCaptureRecord().GetHeader().GetSource().File));
 		}
-		packetRanges[@as.GetSession().GetHeader().GetSource().File].Add(@as.GetSession().GetHeader());
+		packetRanges[@as.GetCaptureRecord().GetHeader().GetSource().File].Add(@as.GetCaptureRecord().GetHeader());
 		if (@as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || @as.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
 		{
 			if (inspectPayload && frameSink is CachedSource && @as.ByteCount > 0)

@@ -110,9 +110,9 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
         foreach (PacketPipeline pipeline in running)
         {
             PacketRecord next = pipeline == exclude ? null : pipeline.ReadNext();
-            if (next != null && (earliest == null || next.GetSession().GetHeader().GetTimestamp() < earliest.GetHeader().GetTimestamp()))
+            if (next != null && (earliest == null || next.GetCaptureRecord().GetHeader().GetTimestamp() < earliest.GetHeader().GetTimestamp()))
             {
-                earliest = next.GetSession();
+                earliest = next.GetCaptureRecord();
                 source = pipeline;
             }
         }
@@ -194,12 +194,12 @@ public sealed partial class FlowAnalyzer : ITrafficCounter, IDisposable
                     long count = 0L;
                     // Packets flow from the current file until one is later than the earliest packet
                     // in another file.
-                    while (packet != null && count < limit && (peer == null || packet.GetSession().GetHeader().GetTimestamp() <= peer.GetHeader().GetTimestamp()))
+                    while (packet != null && count < limit && (peer == null || packet.GetCaptureRecord().GetHeader().GetTimestamp() <= peer.GetHeader().GetTimestamp()))
                     {
                         // Identical packets with equal timestamps in two files mark the files as
                         // overlapping; the pair is stored in version order so each pair is recorded
                         // once.
-                        if (skipPrivate && peer != null && packet.GetSession().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetSession().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetSession().GetPayload(), peer.GetPayload()))
+                        if (skipPrivate && peer != null && packet.GetCaptureRecord().GetHeader().GetTimestamp() == peer.GetHeader().GetTimestamp() && packet.GetCaptureRecord().GetPayload().Length == peer.GetPayload().Length && ArrayComparer.AreEqual(packet.GetCaptureRecord().GetPayload(), peer.GetPayload()))
                         {
                             Tuple<CaptureFile, CaptureFile> pair;
                             if (peer.GetHeader().GetSource().File.GetFileNumber() < current.GetSource().GetFileNumber())

@@ -482,7 +482,7 @@ internal sealed partial class FlowDispatcher : IFrameTransformer, IDisposable
             }
             foreach (PacketRecord packet in queue.GetConsumingEnumerable())
             {
-                tracker.TryGetFlow(packet.FiveTuple, packet.GetSession().GetHeader().GetTimestamp(), out ConversationFlow flow);
+                tracker.TryGetFlow(packet.FiveTuple, packet.GetCaptureRecord().GetHeader().GetTimestamp(), out ConversationFlow flow);
                 flow.ProcessPacket(packet);
                 if (context.owner.reconstructors != null)
                 {

@@ -214,7 +214,7 @@ public sealed partial class FlowTranscriptForm : Form
                     // Bytes of this packet that fall past the end of the session buffer; clamped
                     // to zero below so only bytes actually held are rendered. Example: sequence
                     // 90, 20 bytes, buffer of 100 gives overflow 10 and payloadLength 10.
-                    int overflow = record.GetPayloadOffset() + record.ByteCount - record.GetSession().GetPayload().Length;
+                    int overflow = record.GetPayloadOffset() + record.ByteCount - record.GetCaptureRecord().GetPayload().Length;
                     if (overflow < 0)
                     {
                         overflow = 0;
@@ -224,11 +224,11 @@ public sealed partial class FlowTranscriptForm : Form
                     {
                         if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Ascii)
                         {
-                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), record.GetPayloadOffset(), payloadLength, true));
+                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetCaptureRecord().GetPayload(), record.GetPayloadOffset(), payloadLength, true));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.UTF8)
                         {
-                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetSession().GetPayload(), record.GetPayloadOffset(), payloadLength));
+                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetCaptureRecord().GetPayload(), record.GetPayloadOffset(), payloadLength));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Hex)
                         {
@@ -240,7 +240,7 @@ public sealed partial class FlowTranscriptForm : Form
                             int lineWidth = bytesPerLine * 2 + bytesPerLine - 1;
                             for (int i = record.GetPayloadOffset(); i < record.GetPayloadOffset() + payloadLength; i++)
                             {
-                                stringBuilder.Append(record.GetSession().GetPayload()[i].ToString(StringTable.Get(-1748557442)));
+                                stringBuilder.Append(record.GetCaptureRecord().GetPayload()[i].ToString(StringTable.Get(-1748557442)));
                                 // Measured from lineStart rather than the whole builder so each
                                 // line wraps independently of earlier output.
                                 if (stringBuilder.Length - lineStart >= lineWidth)
@@ -343,10 +343,10 @@ public sealed partial class FlowTranscriptForm : Form
                                     StringBuilder stringBuilder2 = new StringBuilder(value.PadRight(timeString.Length + 2, ' '));
                                     // A row holds at most 16 bytes and never reads past the buffer
                                     // end or the clamped payload end.
-                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetPayload().Length - j), record.GetPayloadOffset() + payloadLength - j);
+                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetCaptureRecord().GetPayload().Length - j), record.GetPayloadOffset() + payloadLength - j);
                                     for (int k = 0; k < rowLength; k++)
                                     {
-                                        stringBuilder2.Append(record.GetSession().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
+                                        stringBuilder2.Append(record.GetCaptureRecord().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
                                         if (k % 2 == 1)
                                         {
                                             stringBuilder2.Append(' ');
@@ -356,7 +356,7 @@ public sealed partial class FlowTranscriptForm : Form
                                     // lines up on a short last row. With 16 bytes: 32 hex digits +
                                     // 8 spaces + label width + 3.
                                     stringBuilder2 = new StringBuilder(stringBuilder2.ToString().PadRight(bytesPerRow * 2 + bytesPerRow / 2 + timeString.Length + 3, ' '));
-                                    stringBuilder2.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), j, rowLength, false));
+                                    stringBuilder2.Append(StringManglerUtil.GetAsciiString(record.GetCaptureRecord().GetPayload(), j, rowLength, false));
                                     stringBuilder.AppendLine(stringBuilder2.ToString());
                                 }
                                 else

@@ -364,10 +364,10 @@ internal sealed partial class GeneralUtils
             foreach (PacketPipeline pipeline in pipelines)
             {
                PacketRecord next = pipeline.ReadNext();
-               if (next != null && (earliest == null || next.GetSession().GetHeader().GetTimestamp() < earliestTime))
+               if (next != null && (earliest == null || next.GetCaptureRecord().GetHeader().GetTimestamp() < earliestTime))
                {
                   earliest = pipeline;
-                  earliestTime = next.GetSession().GetHeader().GetTimestamp();
+                  earliestTime = next.GetCaptureRecord().GetHeader().GetTimestamp();
                }
             }
             if (earliest != null)

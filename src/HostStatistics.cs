@@ -463,13 +463,13 @@ public sealed partial class HostStatistics : IEquatable<HostStatistics>, IEquali
     {
         if (packet.GetSourceEndPoint().Address.Equals(address))
         {
-            if (packet.GetSession().GetHeader().GetTimestamp() < firstSeen)
+            if (packet.GetCaptureRecord().GetHeader().GetTimestamp() < firstSeen)
             {
-                firstSeen = packet.GetSession().GetHeader().GetTimestamp();
+                firstSeen = packet.GetCaptureRecord().GetHeader().GetTimestamp();
             }
-            if (packet.GetSession().GetHeader().GetTimestamp() > lastSeen)
+            if (packet.GetCaptureRecord().GetHeader().GetTimestamp() > lastSeen)
             {
-                lastSeen = packet.GetSession().GetHeader().GetTimestamp();
+                lastSeen = packet.GetCaptureRecord().GetHeader().GetTimestamp();
             }
         }
         // Only a UDP flow whose count is exactly 2 and that was started by another host is used to

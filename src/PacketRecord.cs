@@ -6,7 +6,7 @@ using System;
 /// </summary>
 public sealed class PacketRecord: IEndPointSource {
   private PacketParser.Frame frame;
-  private CaptureRecord session;
+  private CaptureRecord captureRecord;
   private FlowUtils.FiveTuple fiveTuple;
   private PacketParser.Packets.ITransportLayerPacket transportLayerPacket;
   private PacketParser.Packets.IIPPacket ipPacket;
@@ -20,8 +20,8 @@ public sealed class PacketRecord: IEndPointSource {
   /// is none: it starts at GetPayloadOffset() in the frame's data and is ByteCount bytes long. A VLAN
   /// tag before the IP layer gives the VLAN id (GetVlanId()).
   /// </summary>
-  public PacketRecord(CaptureRecord session, PacketParser.Frame frame) {
-    this.session = session;
+  public PacketRecord(CaptureRecord captureRecord, PacketParser.Frame frame) {
+    this.captureRecord = captureRecord;
     this.frame = frame;
     System.Collections.Generic.List<PacketParser.Packets.AbstractPacket> layers = new System.Collections.Generic.List<PacketParser.Packets.AbstractPacket>(frame.PacketList);
     int carrier = -1;
@@ -47,8 +47,8 @@ public sealed class PacketRecord: IEndPointSource {
     return this.frame;
   }
   
-  public CaptureRecord GetSession() {
-    return this.session;
+  public CaptureRecord GetCaptureRecord() {
+    return this.captureRecord;
   }
   
   public FlowUtils.FiveTuple FiveTuple {

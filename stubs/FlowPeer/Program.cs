@@ -85,11 +85,11 @@ namespace FlowPeer
                         FiveTuple wanted = (FiveTuple)new XmlSerializer(typeof(FiveTuple)).Deserialize(new MemoryStream(request));
                         List<PacketRecord> matching = packets.FindAll(p => p.FiveTuple.Equals(wanted));
                         string path = Path.GetTempFileName();
-                        PcapFrame.DataLinkTypeEnum linkType = matching.Count > 0 ? matching[0].GetSession().GetHeader().GetSource().GetDataLinkType() : PcapFrame.DataLinkTypeEnum.LINK_LAYER_ETHERNET;
+                        PcapFrame.DataLinkTypeEnum linkType = matching.Count > 0 ? matching[0].GetCaptureRecord().GetHeader().GetSource().GetDataLinkType() : PcapFrame.DataLinkTypeEnum.LINK_LAYER_ETHERNET;
                         using (PcapFileWriter writer = new PcapFileWriter(path, linkType, FileMode.Create, 4096, true, FileAccess.Write, FileShare.None))
                         {
                             foreach (PacketRecord packet in matching)
-                                writer.WriteFrame(packet.GetSession().EncodeHeader(true, false, 0), packet.GetSession().GetPayload(), true);
+                                writer.WriteFrame(packet.GetCaptureRecord().EncodeHeader(true, false, 0), packet.GetCaptureRecord().GetPayload(), true);
                         }
                         Send(stream, File.ReadAllBytes(path));
                         File.Delete(path);
