@@ -19,7 +19,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 	private FileInfo fileInfo;
 	protected long length = 0;
 	protected string contentHash = null;
-	protected SortedList<long, long> ranges;
+	protected SortedList<long, long> skippedRanges;
 	private DateTime startTime;
 	private DateTime endTime;
 	public static CaptureFile OpenFile(string path, int fileNumber, Action<string> statusCallback) {
@@ -333,8 +333,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return this.contentHash;
 	}
 
-	public SortedList<long, long> GetRanges() {
-		return this.ranges;
+	public SortedList<long, long> GetSkippedRanges() {
+		return this.skippedRanges;
 	}
 
 	public IEnumerable<CaptureRecord> ReadAllFrames() {
@@ -398,7 +398,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 						try { next = this.ReadFrameOffset(stream, position + 1); }
 						catch(IndexOutOfRangeException) { }
 						long skipped = (next < 0 ? stream.Length : next) - position;
-						if(!this.ranges.ContainsKey(position)) this.AddRange(position, skipped);
+						if(!this.skippedRanges.ContainsKey(position)) this.AddSkippedRange(position, skipped);
 						this.length += skipped;
 						if(next < 0) yield break;
 						position = next;
@@ -422,8 +422,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return this.fileInfo.OpenRead();
 	}
 
-	protected void AddRange(long start, long end) {
-		this.ranges.Add(start, end);
+	protected void AddSkippedRange(long start, long length) {
+		this.skippedRanges.Add(start, length);
 	}
 
 	public override int GetHashCode() {
@@ -439,7 +439,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		this.fileNumber = fileNumber;
 		this.SetStartTime(DateTime.MinValue);
 		this.SetEndTime(DateTime.MinValue);
-		this.ranges = new SortedList<long, long>();
+		this.skippedRanges = new SortedList<long, long>();
 	}
 
 	public abstract int GetDataOffset();

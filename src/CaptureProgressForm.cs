@@ -187,7 +187,7 @@ public sealed partial class CaptureProgressForm : Form
 
       foreach (CaptureFile cpcapFile in captureFiles)
       {
-        foreach (KeyValuePair<long, long> overlap in cpcapFile.GetRanges())
+        foreach (KeyValuePair<long, long> overlap in cpcapFile.GetSkippedRanges())
         {
           // Each range is shown as its start and length, followed by its end, which is start plus
           // length.

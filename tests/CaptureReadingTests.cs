@@ -64,7 +64,7 @@ public class CaptureReadingTests
         Assert.Equal(new[] { TcpTuple, TcpTuple }, records.Select(r => r.FiveTuple));
         Assert.Equal(new[] { Time(Micros[0]), Time(Micros[2]) }, records.Select(r => r.GetTimestamp()));
         Assert.Equal(new long[] { 1, 2 }, records.Select(r => r.GetFrame().FrameNumber));
-        Assert.Equal(new[] { new KeyValuePair<long, long>(secondStart, secondLength) }, file.GetRanges());
+        Assert.Equal(new[] { new KeyValuePair<long, long>(secondStart, secondLength) }, file.GetSkippedRanges());
     }
 
     /// <summary>
