@@ -23,12 +23,12 @@ public sealed class PcapFile : CaptureFile, ICaptureInterface
     using (FileStream fileStream = GetFile().OpenRead())
       firstData = ReadBytes(fileStream, FirstRecordOffset);
 
-    // The signature is tried little-endian first (littleEndian true), then big-endian; the matching order is used
+    // The signature is tried little-endian first, then big-endian; the matching order is used
     // for every later field. If neither order matches, the file is refused.
-    UInt32 magicValue = (UInt32)GeneralUtils.ReadUInt32(firstData, 0, true);
+    UInt32 magicValue = GeneralUtils.ReadUInt32(firstData, 0, true);
     if (0xA1B2C3D4u == magicValue)
       littleEndian = true;
-    else if (0xA1B2C3D4u == (UInt32)GeneralUtils.ReadUInt32(firstData, 0, false))
+    else if (0xA1B2C3D4u == GeneralUtils.ReadUInt32(firstData, 0, false))
       littleEndian = false;
     else
       throw new InvalidDataException(StringTable.aun(-1748554226));

@@ -199,8 +199,8 @@ internal sealed partial class PcapNgFile : CaptureFile
             case 1:
                 {
                     //Interface Definition -> read new
-                    BlockBase block = new InterfaceBlock(fs, blockType, workingSection.IsLittleEndian());
-                    InterfaceDescription idb = new InterfaceDescription(workingSection, (InterfaceBlock)block);
+                    InterfaceBlock block = new InterfaceBlock(fs, blockType, workingSection.IsLittleEndian());
+                    InterfaceDescription idb = new InterfaceDescription(workingSection, block);
                     if (!workingSection.GetEntries().Contains(idb))
                         workingSection.GetEntries().Add(idb);
                     break;
@@ -215,16 +215,15 @@ internal sealed partial class PcapNgFile : CaptureFile
                     newSection.SetLittleEndian(block.IsLittleEndian());
                     newSection.SetOffset(offset);
                     newSection.SetOwner(this);
-                    Section group = newSection;
                     // Equality uses the owner and offset, so a section already recorded is not
                     // added twice; the recorded one becomes the working section again.
-                    if (!sections.Contains(group))
+                    if (!sections.Contains(newSection))
                     {
-                        sections.Add(group);
-                        workingSection = group;
+                        sections.Add(newSection);
+                        workingSection = newSection;
                     }
                     else
-                        workingSection = sections[sections.IndexOf(group)];
+                        workingSection = sections[sections.IndexOf(newSection)];
 
                     break;
                 }
