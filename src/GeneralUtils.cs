@@ -338,9 +338,9 @@ internal sealed partial class GeneralUtils
    }
 
    /// <summary>
-   /// Repeatedly takes the earliest next record of all pipelines. Up to windowSize records are held back
-   /// and released in timestamp order, so records slightly out of order in a file come out in order.
-   /// isCancelled is asked every windowSize records whether to stop.
+   /// Repeatedly takes the earliest next record of all pipelines. Up to windowSize records are held
+   /// back and released in timestamp order, so records slightly out of order in a file come out in
+   /// order. isCancelled is asked every windowSize records whether to stop.
    /// </summary>
    private sealed class OrderedRecordEnumerator : IEnumerable<PacketRecord>
    {

@@ -98,7 +98,7 @@ public sealed partial class PacketPipeline: IDisposable, ITrafficCounter, ICompa
   }
   
   public IEnumerable<PacketRecord> Frames() {
-    TrafficFlowIterator iterator = new TrafficFlowIterator(-2);
+    PipelineRecordIterator iterator = new PipelineRecordIterator(-2);
     iterator.owner = this;
     return iterator;
   }
@@ -366,10 +366,10 @@ public sealed partial class PacketPipeline: IDisposable, ITrafficCounter, ICompa
     }
   }
   
-  private sealed class TrafficFlowIterator : IEnumerable<PacketRecord> {
+  private sealed class PipelineRecordIterator : IEnumerable<PacketRecord> {
     public PacketPipeline owner;
     
-    public TrafficFlowIterator(int state) {
+    public PipelineRecordIterator(int state) {
     }
     
     public IEnumerator<PacketRecord> GetEnumerator() {
