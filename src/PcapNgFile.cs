@@ -93,9 +93,9 @@ internal sealed partial class PcapNgFile : CaptureFile
     {
         using (var etlParser = new EtlParser(sourceFilename))
         {
-            var DltTypes = etlParser.DataLinkTypes;
+            var dataLinkTypes = etlParser.DataLinkTypes;
 
-            using (var writer = new PcapFileWriter(ref targetFilename, FileMode.Create, 4096, BitConverter.IsLittleEndian, DltTypes))
+            using (var writer = new PcapFileWriter(ref targetFilename, FileMode.Create, 4096, BitConverter.IsLittleEndian, dataLinkTypes))
             {
                 PcapFrame pcapFrame;
                 while ((pcapFrame = etlParser.ReadPcapPacketBlocking()) != null)
@@ -108,14 +108,14 @@ internal sealed partial class PcapNgFile : CaptureFile
 
                     //It is pretty nasty to return a Zero/Bad-IfNum here but at least this would
                     //at least only impact if we convert from ETL (due to missing ifnr)
-                    writer.WriteFrame((uint)DltTypes.IndexOf(pcapFrame.DataLinkType), ticks, pcapFrame.Data, BitConverter.IsLittleEndian);
+                    writer.WriteFrame((uint)dataLinkTypes.IndexOf(pcapFrame.DataLinkType), ticks, pcapFrame.Data, BitConverter.IsLittleEndian);
                 }
             }
         }
     }
 
     #endregion
-    #region IFileEx Members
+    #region CaptureFile Members
 
     public List<KeyValuePair<IPAddress, string>> GetResolvedAddresses()
     {
