@@ -69,7 +69,7 @@ internal sealed class CachedFlow : IFlowListener, IFlow
                         {
                             using (var indexWriter = new FlowIndexWriter<FlowUtils.FiveTuple>(metadata, true))
                             {
-                                indexWriter.dam(this.FiveTuple);
+                                indexWriter.Write(this.FiveTuple);
                             }
                         }
 

@@ -15,14 +15,14 @@ using PacketParser;
 using System.Net;
 
 public abstract partial class CaptureFile : IComparable<CaptureFile> {
-	private int formatVersion = 0;
+	private int fileNumber = 0;
 	private FileInfo fileInfo;
 	protected long length = 0;
 	protected string contentHash = null;
-	protected SortedList<long, long> ranges;
+	protected SortedList<long, long> skippedRanges;
 	private DateTime startTime;
 	private DateTime endTime;
-	public static CaptureFile OpenFile(string path, int version, Action<string> statusCallback) {
+	public static CaptureFile OpenFile(string path, int fileNumber, Action<string> statusCallback) {
 		if(Uri.IsWellFormedUriString(path, UriKind.RelativeOrAbsolute) && !File.Exists(path)) {
 			//have path to a remote file
 			string localPath = null;
@@ -62,12 +62,12 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				}
 			} //finish up
 			if(localPath != null) tempFiles.Add(localPath);
-			return OpenFile(localPath, version, null);
+			return OpenFile(localPath, fileNumber, null);
 		}
 		else if(path != null && path.Length > 0 && openFiles.ContainsKey(Path.GetFullPath(path))) {
 			CaptureFile file = openFiles[Path.GetFullPath(path)];
 			file.SetLength(0);
-			file.SetVersion(version);
+			file.SetFileNumber(fileNumber);
 			return file;
 		}
 		else {
@@ -81,21 +81,21 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				}
 				try {
 					byte[] header = ReadBytes(headerStream, 4);
-					magic = SortedRecordEnumerables.ReadUInt32(header, 0, false);
-					reversedMagic = SortedRecordEnumerables.ReadUInt32(header, 0, true);
+					magic = GeneralUtils.ReadUInt32(header, 0, false);
+					reversedMagic = GeneralUtils.ReadUInt32(header, 0, true);
 				} catch(Exception ex) { throw new InvalidDataException(StringTable.Get(-1748554226), ex); }
 			}
 
 			//identify file type
 			if(0xA1B2C3D4u == reversedMagic || 0xA1B2C3D4u == magic) {
 				//legacy pcap file
-				CaptureFile file = new PcapFile(path, version);
+				CaptureFile file = new PcapFile(path, fileNumber);
 				openFiles.TryAdd(path, file);
 				return file;
 			}
 			else if(0x0A0D0D0Au == magic) {
 				//file seems to be at least pcap-ng
-				try { CaptureFile file = new AttributeContainer(path, version); openFiles.TryAdd(path, file); return file; }
+				try { CaptureFile file = new PcapNgFile(path, fileNumber); openFiles.TryAdd(path, file); return file; }
 				catch(IndexOutOfRangeException ex) { throw new InvalidDataException(StringTable.Get(-1748554131), ex); }
 			}
 			else if((magic >> 16) == 0x1F8Bu) {
@@ -116,7 +116,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				using(GZipStream gzipStream = new GZipStream(compressedStream, CompressionMode.Decompress, false))
 				using(FileStream output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.Read))
 				{ gzipStream.CopyTo(output); tempFiles.Add(tempPath); output.Close(); compressedStream.Close(); }
-				return OpenFile(tempPath, version, null);
+				return OpenFile(tempPath, fileNumber, null);
 			}
 			else if(path.EndsWith(StringTable.Get(-1748557384)) && Regex.IsMatch(Path.GetFileName(path), StringTable.Get(-1748557425))) {
 				string tempPath = Path.GetTempPath() + Path.GetFileName(path) + StringTable.Get(-1748541874);  //use temporary copy of decrypted file
@@ -125,13 +125,13 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 				using(CryptoStream cryptoStream = NetworkHelper.OpenEncryptedStream(encryptedStream, false, key))
 				using(FileStream output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.Read))
 				{ cryptoStream.CopyTo(output); tempFiles.Add(tempPath); output.Close(); }
-				return OpenFile(tempPath, version, null);
+				return OpenFile(tempPath, fileNumber, null);
 			}
 			else if(path.EndsWith(StringTable.Get(-1748557415))) {
 				string fileName = Path.GetFileNameWithoutExtension(path) + StringTable.Get(-1748541874);
 				string tempPath = Path.GetTempPath() + Path.DirectorySeparatorChar + fileName;
-				AttributeContainer.ConvertEtlToPcap(path, ref tempPath);
-				return OpenFile(tempPath, version, null);
+				PcapNgFile.ConvertEtlToPcap(path, ref tempPath);
+				return OpenFile(tempPath, fileNumber, null);
 			}
 			else throw new InvalidDataException(StringTable.Get(-1748554226));
 		}
@@ -153,7 +153,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 			foreach(CaptureFile file in flow.GetFileRanges().Keys) if(!fileNames.Contains(file.GetFile().Name)) fileNames.Add(file.GetFile().Name);
 			hash ^= flow.FiveTuple.GetHashCode();
 		}
-		string name = SortedRecordEnumerables.GetCommonPrefix(fileNames);
+		string name = GeneralUtils.GetCommonPrefix(fileNames);
 		foreach(string extension in new string[] { StringTable.Get(-1748557332), StringTable.Get(-1748554190), StringTable.Get(-1748557325), StringTable.Get(-1748557319), StringTable.Get(-1748549411), StringTable.Get(-1748557361), StringTable.Get(-1748557358) }) if(name.EndsWith(extension, StringComparison.InvariantCultureIgnoreCase)) name = name.Substring(0, name.Length - extension.Length);
 		{//shorten string (windows file system path may otherwise exceed system specific limit)
 			int maxLength = 16;
@@ -203,17 +203,17 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		SortedList<CaptureFile, SortedList<long, long>> rangesByFile = new SortedList<CaptureFile, SortedList<long, long>>();
 		FilterSet<FiveTuple> filter = new FilterSet<FiveTuple>(true);
 		SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes = new SortedSet<PcapFrame.DataLinkTypeEnum>();
-		long plainBytes = 0, extendedBytes = 0;
+		long bigEndianBytes = 0, littleEndianBytes = 0;
 		foreach(IFlowListener flow in flows) {
 			filter.Add(flow.FiveTuple);
 			foreach(CaptureFile file in flow.GetFileRanges().Keys) {
 				PacketRangeTracker tracker = flow.GetFileRanges()[file];
-				foreach(FlowPacket packet in tracker.GetDistinctKeys()) {
-					if(!linkTypes.Contains(packet.GetDataLinkType())) linkTypes.Add(packet.GetDataLinkType());
-					if(packet.IsLittleEndian)
-						extendedBytes += flow.GetTotalBytes() / tracker.GetDistinctKeys().Count;
+				foreach(ICaptureInterface captureInterface in tracker.GetInterfaces()) {
+					if(!linkTypes.Contains(captureInterface.GetDataLinkType())) linkTypes.Add(captureInterface.GetDataLinkType());
+					if(captureInterface.IsLittleEndian)
+						littleEndianBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
 					else
-						plainBytes += flow.GetTotalBytes() / tracker.GetDistinctKeys().Count;
+						bigEndianBytes += flow.GetTotalBytes() / tracker.GetInterfaces().Count;
 				}
 				SortedList<long, long> fileRanges;
 				if(!rangesByFile.ContainsKey(file)) {
@@ -229,8 +229,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 					fileRanges.Add(start, end);
 			}
 		}
-		bool extended = false;
-		if(extendedBytes > plainBytes) extended = true;
+		bool littleEndian = false;
+		if(littleEndianBytes > bigEndianBytes) littleEndian = true;
 		List<PacketPipeline> pipelines = new List<PacketPipeline>();
 		foreach(CaptureFile file in rangesByFile.Keys) {
 			SortedList<long, long> fileRanges = rangesByFile[file];
@@ -238,31 +238,31 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		}
 		if(isCancelled != null && isCancelled())
 			return null;
-		return WritePcap(pipelines, path, linkTypes, extended, isCancelled);
+		return WritePcap(pipelines, path, linkTypes, littleEndian, isCancelled);
 	}
-	private static CaptureFile WritePcap(List<PacketPipeline> pipelines, string path, SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes, bool extended, Func<bool> isCancelled) {
-		using(IFrameWriter writer = CreateFrameWriter(ref path, linkTypes, extended)) {
+	private static CaptureFile WritePcap(List<PacketPipeline> pipelines, string path, SortedSet<PcapFrame.DataLinkTypeEnum> linkTypes, bool littleEndian, Func<bool> isCancelled) {
+		using(IFrameWriter writer = CreateFrameWriter(ref path, linkTypes, littleEndian)) {
 			Dictionary<PcapFrame.DataLinkTypeEnum, uint> interfaceIds = new Dictionary<PcapFrame.DataLinkTypeEnum, uint>();
 			foreach(PcapFrame.DataLinkTypeEnum linkType in linkTypes) interfaceIds.Add(linkType, (uint)interfaceIds.Count);
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
-			foreach(PacketRecord record in SortedRecordEnumerables.GetOrderedRecords(pipelines, 1024, isCancelled))
+			foreach(PacketRecord record in GeneralUtils.GetOrderedRecords(pipelines, 1024, isCancelled))
 			{
 				if(isCancelled != null && stopwatch.ElapsedMilliseconds > 200)
 				{
 					if(isCancelled()) return null;
 					stopwatch.Restart();
 				}
-				writer.WriteFrame(record.GetSession().EncodeHeader(extended, writer.OutputIsPcapNg, interfaceIds[record.GetSession().GetHeader().GetSource().GetDataLinkType()]), record.GetSession().GetPayload(), extended);
+				writer.WriteFrame(record.GetCaptureRecord().EncodeHeader(littleEndian, writer.OutputIsPcapNg, interfaceIds[record.GetCaptureRecord().GetHeader().GetSource().GetDataLinkType()]), record.GetCaptureRecord().GetPayload(), littleEndian);
 			}
 		}
 		return OpenFile(path, 0, null);
 	}
 
-	private static IFrameWriter CreateFrameWriter(ref string path, ISet<PcapFrame.DataLinkTypeEnum> linkTypes, bool extended) {
+	private static IFrameWriter CreateFrameWriter(ref string path, ISet<PcapFrame.DataLinkTypeEnum> linkTypes, bool littleEndian) {
 		int bufferSize = 1024 * 1024;
-		if(linkTypes.Count == 1) return new SharedUtils.Pcap.PcapFileWriter(path, linkTypes.ElementAt(0), FileMode.Create, bufferSize, extended, FileAccess.Write, FileShare.Read);
-		return new PcapFileWriter(ref path, FileMode.Create, bufferSize, extended, linkTypes);
+		if(linkTypes.Count == 1) return new SharedUtils.Pcap.PcapFileWriter(path, linkTypes.ElementAt(0), FileMode.Create, bufferSize, littleEndian, FileAccess.Write, FileShare.Read);
+		return new PcapFileWriter(ref path, FileMode.Create, bufferSize, littleEndian, linkTypes);
 	}
 
 	public static byte[] ReadBytes(FileStream stream, int count) {
@@ -283,12 +283,12 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return read;
 	}
 
-	public int GetVersion() {
-		return this.formatVersion;
+	public int GetFileNumber() {
+		return this.fileNumber;
 	}
 
-	public void SetVersion(int version) {
-		this.formatVersion = version;
+	public void SetFileNumber(int fileNumber) {
+		this.fileNumber = fileNumber;
 	}
 
 	public FileInfo GetFile() {
@@ -333,8 +333,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return this.contentHash;
 	}
 
-	public SortedList<long, long> GetRanges() {
-		return this.ranges;
+	public SortedList<long, long> GetSkippedRanges() {
+		return this.skippedRanges;
 	}
 
 	public IEnumerable<CaptureRecord> ReadAllFrames() {
@@ -398,7 +398,7 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 						try { next = this.ReadFrameOffset(stream, position + 1); }
 						catch(IndexOutOfRangeException) { }
 						long skipped = (next < 0 ? stream.Length : next) - position;
-						if(!this.ranges.ContainsKey(position)) this.AddRange(position, skipped);
+						if(!this.skippedRanges.ContainsKey(position)) this.AddSkippedRange(position, skipped);
 						this.length += skipped;
 						if(next < 0) yield break;
 						position = next;
@@ -422,8 +422,8 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 		return this.fileInfo.OpenRead();
 	}
 
-	protected void AddRange(long start, long end) {
-		this.ranges.Add(start, end);
+	protected void AddSkippedRange(long start, long length) {
+		this.skippedRanges.Add(start, length);
 	}
 
 	public override int GetHashCode() {
@@ -434,16 +434,16 @@ public abstract partial class CaptureFile : IComparable<CaptureFile> {
 	internal static ConcurrentBag<string> tempFiles = new ConcurrentBag<string>();
 	internal static ConcurrentDictionary<string, CaptureFile> openFiles = new ConcurrentDictionary<string, CaptureFile>();
 
-	internal CaptureFile(string path, int version = 0) {
+	internal CaptureFile(string path, int fileNumber = 0) {
 		this.fileInfo = new FileInfo(path);
-		this.formatVersion = version;
+		this.fileNumber = fileNumber;
 		this.SetStartTime(DateTime.MinValue);
 		this.SetEndTime(DateTime.MinValue);
-		this.ranges = new SortedList<long, long>();
+		this.skippedRanges = new SortedList<long, long>();
 	}
 
 	public abstract int GetDataOffset();
-	public abstract IEnumerable<FlowPacket> GetPackets();
+	public abstract IEnumerable<ICaptureInterface> GetInterfaces();
 	public abstract RecordHeader ReadFirstHeader();
 	public abstract bool IsPcapNg { get; }
 	protected abstract CaptureRecord ReadFrame(FileStream stream, int index);

@@ -187,7 +187,7 @@ public sealed partial class CaptureProgressForm : Form
 
       foreach (CaptureFile captureFile in captureFiles)
       {
-        foreach (KeyValuePair<long, long> range in captureFile.GetRanges())
+        foreach (KeyValuePair<long, long> range in captureFile.GetSkippedRanges())
         {
           // Each range is shown as its start and length, followed by its end, which is start plus
           // length.

@@ -155,10 +155,10 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 	public void ProcessPacket(PacketRecord packet)
 	{
 		UpdateFromPacket(packet);
-		ushort? nullable = packet.GetPort();
+		ushort? nullable = packet.GetVlanId();
 		if (nullable.HasValue)
 		{
-			nullable = packet.GetPort();
+			nullable = packet.GetVlanId();
 			int? num;
 			int? num2;
 			if (!nullable.HasValue)
@@ -186,14 +186,14 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 			num4 = num3;
 			if (!(num2.GetValueOrDefault() == num4.GetValueOrDefault() && num2.HasValue == num4.HasValue))
 			{
-				SetPort(packet.GetPort());
+				SetPort(packet.GetVlanId());
 			}
 		}
-		if (!packetRanges.ContainsKey(packet.GetSession().GetHeader().GetSource().File))
+		if (!packetRanges.ContainsKey(packet.GetCaptureRecord().GetHeader().GetSource().File))
 		{
-			packetRanges.Add(packet.GetSession().GetHeader().GetSource().File, new PacketRangeTracker(packet.GetSession().GetHeader().GetSource().File));
+			packetRanges.Add(packet.GetCaptureRecord().GetHeader().GetSource().File, new PacketRangeTracker(packet.GetCaptureRecord().GetHeader().GetSource().File));
 		}
-		packetRanges[packet.GetSession().GetHeader().GetSource().File].Add2(packet.GetSession().GetHeader());
+		packetRanges[packet.GetCaptureRecord().GetHeader().GetSource().File].Add(packet.GetCaptureRecord().GetHeader());
 		if (packet.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.TCP || packet.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.UDP || packet.GetIpPacket().Protocol == PacketParser.Packets.IPv4Packet.RFC1700Protocols.SCTP)
 		{
 			if (inspectPayload && frameSink is CachedSource && packet.ByteCount > 0)
@@ -229,7 +229,7 @@ public sealed partial class ConversationFlow : FlowUtils.AbstractFlow, IFlow, IF
 		IPEndPoint iPEndPoint = ((!FiveTuple.EndPointBig.Equals(initiatingEndPoint)) ? FiveTuple.EndPointBig : FiveTuple.EndPointSmall);
 		List<string> list = new List<string> { initiatingEndPoint.ToString(), StringTable.aun(-1748541890), iPEndPoint.ToString(), FiveTuple.Protocol.ToString() };
 		Tuple<string, double> tuple = frameSink.GetBestMatch();
-		if (tuple != null && tuple.Item1 != null && SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9) > 0.0)
+		if (tuple != null && tuple.Item1 != null && GeneralUtils.GetPercentageRemaining(tuple.Item2, 9.9) > 0.0)
 		{
 			list.Add(tuple.Item1);
 		}

@@ -138,7 +138,7 @@ public sealed partial class FlowTranscriptForm : Form
         this.TotalBytesLabel.Text = this.Flow.GetTotalBytes().ToString();
         Tuple<string, double> tuple = this.Flow.GetFrameSink().GetBestMatch();
         if (tuple != null && tuple.Item1 != null) {
-            this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + SortedRecordEnumerables.GetPercentageRemaining(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
+            this.IdentificationLabel.Text = tuple.Item1 + StringTable.Get(-1748555860) + GeneralUtils.GetPercentageRemaining(tuple.Item2, 9.9).ToString(StringTable.Get(-1748540002)) + StringTable.Get(-1748537584);
         }
         else {
             this.IdentificationLabel.Text = string.Empty;
@@ -189,7 +189,7 @@ public sealed partial class FlowTranscriptForm : Form
                 pipelines.Add(new PacketPipeline(file, filter, ranges, false, false));
             }
             // Merges the per-file pipelines into one time-ordered stream.
-            foreach (PacketRecord packet in SortedRecordEnumerables.GetOrderedRecords(pipelines, 1024, null))
+            foreach (PacketRecord packet in GeneralUtils.GetOrderedRecords(pipelines, 1024, null))
                 yield return packet;
         }
     }
@@ -214,7 +214,7 @@ public sealed partial class FlowTranscriptForm : Form
                     // Bytes of this packet that fall past the end of the session buffer; clamped
                     // to zero below so only bytes actually held are rendered. Example: sequence
                     // 90, 20 bytes, buffer of 100 gives overflow 10 and payloadLength 10.
-                    int overflow = record.GetSequence() + record.ByteCount - record.GetSession().GetPayload().Length;
+                    int overflow = record.GetPayloadOffset() + record.ByteCount - record.GetCaptureRecord().GetPayload().Length;
                     if (overflow < 0)
                     {
                         overflow = 0;
@@ -224,11 +224,11 @@ public sealed partial class FlowTranscriptForm : Form
                     {
                         if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Ascii)
                         {
-                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), record.GetSequence(), payloadLength, true));
+                            stringBuilder.Append(StringManglerUtil.GetAsciiString(record.GetCaptureRecord().GetPayload(), record.GetPayloadOffset(), payloadLength, true));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.UTF8)
                         {
-                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetSession().GetPayload(), record.GetSequence(), payloadLength));
+                            stringBuilder.Append(Encoding.UTF8.GetString(record.GetCaptureRecord().GetPayload(), record.GetPayloadOffset(), payloadLength));
                         }
                         else if (transcriptEncoding == FlowTranscriptForm.TranscriptEncoding.Hex)
                         {
@@ -238,9 +238,9 @@ public sealed partial class FlowTranscriptForm : Form
                             // separator between bytes. For 32 bytes this is 64 + 31 = 95, so a
                             // line break replaces the space after every 32nd byte.
                             int lineWidth = bytesPerLine * 2 + bytesPerLine - 1;
-                            for (int i = record.GetSequence(); i < record.GetSequence() + payloadLength; i++)
+                            for (int i = record.GetPayloadOffset(); i < record.GetPayloadOffset() + payloadLength; i++)
                             {
-                                stringBuilder.Append(record.GetSession().GetPayload()[i].ToString(StringTable.Get(-1748557442)));
+                                stringBuilder.Append(record.GetCaptureRecord().GetPayload()[i].ToString(StringTable.Get(-1748557442)));
                                 // Measured from lineStart rather than the whole builder so each
                                 // line wraps independently of earlier output.
                                 if (stringBuilder.Length - lineStart >= lineWidth)
@@ -275,10 +275,10 @@ public sealed partial class FlowTranscriptForm : Form
                             // minRows rows exist, so the extra mode's metadata rows appear even
                             // when the payload fills fewer rows. Example: 10 bytes with minRows 6
                             // gives one hex row and five rows holding only labels.
-                            for (int j = record.GetSequence(); j < record.GetSequence() + payloadLength || (j - record.GetSequence()) / bytesPerRow < minRows; j += bytesPerRow)
+                            for (int j = record.GetPayloadOffset(); j < record.GetPayloadOffset() + payloadLength || (j - record.GetPayloadOffset()) / bytesPerRow < minRows; j += bytesPerRow)
                             {
                                 string value;
-                                if (j == record.GetSequence())
+                                if (j == record.GetPayloadOffset())
                                 {
                                     value = timeString;
                                 }
@@ -295,7 +295,7 @@ public sealed partial class FlowTranscriptForm : Form
                                         // Row index inside this packet's dump picks which metadata
                                         // line is shown: 1 direction, 2 hop limit, 3 flags, 4
                                         // sequence, 5 acknowledgment.
-                                        if ((j - record.GetSequence()) / bytesPerRow == 1)
+                                        if ((j - record.GetPayloadOffset()) / bytesPerRow == 1)
                                         {
                                             if (record.GetSourceEndPoint().Equals(this.Flow.InitiatingEndPoint))
                                             {
@@ -306,11 +306,11 @@ public sealed partial class FlowTranscriptForm : Form
                                                 value = StringTable.Get(-1748556105);
                                             }
                                         }
-                                        if ((j - record.GetSequence()) / bytesPerRow == 2)
+                                        if ((j - record.GetPayloadOffset()) / bytesPerRow == 2)
                                         {
                                             value = StringTable.Get(-1748556140) + record.GetIpPacket().HopLimit.ToString();
                                         }
-                                        else if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetSequence()) / bytesPerRow == 3)
+                                        else if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetPayloadOffset()) / bytesPerRow == 3)
                                         {
                                             value = StringTable.Get(-1748556061);
                                             // Without a parsed TCP packet the flags fall back to
@@ -324,11 +324,11 @@ public sealed partial class FlowTranscriptForm : Form
                                                 value += tcpPacket.FlagBits;
                                             }
                                         }
-                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetSequence()) / bytesPerRow == 4 && tcpPacket != null)
+                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetPayloadOffset()) / bytesPerRow == 4 && tcpPacket != null)
                                         {
                                             value = StringTable.Get(-1748556089) + tcpPacket.SequenceNumber;
                                         }
-                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetSequence()) / bytesPerRow == 5 && tcpPacket != null)
+                                        if (this.Flow.FiveTuple.Protocol == IPv4Packet.RFC1700Protocols.TCP && (j - record.GetPayloadOffset()) / bytesPerRow == 5 && tcpPacket != null)
                                         {
                                             value = StringTable.Get(-1748556078) + tcpPacket.AcknowledgmentNumber;
                                         }
@@ -336,17 +336,17 @@ public sealed partial class FlowTranscriptForm : Form
                                 }
                                 // Rows beyond the payload carry only their label, with no hex or
                                 // text part.
-                                if (j < record.GetSequence() + payloadLength)
+                                if (j < record.GetPayloadOffset() + payloadLength)
                                 {
                                     // The label column is padded to the width of the timestamp
                                     // plus two spaces, so rows with and without a timestamp align.
                                     StringBuilder rowBuilder = new StringBuilder(value.PadRight(timeString.Length + 2, ' '));
                                     // A row holds at most 16 bytes and never reads past the buffer
                                     // end or the clamped payload end.
-                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetSession().GetPayload().Length - j), record.GetSequence() + payloadLength - j);
+                                    int rowLength = Math.Min(Math.Min(bytesPerRow, record.GetCaptureRecord().GetPayload().Length - j), record.GetPayloadOffset() + payloadLength - j);
                                     for (int k = 0; k < rowLength; k++)
                                     {
-                                        rowBuilder.Append(record.GetSession().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
+                                        rowBuilder.Append(record.GetCaptureRecord().GetPayload()[j + k].ToString(StringTable.Get(-1748557442)));
                                         if (k % 2 == 1)
                                         {
                                             rowBuilder.Append(' ');
@@ -356,7 +356,7 @@ public sealed partial class FlowTranscriptForm : Form
                                     // lines up on a short last row. With 16 bytes: 32 hex digits +
                                     // 8 spaces + label width + 3.
                                     rowBuilder = new StringBuilder(rowBuilder.ToString().PadRight(bytesPerRow * 2 + bytesPerRow / 2 + timeString.Length + 3, ' '));
-                                    rowBuilder.Append(StringManglerUtil.GetAsciiString(record.GetSession().GetPayload(), j, rowLength, false));
+                                    rowBuilder.Append(StringManglerUtil.GetAsciiString(record.GetCaptureRecord().GetPayload(), j, rowLength, false));
                                     stringBuilder.AppendLine(rowBuilder.ToString());
                                 }
                                 else
@@ -443,7 +443,7 @@ public sealed partial class FlowTranscriptForm : Form
     private void OnImageDoubleClick(object sender, EventArgs e)
     {
         CaptureFile captureFile = null;
-        SortedRecordEnumerables.FindControlTag<CaptureFile>(sender as Control, out captureFile, this.DragImage.Tag as CaptureFile);
+        GeneralUtils.FindControlTag<CaptureFile>(sender as Control, out captureFile, this.DragImage.Tag as CaptureFile);
         this.ShellHost.StartProcess(captureFile, null);
     }
     private void OnImageMouseEnter(object sender, EventArgs e)

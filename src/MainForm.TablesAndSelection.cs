@@ -220,7 +220,7 @@ public sealed partial class MainForm : Form
                 if (flow.FiveTuple.Protocol != IPv4Packet.RFC1700Protocols.TCP || flow.Flags.Synchronize || guess.Item2 < 6.7)
                 {
                     protocol = guess.Item1;
-                    certainty = SortedRecordEnumerables.GetPercentageRemaining(guess.Item2, 9.9);
+                    certainty = GeneralUtils.GetPercentageRemaining(guess.Item2, 9.9);
                 }
             }
             // If the protocol contains this marker, it is expected to also contain a comma.
@@ -238,7 +238,7 @@ public sealed partial class MainForm : Form
             }
             foreach (CaptureFile file in conversationFlow.GetFileRanges().Keys)
             {
-                fileIds.Append(StringTable.GetString(-1748537597) + file.GetVersion().ToString());
+                fileIds.Append(StringTable.GetString(-1748537597) + file.GetFileNumber().ToString());
             }
             if (fileIds.Length > 1)
             {

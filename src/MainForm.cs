@@ -596,7 +596,7 @@ public sealed partial class MainForm : Form
         // One list row is added per distinct pair of extended flag and link type in a file, not
         // one row per packet.
         HashSet<string> seen = new HashSet<string>();
-        foreach (FlowPacket item in captureFile.GetPackets())
+        foreach (ICaptureInterface item in captureFile.GetInterfaces())
         {
             if (!seen.Contains(item.IsLittleEndian.ToString() + item.GetDataLinkType().ToString()))
             {
@@ -617,7 +617,7 @@ public sealed partial class MainForm : Form
                 // column stays empty.
                 if (limitInput.Value == 0) hash = captureFile.GetContentHash();
 
-                entry.Item = new ListViewItem(new string[] { captureFile.GetVersion().ToString(), captureFile.GetFile().Name, captureFile.GetFile().Length.ToString(StringTable.Get(-1748540062), numberFormat), hash, linkType, extendedText, captureFile.GetFile().FullName });
+                entry.Item = new ListViewItem(new string[] { captureFile.GetFileNumber().ToString(), captureFile.GetFile().Name, captureFile.GetFile().Length.ToString(StringTable.Get(-1748540062), numberFormat), hash, linkType, extendedText, captureFile.GetFile().FullName });
 
                 entry.Item.Tag = captureFile.GetFile().FullName;
                 entry.Item.ToolTipText = captureFile.GetFile().FullName;

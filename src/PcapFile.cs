@@ -8,7 +8,7 @@ using SharedUtils.Pcap;
 /// Reader for classic capture files: a fixed 24-byte file header followed by records, each with a
 /// 16-byte header and then its packet data.
 /// </summary>
-public sealed class PcapFile : CaptureFile, FlowPacket
+public sealed class PcapFile : CaptureFile, ICaptureInterface
 {
   /// <summary>
   /// Upper bound for both the captured and the original length of a record; any header above it is
@@ -23,27 +23,27 @@ public sealed class PcapFile : CaptureFile, FlowPacket
     using (FileStream fileStream = GetFile().OpenRead())
       firstData = ReadBytes(fileStream, FirstRecordOffset);
 
-    // The signature is tried little-endian first (foundBe), then big-endian; the matching order is used
+    // The signature is tried little-endian first, then big-endian; the matching order is used
     // for every later field. If neither order matches, the file is refused.
-    UInt32 magicValue = (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, true);
+    UInt32 magicValue = GeneralUtils.ReadUInt32(firstData, 0, true);
     if (0xA1B2C3D4u == magicValue)
-      foundBe = true;
-    else if (0xA1B2C3D4u == (UInt32)SortedRecordEnumerables.ReadUInt32(firstData, 0, false))
-      foundBe = false;
+      littleEndian = true;
+    else if (0xA1B2C3D4u == GeneralUtils.ReadUInt32(firstData, 0, false))
+      littleEndian = false;
     else
       throw new InvalidDataException(StringTable.aun(-1748554226));
 
     // The header fields at offsets 8 and 20 are read in the byte order found above, so they are
     // only valid after the signature check.
-    blockTotalLength = (Int32)SortedRecordEnumerables.ReadUInt32(firstData, 8, foundBe);
-    network = SortedRecordEnumerables.ReadUInt32(firstData, 20, foundBe);
+    timeZoneOffset = (Int32)GeneralUtils.ReadUInt32(firstData, 8, littleEndian);
+    network = GeneralUtils.ReadUInt32(firstData, 20, littleEndian);
   }
   #endregion
 
 
   #region Instance Properties
-  private bool foundBe;
-  private int blockTotalLength;
+  private bool littleEndian;
+  private int timeZoneOffset;
   private uint network;
 
   public PcapFrame.DataLinkTypeEnum DataLinkType
@@ -52,8 +52,8 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   }
 
 
-  public bool FoundBe
-  { get { return foundBe; } }
+  public bool LittleEndian
+  { get { return littleEndian; } }
   #endregion
 
 
@@ -103,12 +103,12 @@ public sealed class PcapFile : CaptureFile, FlowPacket
 
     // 32-bit seconds, microseconds, captured length and original length
     headerBytes = ReadBytes(fileStream, sizeof(Int32) * 4);
-    UInt64 seconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 0, FoundBe);
-    Int64 microseconds = SortedRecordEnumerables.ReadUInt32(headerBytes, 4, FoundBe);
+    UInt64 seconds = GeneralUtils.ReadUInt32(headerBytes, 0, LittleEndian);
+    Int64 microseconds = GeneralUtils.ReadUInt32(headerBytes, 4, LittleEndian);
     // Ticks are 100 ns units. For example, 2 s and 500000 µs give (2 * 1000000 + 500000) * 10 =
     // 25000000 ticks, which is 2.5 s.
     Int64 timestampTicks = ((Int64)seconds * 1000000L + microseconds) * 10L;
-    timestamp = SortedRecordEnumerables.UnixEpoch.AddTicks(timestampTicks);
+    timestamp = GeneralUtils.UnixEpoch.AddTicks(timestampTicks);
 
     // The first record seen sets both the start and the end time. This relies on the start time
     // still being DateTime.MinValue at that point.
@@ -155,33 +155,33 @@ public sealed class PcapFile : CaptureFile, FlowPacket
       throw exc;
     }
 
-    UInt32 cso = SortedRecordEnumerables.ReadUInt32(headerBytes, 8, FoundBe);
-    UInt32 oco = SortedRecordEnumerables.ReadUInt32(headerBytes, 12, FoundBe);
-    if (cso > maxSnapLen) {
-      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557475) + cso.ToString()
+    UInt32 capturedLength = GeneralUtils.ReadUInt32(headerBytes, 8, LittleEndian);
+    UInt32 originalLength = GeneralUtils.ReadUInt32(headerBytes, 12, LittleEndian);
+    if (capturedLength > maxSnapLen) {
+      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557475) + capturedLength.ToString()
         + StringTable.aun(-1748557643) + maxSnapLen.ToString());
       exc.SetDetail(fileStream.Name);
       throw exc;
     }
-    if (oco > maxSnapLen) {
-      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557683) + oco.ToString()
+    if (originalLength > maxSnapLen) {
+      ErrorCodeException exc = new ErrorCodeException(frameOffset, StringTable.aun(-1748557683) + originalLength.ToString()
         + StringTable.aun(-1748557643) + maxSnapLen.ToString());
       exc.SetDetail(fileStream.Name);
       throw exc;
     }
     // The captured length may exceed the original length by at most 16 bytes.
-    if (cso > oco)
-      if(cso - oco > 16) {
+    if (capturedLength > originalLength)
+      if(capturedLength - originalLength > 16) {
         ErrorCodeException exc = new ErrorCodeException(frameOffset,
-          StringTable.aun(-1748557475) + cso.ToString() +
-          StringTable.aun(-1748557595) + oco.ToString() +
+          StringTable.aun(-1748557475) + capturedLength.ToString() +
+          StringTable.aun(-1748557595) + originalLength.ToString() +
           StringTable.aun(-1748537584));
         exc.SetDetail(fileStream.Name);
         throw exc;
       }
 
     return new RecordHeader(this, frameOffset, number, (DateTime)timestamp,
-      cso, oco);
+      capturedLength, originalLength);
   }
 
   /// <summary>
@@ -201,22 +201,22 @@ public sealed class PcapFile : CaptureFile, FlowPacket
     Int32 readByte;
     // A candidate timestamp must lie within one year before the start time or one year after the
     // end time.
-    UInt32 floorTime = SortedRecordEnumerables.ToUnixTime(
+    UInt32 floorTime = GeneralUtils.ToUnixTime(
       GetStartTime().Subtract(year));
-    UInt32 ceilingTime = SortedRecordEnumerables.ToUnixTime(
+    UInt32 ceilingTime = GeneralUtils.ToUnixTime(
       GetEndTime().Add(year));
 
     do
     {
       byte[] byteArray = shifter.ToArray();
-      maybeTimestamp = SortedRecordEnumerables.ReadUInt32(byteArray, 0, foundBe);
+      maybeTimestamp = GeneralUtils.ReadUInt32(byteArray, 0, littleEndian);
 
       if (maybeTimestamp > floorTime)
         if (maybeTimestamp < ceilingTime)
         {
           byte[] caplenChecker = ReadBytes(fileStream, sizeof(UInt32) * 3); // microseconds + captured length + original length
-          UInt32 captured = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32), foundBe);
-          UInt32 actual = SortedRecordEnumerables.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, foundBe);
+          UInt32 captured = GeneralUtils.ReadUInt32(caplenChecker, sizeof(UInt32), littleEndian);
+          UInt32 actual = GeneralUtils.ReadUInt32(caplenChecker, sizeof(UInt32) * 2, littleEndian);
           // The candidate is accepted only when the captured length is at most the original length
           // and the original length is below maxSnapLen.
           if (captured <= actual && actual < maxSnapLen)
@@ -236,11 +236,11 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   }
 
   /// <summary>
-  /// The whole file acts as a single flow packet.
+  /// The whole file is its only interface.
   /// </summary>
-  public IEnumerable<FlowPacket> FlowPackets
+  public IEnumerable<ICaptureInterface> Interfaces
   {
-    get { return new FlowPacket[] { this }; }
+    get { return new ICaptureInterface[] { this }; }
   }
 
   /// <summary>
@@ -267,15 +267,15 @@ public sealed class PcapFile : CaptureFile, FlowPacket
   }
 
   public bool IsLittleEndian
-  { get { return foundBe; } }
+  { get { return littleEndian; } }
 
   public PcapFrame.DataLinkTypeEnum GetDataLinkType() { return DataLinkType; }
 
-  public override IEnumerable<FlowPacket> GetPackets() { return FlowPackets; }
+  public override IEnumerable<ICaptureInterface> GetInterfaces() { return Interfaces; }
 
   public override int GetDataOffset() { return FirstRecordOffset; }
 
-  CaptureFile FlowPacket.File
+  CaptureFile ICaptureInterface.File
   {
     get { return this; }
   }

@@ -10,19 +10,19 @@ using SharedUtils.Pcap;
 /// <summary>
 /// PCAPNG Dateiformat
 /// </summary>
-internal sealed partial class AttributeContainer : CaptureFile
+internal sealed partial class PcapNgFile : CaptureFile
 {
     private readonly List<KeyValuePair<IPAddress, string>> resolvedAddresses;
-    private List<AttributeGroup> chunks;
+    private List<Section> sections;
     private readonly int dataStart;
 
     /// <summary>
     /// Reads everything up to the first packet block, collecting sections and interfaces, and
     /// records where packet data begins in dataStart.
     /// </summary>
-    internal AttributeContainer(string filename, int iFilenr = 0) : base(filename, iFilenr)
+    internal PcapNgFile(string filename, int fileNumber = 0) : base(filename, fileNumber)
     {
-        chunks = new List<AttributeGroup>();
+        sections = new List<Section>();
         resolvedAddresses = new List<KeyValuePair<IPAddress, string>>();
 
         var fs = new FileStream(GetFile().FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -39,11 +39,11 @@ internal sealed partial class AttributeContainer : CaptureFile
 
             // The first section starts at offset 0 and sets the byte order used for the blocks
             // that follow until the next section header.
-            var workingInterface = new AttributeGroup();
-            workingInterface.SetLittleEndian(header.IsLittleEndian());
-            workingInterface.SetOffset(0);
-            workingInterface.SetOwner(this);
-            chunks.Add(workingInterface);
+            var workingSection = new Section();
+            workingSection.SetLittleEndian(header.IsLittleEndian());
+            workingSection.SetOffset(0);
+            workingSection.SetOwner(this);
+            sections.Add(workingSection);
 
             while (true)
             {
@@ -51,7 +51,7 @@ internal sealed partial class AttributeContainer : CaptureFile
                 {
                     // Reaching the end of the stream shows up as IndexOutOfRangeException from
                     // ReadBytes. In that case the loop ends and dataStart stays 0.
-                    blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+                    blockType = ReadUInt32(fs, workingSection.IsLittleEndian());
                 }
                 catch (IndexOutOfRangeException)
                 {
@@ -71,7 +71,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
                     //alle anderen Blöcke
                     default:
-                        ReadRecord(blockType, fs, ref workingInterface);
+                        ReadRecord(blockType, fs, ref workingSection);
                         break;
                 }
             }
@@ -93,29 +93,29 @@ internal sealed partial class AttributeContainer : CaptureFile
     {
         using (var etlParser = new EtlParser(sourceFilename))
         {
-            var DltTypes = etlParser.DataLinkTypes;
+            var dataLinkTypes = etlParser.DataLinkTypes;
 
-            using (var writer = new PcapFileWriter(ref targetFilename, FileMode.Create, 4096, BitConverter.IsLittleEndian, DltTypes))
+            using (var writer = new PcapFileWriter(ref targetFilename, FileMode.Create, 4096, BitConverter.IsLittleEndian, dataLinkTypes))
             {
                 PcapFrame pcapFrame;
                 while ((pcapFrame = etlParser.ReadPcapPacketBlocking()) != null)
                 {
                     var timestamp = pcapFrame.Timestamp;
-                    var timespan = timestamp.Subtract(SortedRecordEnumerables.UnixEpoch);
+                    var timespan = timestamp.Subtract(GeneralUtils.UnixEpoch);
                     // Ticks divided by 10 give microseconds since Epoch, the unit passed to
                     // WriteFrame here.
                     var ticks = timespan.Ticks / 10;
 
                     //It is pretty nasty to return a Zero/Bad-IfNum here but at least this would
                     //at least only impact if we convert from ETL (due to missing ifnr)
-                    writer.WriteFrame((uint)DltTypes.IndexOf(pcapFrame.DataLinkType), ticks, pcapFrame.Data, BitConverter.IsLittleEndian);
+                    writer.WriteFrame((uint)dataLinkTypes.IndexOf(pcapFrame.DataLinkType), ticks, pcapFrame.Data, BitConverter.IsLittleEndian);
                 }
             }
         }
     }
 
     #endregion
-    #region IFileEx Members
+    #region CaptureFile Members
 
     public List<KeyValuePair<IPAddress, string>> GetResolvedAddresses()
     {
@@ -127,9 +127,9 @@ internal sealed partial class AttributeContainer : CaptureFile
         return ByteConverter.ToUInt32(ReadBytes(fs, 4), 0, 4, byteOrder);
     }
 
-    public IEnumerable<FlowPacket> Interfaces
+    public IEnumerable<ICaptureInterface> Interfaces
     {
-        get { return new NestedAttributeEnumerator(-2) { owner = this }; }
+        get { return new InterfaceEnumerator(-2) { owner = this }; }
     }
 
     public int DataStart
@@ -142,7 +142,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         get { return true; }
     }
 
-    public override IEnumerable<FlowPacket> GetPackets() => Interfaces;
+    public override IEnumerable<ICaptureInterface> GetInterfaces() => Interfaces;
 
     public override int GetDataOffset() => dataStart;
 
@@ -153,7 +153,7 @@ internal sealed partial class AttributeContainer : CaptureFile
     /// </summary>
     protected override long ReadFrameOffset(FileStream fs, long position)
     {
-        bool littleEndian = FindChunkAt(position).IsLittleEndian();
+        bool littleEndian = FindSectionAt(position).IsLittleEndian();
         byte[] marker = PacketBlock.GetTypeMarker(littleEndian);
         for (; position + 32 <= fs.Length; position++)
         {
@@ -174,15 +174,15 @@ internal sealed partial class AttributeContainer : CaptureFile
     }
 
     /// <summary>
-    /// Chunks are in file order, so the last one starting at or before curPos is the section that
+    /// Sections are in file order, so the last one starting at or before curPos is the section that
     /// contains that position.
     /// </summary>
-    private AttributeGroup FindChunkAt(long curPos)
+    private Section FindSectionAt(long curPos)
     {
-        AttributeGroup retval = null;
-        foreach (var chunk in chunks)
-            if (chunk.GetOffset() <= curPos)
-                retval = chunk;
+        Section retval = null;
+        foreach (var section in sections)
+            if (section.GetOffset() <= curPos)
+                retval = section;
         return retval;
     }
 
@@ -191,18 +191,18 @@ internal sealed partial class AttributeContainer : CaptureFile
     /// </summary>
     /// <param name="blockType">block type code</param>
     /// <param name="fs">the file stream to operate on</param>
-    /// <param name="workingInterface">the current interface</param>
-    private void ReadRecord(uint blockType, FileStream fs, ref AttributeGroup workingInterface)
+    /// <param name="workingSection">the current section</param>
+    private void ReadRecord(uint blockType, FileStream fs, ref Section workingSection)
     {
         switch (blockType)
         {
             case 1:
                 {
                     //Interface Definition -> read new
-                    BlockBase block = new InterfaceBlock(fs, blockType, workingInterface.IsLittleEndian());
-                    AttributeEntry idb = new AttributeEntry(workingInterface, (InterfaceBlock)block);
-                    if (!workingInterface.GetEntries().Contains(idb))
-                        workingInterface.GetEntries().Add(idb);
+                    InterfaceBlock block = new InterfaceBlock(fs, blockType, workingSection.IsLittleEndian());
+                    InterfaceDescription idb = new InterfaceDescription(workingSection, block);
+                    if (!workingSection.GetEntries().Contains(idb))
+                        workingSection.GetEntries().Add(idb);
                     break;
                 }
 
@@ -211,20 +211,19 @@ internal sealed partial class AttributeContainer : CaptureFile
                     //SHB -> read new
                     long offset = fs.Position - 4 /* Blocktyp schon ausgelesen*/;
                     SectionHeader block = new SectionHeader(fs, blockType);
-                    var newInterface = new AttributeGroup();
-                    newInterface.SetLittleEndian(block.IsLittleEndian());
-                    newInterface.SetOffset(offset);
-                    newInterface.SetOwner(this);
-                    AttributeGroup group = newInterface;
+                    var newSection = new Section();
+                    newSection.SetLittleEndian(block.IsLittleEndian());
+                    newSection.SetOffset(offset);
+                    newSection.SetOwner(this);
                     // Equality uses the owner and offset, so a section already recorded is not
-                    // added twice; the recorded one becomes the working interface again.
-                    if (!chunks.Contains(group))
+                    // added twice; the recorded one becomes the working section again.
+                    if (!sections.Contains(newSection))
                     {
-                        chunks.Add(group);
-                        workingInterface = group;
+                        sections.Add(newSection);
+                        workingSection = newSection;
                     }
                     else
-                        workingInterface = chunks[chunks.IndexOf(group)];
+                        workingSection = sections[sections.IndexOf(newSection)];
 
                     break;
                 }
@@ -238,46 +237,46 @@ internal sealed partial class AttributeContainer : CaptureFile
 
             default:
                 //unknown block
-                new BlockBase(fs, blockType, workingInterface.IsLittleEndian());
+                new BlockBase(fs, blockType, workingSection.IsLittleEndian());
                 break;
         }
     }
 
-    protected override CaptureRecord ReadFrame(FileStream fs, int iFilenr)
+    protected override CaptureRecord ReadFrame(FileStream fs, int frameNumber)
     {
-        var curInterface = FindChunkAt(fs.Position);
-        return ReadBlock(fs, iFilenr, ref curInterface, out var epb);
+        var currentSection = FindSectionAt(fs.Position);
+        return ReadBlock(fs, frameNumber, ref currentSection, out var epb);
     }
 
-    protected CaptureRecord ReadBlock(FileStream fs, int iFilenr, ref AttributeGroup workingInterface, out PacketBlock epb)
+    protected CaptureRecord ReadBlock(FileStream fs, int frameNumber, ref Section workingSection, out PacketBlock epb)
     {
-        var blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+        var blockType = ReadUInt32(fs, workingSection.IsLittleEndian());
         // Name-resolution and structural blocks ahead of the next packet block (enhanced, obsolete
-        // or simple) are handled on the way, so section changes update workingInterface before
+        // or simple) are handled on the way, so section changes update workingSection before
         // the packet block is read.
         while (blockType != 0x00000006 && blockType != 0x00000002 && blockType != 0x00000003)
         {
             if (blockType == 0x00000004)
             {
                 //Name Resolution
-                var block = new NameBlock(fs, blockType, workingInterface);
+                var block = new NameBlock(fs, blockType, workingSection);
                 GetResolvedAddresses().Add(new KeyValuePair<IPAddress, string>(block.GetAddress(), block.GetName()));
             }
             else
             {
-                ReadRecord(blockType, fs, ref workingInterface);
+                ReadRecord(blockType, fs, ref workingSection);
             }
 
-            blockType = ReadUInt32(fs, workingInterface.IsLittleEndian());
+            blockType = ReadUInt32(fs, workingSection.IsLittleEndian());
         }
 
-        epb = new PacketBlock(fs, blockType, workingInterface);
+        epb = new PacketBlock(fs, blockType, workingSection);
         // The interface index must name an interface already seen in the current section.
-        if ((int)epb.GetInterfaceIndex() < 0 || (int)epb.GetInterfaceIndex() >= workingInterface.GetEntries().Count)
+        if ((int)epb.GetInterfaceIndex() < 0 || (int)epb.GetInterfaceIndex() >= workingSection.GetEntries().Count)
             throw new ProcessingException(StringTable.Get(-1748557065) + epb.GetInterfaceIndex() + StringTable.Get(-1748557754) +
-                              workingInterface.GetEntries().Count + StringTable.Get(-1748538791));
+                              workingSection.GetEntries().Count + StringTable.Get(-1748538791));
 
-        var meta = new RecordHeader(workingInterface.GetEntries()[(int)epb.GetInterfaceIndex()], epb.GetBlockStart(), iFilenr, epb.GetTimestamp(), epb.GetCapturedLength(), epb.GetOriginalLength());
+        var meta = new RecordHeader(workingSection.GetEntries()[(int)epb.GetInterfaceIndex()], epb.GetBlockStart(), frameNumber, epb.GetTimestamp(), epb.GetCapturedLength(), epb.GetOriginalLength());
         return new CaptureRecord(this, meta, epb.GetPacketData(), epb.GetRawHeader());
     }
 
@@ -290,14 +289,14 @@ internal sealed partial class AttributeContainer : CaptureFile
                                        share: FileShare.ReadWrite))
         {
             // Reading starts at the first packet block using the first section, because
-            // FindChunkAt is not used here.
+            // FindSectionAt is not used here.
             fs.Position = dataStart;
-            var workingInterface = chunks[0];
+            var workingSection = sections[0];
 
             try
             {
                 // The first packet block is frame number 1.
-                return ReadBlock(fs, 1, ref workingInterface, out _).GetHeader();
+                return ReadBlock(fs, 1, ref workingSection, out _).GetHeader();
             }
             catch (IndexOutOfRangeException)
             {
@@ -318,7 +317,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
     private static IEnumerable<Tuple<ushort, byte[]>> EnumerateOptions(BlockBase packetBlock, int iType, bool byteOrder)
     {
-        return new AttributeReader(-2) { block = packetBlock, start = iType, isBigEndian = byteOrder };
+        return new OptionReader(-2) { block = packetBlock, start = iType, littleEndian = byteOrder };
     }
 
     #endregion
@@ -342,12 +341,12 @@ internal sealed partial class AttributeContainer : CaptureFile
             magic = ByteConverter.ToUInt32(buffer, 0, 4, false);
             if (magic == 439041101u)
             {
-                isBigEndian = false;
+                littleEndian = false;
                 length = lengthLittle;
             }
             else if (ByteConverter.ToUInt32(buffer, 0, 4, true) == 439041101u)
             {
-                isBigEndian = true;
+                littleEndian = true;
                 length = lengthBig;
             }
             else
@@ -368,9 +367,9 @@ internal sealed partial class AttributeContainer : CaptureFile
             ReadFully(fs, body, 4, body.Length - 4);
             // This reads the trailing length word and does not check it.
             buffer = ReadBytes(fs, 4);
-            majorVersion = ByteConverter.ToUInt16(GetBody(), 4, isBigEndian);
-            minorVersion = ByteConverter.ToUInt16(GetBody(), 6, isBigEndian);
-            fileTime = (long)ByteConverter.ToUInt64(GetBody(), 8, isBigEndian);
+            majorVersion = ByteConverter.ToUInt16(GetBody(), 4, littleEndian);
+            minorVersion = ByteConverter.ToUInt16(GetBody(), 6, littleEndian);
+            fileTime = (long)ByteConverter.ToUInt64(GetBody(), 8, littleEndian);
         }
 
         internal long GetFileTime()
@@ -381,19 +380,19 @@ internal sealed partial class AttributeContainer : CaptureFile
         /// <summary>
         /// The flag passed to ByteConverter as its reverse (little-endian) order.
         /// </summary>
-        internal bool IsLittleEndian() => isBigEndian;
+        internal bool IsLittleEndian() => littleEndian;
     }
 
-    internal sealed class AttributeEntry : FlowPacket, IEquatable<AttributeEntry>, IComparable<AttributeEntry>
+    internal sealed class InterfaceDescription : ICaptureInterface, IEquatable<InterfaceDescription>, IComparable<InterfaceDescription>
     {
-        private AttributeGroup chunk;
+        private Section section;
         private InterfaceBlock descriptor;
         private PcapFrame.DataLinkTypeEnum linkType;
         private IList<string> comments;
 
-        internal AttributeEntry(AttributeGroup chunk, InterfaceBlock descriptor)
+        internal InterfaceDescription(Section section, InterfaceBlock descriptor)
         {
-            this.chunk = chunk;
+            this.section = section;
             this.descriptor = descriptor;
             Comments = new List<string>();
             LinkType = (PcapFrame.DataLinkTypeEnum)descriptor.GetLinkType();
@@ -413,37 +412,37 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         public long SectionOffset
         {
-            get { return chunk.GetOffset(); }
+            get { return section.GetOffset(); }
         }
 
         public bool IsLittleEndian
         {
-            get { return chunk.IsLittleEndian(); }
+            get { return section.IsLittleEndian(); }
         }
 
         public CaptureFile File
         {
-            get { return chunk.GetOwner(); }
+            get { return section.GetOwner(); }
         }
 
         public long Offset => SectionOffset;
 
         public PcapFrame.DataLinkTypeEnum GetDataLinkType() => LinkType;
 
-        public byte Code()
+        public byte GetTimestampResolution()
         {
             return descriptor.GetTimestampResolution();
         }
 
-        public bool Equals(AttributeEntry other)
+        public bool Equals(InterfaceDescription other)
         {
-            return chunk.Equals(other.chunk) && descriptor.Equals(other.descriptor);
+            return section.Equals(other.section) && descriptor.Equals(other.descriptor);
         }
 
-        public int CompareTo(AttributeEntry other)
+        public int CompareTo(InterfaceDescription other)
         {
-            if (!chunk.Equals(other.chunk))
-                return chunk.CompareTo(other.chunk);
+            if (!section.Equals(other.section))
+                return section.CompareTo(other.section);
             return descriptor.GetBlockStart().CompareTo(other.descriptor.GetBlockStart());
         }
     }
@@ -454,7 +453,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         protected uint length;
         protected byte[] body;
         protected long blockStart;
-        protected bool isBigEndian;
+        protected bool littleEndian;
 
         internal BlockBase()
         {
@@ -462,7 +461,7 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         internal BlockBase(FileStream fs, uint type, bool byteOrder)
         {
-            isBigEndian = byteOrder;
+            littleEndian = byteOrder;
             blockStart = fs.Position - 4;
             blockType = type;
             byte[] buffer = ReadBytes(fs, 4);
@@ -524,21 +523,21 @@ internal sealed partial class AttributeContainer : CaptureFile
         private byte[] packetData;
         private DateTime timestamp;
 
-        internal PacketBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
+        internal PacketBlock(FileStream fs, uint type, Section group) : base(fs, type, group.IsLittleEndian())
         {
             // An obsolete packet block (2) has a 2-byte interface index before a 2-byte drops
             // count; a simple packet block (3) holds only the original length before its data, for
             // interface 0 and without a timestamp.
             int dataOffset = type == 3 ? 4 : 20;
             if (type == 3)
-                capturedLength = originalLength = ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
+                capturedLength = originalLength = ByteConverter.ToUInt32(GetBody(), 0, 4, littleEndian);
             else
             {
-                interfaceIndex = type == 2 ? ByteConverter.ToUInt16(GetBody(), 0, isBigEndian) : ByteConverter.ToUInt32(GetBody(), 0, 4, isBigEndian);
-                seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, isBigEndian);
-                microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, isBigEndian);
-                capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, isBigEndian);
-                originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, isBigEndian);
+                interfaceIndex = type == 2 ? ByteConverter.ToUInt16(GetBody(), 0, littleEndian) : ByteConverter.ToUInt32(GetBody(), 0, 4, littleEndian);
+                seconds = ByteConverter.ToUInt32(GetBody(), 4, 4, littleEndian);
+                microseconds = ByteConverter.ToUInt32(GetBody(), 8, 4, littleEndian);
+                capturedLength = ByteConverter.ToUInt32(GetBody(), 12, 4, littleEndian);
+                originalLength = ByteConverter.ToUInt32(GetBody(), 16, 4, littleEndian);
             }
 
             // The captured length is cut down to the bytes the body actually holds after its
@@ -555,7 +554,7 @@ internal sealed partial class AttributeContainer : CaptureFile
             }
 
             // Each packet's timestamp resolution comes from its interface, so the index has to be
-            // checked before line 721 reads it.
+            // checked before it is read below.
             if (interfaceIndex >= group.GetEntries().Count)
             {
                 var error = new ErrorCodeException(blockStart, StringTable.Get(-1748557713) + interfaceIndex + StringTable.Get(-1748557754) + group.GetEntries().Count);
@@ -566,7 +565,7 @@ internal sealed partial class AttributeContainer : CaptureFile
             packetData = new byte[(int)capturedLength];
             Array.Copy(GetBody(), dataOffset, packetData, 0, packetData.Length);
 
-            byte resolution = group.GetEntries()[(int)interfaceIndex].Code();
+            byte resolution = group.GetEntries()[(int)interfaceIndex].GetTimestampResolution();
             timestamp = ToDateTime(seconds, microseconds, resolution);
         }
 
@@ -592,12 +591,12 @@ internal sealed partial class AttributeContainer : CaptureFile
         internal byte[] GetRawHeader()
         {
             byte[] raw = new byte[28];
-            GetTypeMarker(isBigEndian).CopyTo(raw, 0);
+            GetTypeMarker(littleEndian).CopyTo(raw, 0);
             uint[] words = { length, interfaceIndex, seconds, microseconds, capturedLength, originalLength };
             for (int i = 0; i < words.Length; i++)
             {
                 byte[] wordBytes = BitConverter.GetBytes(words[i]);
-                if (BitConverter.IsLittleEndian != isBigEndian) Array.Reverse(wordBytes);
+                if (BitConverter.IsLittleEndian != littleEndian) Array.Reverse(wordBytes);
                 wordBytes.CopyTo(raw, 4 + 4 * i);
             }
             return raw;
@@ -611,7 +610,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         internal static DateTime ToDateTime(uint high, uint low, byte resolution)
         {
             decimal unitsPerSecond = (decimal)Math.Pow((resolution & 0x80) != 0 ? 2 : 10, resolution & 0x7F);
-            return SortedRecordEnumerables.UnixEpoch.AddTicks((long)(((ulong)high << 32 | low) / unitsPerSecond * TimeSpan.TicksPerSecond));
+            return GeneralUtils.UnixEpoch.AddTicks((long)(((ulong)high << 32 | low) / unitsPerSecond * TimeSpan.TicksPerSecond));
         }
 
         /// <summary>
@@ -620,7 +619,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         /// </summary>
         internal static void ToTimestampParts(DateTime timestamp, out uint high, out uint low)
         {
-            ulong count = (ulong)(timestamp.Subtract(SortedRecordEnumerables.UnixEpoch).Ticks / 10);
+            ulong count = (ulong)(timestamp.Subtract(GeneralUtils.UnixEpoch).Ticks / 10);
             high = (uint)(count >> 32);
             low = (uint)count;
         }
@@ -631,7 +630,7 @@ internal sealed partial class AttributeContainer : CaptureFile
         private readonly IPAddress address;
         private readonly string name;
 
-        internal NameBlock(FileStream fs, uint type, AttributeGroup group) : base(fs, type, group.IsLittleEndian())
+        internal NameBlock(FileStream fs, uint type, Section group) : base(fs, type, group.IsLittleEndian())
         {
             ushort recordType = ByteConverter.ToUInt16(GetBody(), 0, group.IsLittleEndian());
             ushort recordLength = ByteConverter.ToUInt16(GetBody(), 2, group.IsLittleEndian());
@@ -662,9 +661,9 @@ internal sealed partial class AttributeContainer : CaptureFile
 
                 position += recordLength;
                 position += (4 - position % 4) % 4;
-                recordType = ByteConverter.ToUInt16(GetBody(), position, isBigEndian);
+                recordType = ByteConverter.ToUInt16(GetBody(), position, littleEndian);
                 position += 2;
-                recordLength = ByteConverter.ToUInt16(GetBody(), position, isBigEndian);
+                recordLength = ByteConverter.ToUInt16(GetBody(), position, littleEndian);
                 position += 2;
             }
         }
@@ -674,16 +673,16 @@ internal sealed partial class AttributeContainer : CaptureFile
         internal string GetName() => name;
     }
 
-    internal sealed partial class AttributeGroup : IEquatable<AttributeGroup>, IComparable<AttributeGroup>
+    internal sealed partial class Section : IEquatable<Section>, IComparable<Section>
     {
-        private List<AttributeEntry> entries;
+        private List<InterfaceDescription> entries;
         private bool littleEndian;
         private long offset;
         private CaptureFile owner;
 
-        internal AttributeGroup()
+        internal Section()
         {
-            entries = new List<AttributeEntry>();
+            entries = new List<InterfaceDescription>();
         }
 
         internal bool IsLittleEndian() => littleEndian;
@@ -698,14 +697,14 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         internal void SetOwner(CaptureFile value) => owner = value;
 
-        internal List<AttributeEntry> GetEntries() => entries;
+        internal List<InterfaceDescription> GetEntries() => entries;
 
-        public bool Equals(AttributeGroup other)
+        public bool Equals(Section other)
         {
             return GetOwner().Equals(other.GetOwner()) && GetOffset() == other.GetOffset();
         }
 
-        public int CompareTo(AttributeGroup other)
+        public int CompareTo(Section other)
         {
             if (!GetOwner().Equals(other.GetOwner()))
                 return GetOwner().GetFile().FullName.CompareTo(other.GetOwner().GetFile().FullName);
@@ -713,21 +712,21 @@ internal sealed partial class AttributeContainer : CaptureFile
         }
     }
 
-    private sealed partial class AttributeReader : IEnumerable<Tuple<ushort, byte[]>>, IEnumerable, IEnumerator<Tuple<ushort, byte[]>>, IDisposable, IEnumerator
+    private sealed partial class OptionReader : IEnumerable<Tuple<ushort, byte[]>>, IEnumerable, IEnumerator<Tuple<ushort, byte[]>>, IDisposable, IEnumerator
     {
         [DebuggerHidden]
-        public AttributeReader(
+        public OptionReader(
             int state)
         {
             this.state = state;
             this.initialThreadId = Environment.CurrentManagedThreadId;
         }
 
-        // block, start and isBigEndian are set by the caller; each enumeration copies start and
-        // isBigEndian to position and reverseByteOrder.
+        // block, start and littleEndian are set by the caller; each enumeration copies start and
+        // littleEndian to position and reverseByteOrder.
         public BlockBase block;
         public int start;
-        public bool isBigEndian;
+        public bool littleEndian;
         private int state, initialThreadId, position, optionLength;
         private bool reverseByteOrder;
         private Tuple<ushort, byte[]> current;
@@ -739,10 +738,10 @@ internal sealed partial class AttributeContainer : CaptureFile
 
         IEnumerator<Tuple<ushort, byte[]>> IEnumerable<Tuple<ushort, byte[]>>.GetEnumerator()
         {
-            AttributeReader reader = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new AttributeReader(0) { block = block };
+            OptionReader reader = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new OptionReader(0) { block = block };
             reader.state = 0;
             reader.position = start;
-            reader.reverseByteOrder = isBigEndian;
+            reader.reverseByteOrder = littleEndian;
             return reader;
         }
 
@@ -790,23 +789,23 @@ internal sealed partial class AttributeContainer : CaptureFile
         }
     }
 
-    private sealed partial class NestedAttributeEnumerator : IEnumerable<FlowPacket>, IEnumerable, IEnumerator<FlowPacket>, IDisposable, IEnumerator
+    private sealed partial class InterfaceEnumerator : IEnumerable<ICaptureInterface>, IEnumerable, IEnumerator<ICaptureInterface>, IDisposable, IEnumerator
     {
         [DebuggerHidden]
-        public NestedAttributeEnumerator(
+        public InterfaceEnumerator(
             int state)
         {
             this.state = state;
             this.initialThreadId = Environment.CurrentManagedThreadId;
         }
 
-        public AttributeContainer owner;
+        public PcapNgFile owner;
         private int state, initialThreadId;
-        private FlowPacket current;
-        private List<AttributeGroup>.Enumerator groupEnumerator;
-        private List<AttributeEntry>.Enumerator entryEnumerator;
+        private ICaptureInterface current;
+        private List<Section>.Enumerator groupEnumerator;
+        private List<InterfaceDescription>.Enumerator entryEnumerator;
 
-        FlowPacket IEnumerator<FlowPacket>.Current => current;
+        ICaptureInterface IEnumerator<ICaptureInterface>.Current => current;
         object IEnumerator.Current => current;
         void IEnumerator.Reset() => throw new NotSupportedException();
 
@@ -829,27 +828,27 @@ internal sealed partial class AttributeContainer : CaptureFile
             if (state == -3) DisposeGroupEnumerator();
         }
 
-        IEnumerator<FlowPacket> IEnumerable<FlowPacket>.GetEnumerator()
+        IEnumerator<ICaptureInterface> IEnumerable<ICaptureInterface>.GetEnumerator()
         {
-            NestedAttributeEnumerator enumerator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new NestedAttributeEnumerator(0) { owner = owner };
+            InterfaceEnumerator enumerator = state == -2 && initialThreadId == Environment.CurrentManagedThreadId ? this : new InterfaceEnumerator(0) { owner = owner };
             enumerator.state = 0;
             return enumerator;
         }
 
-        IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<FlowPacket>)this).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<ICaptureInterface>)this).GetEnumerator();
 
         bool IEnumerator.MoveNext()
         {
             bool handled = false;
             try
             {
-                AttributeContainer owner = this.owner;
+                PcapNgFile owner = this.owner;
                 bool resumeEntries;
                 switch (this.state)
                 {
                     case 0:
                         this.state = -1;
-                        this.groupEnumerator = owner.chunks.GetEnumerator();
+                        this.groupEnumerator = owner.sections.GetEnumerator();
                         this.state = -3;
                         resumeEntries = false;
                         break;
@@ -869,24 +868,24 @@ internal sealed partial class AttributeContainer : CaptureFile
                 {
                     if (!resumeEntries)
                     {
-                        AttributeContainer.AttributeGroup group = this.groupEnumerator.Current;
+                        PcapNgFile.Section group = this.groupEnumerator.Current;
                         this.entryEnumerator = group.GetEntries().GetEnumerator();
                         this.state = -4;
                     }
                     resumeEntries = false;
                     if (this.entryEnumerator.MoveNext())
                     {
-                        AttributeContainer.AttributeEntry entry = this.entryEnumerator.Current;
+                        PcapNgFile.InterfaceDescription entry = this.entryEnumerator.Current;
                         this.current = entry;
                         this.state = 1;
                         handled = true;
                         return true;
                     }
                     this.DisposeEntryEnumerator();
-                    this.entryEnumerator = default(List<AttributeContainer.AttributeEntry>.Enumerator);
+                    this.entryEnumerator = default(List<PcapNgFile.InterfaceDescription>.Enumerator);
                 }
                 this.DisposeGroupEnumerator();
-                this.groupEnumerator = default(List<AttributeContainer.AttributeGroup>.Enumerator);
+                this.groupEnumerator = default(List<PcapNgFile.Section>.Enumerator);
                 handled = true;
                 return false;
             }
