@@ -10,7 +10,7 @@ internal abstract class AbstractOperand : DynamicValue
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override object Value4()
+    public override object GetRawValue()
     {
         throw new InvalidOperationException();
     }

@@ -15,7 +15,7 @@ internal sealed class ByteValue : DynamicValue
 
    public void SetValue(bool value) => this.value = value;
 
-   public override object Value4() => (object) this.GetValue();
+   public override object GetRawValue() => (object) this.GetValue();
 
    public override void SetRawValue(object value) => this.SetValue(Convert.ToBoolean(value));
 
@@ -41,10 +41,10 @@ internal sealed class ByteValue : DynamicValue
             this.SetValue(Convert.ToBoolean(((ObjectValue) other).Value()));
             break;
          case 10:
-            this.SetValue(Convert.ToBoolean(((UInt32Value) other).Value2()));
+            this.SetValue(Convert.ToBoolean(((UInt32Value) other).Value()));
             break;
          case 15:
-            this.SetValue(Convert.ToBoolean(((EnumValue) other).Value6()));
+            this.SetValue(Convert.ToBoolean(((EnumValue) other).Value()));
             break;
          case 16:
             this.SetValue(Convert.ToBoolean(((IntVariant) other).GetValue()));
@@ -62,7 +62,7 @@ internal sealed class ByteValue : DynamicValue
             this.SetValue(Convert.ToBoolean(((ULongValue) other).GetValue()));
             break;
          case 24:
-            this.SetValue(Convert.ToBoolean((long) ((NativeIntValue) other).Value2()));
+            this.SetValue(Convert.ToBoolean((long) ((NativeIntValue) other).Value()));
             break;
          case 25:
             this.SetValue(Convert.ToBoolean(((UShortValue) other).GetValue()));

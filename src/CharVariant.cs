@@ -18,7 +18,7 @@ internal sealed class CharVariant : DynamicValue
 	}
 
 	[SpecialName]
-	public override object Value4()
+	public override object GetRawValue()
 	{
 		return this.GetValue();
 	}
@@ -49,13 +49,13 @@ internal sealed class CharVariant : DynamicValue
 			this.SetValue(Convert.ToChar(((ObjectValue)other).Value()));
 			break;
 		case 10:
-			this.SetValue((char)((UInt32Value)other).Value2());
+			this.SetValue((char)((UInt32Value)other).Value());
 			break;
 		case 11:
 			this.SetValue(((CharVariant)other).GetValue());
 			break;
 		case 15:
-			this.SetValue(Convert.ToChar((object)((EnumValue)other).Value6()));
+			this.SetValue(Convert.ToChar((object)((EnumValue)other).Value()));
 			break;
 		case 16:
 			this.SetValue((char)((IntVariant)other).GetValue());
@@ -73,7 +73,7 @@ internal sealed class CharVariant : DynamicValue
 			this.SetValue((char)((ULongValue)other).GetValue());
 			break;
 		case 24:
-			this.SetValue((char)(int)((NativeIntValue)other).Value2());
+			this.SetValue((char)(int)((NativeIntValue)other).Value());
 			break;
 		case 25:
 			this.SetValue((char)((UShortValue)other).GetValue());

@@ -6,7 +6,7 @@ abstract partial class DynamicValue
 	readonly int typeCode;
 	Type valueType;
 
-	public abstract object Value4();
+	public abstract object GetRawValue();
 	public abstract void SetRawValue(object value);
 	public abstract DynamicValue CombineWith(DynamicValue other);
 	public abstract DynamicValue Copy();

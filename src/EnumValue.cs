@@ -15,9 +15,9 @@ internal sealed class EnumValue : DynamicValue
 	private Enum enumValue;
 
 	[SpecialName]
-	public override object Value4()
+	public override object GetRawValue()
 	{
-		return Value6();
+		return Value();
 	}
 
 	[SpecialName]
@@ -25,7 +25,7 @@ internal sealed class EnumValue : DynamicValue
 	{
 		// The raw value is parsed by name or number against the current value's enum type, so the
 		// type never changes here.
-		Value5((Enum)Enum.Parse(Value6().GetType(), rawValue.ToString()));
+		Value((Enum)Enum.Parse(Value().GetType(), rawValue.ToString()));
 	}
 
 	public EnumValue()
@@ -42,12 +42,12 @@ internal sealed class EnumValue : DynamicValue
 		enumValue = initial ?? ((Enum)(object)DefaultEnumSource.Value);
 	}
 
-	public Enum Value6()
+	public Enum Value()
 	{
 		return enumValue;
 	}
 
-	public void Value5(Enum newValue)
+	public void Value(Enum newValue)
 	{
 		// A null would break every later GetType call on the stored value.
 		if (newValue == null)
@@ -67,44 +67,44 @@ internal sealed class EnumValue : DynamicValue
 		case 15:
 		{
 			Type targetType = enumValue.GetType();
-			Enum otherValue = ((EnumValue)other).Value6();
+			Enum otherValue = ((EnumValue)other).Value();
 			if (otherValue.GetType() == targetType)
 			{
-				Value5(otherValue);
+				Value(otherValue);
 			}
 			else
 			{
 				// Different enum types are converted through their underlying number, not by name.
-				Value5((Enum)Enum.ToObject(targetType, otherValue));
+				Value((Enum)Enum.ToObject(targetType, otherValue));
 			}
 			break;
 		}
 		case 6:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((ByteVariant)other).wb()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((ByteVariant)other).wb()));
 			break;
 		case 16:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((IntVariant)other).GetValue()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((IntVariant)other).GetValue()));
 			break;
 		case 26:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((LongValue)other).Value()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((LongValue)other).Value()));
 			break;
 		case 25:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((UShortValue)other).GetValue()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((UShortValue)other).GetValue()));
 			break;
 		case 10:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((UInt32Value)other).Value2()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((UInt32Value)other).Value()));
 			break;
 		case 23:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((ULongValue)other).GetValue()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((ULongValue)other).GetValue()));
 			break;
 		case 19:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((SignedByteValue)other).GetValue()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((SignedByteValue)other).GetValue()));
 			break;
 		case 21:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((ByteValue2)other).dlt()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((ByteValue2)other).dlt()));
 			break;
 		case 8:
-			Value5((Enum)Enum.ToObject(enumValue.GetType(), ((ObjectValue)other).Value()));
+			Value((Enum)Enum.ToObject(enumValue.GetType(), ((ObjectValue)other).Value()));
 			break;
 		default:
 			// Type codes not listed here cannot be turned into an enum.

@@ -6,7 +6,7 @@ internal sealed class Int32Value: AbstractOperand {
   public Int32Value() : base(17) {
   }
   
-  public int Value3() {
+  public int Value() {
     return this.value;
   }
   
@@ -20,7 +20,7 @@ internal sealed class Int32Value: AbstractOperand {
   public override DynamicValue CombineWith(DynamicValue other) {
     this.SetValueType(other.GetValueType());
     if(other.GetTypeCode() == 17) {
-      this.Value(((Int32Value)other).Value3());
+      this.Value(((Int32Value)other).Value());
     } else {
       throw new ArgumentOutOfRangeException();
     }

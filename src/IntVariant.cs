@@ -26,7 +26,7 @@ internal sealed class IntVariant : DynamicValue
 	}
 
 	[SpecialName]
-	public override object Value4()
+	public override object GetRawValue()
 	{
 		return this.GetValue();
 	}
@@ -100,14 +100,14 @@ internal sealed class IntVariant : DynamicValue
 			this.SetValue(Convert.ToInt32(((ObjectValue)other).Value()));
 			break;
 		case 10:
-			this.SetValue((int)((UInt32Value)other).Value2());
+			this.SetValue((int)((UInt32Value)other).Value());
 			break;
 		case 14:
 			// Truncates the date value directly to int.
 			this.SetValue((int)((DateValue)other).GetValue());
 			break;
 		case 15:
-			this.SetValue(Convert.ToInt32((object)((EnumValue)other).Value6()));
+			this.SetValue(Convert.ToInt32((object)((EnumValue)other).Value()));
 			break;
 		case 16:
 			this.SetValue(((IntVariant)other).GetValue());
@@ -125,7 +125,7 @@ internal sealed class IntVariant : DynamicValue
 			this.SetValue((int)((ULongValue)other).GetValue());
 			break;
 		case 24:
-			this.SetValue((int)((NativeIntValue)other).Value2());
+			this.SetValue((int)((NativeIntValue)other).Value());
 			break;
 		case 25:
 			this.SetValue((int)((UShortValue)other).GetValue());

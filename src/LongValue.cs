@@ -9,7 +9,7 @@ internal sealed class LongValue : DynamicValue
 	private long longValue;
 
 	[SpecialName]
-	public override object Value4()
+	public override object GetRawValue()
 	{
 		return Value();
 	}
@@ -92,7 +92,7 @@ internal sealed class LongValue : DynamicValue
 			Value((long)((UShortValue)other).GetValue());
 			break;
 		case 10:
-			Value((long)((UInt32Value)other).Value2());
+			Value((long)((UInt32Value)other).Value());
 			break;
 		case 26:
 			Value(((LongValue)other).Value());
@@ -102,13 +102,13 @@ internal sealed class LongValue : DynamicValue
 			Value((long)((ULongValue)other).GetValue());
 			break;
 		case 15:
-			Value(Convert.ToInt64(((EnumValue)other).Value6()));
+			Value(Convert.ToInt64(((EnumValue)other).Value()));
 			break;
 		case 8:
 			Value(Convert.ToInt64(((ObjectValue)other).Value()));
 			break;
 		case 24:
-			Value((long)((NativeIntValue)other).Value2());
+			Value((long)((NativeIntValue)other).Value());
 			break;
 		case 7:
 			Value((long)((UnsignedNativeOperand)other).GetNativeValue());

@@ -439,8 +439,8 @@ internal sealed partial class MethodBridge
     {
         int token = ((IntVariant) operand).GetValue();
         System.Reflection.FieldInfo field = vm.eky(token);
-        DynamicValue converted = DynamicValue.CreateFor(vm.ekk().Value4(), field.FieldType);
-        field.SetValue(null, converted.Value4());
+        DynamicValue converted = DynamicValue.CreateFor(vm.ekk().GetRawValue(), field.FieldType);
+        field.SetValue(null, converted.GetRawValue());
     }
 
     /// <summary>
@@ -475,9 +475,9 @@ internal sealed partial class MethodBridge
             // Goes through UInt64, so a negative underlying enum value makes Convert.ToUInt64
             // throw OverflowException, even on the unchecked path.
             if (checkOverflow)
-                result = checked((short) Convert.ToUInt64((object) ((EnumValue) value).Value6()));
+                result = checked((short) Convert.ToUInt64((object) ((EnumValue) value).Value()));
             else
-                result = (short) Convert.ToUInt64((object) ((EnumValue) value).Value6());
+                result = (short) Convert.ToUInt64((object) ((EnumValue) value).Value());
 
         }
         else if (typeCode == 14)
@@ -497,15 +497,15 @@ internal sealed partial class MethodBridge
             if (4 == IntPtr.Size)
             {
                 if (checkOverflow)
-                    result = checked((short) (int) ((NativeIntValue) value).Value2());
+                    result = checked((short) (int) ((NativeIntValue) value).Value());
                 else
-                    result = (short) (int) ((NativeIntValue) value).Value2();
+                    result = (short) (int) ((NativeIntValue) value).Value();
 
             }
             else if (checkOverflow)
-                result = checked((short) (long) ((NativeIntValue) value).Value2());
+                result = checked((short) (long) ((NativeIntValue) value).Value());
             else
-                result = (short) (long) ((NativeIntValue) value).Value2();
+                result = (short) (long) ((NativeIntValue) value).Value();
 
         }
 
@@ -529,7 +529,7 @@ internal sealed partial class MethodBridge
         DynamicValue second = vm.ekk();
         if (!MethodBridge.acr(vm.ekk(), second))
         {
-            uint target = ((UInt32Value) operand).Value2();
+            uint target = ((UInt32Value) operand).Value();
             vm.abe(target);
         }
     }
@@ -542,19 +542,19 @@ internal sealed partial class MethodBridge
     /// </summary>
     private static void StoreArrayElement(MethodBridge vm, DynamicValue operand)
     {
-        object value = vm.ekk().Value4();
+        object value = vm.ekk().GetRawValue();
         long index = vm.ekq();
-        Array array = (Array) vm.ekk().Value4();
+        Array array = (Array) vm.ekk().GetRawValue();
         System.Type elementType = array.GetType().GetElementType();
         if (elementType == typeof(long))
         {
             DynamicValue converted = DynamicValue.CreateFor(value, typeof(long));
-            ((long[]) array)[index] = (long) converted.Value4();
+            ((long[]) array)[index] = (long) converted.GetRawValue();
         }
         else if (elementType == typeof(ulong))
         {
             DynamicValue converted = DynamicValue.CreateFor(value, typeof(ulong));
-            ((ulong[]) array)[index] = (ulong) converted.Value4();
+            ((ulong[]) array)[index] = (ulong) converted.GetRawValue();
         }
         else if (elementType.IsEnum)
         {
@@ -860,9 +860,9 @@ internal sealed partial class MethodBridge
 
     private void SetElementOfType(System.Type elementType)
     {
-        object value = ekk().Value4();
+        object value = ekk().GetRawValue();
         long index = ekq();
-        Array array = (Array) ekk().Value4();
+        Array array = (Array) ekk().GetRawValue();
         this.abe(elementType, value, index, array);
     }
 

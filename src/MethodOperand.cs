@@ -30,7 +30,7 @@ internal sealed class MethodOperand : DynamicValue
     }
 
     [SpecialName]
-    public override object Value4()
+    public override object GetRawValue()
     {
         return GetMethod();
     }

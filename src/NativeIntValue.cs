@@ -9,7 +9,7 @@ internal sealed class NativeIntValue: DynamicValue {
   public NativeIntValue() : base(24) {
   }
   
-  public nint Value2() {
+  public nint Value() {
     return this.value;
   }
   
@@ -24,8 +24,8 @@ internal sealed class NativeIntValue: DynamicValue {
     return copy;
   }
   
-  public override object Value4() {
-    return Value2();
+  public override object GetRawValue() {
+    return Value();
   }
   
   public override void SetRawValue(object rawValue) {
@@ -42,7 +42,7 @@ internal sealed class NativeIntValue: DynamicValue {
     int typeCode = other.GetTypeCode();
     switch(typeCode) {
       case 24:
-        this.Value(((NativeIntValue)other).Value2());
+        this.Value(((NativeIntValue)other).Value());
         break;
       case 21:
         this.Value((IntPtr)(int)((ByteValue2)other).GetValue());
@@ -61,7 +61,7 @@ internal sealed class NativeIntValue: DynamicValue {
         break;
       case 10:
         // Going through long keeps values above int.MaxValue intact in a 64-bit process.
-        this.Value((IntPtr)(long)((UInt32Value)other).Value2());
+        this.Value((IntPtr)(long)((UInt32Value)other).Value());
         break;
       case 26:
         this.Value((IntPtr)((LongValue)other).Value());
@@ -76,7 +76,7 @@ internal sealed class NativeIntValue: DynamicValue {
         this.Value((IntPtr)(long)((CharValue)other).GetValue());
         break;
       case 15:
-        this.Value(new IntPtr(Convert.ToInt64(((EnumValue)other).Value6())));
+        this.Value(new IntPtr(Convert.ToInt64(((EnumValue)other).Value())));
         break;
       case 14:
         this.Value((IntPtr)(long)((DateValue)other).GetValue());

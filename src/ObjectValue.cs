@@ -9,7 +9,7 @@ internal sealed class ObjectValue : DynamicValue
 	private object objectValue;
 
 	[SpecialName]
-	public override object Value4()
+	public override object GetRawValue()
 	{
 		return Value();
 	}
@@ -38,7 +38,7 @@ internal sealed class ObjectValue : DynamicValue
 	public override DynamicValue CombineWith(DynamicValue other)
 	{
 		SetValueType(other.GetValueType());
-		Value(other.Value4());
+		Value(other.GetRawValue());
 		return this;
 	}
 

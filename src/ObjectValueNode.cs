@@ -33,7 +33,7 @@ internal sealed class ObjectValueNode : DynamicValue
     this._object = value;
   }
 
-  public override object Value4()
+  public override object GetRawValue()
   {
     return this.GetValue();
   }
@@ -103,7 +103,7 @@ internal sealed class ObjectValueNode : DynamicValue
         SetValue(((ObjectValue)pkt).Value());
         break;
       default:
-        SetValue(pkt.Value4());
+        SetValue(pkt.GetRawValue());
         break;
     }
     return this;

@@ -11,7 +11,7 @@ internal sealed class SignedByteValue : DynamicValue
     public void SetValue(SByte @setValue) => @int = @setValue;
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override Object Value4() => GetValue();
+    public override Object GetRawValue() => GetValue();
 
     [System.Runtime.CompilerServices.SpecialName]
     public override void SetRawValue(Object @value)
@@ -43,16 +43,16 @@ internal sealed class SignedByteValue : DynamicValue
         {
             case 20: SetValue(Convert.ToSByte((@object as ByteValue).GetValue())); break;
             case 19: SetValue((@object as SignedByteValue).GetValue()); break;
-            case 15: SetValue(Convert.ToSByte((@object as EnumValue).Value6())); break;
+            case 15: SetValue(Convert.ToSByte((@object as EnumValue).Value())); break;
             case 21: SetValue((sbyte)((@object as ByteValue2).GetValue())); break;
             case 6: SetValue((sbyte)((@object as ByteVariant).GetValue())); break;
             case 16: SetValue((sbyte)((@object as IntVariant).GetValue())); break;
             case 25: SetValue((sbyte)((@object as UShortValue).GetValue())); break;
-            case 10: SetValue((sbyte)((@object as UInt32Value).Value2())); break;
+            case 10: SetValue((sbyte)((@object as UInt32Value).Value())); break;
             case 26: SetValue((sbyte)((@object as LongValue).Value())); break;
             case 23: SetValue((sbyte)((@object as ULongValue).GetValue())); break;
             case 8: SetValue(Convert.ToSByte((@object as ObjectValue).Value())); break;
-            case 24: SetValue((sbyte)(int)((@object as NativeIntValue).Value2())); break;
+            case 24: SetValue((sbyte)(int)((@object as NativeIntValue).Value())); break;
             case 0: SetValue((sbyte)((@object as CharValue).GetValue())); break;
             case 14: SetValue((sbyte)((@object as DateValue).GetValue())); break;
             default: throw new ArgumentOutOfRangeException();

@@ -18,7 +18,7 @@ internal sealed class TextNode : DynamicValue
         text = filename;
     }
 
-    public override object Value4()
+    public override object GetRawValue()
     {
         return Text();
     }

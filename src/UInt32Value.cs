@@ -10,7 +10,7 @@ internal sealed class UInt32Value: DynamicValue {
   public UInt32Value() : base(10) {
   }
   
-  public uint Value2() {
+  public uint Value() {
     return this.value;
   }
   
@@ -18,8 +18,8 @@ internal sealed class UInt32Value: DynamicValue {
     this.value = value;
   }
   
-  public override object Value4() {
-    return Value2();
+  public override object GetRawValue() {
+    return Value();
   }
   
   /// <summary>
@@ -85,7 +85,7 @@ internal sealed class UInt32Value: DynamicValue {
         this.Value((uint)((UShortValue)other).GetValue());
         break;
       case 10:
-        this.Value(((UInt32Value)other).Value2());
+        this.Value(((UInt32Value)other).Value());
         break;
       case 26:
         this.Value((uint)((LongValue)other).Value());
@@ -94,14 +94,14 @@ internal sealed class UInt32Value: DynamicValue {
         this.Value((uint)((ULongValue)other).GetValue());
         break;
       case 15:
-        this.Value(Convert.ToUInt32(((EnumValue)other).Value6()));
+        this.Value(Convert.ToUInt32(((EnumValue)other).Value()));
         break;
       case 8:
         this.Value(Convert.ToUInt32(((ObjectValue)other).Value()));
         break;
       case 24:
         // Narrowing through int first drops the upper bits of a 64-bit native value.
-        this.Value((uint)(int)((NativeIntValue)other).Value2());
+        this.Value((uint)(int)((NativeIntValue)other).Value());
         break;
       case 7:
         this.Value((uint)((UnsignedNativeOperand)other).GetNativeValue());

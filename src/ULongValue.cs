@@ -22,7 +22,7 @@ sealed class ULongValue : DynamicValue
         storedValue = value;
     }
 
-    public override object Value4()
+    public override object GetRawValue()
     {
         return GetValue();
     }
@@ -102,7 +102,7 @@ sealed class ULongValue : DynamicValue
                 SetValue((ulong)((UShortValue)value).GetValue());
                 break;
             case DynamicValue.Types.Int16:
-                SetValue((ulong)((UInt32Value)value).Value2());
+                SetValue((ulong)((UInt32Value)value).Value());
                 break;
             case DynamicValue.Types.Int32:
                 SetValue((ulong)((LongValue)value).Value());
@@ -111,14 +111,14 @@ sealed class ULongValue : DynamicValue
                 SetValue(((ULongValue)value).GetValue());
                 break;
             case DynamicValue.Types.Object:
-                SetValue(Convert.ToUInt64(((EnumValue)value).Value6()));
+                SetValue(Convert.ToUInt64(((EnumValue)value).Value()));
                 break;
             case DynamicValue.Types.SByte:
                 SetValue(Convert.ToUInt64(((ObjectValue)value).Value()));
                 break;
             case DynamicValue.Types.Single:
                 // Goes through long first, so a negative native value wraps instead of failing.
-                SetValue((ulong)(long)((NativeIntValue)value).Value2());
+                SetValue((ulong)(long)((NativeIntValue)value).Value());
                 break;
             case DynamicValue.Types.UIntPtr:
                 SetValue((ulong)((UnsignedNativeOperand)value).GetNativeValue());

@@ -19,7 +19,7 @@ internal sealed class UShortValue : DynamicValue
 		value = @as;
 	}
 
-	public override object Value4()
+	public override object GetRawValue()
 	{
 		return GetValue();
 	}
@@ -92,7 +92,7 @@ internal sealed class UShortValue : DynamicValue
 			SetValue(((UShortValue)@as).GetValue());
 			break;
 		case 10:
-			SetValue((ushort)((UInt32Value)@as).Value2());
+			SetValue((ushort)((UInt32Value)@as).Value());
 			break;
 		case 26:
 			SetValue((ushort)((LongValue)@as).Value());
@@ -101,13 +101,13 @@ internal sealed class UShortValue : DynamicValue
 			SetValue((ushort)((ULongValue)@as).GetValue());
 			break;
 		case 15:
-			SetValue(Convert.ToUInt16((object)((EnumValue)@as).Value6()));
+			SetValue(Convert.ToUInt16((object)((EnumValue)@as).Value()));
 			break;
 		case 8:
 			SetValue(Convert.ToUInt16(((ObjectValue)@as).Value()));
 			break;
 		case 24:
-			SetValue((ushort)((IntPtr)((NativeIntValue)@as).Value2()).ToInt32());
+			SetValue((ushort)((IntPtr)((NativeIntValue)@as).Value()).ToInt32());
 			break;
 		case 7:
 			SetValue((ushort)((UIntPtr)((UnsignedNativeOperand)@as).GetNativeValue()).ToUInt32());

@@ -30,7 +30,7 @@ internal sealed class UnsignedNativeOperand : DynamicValue
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override object Value4()
+    public override object GetRawValue()
     {
         return GetNativeValue();
     }
@@ -67,7 +67,7 @@ internal sealed class UnsignedNativeOperand : DynamicValue
                 SetNativeValue((UIntPtr) (uint) ((UShortValue) other).GetValue());
                 break;
             case 10:
-                SetNativeValue((UIntPtr) ((UInt32Value) other).Value2());
+                SetNativeValue((UIntPtr) ((UInt32Value) other).Value());
                 break;
             case 26:
                 SetNativeValue((UIntPtr) (ulong) ((LongValue) other).Value());
@@ -84,7 +84,7 @@ internal sealed class UnsignedNativeOperand : DynamicValue
             case 15:
                 // Convert.ToUInt64 throws OverflowException for negative enum values instead of
                 // wrapping them.
-                SetNativeValue(new UIntPtr(Convert.ToUInt64(((EnumValue) other).Value6())));
+                SetNativeValue(new UIntPtr(Convert.ToUInt64(((EnumValue) other).Value())));
                 break;
             case 14:
                 SetNativeValue((UIntPtr) (ulong) ((DateValue) other).aus());

@@ -19,7 +19,7 @@ internal sealed class ByteValue2 : DynamicValue
 	public byte GetValue() => throw ProtectedCode.Missing();
 	public byte dlt() => throw ProtectedCode.Missing();
 	public void dlt(byte value) => throw ProtectedCode.Missing();
-	public override object Value4() => throw ProtectedCode.Missing();
+	public override object GetRawValue() => throw ProtectedCode.Missing();
 	public override void SetRawValue(object value) => throw ProtectedCode.Missing();
 	public override DynamicValue CombineWith(DynamicValue other) => throw ProtectedCode.Missing();
 	public override DynamicValue Copy() => throw ProtectedCode.Missing();
@@ -30,7 +30,7 @@ internal sealed class ByteVariant : DynamicValue
 	public ByteVariant() : base(6) { }
 	public short GetValue() => throw ProtectedCode.Missing();
 	public short wb() => throw ProtectedCode.Missing();
-	public override object Value4() => throw ProtectedCode.Missing();
+	public override object GetRawValue() => throw ProtectedCode.Missing();
 	public override void SetRawValue(object value) => throw ProtectedCode.Missing();
 	public override DynamicValue CombineWith(DynamicValue other) => throw ProtectedCode.Missing();
 	public override DynamicValue Copy() => throw ProtectedCode.Missing();
@@ -42,7 +42,7 @@ internal sealed class CharValue : DynamicValue
 	public float GetValue() => throw ProtectedCode.Missing();
 	public float dai() => throw ProtectedCode.Missing();
 	public void dai(float value) => throw ProtectedCode.Missing();
-	public override object Value4() => throw ProtectedCode.Missing();
+	public override object GetRawValue() => throw ProtectedCode.Missing();
 	public override void SetRawValue(object value) => throw ProtectedCode.Missing();
 	public override DynamicValue CombineWith(DynamicValue other) => throw ProtectedCode.Missing();
 	public override DynamicValue Copy() => throw ProtectedCode.Missing();
@@ -54,7 +54,7 @@ internal sealed class DateValue : DynamicValue
 	public double GetValue() => throw ProtectedCode.Missing();
 	public double aus() => throw ProtectedCode.Missing();
 	public void aus(double value) => throw ProtectedCode.Missing();
-	public override object Value4() => throw ProtectedCode.Missing();
+	public override object GetRawValue() => throw ProtectedCode.Missing();
 	public override void SetRawValue(object value) => throw ProtectedCode.Missing();
 	public override DynamicValue CombineWith(DynamicValue other) => throw ProtectedCode.Missing();
 	public override DynamicValue Copy() => throw ProtectedCode.Missing();
@@ -64,7 +64,7 @@ internal sealed class ArrayValue : DynamicValue
 {
 	public ArrayValue() : base(1) { }
 	public void um(Array value) => throw ProtectedCode.Missing();
-	public override object Value4() => throw ProtectedCode.Missing();
+	public override object GetRawValue() => throw ProtectedCode.Missing();
 	public override void SetRawValue(object value) => throw ProtectedCode.Missing();
 	public override DynamicValue CombineWith(DynamicValue other) => throw ProtectedCode.Missing();
 	public override DynamicValue Copy() => throw ProtectedCode.Missing();
