@@ -7,19 +7,18 @@ internal static class DecryptingStreamFactory
 
 	private static readonly SecureRandomSource random = new SecureRandomSource();
 
-	public static Stream WrapWithDecryptor(Stream @as, byte[] by, string @do)
+	public static Stream WrapWithDecryptor(Stream input, byte[] modulusStart, string encodedModulusEnd)
 	{
-		byte[] @if = Convert.FromBase64String(@do);
-		byte[] @in = new byte[by.Length + @if.Length];
-		Buffer.BlockCopy(by, 0, @in, 0, by.Length);
-		Buffer.BlockCopy(@if, 0, @in, by.Length, @if.Length);
-		CipherEngine ip;
-		RsaKey @is = new RsaKey(1, @in);
-		RsaCipher on = new RsaCipher(false, @is, publicExponent);
-		ip = new CipherEngine(new TransformSwitch(false, on, false));
-		Thresholds @add = new Thresholds();
-		@add.SetMaxValue(ip.GetInputSize());
-		Thresholds @or = @add;
-		return new DecryptingStream(new CipherStream(@as, ip), @or, random, false);
+		byte[] modulusEnd = Convert.FromBase64String(encodedModulusEnd);
+		byte[] modulusBytes = new byte[modulusStart.Length + modulusEnd.Length];
+		Buffer.BlockCopy(modulusStart, 0, modulusBytes, 0, modulusStart.Length);
+		Buffer.BlockCopy(modulusEnd, 0, modulusBytes, modulusStart.Length, modulusEnd.Length);
+		CipherEngine engine;
+		RsaKey modulus = new RsaKey(1, modulusBytes);
+		RsaCipher cipher = new RsaCipher(false, modulus, publicExponent);
+		engine = new CipherEngine(new TransformSwitch(false, cipher, false));
+		Thresholds thresholds = new Thresholds();
+		thresholds.SetMaxValue(engine.GetInputSize());
+		return new DecryptingStream(new CipherStream(input, engine), thresholds, random, false);
 	}
 }

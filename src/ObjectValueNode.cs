@@ -63,14 +63,14 @@ internal sealed class ObjectValueNode : DynamicValue
     return true;
   }
 
-  public override DynamicValue CombineWith(DynamicValue pkt)
+  public override DynamicValue CombineWith(DynamicValue other)
   {
-    SetValueType(pkt.GetValueType());
-    switch (pkt.GetTypeCode())
+    SetValueType(other.GetValueType());
+    switch (other.GetTypeCode())
     {
       case 4:
         {
-          object pUnion = ((ObjectValueNode)pkt).GetValue();
+          object pUnion = ((ObjectValueNode)other).GetValue();
 
           object oUnion = GetValue();
           // Allow for reflection copying if the structure is a value type.
@@ -100,10 +100,10 @@ internal sealed class ObjectValueNode : DynamicValue
           break;
         }
       case 8:
-        SetValue(((ObjectValue)pkt).Value());
+        SetValue(((ObjectValue)other).Value());
         break;
       default:
-        SetValue(pkt.GetRawValue());
+        SetValue(other.GetRawValue());
         break;
     }
     return this;

@@ -22,17 +22,17 @@ internal sealed class ReferenceWrapper : AbstractOperand
     this._payload = value;
   }
 
-  public override DynamicValue CombineWith(DynamicValue pkt)
+  public override DynamicValue CombineWith(DynamicValue other)
   {
     // The value type is copied before the type check, so a mismatched operand still changes this
     // object's value type before the exception is thrown.
-    SetValueType(pkt.GetValueType());
+    SetValueType(other.GetValueType());
 
-    if (pkt.GetTypeCode() != 13)
+    if (other.GetTypeCode() != 13)
       throw new ArgumentOutOfRangeException();
 
     // The payload reference is shared and not cloned.
-    SetPayload(((ReferenceWrapper)pkt).GetPayload());
+    SetPayload(((ReferenceWrapper)other).GetPayload());
     return this;
   }
 

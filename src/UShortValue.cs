@@ -14,9 +14,9 @@ internal sealed class UShortValue : DynamicValue
 		return value;
 	}
 
-	public void SetValue(ushort @as)
+	public void SetValue(ushort newValue)
 	{
-		value = @as;
+		value = newValue;
 	}
 
 	public override object GetRawValue()
@@ -24,39 +24,39 @@ internal sealed class UShortValue : DynamicValue
 		return GetValue();
 	}
 
-	public override void SetRawValue(object @as)
+	public override void SetRawValue(object rawValue)
 	{
-		if (@as is short)
+		if (rawValue is short)
 		{
-			SetValue((ushort)(short)@as);
+			SetValue((ushort)(short)rawValue);
 		}
-		else if (@as is int)
+		else if (rawValue is int)
 		{
-			SetValue((ushort)(int)@as);
+			SetValue((ushort)(int)rawValue);
 		}
-		else if (@as is long)
+		else if (rawValue is long)
 		{
-			SetValue((ushort)(long)@as);
+			SetValue((ushort)(long)rawValue);
 		}
-		else if (@as is uint)
+		else if (rawValue is uint)
 		{
-			SetValue((ushort)(uint)@as);
+			SetValue((ushort)(uint)rawValue);
 		}
-		else if (@as is ulong)
+		else if (rawValue is ulong)
 		{
-			SetValue((ushort)(ulong)@as);
+			SetValue((ushort)(ulong)rawValue);
 		}
-		else if (@as is float)
+		else if (rawValue is float)
 		{
-			SetValue((ushort)(float)@as);
+			SetValue((ushort)(float)rawValue);
 		}
-		else if (@as is double)
+		else if (rawValue is double)
 		{
-			SetValue((ushort)(double)@as);
+			SetValue((ushort)(double)rawValue);
 		}
 		else
 		{
-			SetValue(Convert.ToUInt16(@as));
+			SetValue(Convert.ToUInt16(rawValue));
 		}
 	}
 
@@ -68,55 +68,55 @@ internal sealed class UShortValue : DynamicValue
 		return copy;
 	}
 
-	public override DynamicValue CombineWith(DynamicValue @as)
+	public override DynamicValue CombineWith(DynamicValue other)
 	{
-		SetValueType(@as.GetValueType());
-		switch (@as.GetTypeCode())
+		SetValueType(other.GetValueType());
+		switch (other.GetTypeCode())
 		{
 		case 20:
-			SetValue(Convert.ToByte(((ByteValue)@as).GetValue()));
+			SetValue(Convert.ToByte(((ByteValue)other).GetValue()));
 			break;
 		case 21:
-			SetValue((ushort)((ByteValue2)@as).dlt());
+			SetValue((ushort)((ByteValue2)other).dlt());
 			break;
 		case 6:
-			SetValue((ushort)((ByteVariant)@as).wb());
+			SetValue((ushort)((ByteVariant)other).wb());
 			break;
 		case 16:
-			SetValue((ushort)((IntVariant)@as).GetValue());
+			SetValue((ushort)((IntVariant)other).GetValue());
 			break;
 		case 19:
-			SetValue((ushort)((SignedByteValue)@as).GetValue());
+			SetValue((ushort)((SignedByteValue)other).GetValue());
 			break;
 		case 25:
-			SetValue(((UShortValue)@as).GetValue());
+			SetValue(((UShortValue)other).GetValue());
 			break;
 		case 10:
-			SetValue((ushort)((UInt32Value)@as).Value());
+			SetValue((ushort)((UInt32Value)other).Value());
 			break;
 		case 26:
-			SetValue((ushort)((LongValue)@as).Value());
+			SetValue((ushort)((LongValue)other).Value());
 			break;
 		case 23:
-			SetValue((ushort)((ULongValue)@as).GetValue());
+			SetValue((ushort)((ULongValue)other).GetValue());
 			break;
 		case 15:
-			SetValue(Convert.ToUInt16((object)((EnumValue)@as).Value()));
+			SetValue(Convert.ToUInt16((object)((EnumValue)other).Value()));
 			break;
 		case 8:
-			SetValue(Convert.ToUInt16(((ObjectValue)@as).Value()));
+			SetValue(Convert.ToUInt16(((ObjectValue)other).Value()));
 			break;
 		case 24:
-			SetValue((ushort)((IntPtr)((NativeIntValue)@as).Value()).ToInt32());
+			SetValue((ushort)((IntPtr)((NativeIntValue)other).Value()).ToInt32());
 			break;
 		case 7:
-			SetValue((ushort)((UIntPtr)((UnsignedNativeOperand)@as).GetNativeValue()).ToUInt32());
+			SetValue((ushort)((UIntPtr)((UnsignedNativeOperand)other).GetNativeValue()).ToUInt32());
 			break;
 		case 0:
-			SetValue((ushort)((CharValue)@as).dai());
+			SetValue((ushort)((CharValue)other).dai());
 			break;
 		case 14:
-			SetValue((ushort)((DateValue)@as).aus());
+			SetValue((ushort)((DateValue)other).aus());
 			break;
 		default:
 			throw new ArgumentOutOfRangeException();
