@@ -84,7 +84,8 @@ public class CaptureWritingTests
             Assert.NotEqual(IntPtr.Zero, main.Handle);
             answer.Tick += (sender, e) =>
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != main).ToList())
+                // A progress window that an earlier test's load left closing is not a message.
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != main && !(f is CaptureProgressForm)).ToList())
                 {
                     if (open is ExtractForm)
                     {
@@ -129,7 +130,8 @@ public class CaptureWritingTests
             DateTime end = DateTime.Now.AddSeconds(5);
             answer.Tick += (sender, e) =>
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                // A progress window that an earlier test's load left closing is not a message.
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && !(f is CaptureProgressForm)).ToList())
                 {
                     told++;
                     open.Close();
