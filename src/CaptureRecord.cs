@@ -13,9 +13,9 @@ public sealed class CaptureRecord
     /// Stores the header, payload and raw header as given, then widens the owning file's start and
     /// end times to include this record's timestamp.
     /// </summary>
-    internal CaptureRecord(CaptureFile file, RecordHeader line, byte[] data, byte[] raw = null)
+    internal CaptureRecord(CaptureFile file, RecordHeader recordHeader, byte[] data, byte[] raw = null)
     {
-        header = line;
+        header = recordHeader;
         payload = data;
         rawHeader = raw;
 
@@ -23,43 +23,43 @@ public sealed class CaptureRecord
         if (file.GetStartTime().Equals(DateTime.MinValue))
         {
             // der erste Eintrag
-            file.SetStartTime(line.GetTimestamp());
-            file.SetEndTime(line.GetTimestamp());
+            file.SetStartTime(recordHeader.GetTimestamp());
+            file.SetEndTime(recordHeader.GetTimestamp());
         }
         else
         {
-            if (line.GetTimestamp() < file.GetStartTime())
+            if (recordHeader.GetTimestamp() < file.GetStartTime())
             {
                 // A timestamp earlier than the current start by more than ClockSkewLimit is
                 // rejected instead of stretching the time range.
-                if (line.GetTimestamp().Add(ClockSkewLimit) < file.GetStartTime())
+                if (recordHeader.GetTimestamp().Add(ClockSkewLimit) < file.GetStartTime())
                 {
-                    var error = new ErrorCodeException(line.GetOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
+                    var error = new ErrorCodeException(recordHeader.GetOffset(), StringTable.Get(-1748557497) + recordHeader.GetTimestamp());
                     error.SetDetail(file.GetFile().FullName);
                     throw error;
                 }
-                file.SetStartTime(line.GetTimestamp());
+                file.SetStartTime(recordHeader.GetTimestamp());
             }
 
-            if (line.GetTimestamp() > file.GetEndTime())
+            if (recordHeader.GetTimestamp() > file.GetEndTime())
             {
                 // The same limit applies forward: a timestamp more than ClockSkewLimit past the
                 // current end time throws instead of moving the end.
-                if (line.GetTimestamp() > file.GetEndTime().Add(ClockSkewLimit))
+                if (recordHeader.GetTimestamp() > file.GetEndTime().Add(ClockSkewLimit))
                 {
-                    var error = new ErrorCodeException(line.GetOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
+                    var error = new ErrorCodeException(recordHeader.GetOffset(), StringTable.Get(-1748557497) + recordHeader.GetTimestamp());
                     error.SetDetail(file.GetFile().FullName);
                     throw error;
                 }
-                file.SetEndTime(line.GetTimestamp());
+                file.SetEndTime(recordHeader.GetTimestamp());
             }
             else
             {
                 // Timestamps that do not advance the end time are still checked, so a record far
                 // behind the latest time is rejected even when it lies inside the range.
-                if (line.GetTimestamp().Add(ClockSkewLimit) < file.GetEndTime())
+                if (recordHeader.GetTimestamp().Add(ClockSkewLimit) < file.GetEndTime())
                 {
-                    var error = new ErrorCodeException(line.GetOffset(), StringTable.Get(-1748557497) + line.GetTimestamp());
+                    var error = new ErrorCodeException(recordHeader.GetOffset(), StringTable.Get(-1748557497) + recordHeader.GetTimestamp());
                     error.SetDetail(file.GetFile().FullName);
                     throw error;
                 }
