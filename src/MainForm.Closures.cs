@@ -428,9 +428,9 @@ public sealed partial class MainForm : Form
 			}
 			// Adding an item also enables and shows the menu, which may start out hidden while it
 			// has no entries.
-			Context.Owner.menuItemK.DropDownItems.Add(new ToolStripMenuItem(FileName, null, handler, FileName));
-			Context.Owner.menuItemK.Enabled = true;
-			Context.Owner.menuItemK.Visible = true;
+			Context.Owner.recentFilesMenu.DropDownItems.Add(new ToolStripMenuItem(FileName, null, handler, FileName));
+			Context.Owner.recentFilesMenu.Enabled = true;
+			Context.Owner.recentFilesMenu.Visible = true;
 		}
 
 		internal void OnMenuItemClick(object sender, EventArgs e)

@@ -31,20 +31,20 @@ public sealed partial class MainForm : Form
         mainMenu = new MenuStrip();
         fileMenu = new ToolStripMenuItem();
         openItem = new ToolStripMenuItem();
-        exportMenu = new ToolStripMenuItem();
-        resetZoomItem = new ToolStripMenuItem();
+        openFolderItem = new ToolStripMenuItem();
+        openUrlItem = new ToolStripMenuItem();
         addressBox = new ToolStripTextBox();
-        menuItemK = new ToolStripMenuItem();
-        menuItemF = new ToolStripMenuItem();
-        servicesItemU = new ToolStripMenuItem();
+        recentFilesMenu = new ToolStripMenuItem();
+        openRemoteFlowsItem = new ToolStripMenuItem();
+        importFileItem = new ToolStripMenuItem();
         separatorA = new ToolStripSeparator();
-        servicesMenuItem = new ToolStripMenuItem();
+        reloadItem = new ToolStripMenuItem();
         separatorF = new ToolStripSeparator();
-        quitItem = new ToolStripMenuItem();
+        clearAllItem = new ToolStripMenuItem();
         separatorB = new ToolStripSeparator();
         exportFlowsItem = new ToolStripMenuItem();
         separatorD = new ToolStripSeparator();
-        detailsItemThree = new ToolStripMenuItem();
+        exitItem = new ToolStripMenuItem();
         editMenu = new ToolStripMenuItem();
         servicesItemY = new ToolStripMenuItem();
         servicesItemZ = new ToolStripMenuItem();
@@ -245,8 +245,8 @@ public sealed partial class MainForm : Form
         mainMenu.Text = StringTable.aun(-1748533758);
         fileMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
-            openItem, exportMenu,
-            resetZoomItem, menuItemK, menuItemF, servicesItemU, separatorA, servicesMenuItem, separatorF, quitItem, separatorB, exportFlowsItem, separatorD, detailsItemThree
+            openItem, openFolderItem,
+            openUrlItem, recentFilesMenu, openRemoteFlowsItem, importFileItem, separatorA, reloadItem, separatorF, clearAllItem, separatorB, exportFlowsItem, separatorD, exitItem
         });
         fileMenu.Name = StringTable.aun(-1748533741);
         fileMenu.Size = new Size(37, 20);
@@ -257,17 +257,17 @@ public sealed partial class MainForm : Form
         openItem.Size = new Size(218, 22);
         openItem.Text = StringTable.aun(-1748533669);
         openItem.Click += OnOpenClick;
-        exportMenu.Name = StringTable.aun(-1748536905);
-        exportMenu.Size = new Size(218, 22);
-        exportMenu.Text = StringTable.aun(-1748536939);
-        exportMenu.Click += OnOpenFolderClick;
-        resetZoomItem.DropDownItems.AddRange(new ToolStripItem[]
+        openFolderItem.Name = StringTable.aun(-1748536905);
+        openFolderItem.Size = new Size(218, 22);
+        openFolderItem.Text = StringTable.aun(-1748536939);
+        openFolderItem.Click += OnOpenFolderClick;
+        openUrlItem.DropDownItems.AddRange(new ToolStripItem[]
         {
             addressBox
         });
-        resetZoomItem.Name = StringTable.aun(-1748536864);
-        resetZoomItem.Size = new Size(218, 22);
-        resetZoomItem.Text = StringTable.aun(-1748536893);
+        openUrlItem.Name = StringTable.aun(-1748536864);
+        openUrlItem.Size = new Size(218, 22);
+        openUrlItem.Text = StringTable.aun(-1748536893);
         addressBox.Font = new Font(StringTable.aun(-1748536877), 9f);
         addressBox.ForeColor = SystemColors.ControlText;
         addressBox.Name = StringTable.aun(-1748537054);
@@ -277,34 +277,34 @@ public sealed partial class MainForm : Form
         addressBox.KeyDown += OnAddressKeyDown;
         addressBox.Click += OnAddressBoxEnter;
         addressBox.TextChanged += OnAddressTextChanged;
-        menuItemK.Enabled = false;
-        menuItemK.Name = StringTable.aun(-1748536965);
-        menuItemK.Size = new Size(218, 22);
-        menuItemK.Text = StringTable.aun(-1748536999);
-        menuItemK.Visible = false;
-        menuItemF.Image = ImageResources.GetBitmap4();
-        menuItemF.Name = StringTable.aun(-1748537161);
-        menuItemF.Size = new Size(218, 22);
-        menuItemF.Text = StringTable.aun(-1748537186);
-        menuItemF.Click += OnOpenRemoteFlowsClick;
-        servicesItemU.Name = StringTable.aun(-1748537101);
-        servicesItemU.Size = new Size(218, 22);
-        servicesItemU.Text = StringTable.aun(-1748537312);
-        servicesItemU.Click += OnImportFileClick;
+        recentFilesMenu.Enabled = false;
+        recentFilesMenu.Name = StringTable.aun(-1748536965);
+        recentFilesMenu.Size = new Size(218, 22);
+        recentFilesMenu.Text = StringTable.aun(-1748536999);
+        recentFilesMenu.Visible = false;
+        openRemoteFlowsItem.Image = ImageResources.GetBitmap4();
+        openRemoteFlowsItem.Name = StringTable.aun(-1748537161);
+        openRemoteFlowsItem.Size = new Size(218, 22);
+        openRemoteFlowsItem.Text = StringTable.aun(-1748537186);
+        openRemoteFlowsItem.Click += OnOpenRemoteFlowsClick;
+        importFileItem.Name = StringTable.aun(-1748537101);
+        importFileItem.Size = new Size(218, 22);
+        importFileItem.Text = StringTable.aun(-1748537312);
+        importFileItem.Click += OnImportFileClick;
         separatorA.Name = StringTable.aun(-1748537342);
         separatorA.Size = new Size(215, 6);
-        servicesMenuItem.Image = ImageResources.GetBitmap8();
-        servicesMenuItem.Name = StringTable.aun(-1748537320);
-        servicesMenuItem.ShortcutKeys = Keys.F5;
-        servicesMenuItem.Size = new Size(218, 22);
-        servicesMenuItem.Text = StringTable.aun(-1748537273);
-        servicesMenuItem.Click += OnRemoveMissingFilesClick;
+        reloadItem.Image = ImageResources.GetBitmap8();
+        reloadItem.Name = StringTable.aun(-1748537320);
+        reloadItem.ShortcutKeys = Keys.F5;
+        reloadItem.Size = new Size(218, 22);
+        reloadItem.Text = StringTable.aun(-1748537273);
+        reloadItem.Click += OnRemoveMissingFilesClick;
         separatorF.Name = StringTable.aun(-1748537261);
         separatorF.Size = new Size(215, 6);
-        quitItem.Name = StringTable.aun(-1748536407);
-        quitItem.Size = new Size(218, 22);
-        quitItem.Text = StringTable.aun(-1748536425);
-        quitItem.Click += OnQuitClick;
+        clearAllItem.Name = StringTable.aun(-1748536407);
+        clearAllItem.Size = new Size(218, 22);
+        clearAllItem.Text = StringTable.aun(-1748536425);
+        clearAllItem.Click += OnClearAllClick;
         separatorB.Name = StringTable.aun(-1748536347);
         separatorB.Size = new Size(215, 6);
         exportFlowsItem.Name = StringTable.aun(-1748536325);
@@ -314,11 +314,11 @@ public sealed partial class MainForm : Form
         exportFlowsItem.Click += OnSaveSelectedClick;
         separatorD.Name = StringTable.aun(-1748536569);
         separatorD.Size = new Size(215, 6);
-        detailsItemThree.Name = StringTable.aun(-1748536547);
-        detailsItemThree.ShortcutKeys = (Keys.F4 | Keys.Alt);
-        detailsItemThree.Size = new Size(218, 22);
-        detailsItemThree.Text = StringTable.aun(-1748536463);
-        detailsItemThree.Click += OnCloseClick;
+        exitItem.Name = StringTable.aun(-1748536547);
+        exitItem.ShortcutKeys = (Keys.F4 | Keys.Alt);
+        exitItem.Size = new Size(218, 22);
+        exitItem.Text = StringTable.aun(-1748536463);
+        exitItem.Click += OnCloseClick;
         editMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             servicesItemY,

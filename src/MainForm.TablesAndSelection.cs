@@ -531,7 +531,7 @@ public sealed partial class MainForm : Form
         }
     }
 
-    private void OnQuitClick(object sender, EventArgs e)
+    private void OnClearAllClick(object sender, EventArgs e)
     {
         ClearAll();
         CaptureFile.ClearCache();

@@ -40,12 +40,12 @@ public sealed partial class MainForm : Form
     private MenuStrip mainMenu;
     private ToolStripMenuItem fileMenu;
     private ToolStripMenuItem openItem;
-    private ToolStripMenuItem exportMenu;
+    private ToolStripMenuItem openFolderItem;
     private ToolStripMenuItem exportFlowsItem;
     private ToolStripMenuItem editMenu;
     private ToolStripMenuItem helpMenu;
     private ToolStripSeparator separatorA;
-    private ToolStripMenuItem quitItem;
+    private ToolStripMenuItem clearAllItem;
     private ToolStripSeparator separatorB;
     private ListView SummaryList;
     private ColumnHeader flowIdHeader;
@@ -68,7 +68,7 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem detailsItemOne;
     private ToolStripMenuItem detailsItemTwo;
     private ToolStripSeparator separatorD;
-    private ToolStripMenuItem detailsItemThree;
+    private ToolStripMenuItem exitItem;
     private ColumnHeader protocolHeader;
     private ToolStripMenuItem toolItemC;
     private ToolStripSeparator separatorE;
@@ -76,19 +76,19 @@ public sealed partial class MainForm : Form
     private PictureBox previewBox;
     private ToolStripMenuItem clearSelectionMenuItem;
     private ToolStripMenuItem zoomOutItem;
-    private ToolStripMenuItem resetZoomItem;
+    private ToolStripMenuItem openUrlItem;
     private ToolStripTextBox addressBox;
     private TabControl mainTabs;
     private TabPage SessionsTab;
     private TabPage HostsTab;
     private DataGridView HostGrid;
-    private ToolStripMenuItem servicesMenuItem;
+    private ToolStripMenuItem reloadItem;
     private ToolStripSeparator separatorF;
     private ToolStripMenuItem hideRowsMenuItem;
     private ToolStripMenuItem servicesItemR;
     private ToolStripMenuItem servicesItemS;
     private CheckBox SelectedOnlyBox;
-    private ToolStripMenuItem servicesItemU;
+    private ToolStripMenuItem importFileItem;
     private OpenFileDialog filterDialog;
     private ToolStripMenuItem servicesItemW;
     private ToolStripMenuItem servicesItemX;
@@ -125,12 +125,12 @@ public sealed partial class MainForm : Form
     private FilteredGridControl PeerView;
     private FilteredGridControl HostView;
     private FilteredGridControl SessionView;
-    private ToolStripMenuItem menuItemF;
+    private ToolStripMenuItem openRemoteFlowsItem;
     private ComboBox detectionCombo;
     private CheckBox ShowAllBox;
     private ToolStripMenuItem menuItemI;
     private Panel optionsPanel;
-    private ToolStripMenuItem menuItemK;
+    private ToolStripMenuItem recentFilesMenu;
     private ToolStripMenuItem menuItemL;
     private ToolStripSeparator separatorM;
     private ToolStripMenuItem menuItemN;
@@ -447,7 +447,7 @@ public sealed partial class MainForm : Form
                     fileItem.Context.Files.Add(captureFile);
                     // Menu items are keyed by full path, so opening the same file twice adds only
                     // one entry under this menu.
-                    if (!menuItemK.DropDownItems.ContainsKey(fileItem.FileName))
+                    if (!recentFilesMenu.DropDownItems.ContainsKey(fileItem.FileName))
                     {
                         // Menu items must be created on the UI thread; Invoke blocks the worker
                         // until the item is added.

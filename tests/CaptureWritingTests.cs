@@ -107,7 +107,7 @@ public class CaptureWritingTests
                 }
             };
             answer.Start();
-            ((ToolStripMenuItem)typeof(MainForm).GetField("servicesItemU", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main)).PerformClick();
+            ((ToolStripMenuItem)typeof(MainForm).GetField("importFileItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main)).PerformClick();
         }
         Assert.Equal(1, told);
     }
