@@ -121,8 +121,8 @@ public sealed partial class MainForm : Form
             Owner.SessionGrid.Cursor = Cursors.Default;
             Owner.Cursor = Cursors.Default;
             Owner.GetActiveView().GetGrid().Select();
-            Owner.servicesItemR.Enabled = true;
-            Owner.servicesItemY.Enabled = true;
+            Owner.payloadSearchItem.Enabled = true;
+            Owner.selectFlowsMenu.Enabled = true;
         }
     }
 

@@ -26,7 +26,7 @@ public sealed partial class MainForm : Form
         copyRowsMenuItem = new ToolStripMenuItem();
         clearSelectionMenuItem = new ToolStripMenuItem();
         hideRowsMenuItem = new ToolStripMenuItem();
-        servicesItemC = new ToolStripMenuItem();
+        editInvertSelectionItem = new ToolStripMenuItem();
         saveDialog = new SaveFileDialog();
         mainMenu = new MenuStrip();
         fileMenu = new ToolStripMenuItem();
@@ -46,17 +46,17 @@ public sealed partial class MainForm : Form
         separatorD = new ToolStripSeparator();
         exitItem = new ToolStripMenuItem();
         editMenu = new ToolStripMenuItem();
-        servicesItemY = new ToolStripMenuItem();
-        servicesItemZ = new ToolStripMenuItem();
-        servicesItemA = new ToolStripMenuItem();
-        servicesItemR = new ToolStripMenuItem();
+        selectFlowsMenu = new ToolStripMenuItem();
+        openCaptureFilesItem = new ToolStripMenuItem();
+        flowListItem = new ToolStripMenuItem();
+        payloadSearchItem = new ToolStripMenuItem();
         separatorG = new ToolStripSeparator();
-        zoomOutItem = new ToolStripMenuItem();
+        editClearSelectionItem = new ToolStripMenuItem();
         separatorH = new ToolStripSeparator();
-        servicesItemS = new ToolStripMenuItem();
-        hostItemF = new ToolStripMenuItem();
-        hostItemE = new ToolStripMenuItem();
-        menuItemN = new ToolStripMenuItem();
+        editHideRowsItem = new ToolStripMenuItem();
+        invertHiddenRowsItem = new ToolStripMenuItem();
+        unhideAllRowsItem = new ToolStripMenuItem();
+        goToRowItem = new ToolStripMenuItem();
         viewMenu = new ToolStripMenuItem();
         hostItemM = new ToolStripMenuItem();
         hostItemN = new ToolStripMenuItem();
@@ -225,11 +225,11 @@ public sealed partial class MainForm : Form
         hideRowsMenuItem.Size = new Size(201, 22);
         hideRowsMenuItem.Text = StringTable.aun(-1748533607);
         hideRowsMenuItem.Click += OnHideSelectedRowsClick;
-        servicesItemC.Name = StringTable.aun(-1748533506);
-        servicesItemC.ShortcutKeys = Keys.I | Keys.Control;
-        servicesItemC.Size = new Size(228, 22);
-        servicesItemC.Text = StringTable.aun(-1748533543);
-        servicesItemC.Click += OnInvertSelectionClick;
+        editInvertSelectionItem.Name = StringTable.aun(-1748533506);
+        editInvertSelectionItem.ShortcutKeys = Keys.I | Keys.Control;
+        editInvertSelectionItem.Size = new Size(228, 22);
+        editInvertSelectionItem.Text = StringTable.aun(-1748533543);
+        editInvertSelectionItem.Click += OnInvertSelectionClick;
         saveDialog.Title = StringTable.aun(-1748533712);
         mainMenu.ImageScalingSize = new Size(20, 20);
         mainMenu.Items.AddRange(new ToolStripItem[]
@@ -321,60 +321,60 @@ public sealed partial class MainForm : Form
         exitItem.Click += OnCloseClick;
         editMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
-            servicesItemY,
-            servicesItemR, separatorG, servicesItemC, zoomOutItem, separatorH, servicesItemS, hostItemF, hostItemE, menuItemN
+            selectFlowsMenu,
+            payloadSearchItem, separatorG, editInvertSelectionItem, editClearSelectionItem, separatorH, editHideRowsItem, invertHiddenRowsItem, unhideAllRowsItem, goToRowItem
         });
         editMenu.Name = StringTable.aun(-1748536508);
         editMenu.Size = new Size(39, 20);
         editMenu.Text = StringTable.aun(-1748536488);
-        servicesItemY.DropDownItems.AddRange(new ToolStripItem[]
+        selectFlowsMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
-            servicesItemZ, servicesItemA
+            openCaptureFilesItem, flowListItem
         });
-        servicesItemY.Name = StringTable.aun(-1748536660);
-        servicesItemY.Size = new Size(228, 22);
-        servicesItemY.Text = StringTable.aun(-1748536695);
-        servicesItemZ.Name = StringTable.aun(-1748536593);
-        servicesItemZ.Size = new Size(115, 22);
-        servicesItemZ.Text = StringTable.aun(-1748536637);
-        servicesItemZ.Click += OnOpenFilesClick;
-        servicesItemA.Name = StringTable.aun(-1748536617);
-        servicesItemA.Size = new Size(115, 22);
-        servicesItemA.Text = StringTable.aun(-1748536778);
-        servicesItemA.Click += OnFlowListClick;
-        servicesItemR.Name = StringTable.aun(-1748536826);
-        servicesItemR.ShortcutKeys = Keys.F | Keys.Control;
-        servicesItemR.Size = new Size(228, 22);
-        servicesItemR.Text = StringTable.aun(-1748536731);
-        servicesItemR.Click += OnFlowDialogClick;
+        selectFlowsMenu.Name = StringTable.aun(-1748536660);
+        selectFlowsMenu.Size = new Size(228, 22);
+        selectFlowsMenu.Text = StringTable.aun(-1748536695);
+        openCaptureFilesItem.Name = StringTable.aun(-1748536593);
+        openCaptureFilesItem.Size = new Size(115, 22);
+        openCaptureFilesItem.Text = StringTable.aun(-1748536637);
+        openCaptureFilesItem.Click += OnOpenFilesClick;
+        flowListItem.Name = StringTable.aun(-1748536617);
+        flowListItem.Size = new Size(115, 22);
+        flowListItem.Text = StringTable.aun(-1748536778);
+        flowListItem.Click += OnFlowListClick;
+        payloadSearchItem.Name = StringTable.aun(-1748536826);
+        payloadSearchItem.ShortcutKeys = Keys.F | Keys.Control;
+        payloadSearchItem.Size = new Size(228, 22);
+        payloadSearchItem.Text = StringTable.aun(-1748536731);
+        payloadSearchItem.Click += OnFlowDialogClick;
         separatorG.Name = StringTable.aun(-1748536719);
         separatorG.Size = new Size(225, 6);
-        zoomOutItem.Name = StringTable.aun(-1748536748);
-        zoomOutItem.ShortcutKeys = Keys.U | Keys.Control;
-        zoomOutItem.Size = new Size(228, 22);
-        zoomOutItem.Text = StringTable.aun(-1748535874);
-        zoomOutItem.Click += OnClearSelectionClick;
+        editClearSelectionItem.Name = StringTable.aun(-1748536748);
+        editClearSelectionItem.ShortcutKeys = Keys.U | Keys.Control;
+        editClearSelectionItem.Size = new Size(228, 22);
+        editClearSelectionItem.Text = StringTable.aun(-1748535874);
+        editClearSelectionItem.Click += OnClearSelectionClick;
         separatorH.Name = StringTable.aun(-1748535927);
         separatorH.Size = new Size(225, 6);
-        servicesItemS.Name = StringTable.aun(-1748535828);
-        servicesItemS.ShortcutKeys = (Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control);
-        servicesItemS.Size = new Size(228, 22);
-        servicesItemS.Text = StringTable.aun(-1748535852);
-        servicesItemS.Click += OnHideSelectedRowsMenuClick;
-        hostItemF.Name = StringTable.aun(-1748536022);
-        hostItemF.ShortcutKeys = (Keys.LButton | Keys.Back | Keys.Control);
-        hostItemF.Size = new Size(228, 22);
-        hostItemF.Text = StringTable.aun(-1748536042);
-        hostItemF.Click += OnInvertHiddenRowsClick;
-        hostItemE.Name = StringTable.aun(-1748535966);
-        hostItemE.Size = new Size(228, 22);
-        hostItemE.Text = StringTable.aun(-1748535999);
-        hostItemE.Click += OnUnhideAllRowsClick;
-        menuItemN.Name = StringTable.aun(-1748535974);
-        menuItemN.ShortcutKeys = Keys.G | Keys.Control;
-        menuItemN.Size = new Size(228, 22);
-        menuItemN.Text = StringTable.aun(-1748536131);
-        menuItemN.Click += OnGoToRowClick;
+        editHideRowsItem.Name = StringTable.aun(-1748535828);
+        editHideRowsItem.ShortcutKeys = (Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control);
+        editHideRowsItem.Size = new Size(228, 22);
+        editHideRowsItem.Text = StringTable.aun(-1748535852);
+        editHideRowsItem.Click += OnHideSelectedRowsMenuClick;
+        invertHiddenRowsItem.Name = StringTable.aun(-1748536022);
+        invertHiddenRowsItem.ShortcutKeys = (Keys.LButton | Keys.Back | Keys.Control);
+        invertHiddenRowsItem.Size = new Size(228, 22);
+        invertHiddenRowsItem.Text = StringTable.aun(-1748536042);
+        invertHiddenRowsItem.Click += OnInvertHiddenRowsClick;
+        unhideAllRowsItem.Name = StringTable.aun(-1748535966);
+        unhideAllRowsItem.Size = new Size(228, 22);
+        unhideAllRowsItem.Text = StringTable.aun(-1748535999);
+        unhideAllRowsItem.Click += OnUnhideAllRowsClick;
+        goToRowItem.Name = StringTable.aun(-1748535974);
+        goToRowItem.ShortcutKeys = Keys.G | Keys.Control;
+        goToRowItem.Size = new Size(228, 22);
+        goToRowItem.Text = StringTable.aun(-1748536131);
+        goToRowItem.Click += OnGoToRowClick;
         viewMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             hostItemM,

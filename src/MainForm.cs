@@ -75,7 +75,7 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem toolItemE;
     private PictureBox previewBox;
     private ToolStripMenuItem clearSelectionMenuItem;
-    private ToolStripMenuItem zoomOutItem;
+    private ToolStripMenuItem editClearSelectionItem;
     private ToolStripMenuItem openUrlItem;
     private ToolStripTextBox addressBox;
     private TabControl mainTabs;
@@ -85,21 +85,21 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem reloadItem;
     private ToolStripSeparator separatorF;
     private ToolStripMenuItem hideRowsMenuItem;
-    private ToolStripMenuItem servicesItemR;
-    private ToolStripMenuItem servicesItemS;
+    private ToolStripMenuItem payloadSearchItem;
+    private ToolStripMenuItem editHideRowsItem;
     private CheckBox SelectedOnlyBox;
     private ToolStripMenuItem importFileItem;
     private OpenFileDialog filterDialog;
     private ToolStripMenuItem servicesItemW;
     private ToolStripMenuItem servicesItemX;
-    private ToolStripMenuItem servicesItemY;
-    private ToolStripMenuItem servicesItemZ;
-    private ToolStripMenuItem servicesItemA;
+    private ToolStripMenuItem selectFlowsMenu;
+    private ToolStripMenuItem openCaptureFilesItem;
+    private ToolStripMenuItem flowListItem;
     private ToolStripMenuItem invertSelectionMenuItem;
-    private ToolStripMenuItem servicesItemC;
+    private ToolStripMenuItem editInvertSelectionItem;
     private TextBox filterBox;
-    private ToolStripMenuItem hostItemE;
-    private ToolStripMenuItem hostItemF;
+    private ToolStripMenuItem unhideAllRowsItem;
+    private ToolStripMenuItem invertHiddenRowsItem;
     private ToolStripSeparator separatorG;
     private ToolStripSeparator separatorH;
     private CheckBox aggregateCheck;
@@ -133,7 +133,7 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem recentFilesMenu;
     private ToolStripMenuItem menuItemL;
     private ToolStripSeparator separatorM;
-    private ToolStripMenuItem menuItemN;
+    private ToolStripMenuItem goToRowItem;
     private ToolStripMenuItem menuItemO;
     private ToolStripMenuItem menuItemP;
     private Rectangle DragBounds = Rectangle.Empty;
@@ -339,8 +339,8 @@ public sealed partial class MainForm : Form
         {
             jobState = JobState.Running;
             // Disable visualization while loading
-            servicesItemR.Enabled = false;
-            servicesItemY.Enabled = false;
+            payloadSearchItem.Enabled = false;
+            selectFlowsMenu.Enabled = false;
             task.Callback = new Action<ICollection<string>, CaptureProgressForm, IMembershipSet<FiveTuple>>(AnalyzeFiles);
             task.Source = new CaptureProgressForm(appSettings);
             task.Source.Show();
@@ -411,8 +411,8 @@ public sealed partial class MainForm : Form
         {
             this.Invoke((MethodInvoker)delegate
             {
-                servicesItemR.Enabled = true;
-                servicesItemY.Enabled = true;
+                payloadSearchItem.Enabled = true;
+                selectFlowsMenu.Enabled = true;
                 window?.Close();
             });
         }

@@ -91,7 +91,7 @@ public class MainWindowTests
                     Load(form, path);
                     for (DateTime end = DateTime.Now.AddSeconds(10); Get<object>(form, "jobState").ToString() == "Running" && DateTime.Now < end; Thread.Sleep(10))
                         Application.DoEvents();
-                    seen.Add($"{told} {Get<object>(form, "jobState")} {Get<ToolStripMenuItem>(form, "servicesItemR").Enabled} {Application.OpenForms.OfType<CaptureProgressForm>().Count()}");
+                    seen.Add($"{told} {Get<object>(form, "jobState")} {Get<ToolStripMenuItem>(form, "payloadSearchItem").Enabled} {Application.OpenForms.OfType<CaptureProgressForm>().Count()}");
                 }
             }
         }
