@@ -450,17 +450,17 @@ public sealed partial class FlowTranscriptForm : Form
     {
         if (this.DragImage.Tag != null)
         {
-            this.DragImage.Image = ImageResources.GetBitmap7();
+            this.DragImage.Image = ImageResources.GetCaptureHoverImage();
         }
     }
     private void OnImageMouseLeave(object sender, EventArgs e)
     {
         if (this.DragImage.Tag != null)
         {
-            this.DragImage.Image = ImageResources.GetBitmap6();
+            this.DragImage.Image = ImageResources.GetCaptureImage();
             return;
         }
-        this.DragImage.Image = ImageResources.GetBitmap5();
+        this.DragImage.Image = ImageResources.GetNoCaptureImage();
     }
     private void OnLimitClick(object sender, EventArgs e)
     {
@@ -482,7 +482,7 @@ public sealed partial class FlowTranscriptForm : Form
             CaptureFile captureFile = CaptureFile.OpenFromFlows(new IFlowListener[] { this.Flow }, null, null);
             this.DragImage.BeginInvoke(new Action(() => {
                 this.DragImage.Tag = captureFile;
-                this.DragImage.Image = ImageResources.GetBitmap6();
+                this.DragImage.Image = ImageResources.GetCaptureImage();
             }));
         });
     }
@@ -731,7 +731,7 @@ public sealed partial class FlowTranscriptForm : Form
         this.DragImage.AccessibleDescription = StringTable.Get(-1748546271);
         this.DragImage.AccessibleRole = AccessibleRole.Grip;
         this.DragImage.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-        this.DragImage.Image = ImageResources.GetBitmap5();
+        this.DragImage.Image = ImageResources.GetNoCaptureImage();
         this.DragImage.Location = new Point(910, 12);
         this.DragImage.Name = StringTable.Get(-1748546295);
         this.DragImage.Size = new Size(60, 80);

@@ -7,15 +7,15 @@ using System.Drawing;
 /// </summary>
 internal static class ImageResources
 {
-    internal static Image GetBitmap2() => new Bitmap(620, 390);
+    internal static Image GetSplashBackground() => new Bitmap(620, 390);
 
-    internal static Image GetBitmap4() => new Bitmap(16, 16);
+    internal static Image GetRemoteFlowsIcon() => new Bitmap(16, 16);
 
-    internal static Image GetBitmap5() => new Bitmap(48, 48);
+    internal static Image GetNoCaptureImage() => new Bitmap(48, 48);
 
-    internal static Image GetBitmap6() => new Bitmap(48, 48);
+    internal static Image GetCaptureImage() => new Bitmap(48, 48);
 
-    internal static Image GetBitmap7() => new Bitmap(48, 48);
+    internal static Image GetCaptureHoverImage() => new Bitmap(48, 48);
 
-    internal static Image GetBitmap8() => new Bitmap(16, 16);
+    internal static Image GetReloadIcon() => new Bitmap(16, 16);
 }

@@ -280,7 +280,7 @@ public sealed partial class MainForm : Form
 
 		internal void ShowImage()
 		{
-			Parent.Owner.previewBox.Image = ImageResources.GetBitmap6();
+			Parent.Owner.previewBox.Image = ImageResources.GetCaptureImage();
 			Parent.Owner.previewBox.Cursor = Cursors.Default;
 			Parent.Owner.previewBox.MouseDown -= Parent.Owner.OnPreviewRightClick;
 			Parent.Owner.previewBox.MouseDown += Parent.Owner.OnPreviewRightClick;

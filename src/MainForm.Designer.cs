@@ -282,7 +282,7 @@ public sealed partial class MainForm : Form
         recentFilesMenu.Size = new Size(218, 22);
         recentFilesMenu.Text = StringTable.aun(-1748536999);
         recentFilesMenu.Visible = false;
-        openRemoteFlowsItem.Image = ImageResources.GetBitmap4();
+        openRemoteFlowsItem.Image = ImageResources.GetRemoteFlowsIcon();
         openRemoteFlowsItem.Name = StringTable.aun(-1748537161);
         openRemoteFlowsItem.Size = new Size(218, 22);
         openRemoteFlowsItem.Text = StringTable.aun(-1748537186);
@@ -293,7 +293,7 @@ public sealed partial class MainForm : Form
         importFileItem.Click += OnImportFileClick;
         separatorA.Name = StringTable.aun(-1748537342);
         separatorA.Size = new Size(215, 6);
-        reloadItem.Image = ImageResources.GetBitmap8();
+        reloadItem.Image = ImageResources.GetReloadIcon();
         reloadItem.Name = StringTable.aun(-1748537320);
         reloadItem.ShortcutKeys = Keys.F5;
         reloadItem.Size = new Size(218, 22);
@@ -664,7 +664,7 @@ public sealed partial class MainForm : Form
         previewBox.AccessibleDescription = StringTable.aun(-1748546271);
         previewBox.AccessibleRole = AccessibleRole.Grip;
         previewBox.Dock = DockStyle.Right;
-        previewBox.Image = ImageResources.GetBitmap5();
+        previewBox.Image = ImageResources.GetNoCaptureImage();
         previewBox.Location = new Point(123, 16);
         previewBox.Name = StringTable.aun(-1748546295);
         previewBox.Size = new Size(60, 82);

@@ -467,7 +467,7 @@ public sealed partial class MainForm : Form
             {
                 previewBox.Tag = null;
                 LogBox.Clear();
-                previewBox.Image = ImageResources.GetBitmap5();
+                previewBox.Image = ImageResources.GetNoCaptureImage();
                 hintToolTip.SetToolTip(previewBox, string.Empty);
                 previewBox.Update();
                 // The other two grids are cleared, so the details reflect only the grid the user
@@ -607,7 +607,7 @@ public sealed partial class MainForm : Form
     {
         if (previewBox.Tag != null)
         {
-            previewBox.Image = ImageResources.GetBitmap7();
+            previewBox.Image = ImageResources.GetCaptureHoverImage();
         }
     }
 
@@ -615,10 +615,10 @@ public sealed partial class MainForm : Form
     {
         if (previewBox.Tag != null)
         {
-            previewBox.Image = ImageResources.GetBitmap6();
+            previewBox.Image = ImageResources.GetCaptureImage();
             return;
         }
-        previewBox.Image = ImageResources.GetBitmap5();
+        previewBox.Image = ImageResources.GetNoCaptureImage();
     }
 
     private void OnDragEnter(object sender, DragEventArgs e)

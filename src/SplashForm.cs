@@ -61,7 +61,7 @@ public sealed class SplashForm : Form
       this.AutoScaleDimensions = new SizeF(6f, 13f);
       this.AutoScaleMode = AutoScaleMode.Font;
       this.BackColor = Color.White;
-      this.BackgroundImage = ImageResources.GetBitmap2();
+      this.BackgroundImage = ImageResources.GetSplashBackground();
       this.BackgroundImageLayout = ImageLayout.Zoom;
       this.ClientSize = new Size(620, 390);
       this.Controls.Add(this.activationKeyTextBox);
