@@ -531,7 +531,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// Clipboard errors are swallowed. Passing true keeps the data on the clipboard after the
     /// program exits.
     /// </summary>
-    private void CopyHostText(object sender, System.EventArgs e)
+    private void CopyFileHash(object sender, System.EventArgs e)
     {
         try
         {
@@ -551,7 +551,7 @@ public sealed partial class MainForm : System.Windows.Forms.Form
     /// Copies the Tag of the first selected item only. If the Tag is not a string, SetDataObject
     /// gets null and throws, and the empty catch swallows that, so nothing is copied.
     /// </summary>
-    private void CopyFirstTag(object sender, System.EventArgs e)
+    private void CopyFilePath(object sender, System.EventArgs e)
     {
         try
         {

@@ -76,18 +76,18 @@ public sealed partial class MainForm : Form
         toolItemE = new ToolStripMenuItem();
         invertSelectionMenuItem = new ToolStripMenuItem();
         SummaryList = new ListView();
-        protocolHeader = new ColumnHeader();
-        flowIdHeader = new ColumnHeader();
-        clientHeader = new ColumnHeader();
-        serverHeader = new ColumnHeader();
-        durationHeader = new ColumnHeader();
-        sizeHeader = new ColumnHeader();
-        countHeader = new ColumnHeader();
-        hostContextMenu = new ContextMenuStrip(components);
-        hostItemU = new ToolStripMenuItem();
-        hostItemV = new ToolStripMenuItem();
-        menuItemO = new ToolStripMenuItem();
-        menuItemP = new ToolStripMenuItem();
+        fileNumberHeader = new ColumnHeader();
+        fileNameHeader = new ColumnHeader();
+        fileSizeHeader = new ColumnHeader();
+        fileHashHeader = new ColumnHeader();
+        linkTypeHeader = new ColumnHeader();
+        byteOrderHeader = new ColumnHeader();
+        filePathHeader = new ColumnHeader();
+        fileListMenu = new ContextMenuStrip(components);
+        removeFilesItem = new ToolStripMenuItem();
+        removeAndReloadItem = new ToolStripMenuItem();
+        copyHashItem = new ToolStripMenuItem();
+        copyPathItem = new ToolStripMenuItem();
         mainSplit = new SplitContainer();
         lowerSplit = new SplitContainer();
         rightSplit = new SplitContainer();
@@ -127,7 +127,7 @@ public sealed partial class MainForm : Form
         ((ISupportInitialize)SessionGrid).BeginInit();
         flowGridMenu.SuspendLayout();
         mainMenu.SuspendLayout();
-        hostContextMenu.SuspendLayout();
+        fileListMenu.SuspendLayout();
         ((ISupportInitialize)mainSplit).BeginInit();
         mainSplit.Panel1.SuspendLayout();
         mainSplit.Panel2.SuspendLayout();
@@ -470,10 +470,10 @@ public sealed partial class MainForm : Form
         invertSelectionMenuItem.Click += OnInvertSelectionClick;
         SummaryList.Columns.AddRange(new[]
         {
-            protocolHeader, flowIdHeader, clientHeader, serverHeader, durationHeader, sizeHeader,
-            countHeader
+            fileNumberHeader, fileNameHeader, fileSizeHeader, fileHashHeader, linkTypeHeader, byteOrderHeader,
+            filePathHeader
         });
-        SummaryList.ContextMenuStrip = hostContextMenu;
+        SummaryList.ContextMenuStrip = fileListMenu;
         SummaryList.Dock = DockStyle.Fill;
         SummaryList.FullRowSelect = true;
         SummaryList.HideSelection = false;
@@ -487,46 +487,46 @@ public sealed partial class MainForm : Form
         SummaryList.View = View.Details;
         SummaryList.ItemDrag += StartFileDrag;
         SummaryList.KeyDown += OnListKeyDown;
-        protocolHeader.Text = StringTable.aun(-1748547401);
-        protocolHeader.Width = 44;
-        flowIdHeader.Text = StringTable.aun(-1748547399);
-        flowIdHeader.Width = 100;
-        clientHeader.Text = StringTable.aun(-1748547448);
-        clientHeader.TextAlign = HorizontalAlignment.Right;
-        clientHeader.Width = 100;
-        serverHeader.Text = StringTable.aun(-1748547353);
-        serverHeader.Width = 100;
-        durationHeader.Text = StringTable.aun(-1748547347);
-        durationHeader.Width = 100;
-        sizeHeader.Text = StringTable.aun(-1748547332);
-        sizeHeader.Width = 100;
-        countHeader.Text = StringTable.aun(-1748547379);
-        countHeader.Width = 300;
-        hostContextMenu.ImageScalingSize = new Size(24, 24);
-        hostContextMenu.Items.AddRange(new ToolStripItem[]
+        fileNumberHeader.Text = StringTable.aun(-1748547401);
+        fileNumberHeader.Width = 44;
+        fileNameHeader.Text = StringTable.aun(-1748547399);
+        fileNameHeader.Width = 100;
+        fileSizeHeader.Text = StringTable.aun(-1748547448);
+        fileSizeHeader.TextAlign = HorizontalAlignment.Right;
+        fileSizeHeader.Width = 100;
+        fileHashHeader.Text = StringTable.aun(-1748547353);
+        fileHashHeader.Width = 100;
+        linkTypeHeader.Text = StringTable.aun(-1748547347);
+        linkTypeHeader.Width = 100;
+        byteOrderHeader.Text = StringTable.aun(-1748547332);
+        byteOrderHeader.Width = 100;
+        filePathHeader.Text = StringTable.aun(-1748547379);
+        filePathHeader.Width = 300;
+        fileListMenu.ImageScalingSize = new Size(24, 24);
+        fileListMenu.Items.AddRange(new ToolStripItem[]
         {
-            hostItemU, hostItemV,
-            menuItemO, menuItemP
+            removeFilesItem, removeAndReloadItem,
+            copyHashItem, copyPathItem
         });
-        hostContextMenu.Name = StringTable.aun(-1748547363);
-        hostContextMenu.Size = new Size(261, 92);
-        hostItemU.Name = StringTable.aun(-1748547526);
-        hostItemU.ShortcutKeys = Keys.Delete;
-        hostItemU.Size = new Size(260, 22);
-        hostItemU.Text = StringTable.aun(-1748547560);
-        hostItemU.Click += RemoveSelectedItems;
-        hostItemV.Name = StringTable.aun(-1748547462);
-        hostItemV.Size = new Size(260, 22);
-        hostItemV.Text = StringTable.aun(-1748546655);
-        hostItemV.Click += RemoveAndReload;
-        menuItemO.Name = StringTable.aun(-1748546666);
-        menuItemO.Size = new Size(260, 22);
-        menuItemO.Text = StringTable.aun(-1748546564);
-        menuItemO.Click += CopyHostText;
-        menuItemP.Name = StringTable.aun(-1748546608);
-        menuItemP.Size = new Size(260, 22);
-        menuItemP.Text = StringTable.aun(-1748546809);
-        menuItemP.Click += CopyFirstTag;
+        fileListMenu.Name = StringTable.aun(-1748547363);
+        fileListMenu.Size = new Size(261, 92);
+        removeFilesItem.Name = StringTable.aun(-1748547526);
+        removeFilesItem.ShortcutKeys = Keys.Delete;
+        removeFilesItem.Size = new Size(260, 22);
+        removeFilesItem.Text = StringTable.aun(-1748547560);
+        removeFilesItem.Click += RemoveSelectedItems;
+        removeAndReloadItem.Name = StringTable.aun(-1748547462);
+        removeAndReloadItem.Size = new Size(260, 22);
+        removeAndReloadItem.Text = StringTable.aun(-1748546655);
+        removeAndReloadItem.Click += RemoveAndReload;
+        copyHashItem.Name = StringTable.aun(-1748546666);
+        copyHashItem.Size = new Size(260, 22);
+        copyHashItem.Text = StringTable.aun(-1748546564);
+        copyHashItem.Click += CopyFileHash;
+        copyPathItem.Name = StringTable.aun(-1748546608);
+        copyPathItem.Size = new Size(260, 22);
+        copyPathItem.Text = StringTable.aun(-1748546809);
+        copyPathItem.Click += CopyFilePath;
         mainSplit.Dock = DockStyle.Fill;
         mainSplit.FixedPanel = FixedPanel.Panel1;
         mainSplit.Location = new Point(0, 24);
@@ -903,7 +903,7 @@ public sealed partial class MainForm : Form
         flowGridMenu.ResumeLayout(false);
         mainMenu.ResumeLayout(false);
         mainMenu.PerformLayout();
-        hostContextMenu.ResumeLayout(false);
+        fileListMenu.ResumeLayout(false);
         mainSplit.Panel1.ResumeLayout(false);
         mainSplit.Panel2.ResumeLayout(false);
         ((ISupportInitialize)mainSplit).EndInit();

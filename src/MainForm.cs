@@ -48,15 +48,15 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem clearAllItem;
     private ToolStripSeparator separatorB;
     private ListView SummaryList;
-    private ColumnHeader flowIdHeader;
-    private ColumnHeader clientHeader;
-    private ColumnHeader serverHeader;
-    private ColumnHeader durationHeader;
+    private ColumnHeader fileNameHeader;
+    private ColumnHeader fileSizeHeader;
+    private ColumnHeader fileHashHeader;
+    private ColumnHeader linkTypeHeader;
     private SplitContainer mainSplit;
     private SplitContainer lowerSplit;
     private GroupBox filterGroup;
     private TextBox LogBox;
-    private ColumnHeader sizeHeader;
+    private ColumnHeader byteOrderHeader;
     private FolderBrowserDialog FolderDialog;
     private ContextMenuStrip GridMenu;
     private ToolStripMenuItem listCopyItem;
@@ -69,7 +69,7 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem detailsItemTwo;
     private ToolStripSeparator separatorD;
     private ToolStripMenuItem exitItem;
-    private ColumnHeader protocolHeader;
+    private ColumnHeader fileNumberHeader;
     private ToolStripMenuItem toolItemC;
     private ToolStripSeparator separatorE;
     private ToolStripMenuItem toolItemE;
@@ -103,7 +103,7 @@ public sealed partial class MainForm : Form
     private ToolStripSeparator separatorG;
     private ToolStripSeparator separatorH;
     private CheckBox aggregateCheck;
-    private ColumnHeader countHeader;
+    private ColumnHeader filePathHeader;
     private Panel hostPanel;
     private ToolStripMenuItem viewMenu;
     private ToolStripMenuItem hostItemM;
@@ -113,9 +113,9 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem hostItemQ;
     private ToolStripMenuItem hostItemR;
     private ToolStripMenuItem hostItemS;
-    private ContextMenuStrip hostContextMenu;
-    private ToolStripMenuItem hostItemU;
-    private ToolStripMenuItem hostItemV;
+    private ContextMenuStrip fileListMenu;
+    private ToolStripMenuItem removeFilesItem;
+    private ToolStripMenuItem removeAndReloadItem;
     private TabPage PeersTab;
     private DataGridView PeerGrid;
     private ContextMenuStrip peerGridMenu;
@@ -134,8 +134,8 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem menuItemL;
     private ToolStripSeparator separatorM;
     private ToolStripMenuItem goToRowItem;
-    private ToolStripMenuItem menuItemO;
-    private ToolStripMenuItem menuItemP;
+    private ToolStripMenuItem copyHashItem;
+    private ToolStripMenuItem copyPathItem;
     private Rectangle DragBounds = Rectangle.Empty;
 
     public MainForm()
