@@ -44,8 +44,8 @@ public sealed partial class MainForm : Form {
 	}
 
 	private void OnOpenWithClick(object sender, EventArgs e) {
-		if (this.importDialog.ShowDialog() == DialogResult.OK) {
-			string fileName = this.importDialog.FileName;
+		if (this.programDialog.ShowDialog() == DialogResult.OK) {
+			string fileName = this.programDialog.FileName;
 			CaptureFile fileWrap = null;
 			GeneralUtils.FindToolStripTag<CaptureFile>(GridMenu, out fileWrap, previewBox.Tag as CaptureFile);
 			if (fileWrap != null && File.Exists(fileName)) {
@@ -74,7 +74,7 @@ public sealed partial class MainForm : Form {
 		context.FilePath = filename;
 		// Duplicates are matched on the tooltip, because it holds the full path while the item
 		// text shows m.ToString().
-		foreach (ToolStripItem item in this.listCopyItem.DropDownItems) {
+		foreach (ToolStripItem item in this.openWithMenu.DropDownItems) {
 			if (item != null && item.ToolTipText != null && item.ToolTipText.Equals(filename)) {
 				return false;
 			}
@@ -90,8 +90,8 @@ public sealed partial class MainForm : Form {
 			else
 				tsmi = new ToolStripMenuItem(m.ToString(), null, ev);
 			tsmi.ToolTipText = filename;
-			if (!this.listCopyItem.DropDownItems.Contains(tsmi))
-				this.listCopyItem.DropDownItems.Insert(0, tsmi);
+			if (!this.openWithMenu.DropDownItems.Contains(tsmi))
+				this.openWithMenu.DropDownItems.Insert(0, tsmi);
 
 			// The settings list may not exist yet on first use, so it is created on demand.
 			if (appSettings.ExternalApplications == null)

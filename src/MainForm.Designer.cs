@@ -117,12 +117,12 @@ public sealed partial class MainForm : Form
         HostView = new FilteredGridControl();
         FolderDialog = new FolderBrowserDialog();
         GridMenu = new ContextMenuStrip(components);
-        listCopyItem = new ToolStripMenuItem();
+        openWithMenu = new ToolStripMenuItem();
         separatorC = new ToolStripSeparator();
-        listSaveItem = new ToolStripMenuItem();
-        detailsItemOne = new ToolStripMenuItem();
-        menuItemI = new ToolStripMenuItem();
-        importDialog = new OpenFileDialog();
+        chooseProgramItem = new ToolStripMenuItem();
+        copyCaptureFileItem = new ToolStripMenuItem();
+        saveCaptureAsItem = new ToolStripMenuItem();
+        programDialog = new OpenFileDialog();
         filterDialog = new OpenFileDialog();
         ((ISupportInitialize)SessionGrid).BeginInit();
         flowGridMenu.SuspendLayout();
@@ -849,37 +849,37 @@ public sealed partial class MainForm : Form
         GridMenu.ImageScalingSize = new Size(20, 20);
         GridMenu.Items.AddRange(new ToolStripItem[]
         {
-            listCopyItem, detailsItemOne,
-            menuItemI
+            openWithMenu, copyCaptureFileItem,
+            saveCaptureAsItem
         });
         GridMenu.Name = StringTable.aun(-1748545564);
         GridMenu.Size = new Size(132, 70);
-        listCopyItem.DropDownItems.AddRange(new ToolStripItem[]
+        openWithMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             separatorC,
-            listSaveItem
+            chooseProgramItem
         });
-        listCopyItem.Name = StringTable.aun(-1748545598);
-        listCopyItem.Size = new Size(131, 22);
-        listCopyItem.Text = StringTable.aun(-1748545758);
+        openWithMenu.Name = StringTable.aun(-1748545598);
+        openWithMenu.Size = new Size(131, 22);
+        openWithMenu.Text = StringTable.aun(-1748545758);
         separatorC.Name = StringTable.aun(-1748545742);
         separatorC.Size = new Size(169, 6);
-        listSaveItem.Name = StringTable.aun(-1748545784);
-        listSaveItem.Size = new Size(172, 22);
-        listSaveItem.Text = StringTable.aun(-1748545675);
-        listSaveItem.Click += OnOpenWithClick;
-        detailsItemOne.Name = StringTable.aun(-1748545715);
-        detailsItemOne.Size = new Size(131, 22);
-        detailsItemOne.Text = StringTable.aun(-1748545887);
-        detailsItemOne.Click += OnCopyFileClick;
-        menuItemI.Name = StringTable.aun(-1748545868);
-        menuItemI.Size = new Size(131, 22);
-        menuItemI.Text = StringTable.aun(-1748545898);
-        menuItemI.Click += OnSaveCaptureCopyClick;
-        importDialog.DefaultExt = StringTable.aun(-1748545817);
-        importDialog.FileName = StringTable.aun(-1748545811);
-        importDialog.Filter = StringTable.aun(-1748545852);
-        importDialog.Title = StringTable.aun(-1748545997);
+        chooseProgramItem.Name = StringTable.aun(-1748545784);
+        chooseProgramItem.Size = new Size(172, 22);
+        chooseProgramItem.Text = StringTable.aun(-1748545675);
+        chooseProgramItem.Click += OnOpenWithClick;
+        copyCaptureFileItem.Name = StringTable.aun(-1748545715);
+        copyCaptureFileItem.Size = new Size(131, 22);
+        copyCaptureFileItem.Text = StringTable.aun(-1748545887);
+        copyCaptureFileItem.Click += OnCopyFileClick;
+        saveCaptureAsItem.Name = StringTable.aun(-1748545868);
+        saveCaptureAsItem.Size = new Size(131, 22);
+        saveCaptureAsItem.Text = StringTable.aun(-1748545898);
+        saveCaptureAsItem.Click += OnSaveCaptureCopyClick;
+        programDialog.DefaultExt = StringTable.aun(-1748545817);
+        programDialog.FileName = StringTable.aun(-1748545811);
+        programDialog.Filter = StringTable.aun(-1748545852);
+        programDialog.Title = StringTable.aun(-1748545997);
         filterDialog.DefaultExt = StringTable.aun(-1748546036);
         filterDialog.FileName = StringTable.aun(-1748546030);
         filterDialog.Filter = StringTable.aun(-1748545943);

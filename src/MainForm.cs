@@ -59,13 +59,13 @@ public sealed partial class MainForm : Form
     private ColumnHeader byteOrderHeader;
     private FolderBrowserDialog FolderDialog;
     private ContextMenuStrip GridMenu;
-    private ToolStripMenuItem listCopyItem;
-    private ToolStripMenuItem listSaveItem;
-    private OpenFileDialog importDialog;
+    private ToolStripMenuItem openWithMenu;
+    private ToolStripMenuItem chooseProgramItem;
+    private OpenFileDialog programDialog;
     private ToolStripSeparator separatorC;
     private SplitContainer rightSplit;
     private GroupBox detailsGroup;
-    private ToolStripMenuItem detailsItemOne;
+    private ToolStripMenuItem copyCaptureFileItem;
     private ToolStripMenuItem detailsItemTwo;
     private ToolStripSeparator separatorD;
     private ToolStripMenuItem exitItem;
@@ -128,7 +128,7 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem openRemoteFlowsItem;
     private ComboBox detectionCombo;
     private CheckBox ShowAllBox;
-    private ToolStripMenuItem menuItemI;
+    private ToolStripMenuItem saveCaptureAsItem;
     private Panel optionsPanel;
     private ToolStripMenuItem recentFilesMenu;
     private ToolStripMenuItem menuItemL;
