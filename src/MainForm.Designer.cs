@@ -69,7 +69,7 @@ public sealed partial class MainForm : Form
         hostItemS = new ToolStripMenuItem();
         helpMenu = new ToolStripMenuItem();
         toolItemC = new ToolStripMenuItem();
-        detailsItemTwo = new ToolStripMenuItem();
+        contactItem = new ToolStripMenuItem();
         separatorE = new ToolStripSeparator();
         menuItemL = new ToolStripMenuItem();
         separatorM = new ToolStripSeparator();
@@ -437,7 +437,7 @@ public sealed partial class MainForm : Form
         helpMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             toolItemC,
-            detailsItemTwo, separatorE, menuItemL, separatorM, toolItemE
+            contactItem, separatorE, menuItemL, separatorM, toolItemE
         });
         helpMenu.Name = StringTable.aun(-1748535605);
         helpMenu.Size = new Size(44, 20);
@@ -446,10 +446,10 @@ public sealed partial class MainForm : Form
         toolItemC.Size = new Size(186, 22);
         toolItemC.Text = StringTable.aun(-1748535779);
         toolItemC.Click += OnAboutClick;
-        detailsItemTwo.Name = StringTable.aun(-1748535691);
-        detailsItemTwo.Size = new Size(186, 22);
-        detailsItemTwo.Text = StringTable.aun(-1748535727);
-        detailsItemTwo.Click += OnContactClick;
+        contactItem.Name = StringTable.aun(-1748535691);
+        contactItem.Size = new Size(186, 22);
+        contactItem.Text = StringTable.aun(-1748535727);
+        contactItem.Click += OnContactClick;
         separatorE.Name = StringTable.aun(-1748547155);
         separatorE.Size = new Size(183, 6);
         menuItemL.Name = StringTable.aun(-1748547197);

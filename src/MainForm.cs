@@ -66,7 +66,7 @@ public sealed partial class MainForm : Form
     private SplitContainer rightSplit;
     private GroupBox detailsGroup;
     private ToolStripMenuItem copyCaptureFileItem;
-    private ToolStripMenuItem detailsItemTwo;
+    private ToolStripMenuItem contactItem;
     private ToolStripSeparator separatorD;
     private ToolStripMenuItem exitItem;
     private ColumnHeader fileNumberHeader;
