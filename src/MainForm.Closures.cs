@@ -280,7 +280,7 @@ public sealed partial class MainForm : Form
 
 		internal void ShowImage()
 		{
-			Parent.Owner.previewBox.Image = ImageResources.GetBitmap6();
+			Parent.Owner.previewBox.Image = ImageResources.GetCaptureImage();
 			Parent.Owner.previewBox.Cursor = Cursors.Default;
 			Parent.Owner.previewBox.MouseDown -= Parent.Owner.OnPreviewRightClick;
 			Parent.Owner.previewBox.MouseDown += Parent.Owner.OnPreviewRightClick;
@@ -428,9 +428,9 @@ public sealed partial class MainForm : Form
 			}
 			// Adding an item also enables and shows the menu, which may start out hidden while it
 			// has no entries.
-			Context.Owner.menuItemK.DropDownItems.Add(new ToolStripMenuItem(FileName, null, handler, FileName));
-			Context.Owner.menuItemK.Enabled = true;
-			Context.Owner.menuItemK.Visible = true;
+			Context.Owner.recentFilesMenu.DropDownItems.Add(new ToolStripMenuItem(FileName, null, handler, FileName));
+			Context.Owner.recentFilesMenu.Enabled = true;
+			Context.Owner.recentFilesMenu.Visible = true;
 		}
 
 		internal void OnMenuItemClick(object sender, EventArgs e)

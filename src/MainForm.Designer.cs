@@ -26,37 +26,37 @@ public sealed partial class MainForm : Form
         copyRowsMenuItem = new ToolStripMenuItem();
         clearSelectionMenuItem = new ToolStripMenuItem();
         hideRowsMenuItem = new ToolStripMenuItem();
-        servicesItemC = new ToolStripMenuItem();
+        editInvertSelectionItem = new ToolStripMenuItem();
         saveDialog = new SaveFileDialog();
         mainMenu = new MenuStrip();
         fileMenu = new ToolStripMenuItem();
         openItem = new ToolStripMenuItem();
-        exportMenu = new ToolStripMenuItem();
-        resetZoomItem = new ToolStripMenuItem();
+        openFolderItem = new ToolStripMenuItem();
+        openUrlItem = new ToolStripMenuItem();
         addressBox = new ToolStripTextBox();
-        menuItemK = new ToolStripMenuItem();
-        menuItemF = new ToolStripMenuItem();
-        servicesItemU = new ToolStripMenuItem();
+        recentFilesMenu = new ToolStripMenuItem();
+        openRemoteFlowsItem = new ToolStripMenuItem();
+        importFileItem = new ToolStripMenuItem();
         separatorA = new ToolStripSeparator();
-        servicesMenuItem = new ToolStripMenuItem();
+        reloadItem = new ToolStripMenuItem();
         separatorF = new ToolStripSeparator();
-        quitItem = new ToolStripMenuItem();
+        clearAllItem = new ToolStripMenuItem();
         separatorB = new ToolStripSeparator();
         exportFlowsItem = new ToolStripMenuItem();
         separatorD = new ToolStripSeparator();
-        detailsItemThree = new ToolStripMenuItem();
+        exitItem = new ToolStripMenuItem();
         editMenu = new ToolStripMenuItem();
-        servicesItemY = new ToolStripMenuItem();
-        servicesItemZ = new ToolStripMenuItem();
-        servicesItemA = new ToolStripMenuItem();
-        servicesItemR = new ToolStripMenuItem();
+        selectFlowsMenu = new ToolStripMenuItem();
+        openCaptureFilesItem = new ToolStripMenuItem();
+        flowListItem = new ToolStripMenuItem();
+        payloadSearchItem = new ToolStripMenuItem();
         separatorG = new ToolStripSeparator();
-        zoomOutItem = new ToolStripMenuItem();
+        editClearSelectionItem = new ToolStripMenuItem();
         separatorH = new ToolStripSeparator();
-        servicesItemS = new ToolStripMenuItem();
-        hostItemF = new ToolStripMenuItem();
-        hostItemE = new ToolStripMenuItem();
-        menuItemN = new ToolStripMenuItem();
+        editHideRowsItem = new ToolStripMenuItem();
+        invertHiddenRowsItem = new ToolStripMenuItem();
+        unhideAllRowsItem = new ToolStripMenuItem();
+        goToRowItem = new ToolStripMenuItem();
         viewMenu = new ToolStripMenuItem();
         hostItemM = new ToolStripMenuItem();
         hostItemN = new ToolStripMenuItem();
@@ -69,25 +69,25 @@ public sealed partial class MainForm : Form
         hostItemS = new ToolStripMenuItem();
         helpMenu = new ToolStripMenuItem();
         toolItemC = new ToolStripMenuItem();
-        detailsItemTwo = new ToolStripMenuItem();
+        contactItem = new ToolStripMenuItem();
         separatorE = new ToolStripSeparator();
         menuItemL = new ToolStripMenuItem();
         separatorM = new ToolStripSeparator();
         toolItemE = new ToolStripMenuItem();
         invertSelectionMenuItem = new ToolStripMenuItem();
         SummaryList = new ListView();
-        protocolHeader = new ColumnHeader();
-        flowIdHeader = new ColumnHeader();
-        clientHeader = new ColumnHeader();
-        serverHeader = new ColumnHeader();
-        durationHeader = new ColumnHeader();
-        sizeHeader = new ColumnHeader();
-        countHeader = new ColumnHeader();
-        hostContextMenu = new ContextMenuStrip(components);
-        hostItemU = new ToolStripMenuItem();
-        hostItemV = new ToolStripMenuItem();
-        menuItemO = new ToolStripMenuItem();
-        menuItemP = new ToolStripMenuItem();
+        fileNumberHeader = new ColumnHeader();
+        fileNameHeader = new ColumnHeader();
+        fileSizeHeader = new ColumnHeader();
+        fileHashHeader = new ColumnHeader();
+        linkTypeHeader = new ColumnHeader();
+        byteOrderHeader = new ColumnHeader();
+        filePathHeader = new ColumnHeader();
+        fileListMenu = new ContextMenuStrip(components);
+        removeFilesItem = new ToolStripMenuItem();
+        removeAndReloadItem = new ToolStripMenuItem();
+        copyHashItem = new ToolStripMenuItem();
+        copyPathItem = new ToolStripMenuItem();
         mainSplit = new SplitContainer();
         lowerSplit = new SplitContainer();
         rightSplit = new SplitContainer();
@@ -117,17 +117,17 @@ public sealed partial class MainForm : Form
         HostView = new FilteredGridControl();
         FolderDialog = new FolderBrowserDialog();
         GridMenu = new ContextMenuStrip(components);
-        listCopyItem = new ToolStripMenuItem();
+        openWithMenu = new ToolStripMenuItem();
         separatorC = new ToolStripSeparator();
-        listSaveItem = new ToolStripMenuItem();
-        detailsItemOne = new ToolStripMenuItem();
-        menuItemI = new ToolStripMenuItem();
-        importDialog = new OpenFileDialog();
+        chooseProgramItem = new ToolStripMenuItem();
+        copyCaptureFileItem = new ToolStripMenuItem();
+        saveCaptureAsItem = new ToolStripMenuItem();
+        programDialog = new OpenFileDialog();
         filterDialog = new OpenFileDialog();
         ((ISupportInitialize)SessionGrid).BeginInit();
         flowGridMenu.SuspendLayout();
         mainMenu.SuspendLayout();
-        hostContextMenu.SuspendLayout();
+        fileListMenu.SuspendLayout();
         ((ISupportInitialize)mainSplit).BeginInit();
         mainSplit.Panel1.SuspendLayout();
         mainSplit.Panel2.SuspendLayout();
@@ -225,11 +225,11 @@ public sealed partial class MainForm : Form
         hideRowsMenuItem.Size = new Size(201, 22);
         hideRowsMenuItem.Text = StringTable.aun(-1748533607);
         hideRowsMenuItem.Click += OnHideSelectedRowsClick;
-        servicesItemC.Name = StringTable.aun(-1748533506);
-        servicesItemC.ShortcutKeys = Keys.I | Keys.Control;
-        servicesItemC.Size = new Size(228, 22);
-        servicesItemC.Text = StringTable.aun(-1748533543);
-        servicesItemC.Click += OnInvertSelectionClick;
+        editInvertSelectionItem.Name = StringTable.aun(-1748533506);
+        editInvertSelectionItem.ShortcutKeys = Keys.I | Keys.Control;
+        editInvertSelectionItem.Size = new Size(228, 22);
+        editInvertSelectionItem.Text = StringTable.aun(-1748533543);
+        editInvertSelectionItem.Click += OnInvertSelectionClick;
         saveDialog.Title = StringTable.aun(-1748533712);
         mainMenu.ImageScalingSize = new Size(20, 20);
         mainMenu.Items.AddRange(new ToolStripItem[]
@@ -245,8 +245,8 @@ public sealed partial class MainForm : Form
         mainMenu.Text = StringTable.aun(-1748533758);
         fileMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
-            openItem, exportMenu,
-            resetZoomItem, menuItemK, menuItemF, servicesItemU, separatorA, servicesMenuItem, separatorF, quitItem, separatorB, exportFlowsItem, separatorD, detailsItemThree
+            openItem, openFolderItem,
+            openUrlItem, recentFilesMenu, openRemoteFlowsItem, importFileItem, separatorA, reloadItem, separatorF, clearAllItem, separatorB, exportFlowsItem, separatorD, exitItem
         });
         fileMenu.Name = StringTable.aun(-1748533741);
         fileMenu.Size = new Size(37, 20);
@@ -257,17 +257,17 @@ public sealed partial class MainForm : Form
         openItem.Size = new Size(218, 22);
         openItem.Text = StringTable.aun(-1748533669);
         openItem.Click += OnOpenClick;
-        exportMenu.Name = StringTable.aun(-1748536905);
-        exportMenu.Size = new Size(218, 22);
-        exportMenu.Text = StringTable.aun(-1748536939);
-        exportMenu.Click += OnOpenFolderClick;
-        resetZoomItem.DropDownItems.AddRange(new ToolStripItem[]
+        openFolderItem.Name = StringTable.aun(-1748536905);
+        openFolderItem.Size = new Size(218, 22);
+        openFolderItem.Text = StringTable.aun(-1748536939);
+        openFolderItem.Click += OnOpenFolderClick;
+        openUrlItem.DropDownItems.AddRange(new ToolStripItem[]
         {
             addressBox
         });
-        resetZoomItem.Name = StringTable.aun(-1748536864);
-        resetZoomItem.Size = new Size(218, 22);
-        resetZoomItem.Text = StringTable.aun(-1748536893);
+        openUrlItem.Name = StringTable.aun(-1748536864);
+        openUrlItem.Size = new Size(218, 22);
+        openUrlItem.Text = StringTable.aun(-1748536893);
         addressBox.Font = new Font(StringTable.aun(-1748536877), 9f);
         addressBox.ForeColor = SystemColors.ControlText;
         addressBox.Name = StringTable.aun(-1748537054);
@@ -277,34 +277,34 @@ public sealed partial class MainForm : Form
         addressBox.KeyDown += OnAddressKeyDown;
         addressBox.Click += OnAddressBoxEnter;
         addressBox.TextChanged += OnAddressTextChanged;
-        menuItemK.Enabled = false;
-        menuItemK.Name = StringTable.aun(-1748536965);
-        menuItemK.Size = new Size(218, 22);
-        menuItemK.Text = StringTable.aun(-1748536999);
-        menuItemK.Visible = false;
-        menuItemF.Image = ImageResources.GetBitmap4();
-        menuItemF.Name = StringTable.aun(-1748537161);
-        menuItemF.Size = new Size(218, 22);
-        menuItemF.Text = StringTable.aun(-1748537186);
-        menuItemF.Click += OnOpenRemoteFlowsClick;
-        servicesItemU.Name = StringTable.aun(-1748537101);
-        servicesItemU.Size = new Size(218, 22);
-        servicesItemU.Text = StringTable.aun(-1748537312);
-        servicesItemU.Click += OnImportFileClick;
+        recentFilesMenu.Enabled = false;
+        recentFilesMenu.Name = StringTable.aun(-1748536965);
+        recentFilesMenu.Size = new Size(218, 22);
+        recentFilesMenu.Text = StringTable.aun(-1748536999);
+        recentFilesMenu.Visible = false;
+        openRemoteFlowsItem.Image = ImageResources.GetRemoteFlowsIcon();
+        openRemoteFlowsItem.Name = StringTable.aun(-1748537161);
+        openRemoteFlowsItem.Size = new Size(218, 22);
+        openRemoteFlowsItem.Text = StringTable.aun(-1748537186);
+        openRemoteFlowsItem.Click += OnOpenRemoteFlowsClick;
+        importFileItem.Name = StringTable.aun(-1748537101);
+        importFileItem.Size = new Size(218, 22);
+        importFileItem.Text = StringTable.aun(-1748537312);
+        importFileItem.Click += OnImportFileClick;
         separatorA.Name = StringTable.aun(-1748537342);
         separatorA.Size = new Size(215, 6);
-        servicesMenuItem.Image = ImageResources.GetBitmap8();
-        servicesMenuItem.Name = StringTable.aun(-1748537320);
-        servicesMenuItem.ShortcutKeys = Keys.F5;
-        servicesMenuItem.Size = new Size(218, 22);
-        servicesMenuItem.Text = StringTable.aun(-1748537273);
-        servicesMenuItem.Click += OnRemoveMissingFilesClick;
+        reloadItem.Image = ImageResources.GetReloadIcon();
+        reloadItem.Name = StringTable.aun(-1748537320);
+        reloadItem.ShortcutKeys = Keys.F5;
+        reloadItem.Size = new Size(218, 22);
+        reloadItem.Text = StringTable.aun(-1748537273);
+        reloadItem.Click += OnRemoveMissingFilesClick;
         separatorF.Name = StringTable.aun(-1748537261);
         separatorF.Size = new Size(215, 6);
-        quitItem.Name = StringTable.aun(-1748536407);
-        quitItem.Size = new Size(218, 22);
-        quitItem.Text = StringTable.aun(-1748536425);
-        quitItem.Click += OnQuitClick;
+        clearAllItem.Name = StringTable.aun(-1748536407);
+        clearAllItem.Size = new Size(218, 22);
+        clearAllItem.Text = StringTable.aun(-1748536425);
+        clearAllItem.Click += OnClearAllClick;
         separatorB.Name = StringTable.aun(-1748536347);
         separatorB.Size = new Size(215, 6);
         exportFlowsItem.Name = StringTable.aun(-1748536325);
@@ -314,67 +314,67 @@ public sealed partial class MainForm : Form
         exportFlowsItem.Click += OnSaveSelectedClick;
         separatorD.Name = StringTable.aun(-1748536569);
         separatorD.Size = new Size(215, 6);
-        detailsItemThree.Name = StringTable.aun(-1748536547);
-        detailsItemThree.ShortcutKeys = (Keys.F4 | Keys.Alt);
-        detailsItemThree.Size = new Size(218, 22);
-        detailsItemThree.Text = StringTable.aun(-1748536463);
-        detailsItemThree.Click += OnCloseClick;
+        exitItem.Name = StringTable.aun(-1748536547);
+        exitItem.ShortcutKeys = (Keys.F4 | Keys.Alt);
+        exitItem.Size = new Size(218, 22);
+        exitItem.Text = StringTable.aun(-1748536463);
+        exitItem.Click += OnCloseClick;
         editMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
-            servicesItemY,
-            servicesItemR, separatorG, servicesItemC, zoomOutItem, separatorH, servicesItemS, hostItemF, hostItemE, menuItemN
+            selectFlowsMenu,
+            payloadSearchItem, separatorG, editInvertSelectionItem, editClearSelectionItem, separatorH, editHideRowsItem, invertHiddenRowsItem, unhideAllRowsItem, goToRowItem
         });
         editMenu.Name = StringTable.aun(-1748536508);
         editMenu.Size = new Size(39, 20);
         editMenu.Text = StringTable.aun(-1748536488);
-        servicesItemY.DropDownItems.AddRange(new ToolStripItem[]
+        selectFlowsMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
-            servicesItemZ, servicesItemA
+            openCaptureFilesItem, flowListItem
         });
-        servicesItemY.Name = StringTable.aun(-1748536660);
-        servicesItemY.Size = new Size(228, 22);
-        servicesItemY.Text = StringTable.aun(-1748536695);
-        servicesItemZ.Name = StringTable.aun(-1748536593);
-        servicesItemZ.Size = new Size(115, 22);
-        servicesItemZ.Text = StringTable.aun(-1748536637);
-        servicesItemZ.Click += OnOpenFilesClick;
-        servicesItemA.Name = StringTable.aun(-1748536617);
-        servicesItemA.Size = new Size(115, 22);
-        servicesItemA.Text = StringTable.aun(-1748536778);
-        servicesItemA.Click += OnFlowListClick;
-        servicesItemR.Name = StringTable.aun(-1748536826);
-        servicesItemR.ShortcutKeys = Keys.F | Keys.Control;
-        servicesItemR.Size = new Size(228, 22);
-        servicesItemR.Text = StringTable.aun(-1748536731);
-        servicesItemR.Click += OnFlowDialogClick;
+        selectFlowsMenu.Name = StringTable.aun(-1748536660);
+        selectFlowsMenu.Size = new Size(228, 22);
+        selectFlowsMenu.Text = StringTable.aun(-1748536695);
+        openCaptureFilesItem.Name = StringTable.aun(-1748536593);
+        openCaptureFilesItem.Size = new Size(115, 22);
+        openCaptureFilesItem.Text = StringTable.aun(-1748536637);
+        openCaptureFilesItem.Click += OnOpenFilesClick;
+        flowListItem.Name = StringTable.aun(-1748536617);
+        flowListItem.Size = new Size(115, 22);
+        flowListItem.Text = StringTable.aun(-1748536778);
+        flowListItem.Click += OnFlowListClick;
+        payloadSearchItem.Name = StringTable.aun(-1748536826);
+        payloadSearchItem.ShortcutKeys = Keys.F | Keys.Control;
+        payloadSearchItem.Size = new Size(228, 22);
+        payloadSearchItem.Text = StringTable.aun(-1748536731);
+        payloadSearchItem.Click += OnFlowDialogClick;
         separatorG.Name = StringTable.aun(-1748536719);
         separatorG.Size = new Size(225, 6);
-        zoomOutItem.Name = StringTable.aun(-1748536748);
-        zoomOutItem.ShortcutKeys = Keys.U | Keys.Control;
-        zoomOutItem.Size = new Size(228, 22);
-        zoomOutItem.Text = StringTable.aun(-1748535874);
-        zoomOutItem.Click += OnClearSelectionClick;
+        editClearSelectionItem.Name = StringTable.aun(-1748536748);
+        editClearSelectionItem.ShortcutKeys = Keys.U | Keys.Control;
+        editClearSelectionItem.Size = new Size(228, 22);
+        editClearSelectionItem.Text = StringTable.aun(-1748535874);
+        editClearSelectionItem.Click += OnClearSelectionClick;
         separatorH.Name = StringTable.aun(-1748535927);
         separatorH.Size = new Size(225, 6);
-        servicesItemS.Name = StringTable.aun(-1748535828);
-        servicesItemS.ShortcutKeys = (Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control);
-        servicesItemS.Size = new Size(228, 22);
-        servicesItemS.Text = StringTable.aun(-1748535852);
-        servicesItemS.Click += OnHideSelectedRowsMenuClick;
-        hostItemF.Name = StringTable.aun(-1748536022);
-        hostItemF.ShortcutKeys = (Keys.LButton | Keys.Back | Keys.Control);
-        hostItemF.Size = new Size(228, 22);
-        hostItemF.Text = StringTable.aun(-1748536042);
-        hostItemF.Click += OnInvertHiddenRowsClick;
-        hostItemE.Name = StringTable.aun(-1748535966);
-        hostItemE.Size = new Size(228, 22);
-        hostItemE.Text = StringTable.aun(-1748535999);
-        hostItemE.Click += OnUnhideAllRowsClick;
-        menuItemN.Name = StringTable.aun(-1748535974);
-        menuItemN.ShortcutKeys = Keys.G | Keys.Control;
-        menuItemN.Size = new Size(228, 22);
-        menuItemN.Text = StringTable.aun(-1748536131);
-        menuItemN.Click += OnGoToRowClick;
+        editHideRowsItem.Name = StringTable.aun(-1748535828);
+        editHideRowsItem.ShortcutKeys = (Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control);
+        editHideRowsItem.Size = new Size(228, 22);
+        editHideRowsItem.Text = StringTable.aun(-1748535852);
+        editHideRowsItem.Click += OnHideSelectedRowsMenuClick;
+        invertHiddenRowsItem.Name = StringTable.aun(-1748536022);
+        invertHiddenRowsItem.ShortcutKeys = (Keys.LButton | Keys.Back | Keys.Control);
+        invertHiddenRowsItem.Size = new Size(228, 22);
+        invertHiddenRowsItem.Text = StringTable.aun(-1748536042);
+        invertHiddenRowsItem.Click += OnInvertHiddenRowsClick;
+        unhideAllRowsItem.Name = StringTable.aun(-1748535966);
+        unhideAllRowsItem.Size = new Size(228, 22);
+        unhideAllRowsItem.Text = StringTable.aun(-1748535999);
+        unhideAllRowsItem.Click += OnUnhideAllRowsClick;
+        goToRowItem.Name = StringTable.aun(-1748535974);
+        goToRowItem.ShortcutKeys = Keys.G | Keys.Control;
+        goToRowItem.Size = new Size(228, 22);
+        goToRowItem.Text = StringTable.aun(-1748536131);
+        goToRowItem.Click += OnGoToRowClick;
         viewMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             hostItemM,
@@ -437,7 +437,7 @@ public sealed partial class MainForm : Form
         helpMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             toolItemC,
-            detailsItemTwo, separatorE, menuItemL, separatorM, toolItemE
+            contactItem, separatorE, menuItemL, separatorM, toolItemE
         });
         helpMenu.Name = StringTable.aun(-1748535605);
         helpMenu.Size = new Size(44, 20);
@@ -446,10 +446,10 @@ public sealed partial class MainForm : Form
         toolItemC.Size = new Size(186, 22);
         toolItemC.Text = StringTable.aun(-1748535779);
         toolItemC.Click += OnAboutClick;
-        detailsItemTwo.Name = StringTable.aun(-1748535691);
-        detailsItemTwo.Size = new Size(186, 22);
-        detailsItemTwo.Text = StringTable.aun(-1748535727);
-        detailsItemTwo.Click += OnContactClick;
+        contactItem.Name = StringTable.aun(-1748535691);
+        contactItem.Size = new Size(186, 22);
+        contactItem.Text = StringTable.aun(-1748535727);
+        contactItem.Click += OnContactClick;
         separatorE.Name = StringTable.aun(-1748547155);
         separatorE.Size = new Size(183, 6);
         menuItemL.Name = StringTable.aun(-1748547197);
@@ -470,10 +470,10 @@ public sealed partial class MainForm : Form
         invertSelectionMenuItem.Click += OnInvertSelectionClick;
         SummaryList.Columns.AddRange(new[]
         {
-            protocolHeader, flowIdHeader, clientHeader, serverHeader, durationHeader, sizeHeader,
-            countHeader
+            fileNumberHeader, fileNameHeader, fileSizeHeader, fileHashHeader, linkTypeHeader, byteOrderHeader,
+            filePathHeader
         });
-        SummaryList.ContextMenuStrip = hostContextMenu;
+        SummaryList.ContextMenuStrip = fileListMenu;
         SummaryList.Dock = DockStyle.Fill;
         SummaryList.FullRowSelect = true;
         SummaryList.HideSelection = false;
@@ -487,46 +487,46 @@ public sealed partial class MainForm : Form
         SummaryList.View = View.Details;
         SummaryList.ItemDrag += StartFileDrag;
         SummaryList.KeyDown += OnListKeyDown;
-        protocolHeader.Text = StringTable.aun(-1748547401);
-        protocolHeader.Width = 44;
-        flowIdHeader.Text = StringTable.aun(-1748547399);
-        flowIdHeader.Width = 100;
-        clientHeader.Text = StringTable.aun(-1748547448);
-        clientHeader.TextAlign = HorizontalAlignment.Right;
-        clientHeader.Width = 100;
-        serverHeader.Text = StringTable.aun(-1748547353);
-        serverHeader.Width = 100;
-        durationHeader.Text = StringTable.aun(-1748547347);
-        durationHeader.Width = 100;
-        sizeHeader.Text = StringTable.aun(-1748547332);
-        sizeHeader.Width = 100;
-        countHeader.Text = StringTable.aun(-1748547379);
-        countHeader.Width = 300;
-        hostContextMenu.ImageScalingSize = new Size(24, 24);
-        hostContextMenu.Items.AddRange(new ToolStripItem[]
+        fileNumberHeader.Text = StringTable.aun(-1748547401);
+        fileNumberHeader.Width = 44;
+        fileNameHeader.Text = StringTable.aun(-1748547399);
+        fileNameHeader.Width = 100;
+        fileSizeHeader.Text = StringTable.aun(-1748547448);
+        fileSizeHeader.TextAlign = HorizontalAlignment.Right;
+        fileSizeHeader.Width = 100;
+        fileHashHeader.Text = StringTable.aun(-1748547353);
+        fileHashHeader.Width = 100;
+        linkTypeHeader.Text = StringTable.aun(-1748547347);
+        linkTypeHeader.Width = 100;
+        byteOrderHeader.Text = StringTable.aun(-1748547332);
+        byteOrderHeader.Width = 100;
+        filePathHeader.Text = StringTable.aun(-1748547379);
+        filePathHeader.Width = 300;
+        fileListMenu.ImageScalingSize = new Size(24, 24);
+        fileListMenu.Items.AddRange(new ToolStripItem[]
         {
-            hostItemU, hostItemV,
-            menuItemO, menuItemP
+            removeFilesItem, removeAndReloadItem,
+            copyHashItem, copyPathItem
         });
-        hostContextMenu.Name = StringTable.aun(-1748547363);
-        hostContextMenu.Size = new Size(261, 92);
-        hostItemU.Name = StringTable.aun(-1748547526);
-        hostItemU.ShortcutKeys = Keys.Delete;
-        hostItemU.Size = new Size(260, 22);
-        hostItemU.Text = StringTable.aun(-1748547560);
-        hostItemU.Click += RemoveSelectedItems;
-        hostItemV.Name = StringTable.aun(-1748547462);
-        hostItemV.Size = new Size(260, 22);
-        hostItemV.Text = StringTable.aun(-1748546655);
-        hostItemV.Click += RemoveAndReload;
-        menuItemO.Name = StringTable.aun(-1748546666);
-        menuItemO.Size = new Size(260, 22);
-        menuItemO.Text = StringTable.aun(-1748546564);
-        menuItemO.Click += CopyHostText;
-        menuItemP.Name = StringTable.aun(-1748546608);
-        menuItemP.Size = new Size(260, 22);
-        menuItemP.Text = StringTable.aun(-1748546809);
-        menuItemP.Click += CopyFirstTag;
+        fileListMenu.Name = StringTable.aun(-1748547363);
+        fileListMenu.Size = new Size(261, 92);
+        removeFilesItem.Name = StringTable.aun(-1748547526);
+        removeFilesItem.ShortcutKeys = Keys.Delete;
+        removeFilesItem.Size = new Size(260, 22);
+        removeFilesItem.Text = StringTable.aun(-1748547560);
+        removeFilesItem.Click += RemoveSelectedItems;
+        removeAndReloadItem.Name = StringTable.aun(-1748547462);
+        removeAndReloadItem.Size = new Size(260, 22);
+        removeAndReloadItem.Text = StringTable.aun(-1748546655);
+        removeAndReloadItem.Click += RemoveAndReload;
+        copyHashItem.Name = StringTable.aun(-1748546666);
+        copyHashItem.Size = new Size(260, 22);
+        copyHashItem.Text = StringTable.aun(-1748546564);
+        copyHashItem.Click += CopyFileHash;
+        copyPathItem.Name = StringTable.aun(-1748546608);
+        copyPathItem.Size = new Size(260, 22);
+        copyPathItem.Text = StringTable.aun(-1748546809);
+        copyPathItem.Click += CopyFilePath;
         mainSplit.Dock = DockStyle.Fill;
         mainSplit.FixedPanel = FixedPanel.Panel1;
         mainSplit.Location = new Point(0, 24);
@@ -664,7 +664,7 @@ public sealed partial class MainForm : Form
         previewBox.AccessibleDescription = StringTable.aun(-1748546271);
         previewBox.AccessibleRole = AccessibleRole.Grip;
         previewBox.Dock = DockStyle.Right;
-        previewBox.Image = ImageResources.GetBitmap5();
+        previewBox.Image = ImageResources.GetNoCaptureImage();
         previewBox.Location = new Point(123, 16);
         previewBox.Name = StringTable.aun(-1748546295);
         previewBox.Size = new Size(60, 82);
@@ -849,37 +849,37 @@ public sealed partial class MainForm : Form
         GridMenu.ImageScalingSize = new Size(20, 20);
         GridMenu.Items.AddRange(new ToolStripItem[]
         {
-            listCopyItem, detailsItemOne,
-            menuItemI
+            openWithMenu, copyCaptureFileItem,
+            saveCaptureAsItem
         });
         GridMenu.Name = StringTable.aun(-1748545564);
         GridMenu.Size = new Size(132, 70);
-        listCopyItem.DropDownItems.AddRange(new ToolStripItem[]
+        openWithMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             separatorC,
-            listSaveItem
+            chooseProgramItem
         });
-        listCopyItem.Name = StringTable.aun(-1748545598);
-        listCopyItem.Size = new Size(131, 22);
-        listCopyItem.Text = StringTable.aun(-1748545758);
+        openWithMenu.Name = StringTable.aun(-1748545598);
+        openWithMenu.Size = new Size(131, 22);
+        openWithMenu.Text = StringTable.aun(-1748545758);
         separatorC.Name = StringTable.aun(-1748545742);
         separatorC.Size = new Size(169, 6);
-        listSaveItem.Name = StringTable.aun(-1748545784);
-        listSaveItem.Size = new Size(172, 22);
-        listSaveItem.Text = StringTable.aun(-1748545675);
-        listSaveItem.Click += OnOpenWithClick;
-        detailsItemOne.Name = StringTable.aun(-1748545715);
-        detailsItemOne.Size = new Size(131, 22);
-        detailsItemOne.Text = StringTable.aun(-1748545887);
-        detailsItemOne.Click += OnCopyFileClick;
-        menuItemI.Name = StringTable.aun(-1748545868);
-        menuItemI.Size = new Size(131, 22);
-        menuItemI.Text = StringTable.aun(-1748545898);
-        menuItemI.Click += OnSaveCaptureCopyClick;
-        importDialog.DefaultExt = StringTable.aun(-1748545817);
-        importDialog.FileName = StringTable.aun(-1748545811);
-        importDialog.Filter = StringTable.aun(-1748545852);
-        importDialog.Title = StringTable.aun(-1748545997);
+        chooseProgramItem.Name = StringTable.aun(-1748545784);
+        chooseProgramItem.Size = new Size(172, 22);
+        chooseProgramItem.Text = StringTable.aun(-1748545675);
+        chooseProgramItem.Click += OnOpenWithClick;
+        copyCaptureFileItem.Name = StringTable.aun(-1748545715);
+        copyCaptureFileItem.Size = new Size(131, 22);
+        copyCaptureFileItem.Text = StringTable.aun(-1748545887);
+        copyCaptureFileItem.Click += OnCopyFileClick;
+        saveCaptureAsItem.Name = StringTable.aun(-1748545868);
+        saveCaptureAsItem.Size = new Size(131, 22);
+        saveCaptureAsItem.Text = StringTable.aun(-1748545898);
+        saveCaptureAsItem.Click += OnSaveCaptureCopyClick;
+        programDialog.DefaultExt = StringTable.aun(-1748545817);
+        programDialog.FileName = StringTable.aun(-1748545811);
+        programDialog.Filter = StringTable.aun(-1748545852);
+        programDialog.Title = StringTable.aun(-1748545997);
         filterDialog.DefaultExt = StringTable.aun(-1748546036);
         filterDialog.FileName = StringTable.aun(-1748546030);
         filterDialog.Filter = StringTable.aun(-1748545943);
@@ -903,7 +903,7 @@ public sealed partial class MainForm : Form
         flowGridMenu.ResumeLayout(false);
         mainMenu.ResumeLayout(false);
         mainMenu.PerformLayout();
-        hostContextMenu.ResumeLayout(false);
+        fileListMenu.ResumeLayout(false);
         mainSplit.Panel1.ResumeLayout(false);
         mainSplit.Panel2.ResumeLayout(false);
         ((ISupportInitialize)mainSplit).EndInit();

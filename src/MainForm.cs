@@ -40,70 +40,70 @@ public sealed partial class MainForm : Form
     private MenuStrip mainMenu;
     private ToolStripMenuItem fileMenu;
     private ToolStripMenuItem openItem;
-    private ToolStripMenuItem exportMenu;
+    private ToolStripMenuItem openFolderItem;
     private ToolStripMenuItem exportFlowsItem;
     private ToolStripMenuItem editMenu;
     private ToolStripMenuItem helpMenu;
     private ToolStripSeparator separatorA;
-    private ToolStripMenuItem quitItem;
+    private ToolStripMenuItem clearAllItem;
     private ToolStripSeparator separatorB;
     private ListView SummaryList;
-    private ColumnHeader flowIdHeader;
-    private ColumnHeader clientHeader;
-    private ColumnHeader serverHeader;
-    private ColumnHeader durationHeader;
+    private ColumnHeader fileNameHeader;
+    private ColumnHeader fileSizeHeader;
+    private ColumnHeader fileHashHeader;
+    private ColumnHeader linkTypeHeader;
     private SplitContainer mainSplit;
     private SplitContainer lowerSplit;
     private GroupBox filterGroup;
     private TextBox LogBox;
-    private ColumnHeader sizeHeader;
+    private ColumnHeader byteOrderHeader;
     private FolderBrowserDialog FolderDialog;
     private ContextMenuStrip GridMenu;
-    private ToolStripMenuItem listCopyItem;
-    private ToolStripMenuItem listSaveItem;
-    private OpenFileDialog importDialog;
+    private ToolStripMenuItem openWithMenu;
+    private ToolStripMenuItem chooseProgramItem;
+    private OpenFileDialog programDialog;
     private ToolStripSeparator separatorC;
     private SplitContainer rightSplit;
     private GroupBox detailsGroup;
-    private ToolStripMenuItem detailsItemOne;
-    private ToolStripMenuItem detailsItemTwo;
+    private ToolStripMenuItem copyCaptureFileItem;
+    private ToolStripMenuItem contactItem;
     private ToolStripSeparator separatorD;
-    private ToolStripMenuItem detailsItemThree;
-    private ColumnHeader protocolHeader;
+    private ToolStripMenuItem exitItem;
+    private ColumnHeader fileNumberHeader;
     private ToolStripMenuItem toolItemC;
     private ToolStripSeparator separatorE;
     private ToolStripMenuItem toolItemE;
     private PictureBox previewBox;
     private ToolStripMenuItem clearSelectionMenuItem;
-    private ToolStripMenuItem zoomOutItem;
-    private ToolStripMenuItem resetZoomItem;
+    private ToolStripMenuItem editClearSelectionItem;
+    private ToolStripMenuItem openUrlItem;
     private ToolStripTextBox addressBox;
     private TabControl mainTabs;
     private TabPage SessionsTab;
     private TabPage HostsTab;
     private DataGridView HostGrid;
-    private ToolStripMenuItem servicesMenuItem;
+    private ToolStripMenuItem reloadItem;
     private ToolStripSeparator separatorF;
     private ToolStripMenuItem hideRowsMenuItem;
-    private ToolStripMenuItem servicesItemR;
-    private ToolStripMenuItem servicesItemS;
+    private ToolStripMenuItem payloadSearchItem;
+    private ToolStripMenuItem editHideRowsItem;
     private CheckBox SelectedOnlyBox;
-    private ToolStripMenuItem servicesItemU;
+    private ToolStripMenuItem importFileItem;
     private OpenFileDialog filterDialog;
     private ToolStripMenuItem servicesItemW;
     private ToolStripMenuItem servicesItemX;
-    private ToolStripMenuItem servicesItemY;
-    private ToolStripMenuItem servicesItemZ;
-    private ToolStripMenuItem servicesItemA;
+    private ToolStripMenuItem selectFlowsMenu;
+    private ToolStripMenuItem openCaptureFilesItem;
+    private ToolStripMenuItem flowListItem;
     private ToolStripMenuItem invertSelectionMenuItem;
-    private ToolStripMenuItem servicesItemC;
+    private ToolStripMenuItem editInvertSelectionItem;
     private TextBox filterBox;
-    private ToolStripMenuItem hostItemE;
-    private ToolStripMenuItem hostItemF;
+    private ToolStripMenuItem unhideAllRowsItem;
+    private ToolStripMenuItem invertHiddenRowsItem;
     private ToolStripSeparator separatorG;
     private ToolStripSeparator separatorH;
     private CheckBox aggregateCheck;
-    private ColumnHeader countHeader;
+    private ColumnHeader filePathHeader;
     private Panel hostPanel;
     private ToolStripMenuItem viewMenu;
     private ToolStripMenuItem hostItemM;
@@ -113,9 +113,9 @@ public sealed partial class MainForm : Form
     private ToolStripMenuItem hostItemQ;
     private ToolStripMenuItem hostItemR;
     private ToolStripMenuItem hostItemS;
-    private ContextMenuStrip hostContextMenu;
-    private ToolStripMenuItem hostItemU;
-    private ToolStripMenuItem hostItemV;
+    private ContextMenuStrip fileListMenu;
+    private ToolStripMenuItem removeFilesItem;
+    private ToolStripMenuItem removeAndReloadItem;
     private TabPage PeersTab;
     private DataGridView PeerGrid;
     private ContextMenuStrip peerGridMenu;
@@ -125,17 +125,17 @@ public sealed partial class MainForm : Form
     private FilteredGridControl PeerView;
     private FilteredGridControl HostView;
     private FilteredGridControl SessionView;
-    private ToolStripMenuItem menuItemF;
+    private ToolStripMenuItem openRemoteFlowsItem;
     private ComboBox detectionCombo;
     private CheckBox ShowAllBox;
-    private ToolStripMenuItem menuItemI;
+    private ToolStripMenuItem saveCaptureAsItem;
     private Panel optionsPanel;
-    private ToolStripMenuItem menuItemK;
+    private ToolStripMenuItem recentFilesMenu;
     private ToolStripMenuItem menuItemL;
     private ToolStripSeparator separatorM;
-    private ToolStripMenuItem menuItemN;
-    private ToolStripMenuItem menuItemO;
-    private ToolStripMenuItem menuItemP;
+    private ToolStripMenuItem goToRowItem;
+    private ToolStripMenuItem copyHashItem;
+    private ToolStripMenuItem copyPathItem;
     private Rectangle DragBounds = Rectangle.Empty;
 
     public MainForm()
@@ -339,8 +339,8 @@ public sealed partial class MainForm : Form
         {
             jobState = JobState.Running;
             // Disable visualization while loading
-            servicesItemR.Enabled = false;
-            servicesItemY.Enabled = false;
+            payloadSearchItem.Enabled = false;
+            selectFlowsMenu.Enabled = false;
             task.Callback = new Action<ICollection<string>, CaptureProgressForm, IMembershipSet<FiveTuple>>(AnalyzeFiles);
             task.Source = new CaptureProgressForm(appSettings);
             task.Source.Show();
@@ -411,8 +411,8 @@ public sealed partial class MainForm : Form
         {
             this.Invoke((MethodInvoker)delegate
             {
-                servicesItemR.Enabled = true;
-                servicesItemY.Enabled = true;
+                payloadSearchItem.Enabled = true;
+                selectFlowsMenu.Enabled = true;
                 window?.Close();
             });
         }
@@ -447,7 +447,7 @@ public sealed partial class MainForm : Form
                     fileItem.Context.Files.Add(captureFile);
                     // Menu items are keyed by full path, so opening the same file twice adds only
                     // one entry under this menu.
-                    if (!menuItemK.DropDownItems.ContainsKey(fileItem.FileName))
+                    if (!recentFilesMenu.DropDownItems.ContainsKey(fileItem.FileName))
                     {
                         // Menu items must be created on the UI thread; Invoke blocks the worker
                         // until the item is added.
